@@ -1,0 +1,17 @@
+using Enterprise;
+using PayPlusClasses;
+using PayPlusClasses.Models;
+using POPsAPI.Controllers;
+using POPsAPI.Converters;
+using POPsAPI.Headers;
+using POPsAPI.Repositories;
+namespace POPsAPI.Repositories
+{
+    /// <summary>
+    /// Adds no members; all behaviour comes from BaseRepository.
+    /// </summary>
+    public class OtherRepository : BaseRepository
+    {
+        public  OtherRepository() {}
+    }
+}
