@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Models;
 using Diagnostics = System.Diagnostics;
-using BaseUtils;
 
 namespace POPsAPI.Common
 {

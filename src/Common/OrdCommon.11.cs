@@ -531,7 +531,7 @@ namespace POPsAPI.Common
                 }
                 catch (Exception ex)
                 {
-                    clsUtil.L4NLogger.AppendLog("CDP Error", Log4NetLogger.LogType.ERROR, ex);
+                    clsUtil.L4NLogger.AppendLog("CDP Error", Log4NetLogger.LogType.Error, ex);
                 }
             }
 
@@ -963,13 +963,6 @@ namespace POPsAPI.Common
             }
 
             return sltab;
-        }
-
-        private static string EscapeSql(string value)
-        {
-            // Doubles single quotes for use inside a quoted literal: "O'Neil" becomes "O''Neil".
-            // Null stays null.
-            return value == null ? null : value.Replace("'", "''");
         }
 
     }

@@ -9,10 +9,6 @@ namespace POPsAPI.Common
 {
     public partial class OrdCommon
     {
-        /// <summary>
-        /// Passed as is to every Direct_MakeFinalCheck call; nothing shown here assigns it.
-        /// </summary>
-        POPs.TABLEINFO m_tinfo = null;
         public Bitmap MakeFinalCheck(string _saledate_checkno, ArrayList _al, string _type, PAYINFO _pay, PrintTypeEnum _enmPrintType, double remBalance,string vncode, bool getReceiptImage, string posID = null)
         {
             // Doubling single quotes keeps a quote in the check link from ending the SQL string

@@ -3,7 +3,6 @@ using Models;
 using Models.Enum;
 using Newtonsoft.Json;
 using PayPlus;
-using PayPlus.PAX;
 using POPsMiddleEast_Certify.Helper;
 using PrintXP;
 using PrintXP.POSPrinter;

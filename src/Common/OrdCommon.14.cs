@@ -72,15 +72,6 @@ namespace POPsAPI.Common
         }
 
         /// <summary>
-        /// Doubles each single quote so the value can sit inside a quoted SQL literal; for example,
-        /// it's becomes it''s. A null value is returned as null.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// 특정 영수증을 출력한다.
         /// </summary>
         public void RePrintChecks(string _hdate, string _hno, PrintTypeEnum _enmPrintType, double remBalance, string vncode)

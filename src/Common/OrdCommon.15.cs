@@ -1,13 +1,9 @@
-using ZENMETOR.DB;
 using ZENMETOR.Util;
 using Models;
 using Models.Enum;
 using PayPlus;
 using PrintXP;
 using PrintXP.POSPrinter;
-using RegistrationLibrary;
-using RegistrationLibrary.Management;
-using RESTSocketRepository;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,8 +14,6 @@ using System.Management;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using UserControls;
-using WebSocketSupport;
 
 namespace POPsAPI.Common
 {

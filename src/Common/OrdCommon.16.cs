@@ -141,12 +141,6 @@ namespace POPsAPI.Common
             return sl;
         }
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            // A quote is doubled so the value stays inside its SQL literal, for example O'Brien
-            // becomes O''Brien. Null is passed through unchanged.
-            return value == null ? null : value.Replace("'", "''");
-        }
        
         #region Print_GiftCard_Recharge
 

@@ -11,15 +11,11 @@ using System.Text;
 using System.Drawing;
 using CALDEFEN;
 using PrintXP.POSPrinter;
-using POPsAPI.Model;
 using Models;
-using POPsAPI.GSTCommon.Models;
 using System.Security.Cryptography;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
-using QRCoder;
 using Models.Enum;
-using QRCoder.Exceptions;
 
 namespace POPsAPI.Common
 {

@@ -464,8 +464,8 @@ namespace POPsAPI.Common
                 receiptBuilder.AddDoubleAlignmentRichString(
                     RecpForm2(sqty, -3) + sname, //메뉴 아이템명
                     amtprice, //가격
-                    leftImageSize: 1,
-                    rightImageSize: 1);
+                    fontType: 1,
+                    boldSize: 1);
 
                 if (sname2 != "")
                 {

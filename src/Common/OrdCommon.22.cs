@@ -4,15 +4,11 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using System.Windows.Forms;
-using ZENMETOR.Common;
 using ZENMETOR.Util;
 using System.Linq;
-using POPsAPI.Common.Models;
-using POPsAPI.Common.Models.Enum;
-using POPsAPI.Converter;
+using Models.Enum;
 using POPsAPI.Helper;
 using PrintXP.POSPrinter;
-using POPsAPI.Data;
 namespace POPsAPI.Common
 {
     public partial class OrdCommon

@@ -277,7 +277,7 @@ namespace POPsAPI.Common
                                         // The quantity and name are aligned to the left and the
                                         // price to the right on one line, through the builder
                                         // writing into the current doc.
-                                        rb.AddDoubleAlignmentRichString(RecpForm(qtyStr, memo1), cukeyData, null, 2);
+                                        rb.AddDoubleAlignmentRichString(RecpForm(qtyStr, memo1, true), cukeyData, null, 2);
                                         PrintSecondNameOfItem(doc, row[2]);
                                         // The non-short-circuit & evaluates both sides, which has
                                         // no side effect here. The second-language name prints

@@ -7,11 +7,6 @@ using System.Text;
 using static ZENMETOR.Util.clsConfig;
 using static ZENMETOR.Util.clsDBProcess;
 using static ZENMETOR.Util.clsUtil;
-using static POPs.clsPOPsServer;
-using static POPsAPI.Common.ErrLog;
-using static POPsAPI.Common.Printer;
-using static POPsAPI.Common.Util;
-using static POPsAPI.Helper.PrinterProcessor;
 using static POPsAPI.Helper.Util;
 using Alignment = POPsAPI.Helper.Alignment;
 
@@ -21,15 +16,6 @@ namespace POPsAPI.Common
     {
 
         #region Print Etc
-        /// <summary>
-        /// Doubles single quotes so the value can sit inside a quoted SQL literal. A null input
-        /// returns null.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
         /// <summary>
         /// Appends the receipt tail to _arr in a fixed order: pager, delivery provider and payment
         /// state, time and server, customer, table and check, note, and finally the optional list
@@ -214,7 +200,7 @@ namespace POPsAPI.Common
                         {
                             if (string.IsNullOrEmpty(_datas[2]))
                             {
-                                _receiptBuilder.AddRichString("    " + _datas[5], isBold: 1, alignment: Alignment.Left);
+                                _receiptBuilder.AddRichString("    " + _datas[5], boldSize: 1, alignment: Alignment.Left);
                             }
                             else
                             {

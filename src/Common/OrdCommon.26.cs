@@ -5,24 +5,17 @@ using System.Data.SqlClient;
 using System.Text;
 
 using ZENMETOR.Util;
-using BaseUtils;
-using ZENMETOR.POS;
 using System.Windows.Forms;
 using System.Data.SqlTypes;
 using CALDEFEN;
 using RegistrationHelpers;
-using POPsAPI.POPs_BL.Common;
 using PayPlus;
 using System.Net.Http;
-using C1.C1Zip;
 using Newtonsoft.Json;
 using PrintXP.POSPrinter;
-using ZENMETOR.POS.CLASS;
-using Models = Models;
 using POPsMiddleEast_Certify.Helper;
 using static ZENMETOR.Util.clsConfig;
 using static PrintXP.POSPrinter.DocumentPrinter;
-using COMMON_UTIL;
 namespace POPsAPI.Common
 {
 	public partial class OrdCommon

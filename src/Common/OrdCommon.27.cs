@@ -5,10 +5,7 @@ using System.Drawing;
 using System.Linq;
 using POPs;
 using PrintXP.POSPrinter;
-using POPs.API;
 using Models;
-using Models.Model;
-using static RegistrationHelpers.ComboHelper;
 using System.Data;
 using ZENMETOR.Util;
 
@@ -788,15 +785,6 @@ namespace POPsAPI.Common
                 dsprt.Dispose();
             }
             return bm;           
-        }
-
-        /// <summary>
-        /// Doubles single quotes so a value can sit inside a '...' SQL literal. A null passes
-        /// through unchanged.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
         }
     }
      

@@ -1,7 +1,6 @@
 using ZENMETOR;
 using ZENMETOR.Util;
 using Models;
-using POPsServiceClient.WAPIProject;
 using PrintXP.POSPrinter;
 using RegistrationHelpers;
 using System;
@@ -12,9 +11,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.Serialization.Json;
-using static ORD_Common;
-using static POPsAPI.WAPIClass.POPsWAPI;
-using static POS_Core_U.clsSale;
 
 namespace POPsAPI.Common
 {

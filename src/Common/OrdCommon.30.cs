@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using ZENMETOR;
 using ZENMETOR.Util;
-using HILLUSSQL.Connection;
 using POPsAPI.Helper;
 
 namespace POPsAPI.Common
@@ -40,7 +39,7 @@ namespace POPsAPI.Common
             arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("FORMAT", "NEAR", ""));
             arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("RECNO :", _strhdate + _hno)));
             // This masked number keeps a leading space that the first-sale cancel slip does not.
-            arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6239") + " : ", " ************" + POPsAPI.CreditInfo.creditlast4digit(_payinfo.strcardno))));
+            arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6239") + " : ", " ************" + POPsAPI.Common.CreditInfo.creditlast4digit(_payinfo.strcardno))));
             arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1523") + " :", _payinfo.dorgbal.ToString(strformat))));
             arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "", ""));
 
@@ -275,7 +274,7 @@ namespace POPsAPI.Common
                     // The card number is masked to twelve asterisks plus the last four digits.
                     if (!string.IsNullOrEmpty(idstr))
                     {
-                        arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6239") + " : ", "************" + POPsAPI.CreditInfo.creditlast4digit(idstr))));
+                        arrRecp.Add(PrintXP.POSPrinter.DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6239") + " : ", "************" + POPsAPI.Common.CreditInfo.creditlast4digit(idstr))));
                     }
                     if (!string.IsNullOrEmpty(expdate))
                     {
@@ -585,22 +584,22 @@ namespace POPsAPI.Common
                 // layout.
                 if (PrintTranslation.Current2ndPOSLanguage == "ARA")
                 {
-                    docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -14}{1}", PrintTranslation.GetWordBySecondaryLanguage(printEndRoomLabel), PrintTranslation.GetWordBySecondaryLanguage(itemLabel)), PrintTranslation.GetWordBySecondaryLanguage(priceLabel), fontType: 1, boldType: 1);
+                    docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -14}{1}", PrintTranslation.GetWordBySecondaryLanguage(printEndRoomLabel), PrintTranslation.GetWordBySecondaryLanguage(itemLabel)), PrintTranslation.GetWordBySecondaryLanguage(priceLabel), fontType: 1, boldSize: 1);
                 }
                 else
                 {
-                    docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -10}{1}", PrintTranslation.GetWordBySecondaryLanguage(itemLabel), PrintTranslation.GetWordBySecondaryLanguage(printEndRoomLabel)), PrintTranslation.GetWordBySecondaryLanguage(priceLabel), fontType: 1, boldType: 1);
+                    docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -10}{1}", PrintTranslation.GetWordBySecondaryLanguage(itemLabel), PrintTranslation.GetWordBySecondaryLanguage(printEndRoomLabel)), PrintTranslation.GetWordBySecondaryLanguage(priceLabel), fontType: 1, boldSize: 1);
                 }
             }
 
             // Using primary language
             if (PrintTranslation.CurrentPOSLanguage == "ARA")
             {
-                docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -14}{1}", PrintTranslation.GetWordByPrimaryLanguage(printEndRoomLabel), PrintTranslation.GetWordByPrimaryLanguage(itemLabel)), PrintTranslation.GetWordByPrimaryLanguage(priceLabel), fontType: 1, boldType: 1);
+                docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -14}{1}", PrintTranslation.GetWordByPrimaryLanguage(printEndRoomLabel), PrintTranslation.GetWordByPrimaryLanguage(itemLabel)), PrintTranslation.GetWordByPrimaryLanguage(priceLabel), fontType: 1, boldSize: 1);
             }
             else
             {
-                docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -10}{1}", PrintTranslation.GetWordByPrimaryLanguage(itemLabel), PrintTranslation.GetWordByPrimaryLanguage(printEndRoomLabel)), PrintTranslation.GetWordByPrimaryLanguage(priceLabel), fontType: 1, boldType: 1);
+                docPrinter.AddDoubleAlignmentRichString(string.Format("{0, -10}{1}", PrintTranslation.GetWordByPrimaryLanguage(itemLabel), PrintTranslation.GetWordByPrimaryLanguage(printEndRoomLabel)), PrintTranslation.GetWordByPrimaryLanguage(priceLabel), fontType: 1, boldSize: 1);
             }
             docPrinter.AddLine();
         }
@@ -628,10 +627,10 @@ namespace POPsAPI.Common
             ReceiptBuilder<PrintXP.POSPrinter.DocumentPrinter> docPrinter = new ReceiptBuilder<PrintXP.POSPrinter.DocumentPrinter>(arr);
             if (Helper.PrintTranslation.CanPrintInSecondLanguage)
             {
-                docPrinter.AddRichString(Helper.PrintTranslation.GetWordBySecondaryLanguage(word), fontType: font, boldType: bold, alignment: ailgnmet);
+                docPrinter.AddRichString(Helper.PrintTranslation.GetWordBySecondaryLanguage(word), fontType: font, boldSize: bold, alignment: ailgnmet);
             }
 
-            docPrinter.AddRichString(Helper.PrintTranslation.GetWordByPrimaryLanguage(word), fontType: font, boldType: bold, alignment: ailgnmet);
+            docPrinter.AddRichString(Helper.PrintTranslation.GetWordByPrimaryLanguage(word), fontType: font, boldSize: bold, alignment: ailgnmet);
         }
 
         public void PrintLineInTwoLanguages(List<string[]> arr, string word, string value,
@@ -649,10 +648,10 @@ namespace POPsAPI.Common
                 {
                     valueTrans = "";
                 }
-                docPrinter.AddRichString(Helper.PrintTranslation.GetWordBySecondaryLanguage(word) + valueTrans, fontType: font, boldType: bold, alignment: ailgnmet);
+                docPrinter.AddRichString(Helper.PrintTranslation.GetWordBySecondaryLanguage(word) + valueTrans, fontType: font, boldSize: bold, alignment: ailgnmet);
             }
 
-            docPrinter.AddRichString(Helper.PrintTranslation.GetWordByPrimaryLanguage(word) + value, fontType: font, boldType: bold, alignment: ailgnmet);
+            docPrinter.AddRichString(Helper.PrintTranslation.GetWordByPrimaryLanguage(word) + value, fontType: font, boldSize: bold, alignment: ailgnmet);
         }
     }
 }

@@ -15,10 +15,6 @@ namespace POPsAPI.Common
 {
     public partial class OrdCommon
     {
-        private string line;
-        private static string strAgreementMsg = "I agree to pay above total amount according to my card issuer agreement";
-        private static string strSignExempt = "Signature Exempt Under Local Bank Convention Per CCA Agreement";
-
         public void MakeSaleBill(string orgrecno, string _type, ArrayList _al, PAYINFO _payinfo, double _balance)
         {
             

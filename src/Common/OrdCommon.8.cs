@@ -1,33 +1,21 @@
 using System;
 using System.Collections;
 using System.Text;
-using ZENMETOR.Tran;
 using ZENMETOR.Util;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net.Mail;
-using RPosClient;
 using System.Drawing.Printing;
 using System.Net;
 using POPsAPI.Helper;
-using POPsAPI.Utility;
-using POPsAPI.Lib;
-using POPsAPI.Model;
 using RegistrationHelpers;
 using PrintXP;
 using System.Reflection.Emit;
-using POPsAPI.Domain;
-using Models.OrderData;
-using PrintService;
-using RPosClient.Cores;
 using Models;
 using PayPlus;
-using MDS.NA;
 using System.Windows.Forms;
 using System.Dynamic;
-using POPsAPI.Extensions;
-using ZENMETOR.ModifierMGT;
-using Models.Order;
+using static Models.Order;
 
 namespace POPsAPI.Common
 {
@@ -338,15 +326,15 @@ namespace POPsAPI.Common
                         true) == "0" ? false : true;
 
             OrderTypeEnum procType = OrderHelper.ToProcType(_ProcessType, _TakeOutType);
-            if (procType == OrderTypeEnum.DineIn)
+            if (procType == OrderTypeEnum.Dinein)
             {
                 stTblname = clsConfig.getprintmsg("1137");
             }
-            else if (procType == OrderTypeEnum.TakeOut)
+            else if (procType == OrderTypeEnum.Takeout)
             {
                 stTblname = clsConfig.getmsg("1136");
             }
-            else if (procType == OrderTypeEnum.DriveThru)
+            else if (procType == OrderTypeEnum.Drivethru)
             {
                 if (_TakeOutType == "T")
                 {

@@ -23,10 +23,6 @@ namespace POPsAPI.Common {
 
         private const string SURCHARGE_MANUAL_PRICE = "T1000";
 
-        public enum OrderFormState {
-            CLOSED, MONITORING, OPENED
-        }
-
         public OrderFormState orderformstate = OrderFormState.CLOSED;
         private string line = "------------------------------------------";
         /// <summary>
@@ -137,7 +133,7 @@ namespace POPsAPI.Common {
                 prttimer.Enabled = true;
             }
             catch (Exception _ex) {
-                ZENMETOR.Util.clsUtil.L4NLogger.AppendLog("Hold Print Timer Error", Log4NetLogger.LogType.ERROR, _ex);
+                ZENMETOR.Util.clsUtil.L4NLogger.AppendLog("Hold Print Timer Error", Log4NetLogger.LogType.Error, _ex);
                 prttimer.Enabled = true;
             }
         }
@@ -409,7 +405,7 @@ SELECT COUNT(*) FROM ORDER_DEL WHERE SALEDATE=@saledate AND CHECK_NO=@check_no
                         }
                     }
                     catch (Exception e) {
-                        clsUtil.L4NLogger.AppendLog("MakeOrderBill", Log4NetLogger.LogType.ERROR, e);
+                        clsUtil.L4NLogger.AppendLog("MakeOrderBill", Log4NetLogger.LogType.Error, e);
                     }
 
                     #endregion
@@ -678,7 +674,7 @@ SELECT COUNT(*) FROM ORDER_DEL WHERE SALEDATE=@saledate AND CHECK_NO=@check_no
                         }
                     }
                     catch (Exception ex) {
-                        clsUtil.L4NLogger.AppendLog("Receipt Email Error", Log4NetLogger.LogType.ERROR, ex);
+                        clsUtil.L4NLogger.AppendLog("Receipt Email Error", Log4NetLogger.LogType.Error, ex);
                     }
                 }
 

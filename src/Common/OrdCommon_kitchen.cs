@@ -9,9 +9,7 @@ using ZENMETOR.Util;
 using PrintXP.POSPrinter;
 using POPs;
 using POPsAPI.Helper;
-using POPsServiceClient.DBInterfaceReference;
 using Models.KitchenMemo;
-using Models.Kiosk;
 
 namespace POPsAPI.Common
 {

@@ -10,11 +10,11 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Models.Enum;
-using POPsAPI.Models.KitchenMemo;
+using Models.KitchenMemo;
 using System.Drawing;
 using Models;
 using static Models.Enum.Enums;
-using static POPsAPI.Models.KitchenMemo.OrderList;
+using static Models.KitchenMemo.OrderList;
 
 namespace POPsAPI.Helper
 {

@@ -1,6 +1,6 @@
 using ZENMETOR.Util;
 using Models;
-using POPsAPI.Models;
+using Models;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,6 @@
 using System;
-using POPsAPI.Models.Enum;
-using POPsAPI.Models.IntegrationAccSystem.Enum;
+using Models.Enum;
+using Models.IntegrationAccSystem.Enum;
 
 namespace POPsAPI.Pipe.AccountingSystem.Controllers.Handler
 {

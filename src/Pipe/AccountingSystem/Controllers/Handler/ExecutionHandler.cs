@@ -1,11 +1,11 @@
 using System;
 using POPsAPI.Helper;
-using POPsAPI.Models.Enum;
-using POPsAPI.Models.IntegrationAccSystem.ControllerInterfaces;
-using POPsAPI.Models.IntegrationAccSystem.DataModels;
-using POPsAPI.Models.IntegrationAccSystem.Enum;
-using POPsAPI.Models.IntegrationAccSystem.Exceptions;
-using POPsAPI.Models;
+using Models.Enum;
+using Models.IntegrationAccSystem.ControllerInterfaces;
+using Models.IntegrationAccSystem.DataModels;
+using Models.IntegrationAccSystem.Enum;
+using Models.IntegrationAccSystem.Exceptions;
+using Models;
 using POPsAPI.Repositories;
 
 namespace POPsAPI.Pipe.AccountingSystem.Controllers.Handler
