@@ -12,6 +12,8 @@ CREATE TABLE BAS_D (
     FILED1 varchar(200), FILED2 varchar(200), FILED3 varchar(200), FILED4 varchar(200),
     FILED5 varchar(200), FILED6 varchar(200), FILED7 varchar(200), FILED8 varchar(200),
     FILED9 varchar(200), FILED10 varchar(200), FILED11 varchar(200), FILED12 varchar(200),
+    FILED13 varchar(200), FILED14 varchar(200), FILED15 varchar(200), FILED16 varchar(200),
+    FILED17 varchar(200), FILED18 varchar(200), FILED19 varchar(200), FILED20 varchar(200),
     HIDE smallint DEFAULT 0,
     PRIMARY KEY (BASH_CODE, BASD_CODE)
 );
@@ -30,6 +32,45 @@ CREATE TABLE POS (
     POSTYPE int DEFAULT 0,
     LANGUAGE varchar(10),
     SECOUNDLANGUAGE varchar(10)
+);
+
+-- This terminal's devices: UNITTYPE R00 receipt, B00 bill, C00 customer display, Knn kitchen printers.
+CREATE TABLE POSUNIT (
+    POS_ID varchar(10) NOT NULL,
+    UNITTYPE varchar(10) NOT NULL,
+    BAS_PT varchar(10),
+    PORT varchar(100),
+    PORTPROP varchar(100),
+    NAME varchar(100),
+    POSMODEL varchar(20),
+    VALUE1 varchar(100),
+    VALUE2 varchar(100),
+    BACKUP_UNITTYPE varchar(10),
+    PRIMARY KEY (POS_ID, UNITTYPE)
+);
+
+-- Button layouts of the order screens (clsConfig.GetBtnLayoutInfo); LAYOUT_TYPE '0' layout, '1' enable setting.
+CREATE TABLE BTN_LAYOUT (
+    FORM_TYPE varchar(20),
+    BUSI_TYPE varchar(10),
+    LAYOUT_TYPE varchar(1),
+    POS_ID varchar(10),
+    CODE varchar(20),
+    X int,
+    Y int,
+    PAGE int,
+    ENABLECHK varchar(1),
+    FONTKIND varchar(50),
+    FONTSIZE varchar(10),
+    FONTCOLOR varchar(6)
+);
+
+-- Tables and checks held open at a terminal.
+CREATE TABLE TAB_LOCK (
+    TAB_CODE varchar(10),
+    SALEDATE char(8),
+    CHECK_NO varchar(5),
+    POS_ID varchar(10)
 );
 
 CREATE TABLE LANGUAGE (

@@ -181,6 +181,30 @@ LANGUAGE sql IMMUTABLE STRICT AS $$ SELECT CASE WHEN $3 = 0 THEN round($1, $2) E
 CREATE OR REPLACE FUNCTION dbo.round(float8, integer, integer) RETURNS float8
 LANGUAGE sql IMMUTABLE STRICT AS $$ SELECT dbo.round($1::numeric, $2, $3)::float8 $$;
 
+-- INFORMATION_SCHEMA.TABLES / COLUMNS as the code reads them (the rewriter points it here):
+-- table names in upper case as created on SQL Server, column names as PostgreSQL returns them,
+-- data types by their SQL Server names.
+CREATE OR REPLACE VIEW dbo.tsql_tables AS
+SELECT table_catalog::text AS table_catalog, table_schema::text AS table_schema,
+    upper(table_name) AS table_name, table_type::text AS table_type
+FROM information_schema.tables
+WHERE table_schema NOT LIKE 'pg\_%' AND table_schema <> 'information_schema';
+CREATE OR REPLACE VIEW dbo.tsql_columns AS
+SELECT table_catalog::text AS table_catalog, table_schema::text AS table_schema,
+    upper(table_name) AS table_name, column_name::text AS column_name,
+    ordinal_position::integer AS ordinal_position, column_default::text AS column_default,
+    is_nullable::text AS is_nullable,
+    CASE data_type::text
+        WHEN 'character varying' THEN 'varchar' WHEN 'character' THEN 'char' WHEN 'integer' THEN 'int'
+        WHEN 'timestamp without time zone' THEN 'datetime' WHEN 'timestamp with time zone' THEN 'datetimeoffset'
+        WHEN 'time without time zone' THEN 'time' WHEN 'double precision' THEN 'float'
+        WHEN 'boolean' THEN 'bit' WHEN 'bytea' THEN 'varbinary' WHEN 'uuid' THEN 'uniqueidentifier'
+        ELSE data_type::text END AS data_type,
+    character_maximum_length::integer AS character_maximum_length,
+    numeric_precision::integer AS numeric_precision, numeric_scale::integer AS numeric_scale
+FROM information_schema.columns
+WHERE table_schema NOT LIKE 'pg\_%' AND table_schema <> 'information_schema';
+
 -- Operators: '+' joins strings (NULL stays NULL); a string met with a number in arithmetic or a
 -- comparison is read as a number; text compares with timestamp as a date; bit 0/1 with boolean.
 CREATE OR REPLACE FUNCTION dbo.tsql_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE

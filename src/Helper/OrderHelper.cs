@@ -150,7 +150,7 @@ namespace POPsAPI.Helper
         /// a code equal to pItemCode. They are then attached to that parent as one Order, and the
         /// list is cleared.
         /// </summary>
-        public static void CreateOrderListByPrint(ref List<Order> orderList, ref List<BaseKitchenMemoObject> menuItemList, string pItemCode, string itemName, string itemCode, string subProcess,
+        public static void CreateOrderListByPrint(ref List<OrderList.Order> orderList, ref List<BaseKitchenMemoObject> menuItemList, string pItemCode, string itemName, string itemCode, string subProcess,
             string sNo, string lNo, List<string> kitchenMemos)
         {
             try
@@ -202,7 +202,7 @@ namespace POPsAPI.Helper
                             }
                         }
 
-                        var order = new Order(menu);
+                        var order = new OrderList.Order(menu);
                         orderList.Add(order);
                         menuItemList.Clear();
                     }

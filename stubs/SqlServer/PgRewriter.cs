@@ -52,7 +52,12 @@ namespace SqlServer
 
         public string Emit(TSqlFragment fragment)
         {
-            return fragment == null ? "" : Emit(fragment.FirstTokenIndex, fragment.LastTokenIndex);
+            if (fragment == null)
+                return "";
+            int first = fragment.FirstTokenIndex;
+            if (fragment is BooleanExpression && tokens[Previous(first)].TokenType == TSqlTokenType.Exists)
+                first = Previous(first); // ScriptDom leaves EXISTS out of the predicate's tokens
+            return Emit(first, fragment.LastTokenIndex);
         }
 
         public string Emit(int from, int to)
@@ -70,6 +75,8 @@ namespace SqlServer
                 if (best == null)
                 {
                     sb.Append(tokens[i].Text);
+                    if (tokens[i].TokenType == TSqlTokenType.SingleLineComment)
+                        sb.Append('\n'); // text added after it must not land in the comment
                     i++;
                     continue;
                 }
@@ -114,20 +121,20 @@ namespace SqlServer
             return Emit(proc.ProcedureReference.ProcedureReference.Name) + "(" + string.Join(", ", args) + ")";
         }
 
-        /// <summary>A reference to a batch variable: $n, cast to the variable's declared type.</summary>
+        /// <summary>
+        /// A reference to a batch variable: $n, cast to the variable's declared type. A caller's
+        /// string, bool or null goes in as a literal, untyped like a T-SQL literal would be.
+        /// </summary>
         public string Variable(string name)
         {
             var v = runner.Variable(name);
+            if (v.Type == null && (v.Value == null || v.Value is string || v.Value is char || v.Value is bool))
+                return v.Value is bool b ? (b ? "'1'" : "'0'") : Literal(v.Value?.ToString());
             if (!parameterIndex.TryGetValue(name, out int n))
             {
-                var p = new NpgsqlParameter { Value = v.Value ?? DBNull.Value };
+                var p = new NpgsqlParameter { Value = v.Value is char c ? c.ToString() : v.Value ?? DBNull.Value };
                 if (v.Value == null || v.Value is string || v.Value is char)
                     p.NpgsqlDbType = NpgsqlDbType.Unknown;
-                else if (v.Value is bool b)
-                {
-                    p.Value = b ? "1" : "0";
-                    p.NpgsqlDbType = NpgsqlDbType.Unknown;
-                }
                 Parameters.Add(p);
                 parameterIndex[name] = n = Parameters.Count;
             }
@@ -163,9 +170,6 @@ namespace SqlServer
             }));
             var where = u.WhereClause?.SearchCondition == null ? null : Emit(u.WhereClause.SearchCondition);
             var target = Target(u.Target, u.FromClause, out string from, out string on);
-            if (target == null)
-                return "UPDATE " + Emit(u.Target) + " SET " + sets + (u.FromClause == null ? "" : " FROM " + FromList(u.FromClause))
-                    + (where == null ? "" : " WHERE " + where) + Returning(u.OutputClause);
             return "UPDATE " + target + " SET " + sets + (from == "" ? "" : " FROM " + from) + Where(on, where) + Returning(u.OutputClause);
         }
 
@@ -173,9 +177,6 @@ namespace SqlServer
         {
             var where = d.WhereClause?.SearchCondition == null ? null : Emit(d.WhereClause.SearchCondition);
             var target = Target(d.Target, d.FromClause, out string from, out string on);
-            if (target == null)
-                return "DELETE FROM " + Emit(d.Target) + (d.FromClause == null ? "" : " USING " + FromList(d.FromClause))
-                    + (where == null ? "" : " WHERE " + where) + Returning(d.OutputClause);
             return "DELETE FROM " + target + (from == "" ? "" : " USING " + from) + Where(on, where) + Returning(d.OutputClause);
         }
 
@@ -185,29 +186,22 @@ namespace SqlServer
             return parts.Count == 0 ? "" : " WHERE " + string.Join(" AND ", parts);
         }
 
-        private string FromList(FromClause from)
-        {
-            return string.Join(", ", from.TableReferences.Select(Emit));
-        }
-
         /// <summary>
-        /// Finds the FROM entry the UPDATE/DELETE target names. It becomes the statement's target
-        /// (`T AS a`), the rest of FROM is returned, and the ON condition of its join moves to WHERE.
-        /// Otherwise the target is joined to its FROM copy by ctid.
+        /// The UPDATE/DELETE target and the rest of FROM. When FROM names the target (T1 a … UPDATE a)
+        /// and it leads an inner join, it becomes `T1 AS a` and the join's ON condition moves to
+        /// WHERE; elsewhere in FROM, the target is matched to its FROM entry by ctid.
         /// </summary>
         private string Target(TableReference target, FromClause fromClause, out string from, out string on)
         {
-            from = "";
+            var tables = fromClause?.TableReferences ?? new List<TableReference>();
+            from = string.Join(", ", tables.Select(Emit));
             on = null;
-            if (fromClause == null || !(target is NamedTableReference t))
-                return null;
-            var name = t.SchemaObject.BaseIdentifier.Value;
-            var tables = fromClause.TableReferences;
+            var name = (target as NamedTableReference)?.SchemaObject.BaseIdentifier.Value;
             var entry = Named(tables).FirstOrDefault(n => n.Alias != null
                 ? string.Equals(n.Alias.Value, name, StringComparison.OrdinalIgnoreCase)
                 : string.Equals(n.SchemaObject.BaseIdentifier.Value, name, StringComparison.OrdinalIgnoreCase));
             if (entry == null)
-                return null;
+                return Emit(target);
             var asAlias = Emit(entry.SchemaObject) + (entry.Alias == null ? "" : " AS " + Emit(entry.Alias));
             if (tables[0] == entry)
             {
@@ -217,7 +211,11 @@ namespace SqlServer
             var join = tables[0] as QualifiedJoin;
             while (join?.FirstTableReference is QualifiedJoin inner)
                 join = inner;
-            if (join != null && join.FirstTableReference == entry && join.QualifiedJoinType == QualifiedJoinType.Inner)
+            var exposed = (entry.Alias ?? entry.SchemaObject.BaseIdentifier).Value;
+            bool usedLater = join != null && Enumerable.Range(join.LastTokenIndex + 1, Math.Max(0, tables[0].LastTokenIndex - join.LastTokenIndex))
+                .Any(i => tokens[i].Text.Trim('[', ']', '"').Equals(exposed, StringComparison.OrdinalIgnoreCase)
+                    && tokens[Following(i)].TokenType == TSqlTokenType.Dot);
+            if (join != null && join.FirstTableReference == entry && join.QualifiedJoinType == QualifiedJoinType.Inner && !usedLater)
             {
                 var second = join.SecondTableReference;
                 AddEdit(join.FirstTokenIndex, join.LastTokenIndex, () => Emit(second), true);
@@ -225,7 +223,6 @@ namespace SqlServer
                 from = string.Join(", ", tables.Select(Emit));
                 return asAlias;
             }
-            from = string.Join(", ", tables.Select(Emit));
             on = "tsql_target__.ctid = " + (entry.Alias != null ? Emit(entry.Alias) : Emit(entry.SchemaObject)) + ".ctid";
             return Emit(entry.SchemaObject) + " AS tsql_target__";
         }
@@ -386,6 +383,9 @@ namespace SqlServer
                 return;
             if (b.Value.StartsWith("#"))
                 Replace(node, Ident(b.Value));
+            else if (string.Equals(node.SchemaIdentifier?.Value, "information_schema", StringComparison.OrdinalIgnoreCase)
+                && (b.Value.Equals("tables", StringComparison.OrdinalIgnoreCase) || b.Value.Equals("columns", StringComparison.OrdinalIgnoreCase)))
+                Replace(node, "dbo.tsql_" + b.Value.ToLowerInvariant()); // views in tsql_compat.sql
             else if (node.DatabaseIdentifier != null || node.ServerIdentifier != null)
                 Replace(node, () => (string.IsNullOrEmpty(node.SchemaIdentifier?.Value) ? "" : Emit(node.SchemaIdentifier) + ".") + Emit(b));
         }
@@ -480,6 +480,9 @@ namespace SqlServer
                 case "EOMONTH":
                     AsTimestamp(ps, 0);
                     break;
+                case "COUNT": // int in T-SQL, bigint in PostgreSQL
+                    Replace(node, () => "CAST(" + Emit(node.FirstTokenIndex, node.LastTokenIndex) + " AS integer)");
+                    break;
                 case "SCOPE_IDENTITY":
                 case "IDENT_CURRENT":
                     Replace(node, "lastval()");
@@ -489,7 +492,7 @@ namespace SqlServer
                     break;
                 case "OBJECT_ID":
                     if (ps.Count > 0 && ps[0] is StringLiteral s)
-                        Replace(node, "to_regclass(" + Literal(ObjectName(s.Value)) + ")");
+                        Replace(node, "CAST(CAST(to_regclass(" + Literal(ObjectName(s.Value)) + ") AS oid) AS bigint)");
                     break;
                 case "LOG":
                     if (ps.Count == 1)

@@ -189,7 +189,7 @@ namespace SqlServer
                 case DeclareVariableStatement declare:
                     foreach (var d in declare.Declarations)
                     {
-                        var v = new Var { Type = PgRewriter.PgType(d.DataType) };
+                        var v = new Var { Type = d.DataType == null ? null : PgRewriter.PgType(d.DataType) };
                         variables[d.VariableName.Value] = v;
                         if (d.Value != null)
                             v.Value = Evaluate(d.Value, v.Type);
@@ -496,7 +496,6 @@ namespace SqlServer
                 Console.Error.WriteLine("[tsql] " + sql);
             using (var command = new NpgsqlCommand(sql, connection, transaction))
             {
-                command.CommandTimeout = 300;
                 if (parameters != null)
                     foreach (var p in parameters)
                         command.Parameters.Add(p);

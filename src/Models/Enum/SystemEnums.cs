@@ -32,36 +32,4 @@ namespace Models.Enum
         Bill_3,
         Kitchen_2,
     }
-
-    /// <summary>Kinds of menu lookup and join used by the settings screens.</summary>
-    public enum CategoryType
-    {
-        Menu,
-        Inventory,
-    }
-
-    public enum JoinType
-    {
-        LEFT,
-        INNER,
-        RIGHT,
-        CROSS,
-    }
-
-    public enum TableJoin
-    {
-        ItemPromotion,
-    }
-
-    /// <summary>Holder of small nested enums (imported with using static).</summary>
-    public static class Enums
-    {
-        /// <summary>ORDER_D sub-process code: "X" none, "S" submenu, "M" modifier.</summary>
-        public enum SubProcessType
-        {
-            None,
-            Submenu,
-            Modifier,
-        }
-    }
 }
