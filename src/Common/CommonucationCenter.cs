@@ -2,7 +2,6 @@ using ZENMETOR.Util;
 using Iphlpapi;
 using POPsAPI.Helper;
 using POPsMiddleEast_Certify.Helper;
-using POPsMiddleEast_Certify.Helper.Http;
 using POPsServiceClient;
 using System;
 using System.Net;

@@ -1,6 +1,6 @@
 using ZENMETOR.Util;
 using Models;
-using POPsMiddleEast_Certify.Enums;
+using Models.Enum;
 using POPsMiddleEast_Certify.Helper;
 using POPsServiceClient;
 using POPsServiceClient.Models;

@@ -7,7 +7,6 @@ using POPs;
 using System.Data.OleDb;
 using PrintXP;
 using System.Linq;
-using RegistrationHelpers;
 using Models;
 using Models.Enum;
 

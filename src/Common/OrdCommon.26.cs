@@ -8,7 +8,6 @@ using ZENMETOR.Util;
 using System.Windows.Forms;
 using System.Data.SqlTypes;
 using CALDEFEN;
-using RegistrationHelpers;
 using PayPlus;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using ZENMETOR;
 using ZENMETOR.Util;
 using Models;
 using PrintXP.POSPrinter;
-using RegistrationHelpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using System.Net.Mail;
 using System.Drawing.Printing;
 using System.Net;
 using POPsAPI.Helper;
-using RegistrationHelpers;
 using PrintXP;
 using System.Reflection.Emit;
 using Models;

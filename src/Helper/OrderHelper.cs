@@ -450,7 +450,7 @@ namespace POPsAPI.Helper
             }
         }
 
-        internal static List<OrderItemContent> GetContentStringOfOrderD(string saledate, string checkNo, string[] ignoreColumnsNames)
+        internal static List<OrderItemContent> GetContentStringOfOrderD(string saledate, string checkNo, params string[] ignoreColumnsNames)
         {
             List<OrderItemContent> result = new List<OrderItemContent>();
 

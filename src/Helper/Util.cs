@@ -418,7 +418,7 @@ namespace POPsAPI.Helper
             return strFormat;
         }
 
-        public static string GetCurrencyFormat(string CurrencyCode)
+        public static string GetCurrencyFormat(this string CurrencyCode)
         {
             // No currency code means the general price format is used.
             if ((CurrencyCode == null) || (CurrencyCode == ""))
@@ -463,7 +463,7 @@ namespace POPsAPI.Helper
             return strFormat;
         }
 
-        public static string GetValueOrNULL(string value, bool isNVarChar = false)
+        public static string GetValueOrNULL(this string value, bool isNVarChar = false)
         {
             // Builds an SQL literal and does not escape quotes, so the caller must pass an already
             // escaped value. Null or empty becomes the bare keyword NULL.

@@ -1922,14 +1922,14 @@ namespace POPsAPI.Repositories
                             cardData.ECRRefNum = operatorID;
 
                             ProcessPOSLink.SetCommunication(ip, timeoutVal, port, macAddr, isEodCapSig);
-                            ProcessPOSLink proc = new ProcessPOSLink();
+                            ProcessPOSLink posLink = new ProcessPOSLink();
 
-                            proc.ProcessBatch(cardData);
-                            ResponseResult result = proc.SettleCredit();
+                            posLink.ProcessBatch(cardData);
+                            ResponseResult result = posLink.SettleCredit();
 
                             if (result.ProcessTransCode.ToString() == "OK")
                             {
-                                ResponseResult resBatch = proc.GetBatchResponse();
+                                ResponseResult resBatch = posLink.GetBatchResponse();
                                 if (resBatch != null && resBatch.ResultCode != null)
                                 {
                                     if (resBatch.ResultTxt.ToString() != "OK")

@@ -4,7 +4,6 @@ using System;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using static POPsAPI.Helper.Helper;
 using static POPsAPI.Repositories.SalesRepository;
 using POPsAPI.Helper;
 using Models.Enum;

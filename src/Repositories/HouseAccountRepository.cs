@@ -1,6 +1,5 @@
 using ZENMETOR.Util;
 using Models;
-using Models;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,17 +1,12 @@
 using ZENMETOR.Util;
 using Models;
-using Models.DB;
-using Org.BouncyCastle.Asn1.X509.Qualified;
 using POPsAPI.Helper;
 using System;
 using System.Linq;
-using static POPsAPI.Models.Category;
 using System.Collections.Generic;
 using System.Data;
 using System.Collections;
-using POPsAPI.Models;
 using System.Text;
-using Position = POPsAPI.Models.Position;
 
 namespace POPsAPI.Repositories
 {

@@ -1,9 +1,3 @@
-using Enterprise;
-using PayPlusClasses;
-using PayPlusClasses.Models;
-using POPsAPI.Controllers;
-using POPsAPI.Converters;
-using POPsAPI.Headers;
 using POPsAPI.Repositories;
 namespace POPsAPI.Repositories
 {

@@ -256,7 +256,7 @@ namespace POPsAPI.Repositories
             SQL.AppendLine("INTO #CreditPaid FROM SALE_H SH");
             SQL.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             SQL.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
-            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)clsPayment.PaymentCards.Credit}' AND SA.PAY_TYPE=SP.AccountCode");
+            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)Models.Enum.PayCardType.Credit}' AND SA.PAY_TYPE=SP.AccountCode");
             SQL.AppendLine($"AND SH.HDATE BETWEEN '{ReportDateTime(From).ToString("yyyyMMdd")}' AND '{ReportDateTime(To).ToString("yyyyMMdd")}'");
             SQL.AppendLine("AND ISNULL(SA.CANCEL_SNO, '0') = '0' ");
             SQL.AppendLine("AND SA.HDATE + SA.HNO + CONVERT(VARCHAR,SA.SNO)  NOT IN (SELECT Reciept FROM #ExList)");
@@ -274,7 +274,7 @@ namespace POPsAPI.Repositories
             SQL.AppendLine("INTO #DebitPaid FROM SALE_H SH");
             SQL.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             SQL.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
-            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)clsPayment.PaymentCards.Debit}' AND SA.PAY_TYPE=SP.AccountCode");
+            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)Models.Enum.PayCardType.Debit}' AND SA.PAY_TYPE=SP.AccountCode");
             SQL.AppendLine($"AND SH.HDATE BETWEEN '{ReportDateTime(From).ToString("yyyyMMdd")}' AND '{ReportDateTime(To).ToString("yyyyMMdd")}'");
             SQL.AppendLine("AND ISNULL(SA.CANCEL_SNO, '0') = '0' ");
             SQL.AppendLine("AND SA.HDATE + SA.HNO + CONVERT(VARCHAR,SA.SNO)  NOT IN (SELECT Reciept FROM #ExList)");
@@ -348,7 +348,7 @@ namespace POPsAPI.Repositories
             SQL.AppendLine("INTO #CreditPaid FROM SALE_H SH");
             SQL.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             SQL.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
-            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)clsPayment.PaymentCards.Credit}' AND SA.PAY_TYPE=SP.AccountCode");
+            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)Models.Enum.PayCardType.Credit}' AND SA.PAY_TYPE=SP.AccountCode");
             SQL.AppendLine($"AND SH.HDATE BETWEEN '{ReportDateTime(From).ToString("yyyyMMdd")}' AND '{ReportDateTime(To).ToString("yyyyMMdd")}'");
             SQL.AppendLine("AND ISNULL(SA.CANCEL_SNO, '0') = '0' ");
             SQL.AppendLine("AND SA.HDATE + SA.HNO + CONVERT(VARCHAR,SA.SNO)  NOT IN (SELECT Reciept FROM #ExList)");
@@ -367,7 +367,7 @@ namespace POPsAPI.Repositories
             SQL.AppendLine("INTO #DebitPaid FROM SALE_H SH");
             SQL.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             SQL.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
-            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)clsPayment.PaymentCards.Debit}' AND SA.PAY_TYPE=SP.AccountCode");
+            SQL.AppendLine($"WHERE SH.SPROVIDER_CODE IS NOT NULL AND SH.PAID=1 AND SH.PAYCARD='{(int)Models.Enum.PayCardType.Debit}' AND SA.PAY_TYPE=SP.AccountCode");
             SQL.AppendLine($"AND SH.HDATE BETWEEN '{ReportDateTime(From).ToString("yyyyMMdd")}' AND '{ReportDateTime(To).ToString("yyyyMMdd")}'");
             SQL.AppendLine("AND ISNULL(SA.CANCEL_SNO, '0') = '0' ");
             SQL.AppendLine("AND SA.HDATE + SA.HNO + CONVERT(VARCHAR,SA.SNO)  NOT IN (SELECT Reciept FROM #ExList)");
@@ -416,7 +416,7 @@ namespace POPsAPI.Repositories
             SQL.AppendLine($"N', {clsConfig.getmsg("5441")}: ' + CA.Zip + N', {clsConfig.getmsg("5442")}: ' + CA.Street + N', {clsConfig.getmsg("1265")}: ' + CA.[State] ELSE NULL END AS DeliveredAddress,");
             SQL.AppendLine("DL.DEP_DATE DepartureTime,DL.ARR_DATE ArrivalTime,");
             // PaymentStatus is null for a paid order whose PAYCARD is neither credit nor debit.
-            SQL.AppendLine($"CASE WHEN SH.PAID=0 THEN N'{clsConfig.getmsg("6672")}' WHEN SH.PAID=1 AND SH.PAYCARD='{(int)clsPayment.PaymentCards.Credit}' THEN N'{clsConfig.getmsg("6673")}' WHEN SH.PAID=1 AND SH.PAYCARD='{(int)clsPayment.PaymentCards.Debit}' THEN N'{clsConfig.getmsg("6852")}' END AS PaymentStatus");
+            SQL.AppendLine($"CASE WHEN SH.PAID=0 THEN N'{clsConfig.getmsg("6672")}' WHEN SH.PAID=1 AND SH.PAYCARD='{(int)Models.Enum.PayCardType.Credit}' THEN N'{clsConfig.getmsg("6673")}' WHEN SH.PAID=1 AND SH.PAYCARD='{(int)Models.Enum.PayCardType.Debit}' THEN N'{clsConfig.getmsg("6852")}' END AS PaymentStatus");
             SQL.AppendLine("FROM SALE_H SH");
             SQL.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO");
             SQL.AppendLine("LEFT JOIN EMPLOYEE E ON E.EMPLOYEE_CODE=DL.DEL_EMPCODE");

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using ZENMETOR.Util;
-using POPsAPI.Models.Reports;
 
 namespace POPsAPI.Repositories
 {

@@ -1,9 +1,6 @@
-using BaseApi;
 using Models;
 using Models.Enum;
 using POPsAPI.Common;
-using POPsAPI.ViewModels;
-using POPsServiceClient.AdditionalFunc;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Util = ZENMETOR.Util;
+using ZENMETOR.Util;
 
 namespace POPsAPI.Repositories
 {

@@ -122,7 +122,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine();
             // Builds #ExList, the receipts from cancelled payments, which the card and total
             // queries below leave out.
-            sb.AppendLine(ReportsRepository.ExcludeCancelledPayment($"'{fromdate}'", $"'{todate}'",paymentDate:"HDATE"));
+            sb.AppendLine(ReportsRepository.ExcludeCancelledPayment($"'{fromdate}'", $"'{todate}'",FilterCol:"HDATE"));
             sb.AppendLine();
             // Local payments are all lines not paid to the provider's own account, in base
             // currency; a missing rate counts as 1.

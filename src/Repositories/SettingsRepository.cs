@@ -3,7 +3,6 @@ using Models;
 using Models.CSharp;
 using Models.Enum;
 using Models.OPERTATING.Operations;
-using POPsAPI.Repositories.Base;
 using System;
 using System.Collections.Generic;
 using System.Data;

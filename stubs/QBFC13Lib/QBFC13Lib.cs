@@ -1,13 +1,14 @@
 // Stands in for the QuickBooks Desktop SDK (QBFC13Lib), the COM library through which a program
 // talks to the QuickBooks host program. There is no QuickBooks here, so QBSessionManager plays the
-// host: BeginSession(path) opens the company file at that path (plain JSON; a missing file starts
-// a new company with QuickBooks' starting lists: sales tax codes "Tax"/"Non", a few payment methods
-// and accounts). Each DoRequests reads the file, runs the appended requests in order (one response
-// each; with roeStop the first error ends the run) and writes the file back when something
-// changed. Adds give generated ListIDs/TxnIDs and edit sequences; a mod must carry the current
-// EditSequence. Status codes: 0 ok, 1 a query found nothing (Detail null), 3100 the name is in use,
-// 3120 the object is not found, 3140 a reference names nothing, 3200 the edit sequence is out of
-// date, 3000 a value is missing or wrong. Only the members LocalQuickbookController uses.
+// host: BeginSession(path) opens the company file at that path (plain JSON; a missing or empty
+// file starts a new company with QuickBooks' starting lists: sales tax codes "Tax"/"Non", a few
+// payment methods and accounts). Each DoRequests reads the file, runs the appended requests in
+// order (one response each; with roeStop the first error ends the run) and writes the file back
+// when something changed. Adds give generated ListIDs/TxnIDs and edit sequences; a mod must carry
+// the current EditSequence. Status codes: 0 ok, 1 a query found nothing (Detail null), 3100 the
+// name is in use, 3120 the object is not found, 3140 a reference names nothing, 3200 the edit
+// sequence is out of date, 3000 a value is missing or wrong. Only the members
+// LocalQuickbookController uses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -82,7 +83,7 @@ namespace QBFC13Lib
             if (!connected) { throw new InvalidOperationException("Call OpenConnection before BeginSession."); }
             if (string.IsNullOrWhiteSpace(qbFile)) { throw new InvalidOperationException("No company file is open in QuickBooks: give the company file's path."); }
             path = Path.GetFullPath(qbFile);
-            lock (Gate) { if (!File.Exists(path)) { Company.New().Save(path); } else { Company.Load(path); } }
+            lock (Gate) { if (!File.Exists(path) || new FileInfo(path).Length == 0) { Company.New().Save(path); } else { Company.Load(path); } }
         }
         public void EndSession() { path = null; }
         public void CloseConnection() { path = null; connected = false; }
@@ -195,10 +196,9 @@ namespace QBFC13Lib
     #region Host and list queries
     public interface IBSTRList : IRetList<string> { }
     public class BSTRList : RetList<string>, IBSTRList { internal BSTRList(IEnumerable<string> l) : base(l) { } }
-    public interface IHostRet { QBValue<string> ProductName { get; } IBSTRList SupportedQBXMLVersionList { get; } }
+    public interface IHostRet { IBSTRList SupportedQBXMLVersionList { get; } }
     public class HostRet : IHostRet
     {
-        public QBValue<string> ProductName { get; } = new QBValue<string>("QuickBooks stand-in (QBFC13Lib)");
         public IBSTRList SupportedQBXMLVersionList { get; } = new BSTRList(new[] { "1.0", "1.1", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0", "10.0", "11.0", "12.0", "13.0" });
     }
     class HostQuery : Request
@@ -253,19 +253,18 @@ namespace QBFC13Lib
         {
             if (string.IsNullOrWhiteSpace(Name.GetValue())) { return Response.Error(3000, "The customer's Name is missing."); }
             if (c.Customers.Any(o => QBBaseRef.Same(o.Name, Name.GetValue()))) { return Response.Error(3100, $"The name \"{Name.GetValue()}\" of the list element is already in use."); }
-            var e = new ListEntry { ListID = c.NewId(), EditSequence = c.NewId(), Name = Name.GetValue(), LastName = LastName.Or(null), Phone = Phone.Or(null), Mobile = Mobile.Or(null) };
+            var e = new ListEntry { ListID = c.NewId(), EditSequence = c.NewSeq(), Name = Name.GetValue(), LastName = LastName.Or(null), Phone = Phone.Or(null), Mobile = Mobile.Or(null) };
             c.Customers.Add(e);
             return Response.Ok(new CustomerRet(c, e));
         }
     }
 
-    public interface ICustomerRet : INamedRet { QBValue<string> EditSequence { get; } QBValue<double> TotalBalance { get; } }
+    public interface ICustomerRet : INamedRet { QBValue<double> TotalBalance { get; } }
     public interface ICustomerRetList : IRetList<ICustomerRet> { }
     public class CustomerRet : NamedRet, ICustomerRet
     {
-        public QBValue<string> EditSequence { get; }
         public QBValue<double> TotalBalance { get; }
-        internal CustomerRet(Company c, ListEntry e) : base(e) { EditSequence = new QBValue<string>(e.EditSequence); TotalBalance = new QBValue<double>(c.CustomerBalance(e.ListID)); }
+        internal CustomerRet(Company c, ListEntry e) : base(e) { TotalBalance = new QBValue<double>(c.CustomerBalance(e.ListID)); }
     }
     public class CustomerRetList : RetList<ICustomerRet>, ICustomerRetList { internal CustomerRetList(IEnumerable<ICustomerRet> l) : base(l) { } }
 
@@ -303,10 +302,7 @@ namespace QBFC13Lib
     public interface IItemNonInventoryAdd { QBValue<string> Name { get; } ORSalesPurchase ORSalesPurchase { get; } }
     public interface IItemInventoryAdd
     {
-        QBValue<string> Name { get; }
-        QBValue<double> SalesPrice { get; }
-        QBBaseRef IncomeAccountRef { get; }
-        QBBaseRef AssetAccountRef { get; }
+        QBValue<string> Name { get; } QBValue<double> SalesPrice { get; } QBBaseRef IncomeAccountRef { get; } QBBaseRef AssetAccountRef { get; }
         QBBaseRef COGSAccountRef { get; }
     }
 
@@ -324,7 +320,7 @@ namespace QBFC13Lib
                 if (account == null) { return a.IsSet ? Response.BadRef("account", a.Text) : Response.Error(3000, "An account of the item is missing."); }
                 names.Add(account.Name);
             }
-            var e = new ListEntry { ListID = c.NewId(), EditSequence = c.NewId(), Name = Name.GetValue(), Kind = kind, Price = price, Accounts = names.ToArray() };
+            var e = new ListEntry { ListID = c.NewId(), EditSequence = c.NewSeq(), Name = Name.GetValue(), Kind = kind, Price = price, Accounts = names.ToArray() };
             c.Items.Add(e);
             return Response.Ok(new NamedRet(e));
         }
@@ -401,17 +397,12 @@ namespace QBFC13Lib
     /// <summary>An invoice line, as added (InvoiceLineAdd) or changed (InvoiceLineMod; TxnLineID "-1" adds it).</summary>
     public interface IInvoiceLineAdd
     {
-        QBBaseRef ItemRef { get; }
-        QBValue<string> Desc { get; }
-        ORRatePriceLevel ORRatePriceLevel { get; }
-        QBValue<double> Quantity { get; }
-        QBValue<double> Amount { get; }
-        QBValue<string> Other1 { get; }
-        QBBaseRef SalesTaxCodeRef { get; }
+        QBBaseRef ItemRef { get; } QBValue<string> Desc { get; } ORRatePriceLevel ORRatePriceLevel { get; } QBValue<double> Quantity { get; }
+        QBValue<double> Amount { get; } QBValue<string> Other1 { get; } QBBaseRef SalesTaxCodeRef { get; }
     }
     public interface IInvoiceLineMod : IInvoiceLineAdd { QBValue<string> TxnLineID { get; } }
     public class ORRatePriceLevel { public QBValue<double> Rate { get; } = new QBValue<double>(); }
-    public class InvoiceLine : IInvoiceLineMod
+    public class InvoiceLineRq : IInvoiceLineMod
     {
         public QBValue<string> TxnLineID { get; } = new QBValue<string>();
         public QBBaseRef ItemRef { get; } = new QBBaseRef();
@@ -448,15 +439,12 @@ namespace QBFC13Lib
             return null;
         }
     }
-    public class ORInvoiceLineAdd { public IInvoiceLineAdd InvoiceLineAdd { get; } = new InvoiceLine(); }
-    public class ORInvoiceLineMod { public IInvoiceLineMod InvoiceLineMod { get; } = new InvoiceLine(); }
+    public class ORInvoiceLineAdd { public IInvoiceLineAdd InvoiceLineAdd { get; } = new InvoiceLineRq(); }
+    public class ORInvoiceLineMod { public IInvoiceLineMod InvoiceLineMod { get; } = new InvoiceLineRq(); }
 
     public interface IInvoiceAdd
     {
-        QBBaseRef CustomerRef { get; }
-        QBValue<DateTime> TxnDate { get; }
-        QBValue<string> RefNumber { get; }
-        QBValue<string> Memo { get; }
+        QBBaseRef CustomerRef { get; } QBValue<DateTime> TxnDate { get; } QBValue<string> RefNumber { get; } QBValue<string> Memo { get; }
         QBList<ORInvoiceLineAdd> ORInvoiceLineAddList { get; }
     }
     public class InvoiceAdd : Request, IInvoiceAdd
@@ -474,12 +462,12 @@ namespace QBFC13Lib
             foreach (var o in ORInvoiceLineAddList.Items)
             {
                 var l = new Line { TxnLineID = c.NewId() };
-                var error = ((InvoiceLine)o.InvoiceLineAdd).ApplyTo(c, l);
+                var error = ((InvoiceLineRq)o.InvoiceLineAdd).ApplyTo(c, l);
                 if (error != null) { return error; }
                 t.Lines.Add(l);
             }
             t.TxnID = c.NewId();
-            t.EditSequence = c.NewId();
+            t.EditSequence = c.NewSeq();
             c.Invoices.Add(t);
             return Response.Ok(new InvoiceRet(c, t));
         }
@@ -487,10 +475,7 @@ namespace QBFC13Lib
 
     public interface IInvoiceMod
     {
-        QBValue<string> TxnID { get; }
-        QBValue<string> EditSequence { get; }
-        QBValue<string> Memo { get; }
-        QBValue<string> Other { get; }
+        QBValue<string> TxnID { get; } QBValue<string> EditSequence { get; } QBValue<string> Memo { get; } QBValue<string> Other { get; }
         QBList<ORInvoiceLineMod> ORInvoiceLineModList { get; }
     }
     /// <summary>Changes an invoice. When lines are given they become the invoice's lines: a line
@@ -513,7 +498,7 @@ namespace QBFC13Lib
             var lines = new List<Line>();
             foreach (var o in ORInvoiceLineModList.Items)
             {
-                var mod = (InvoiceLine)o.InvoiceLineMod;
+                var mod = (InvoiceLineRq)o.InvoiceLineMod;
                 var id = mod.TxnLineID.GetValue();
                 var old = t.Lines.FirstOrDefault(l => l.TxnLineID == id);
                 if (id != "-1" && old == null) { return Response.NotFound("invoice line", id); }
@@ -525,22 +510,15 @@ namespace QBFC13Lib
             if (ORInvoiceLineModList.Count > 0) { t.Lines = lines; }
             t.Memo = Memo.Or(t.Memo);
             t.Other = Other.Or(t.Other);
-            t.EditSequence = c.NewId();
+            t.EditSequence = c.NewSeq();
             return Response.Ok(new InvoiceRet(c, t));
         }
     }
 
     public interface IInvoiceRet
     {
-        QBValue<string> TxnID { get; }
-        QBValue<string> EditSequence { get; }
-        QBValue<DateTime> TxnDate { get; }
-        QBValue<string> RefNumber { get; }
-        QBValue<string> Memo { get; }
-        QBValue<string> Other { get; }
-        QBBaseRef CustomerRef { get; }
-        QBValue<double> Subtotal { get; }
-        QBValue<double> BalanceRemaining { get; }
+        QBValue<string> TxnID { get; } QBValue<string> EditSequence { get; } QBValue<DateTime> TxnDate { get; } QBValue<string> RefNumber { get; }
+        QBValue<string> Other { get; } QBBaseRef CustomerRef { get; } QBValue<double> BalanceRemaining { get; }
     }
     public interface IInvoiceRetList : IRetList<IInvoiceRet> { }
     /// <summary>An invoice as answered; fields never set are null.</summary>
@@ -550,10 +528,8 @@ namespace QBFC13Lib
         public QBValue<string> EditSequence { get; }
         public QBValue<DateTime> TxnDate { get; }
         public QBValue<string> RefNumber { get; }
-        public QBValue<string> Memo { get; }
         public QBValue<string> Other { get; }
         public QBBaseRef CustomerRef { get; }
-        public QBValue<double> Subtotal { get; }
         public QBValue<double> BalanceRemaining { get; }
         internal InvoiceRet(Company c, Txn t)
         {
@@ -561,10 +537,8 @@ namespace QBFC13Lib
             EditSequence = new QBValue<string>(t.EditSequence);
             TxnDate = new QBValue<DateTime>(t.TxnDate);
             RefNumber = Company.Opt(t.RefNumber);
-            Memo = Company.Opt(t.Memo);
             Other = Company.Opt(t.Other);
             CustomerRef = QBBaseRef.Of(c.Customers.FirstOrDefault(o => o.ListID == t.CustomerID));
-            Subtotal = new QBValue<double>(t.Total);
             BalanceRemaining = new QBValue<double>(c.InvoiceBalance(t));
         }
     }
@@ -598,13 +572,8 @@ namespace QBFC13Lib
     }
     public interface IReceivePaymentAdd
     {
-        QBBaseRef CustomerRef { get; }
-        QBValue<DateTime> TxnDate { get; }
-        QBValue<string> RefNumber { get; }
-        QBValue<double> TotalAmount { get; }
-        QBBaseRef PaymentMethodRef { get; }
-        QBValue<string> Memo { get; }
-        ORApplyPayment ORApplyPayment { get; }
+        QBBaseRef CustomerRef { get; } QBValue<DateTime> TxnDate { get; } QBValue<string> RefNumber { get; } QBValue<double> TotalAmount { get; }
+        QBBaseRef PaymentMethodRef { get; } QBValue<string> Memo { get; } ORApplyPayment ORApplyPayment { get; }
     }
     /// <summary>Receives a payment, applied to the listed invoices of the customer, or with
     /// IsAutoApply to the customer's open invoices, oldest first; what is left stays a credit.</summary>
@@ -644,7 +613,7 @@ namespace QBFC13Lib
             }
             if (p.Applied.Sum(o => o.Amount) > total + 0.005) { return Response.Error(3000, "The amounts applied are more than the payment's total amount."); }
             p.TxnID = c.NewId();
-            p.EditSequence = c.NewId();
+            p.EditSequence = c.NewSeq();
             c.Payments.Add(p);
             return Response.Ok(new ReceivePaymentRet(c, p, true));
         }
@@ -653,20 +622,12 @@ namespace QBFC13Lib
     public class AppliedToTxnRet
     {
         public QBValue<string> TxnID { get; }
-        public QBValue<double> Amount { get; }
-        internal AppliedToTxnRet(Applied a) { TxnID = new QBValue<string>(a.TxnID); Amount = new QBValue<double>(a.Amount); }
+        internal AppliedToTxnRet(Applied a) { TxnID = new QBValue<string>(a.TxnID); }
     }
     public interface IReceivePaymentRet
     {
-        QBValue<string> TxnID { get; }
-        QBValue<string> EditSequence { get; }
-        QBValue<DateTime> TxnDate { get; }
-        QBValue<string> RefNumber { get; }
-        QBValue<string> Memo { get; }
-        QBBaseRef CustomerRef { get; }
-        QBBaseRef PaymentMethodRef { get; }
-        QBValue<double> TotalAmount { get; }
-        RetList<AppliedToTxnRet> AppliedToTxnRetList { get; }
+        QBValue<string> TxnID { get; } QBValue<DateTime> TxnDate { get; } QBValue<string> Memo { get; } QBBaseRef CustomerRef { get; }
+        QBValue<double> TotalAmount { get; } RetList<AppliedToTxnRet> AppliedToTxnRetList { get; }
     }
     public interface IReceivePaymentRetList : IRetList<IReceivePaymentRet> { }
     /// <summary>A payment as answered; AppliedToTxnRetList is there when line items were asked for
@@ -674,23 +635,17 @@ namespace QBFC13Lib
     public class ReceivePaymentRet : IReceivePaymentRet
     {
         public QBValue<string> TxnID { get; }
-        public QBValue<string> EditSequence { get; }
         public QBValue<DateTime> TxnDate { get; }
-        public QBValue<string> RefNumber { get; }
         public QBValue<string> Memo { get; }
         public QBBaseRef CustomerRef { get; }
-        public QBBaseRef PaymentMethodRef { get; }
         public QBValue<double> TotalAmount { get; }
         public RetList<AppliedToTxnRet> AppliedToTxnRetList { get; }
         internal ReceivePaymentRet(Company c, Txn p, bool lines)
         {
             TxnID = new QBValue<string>(p.TxnID);
-            EditSequence = new QBValue<string>(p.EditSequence);
             TxnDate = new QBValue<DateTime>(p.TxnDate);
-            RefNumber = Company.Opt(p.RefNumber);
             Memo = Company.Opt(p.Memo);
             CustomerRef = QBBaseRef.Of(c.Customers.FirstOrDefault(o => o.ListID == p.CustomerID));
-            PaymentMethodRef = QBBaseRef.Of(c.PaymentMethods.FirstOrDefault(o => o.Name == p.PaymentMethod));
             TotalAmount = new QBValue<double>(p.TotalAmount);
             AppliedToTxnRetList = lines && p.Applied.Count > 0 ? new RetList<AppliedToTxnRet>(p.Applied.Select(o => new AppliedToTxnRet(o))) : null;
         }
@@ -750,14 +705,15 @@ namespace QBFC13Lib
             Accounts = new List<ListEntry>(), SalesTaxCodes = new List<ListEntry>();
         public List<Txn> Invoices = new List<Txn>(), Payments = new List<Txn>();
 
-        static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, Formatting = Formatting.Indented };
+        static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, Formatting = Formatting.Indented, Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() } };
 
         internal string NewId() => $"{NextId++:X}-{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}";
+        internal string NewSeq() => (NextId++).ToString();
 
         internal static Company New()
         {
             var c = new Company();
-            ListEntry Entry(string name) => new ListEntry { ListID = c.NewId(), EditSequence = c.NewId(), Name = name };
+            ListEntry Entry(string name) => new ListEntry { ListID = c.NewId(), EditSequence = c.NewSeq(), Name = name };
             foreach (var n in new[] { "Cash", "Check", "American Express", "Discover", "MasterCard", "Visa" }) { c.PaymentMethods.Add(Entry(n)); }
             foreach (var n in new[] { "Accounts Receivable", "Undeposited Funds", "Inventory Asset", "Sales", "Cost of Goods Sold" }) { c.Accounts.Add(Entry(n)); }
             foreach (var n in new[] { "Tax", "Non" }) { var e = Entry(n); e.IsTaxable = n == "Tax"; c.SalesTaxCodes.Add(e); }

@@ -1,5 +1,6 @@
 using System;
 using POPsAPI.Helper;
+using POPsAPI.Loggers;
 using Models.Enum;
 using Models.IntegrationAccSystem.ControllerInterfaces;
 using Models.IntegrationAccSystem.DataModels;
