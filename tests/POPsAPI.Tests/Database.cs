@@ -13,7 +13,7 @@ namespace POPsAPI.Tests
     /// </summary>
     public class Database
     {
-        public const string Name = "POPSR_TEST";
+        public static readonly string Name = Environment.GetEnvironmentVariable("POPS_TEST_DB") ?? "POPSR_TEST";
         public static string User => Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
         public static string Password => Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
 
