@@ -20,9 +20,6 @@ namespace Models
             Drivethru,     // 'C' counter / drive-thru
             Catering,      // 'A' provider / scheduled collection
             // Other spellings of the same types used by first-commit callers:
-            DineIn = Dinein,
-            TakeOut = Takeout,
-            DriveThru = Drivethru,
             Bar = Drivethru,
             Pickup = Catering,
             Collection = Catering,
