@@ -359,7 +359,7 @@ namespace POPsAPI.Repositories
             cmdSql.AppendLine(", @cost");
             cmdSql.AppendLine(", @tax1chk");
             cmdSql.AppendLine(", @tax2chk");
-            cmdSql.AppendLine(", @tax2chk");
+            cmdSql.AppendLine(", @tax3chk");
             cmdSql.AppendLine(", @usechk");
             cmdSql.AppendLine(", @discountchk");
             cmdSql.AppendLine(", @pointchk");
