@@ -146,14 +146,20 @@ namespace POPsAPI.Tests
             }
             Assert.Equal(0.9m, Convert.ToDecimal(clsDBProcess.DBSelect($"SELECT COST FROM ITEM WHERE ITEM_CODE = '{latte}'")));
             Assert.Equal(0.8m, Convert.ToDecimal(clsDBProcess.DBSelect($"SELECT Cost FROM ITEM_SIZE WHERE ItemCode = '{latte}'")));
+
+            Database.Exec($"INSERT INTO SAD (HTYPE, HDATE, HNO, SNO, ITEM_CODE, PACKSIZE, QTY, PRICE) VALUES ('23', '20251231', '9001', 1, '{milk}', 4, 2, 12)");
+            Assert.Equal(0.75m, Convert.ToDecimal(ItemRepository.GetItemRecipe(latte).Rows.Cast<DataRow>().Single(r => r["NAME1"].ToString() == "Milk")["PRICE"]));
         }
 
         [Fact]
         public void PromotionIsSavedListedAndEdited()
         {
-            var promotion = new Promotions { StartTime = new DateTime(2026, 5, 1, 11, 0, 0), EndTime = new DateTime(2026, 5, 31, 22, 0, 0), BuyCount = 2, FreeCount = 1, Items = { "100101", "100102" } };
+            string category = NewCategory("Bakery");
+            string bagel = NewItem("Bagel", category);
+            string muffin = NewItem("Muffin", category);
+            var promotion = new Promotions { StartTime = new DateTime(2026, 5, 1, 11, 0, 0), EndTime = new DateTime(2026, 5, 31, 22, 0, 0), BuyCount = 2, FreeCount = 1, Items = { bagel, muffin } };
             Assert.True(SettingsRepository.InsertPromotion(promotion));
-            string id = clsDBProcess.DBSelect("SELECT PromID FROM ItemPromotionH WHERE BuyCount = 2 AND FreeCount = 1");
+            string id = clsDBProcess.DBSelect($"SELECT PromID FROM ItemPromotionD WHERE ITEM_CODE = '{bagel}'");
 
             DataTable header = SettingsRepository.GetPromotionHeader(id);
             Assert.Equal(new DateTime(2026, 5, 1, 11, 0, 0), Convert.ToDateTime(header.Rows[0]["StartDate"]));
@@ -162,13 +168,14 @@ namespace POPsAPI.Tests
 
             promotion.PromotionID = id;
             promotion.BuyCount = 3;
-            promotion.Items = new List<string> { "100103" };
+            promotion.Items = new List<string> { muffin };
             SettingsRepository.InsertPromotion(promotion);
             Assert.Equal(3, Convert.ToInt32(SettingsRepository.GetPromotionHeader(id).Rows[0]["BuyCount"]));
-            Assert.Equal("100103", clsDBProcess.DBSelect($"SELECT STRING_AGG(ITEM_CODE, ',') FROM ItemPromotionD WHERE PromID = '{id}'"));
 
-            var joined = SettingsRepository.GetMenuSet(new List<MenuJoin> { new MenuJoin { SelectColumns = new[] { "A0.PromID" }, tableJoin = "ItemPromotionD", joinType = JoinType.INNER, JoinColumns = new[] { "ITEM_CODE", "I.ITEM_CODE" }, Criteria = $"PromID = '{id}'" } });
-            Assert.Equal(2, joined.Tables.Count);
+            var join = new MenuJoin { SelectColumns = new[] { "A0.PromID" }, tableJoin = "ItemPromotionD", joinType = JoinType.INNER, JoinColumns = new[] { "ITEM_CODE", "I.ITEM_CODE" }, Criteria = $"PromID = '{id}'" };
+            DataTable items = SettingsRepository.GetMenuSet(new List<MenuJoin> { join }).Tables[1];
+            Assert.Equal(muffin, items.Rows.Cast<DataRow>().Single()["ITEM_CODE"]);
+            Assert.Equal(id, items.Rows[0]["PromID"]);
         }
 
         [Fact]
