@@ -20,7 +20,7 @@ namespace POPsAPI.Repositories
         {
             var query = new StringBuilder();
             query.AppendLine($"UPDATE EWALLET SET");
-            query.AppendLine($"  Settings = N'{Util.ParseToXML(settings)?.Replace("'", "''")}'");
+            query.AppendLine($"  Settings = N'{Util.ParseToXML(settings)}'");
             query.AppendLine($"  , HIDE = {(acitve ? "0" : "1")}");
             query.AppendLine($"WHERE WalletCode = {(int)eWallet}");
             query.AppendLine();
