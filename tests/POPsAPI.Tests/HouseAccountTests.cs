@@ -18,37 +18,35 @@ namespace POPsAPI.Tests
     }
 
     [Collection("db")]
-    public class HouseAccountTests
+    public class HouseAccountTests : IDisposable
     {
+        /// <summary>New customer codes count on from the highest one (CustomerRepository.InsertCustomer): the test's customers go again.</summary>
+        public void Dispose()
+        {
+            Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE IN ('00000601', '00000602')");
+        }
+
         [Fact]
         public void PaymentsInARangeComeBackWithTheirCustomers()
         {
-            // Customer codes are numbered from the highest one (CustomerRepository.InsertCustomer): these go again.
             Database.Exec("INSERT INTO CUSTOMER (CUSTOMER_CODE, LASTNAME) VALUES ('00000601', 'Haddad'), ('00000602', 'Khan')");
-            try
-            {
-                Database.Exec("INSERT INTO CUSTOMER_AC (HDATE, HNO, SNO, CUSTOMER_CODE, PAY_TYPE, APPAMT, REG_DATE) VALUES " +
-                              "('20260801', '0003', 2, '00000601', 'PY100', 25.5, '2026-08-01 12:30'), ('20260810', '0001', 1, '00000602', 'PY101', 40, '2026-08-10 09:00'), " +
-                              "('20260901', '0001', 1, '00000601', 'PY100', 9, '2026-09-01 10:00')");
+            Database.Exec("INSERT INTO CUSTOMER_AC (HDATE, HNO, SNO, CUSTOMER_CODE, PAY_TYPE, APPAMT, REG_DATE) VALUES " +
+                          "('20260801', '0003', 2, '00000601', 'PY100', 25.5, '2026-08-01 12:30'), ('20260810', '0001', 1, '00000602', 'PY101', 40, '2026-08-10 09:00'), " +
+                          "('20260901', '0001', 1, '00000601', 'PY100', 9, '2026-09-01 10:00')");
 
-                HAPaymentID[] payments = HouseAccountRepository.GetPaymentRange(new DateTime(2026, 8, 1), new DateTime(2026, 8, 31));
+            HAPaymentID[] payments = HouseAccountRepository.GetPaymentRange(new DateTime(2026, 8, 1), new DateTime(2026, 8, 31));
 
-                Assert.Equal(2, payments.Length);
-                HAPaymentID first = payments.Single(p => p.CustomerCode == "00000601");
-                Assert.Equal("2026080100032", first.ToLocalRef());
-                Assert.Equal(25.5, first.Amount);
-                Assert.Equal("Haddad", first.CustomerName);
-                Assert.Equal(new DateTime(2026, 8, 1, 12, 30, 0), first.RegDate);
-                Assert.Equal("Khan", payments.Single(p => p.CustomerCode == "00000602").CustomerName);
+            Assert.Equal(2, payments.Length);
+            HAPaymentID first = payments.Single(p => p.CustomerCode == "00000601");
+            Assert.Equal("2026080100032", first.ToLocalRef());
+            Assert.Equal(25.5, first.Amount);
+            Assert.Equal("Haddad", first.CustomerName);
+            Assert.Equal(new DateTime(2026, 8, 1, 12, 30, 0), first.RegDate);
+            Assert.Equal("Khan", payments.Single(p => p.CustomerCode == "00000602").CustomerName);
 
-                DataTable ac = HouseAccountRepository.GetCustomerAc("00000601");
-                Assert.Equal(new[] { "20260801", "20260901" }, ac.Rows.Cast<DataRow>().Select(r => r["HDATE"].ToString()).OrderBy(d => d));
-                Assert.Empty(HouseAccountRepository.GetCustomerAc("0'Brien").Rows);
-            }
-            finally
-            {
-                Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE IN ('00000601', '00000602')");
-            }
+            DataTable ac = HouseAccountRepository.GetCustomerAc("00000601");
+            Assert.Equal(new[] { "20260801", "20260901" }, ac.Rows.Cast<DataRow>().Select(r => r["HDATE"].ToString()).OrderBy(d => d));
+            Assert.Empty(HouseAccountRepository.GetCustomerAc("0'Brien").Rows);
         }
 
         [Fact]

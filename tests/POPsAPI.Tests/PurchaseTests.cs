@@ -12,8 +12,17 @@ using ZENMETOR.Util;
 namespace POPsAPI.Tests
 {
     [Collection("db")]
-    public class PurchaseTests
+    public class PurchaseTests : IDisposable
     {
+        /// <summary>New customer, unit, item and category codes count on from the highest one: the rows made here go again.</summary>
+        public void Dispose()
+        {
+            Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE = '00000501'");
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'UN' AND BASD_CODE IN ('701', '702')");
+            Database.Exec("DELETE FROM ITEM WHERE NAME1 = 'Olive Oil'");
+            Database.Exec("DELETE FROM ITEM_CATEGORY WHERE CATEGORY_NAME = 'Pantry'");
+        }
+
         static PurchaseOrders Order(PurchaseTypeEnum type, string date, params PurchaseOrderItems[] lines)
         {
             return new PurchaseOrders
@@ -32,44 +41,36 @@ namespace POPsAPI.Tests
         [Fact]
         public void PurchaseOrderIsInsertedUpdatedAndReadBack()
         {
-            // Vendors are customers, numbered from the highest code (CustomerRepository.InsertCustomer): this one goes again.
             Database.Exec("INSERT INTO CUSTOMER (CUSTOMER_CODE, LASTNAME) VALUES ('00000501', 'Acme Foods')");
-            try
-            {
-                Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, NAME) VALUES ('UN', '701', 'Kg')");
-                Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1, ITEMTYPE, BARCODE, UNITIN, TAX1CHK, COST, SAFEIV) VALUES " +
-                              "('070001', 'Flour', 1, '4001', 'UN701', 1, 3, 10), ('070002', 'Sugar', 1, '4002', NULL, 0, 2, 5)");
-                Database.Exec("INSERT INTO PURCHASE_I (ITEM_CODE, CUSTOMER_CODE, PRICE, TAXRATE, NOTE) VALUES ('070001', '00000501', 3.5, 5, 'bulk')");
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, NAME) VALUES ('UN', '701', 'Kg')");
+            Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1, ITEMTYPE, BARCODE, UNITIN, TAX1CHK, COST, SAFEIV) VALUES " +
+                          "('070001', 'Flour', 1, '4001', 'UN701', 1, 3, 10), ('070002', 'Sugar', 1, '4002', NULL, 0, 2, 5)");
+            Database.Exec("INSERT INTO PURCHASE_I (ITEM_CODE, CUSTOMER_CODE, PRICE, TAXRATE, NOTE) VALUES ('070001', '00000501', 3.5, 5, 'bulk')");
 
-                PurchaseOrders order = Order(PurchaseTypeEnum.Purchase, "20260505", Line("070001", 10, 3.5, 5), Line("070002", 4, 2));
-                order.Vendor = "00000501";
-                order.InvNo = "INV-9";
-                PurchaseRepository.InsertPurchaseOrder(order);
-                PurchaseRepository.InsertPurchaseOrder(Order(PurchaseTypeEnum.Purchase, "20260505", Line("070002", 1, 2)));
+            PurchaseOrders order = Order(PurchaseTypeEnum.Purchase, "20260505", Line("070001", 10, 3.5, 5), Line("070002", 4, 2));
+            order.Vendor = "00000501";
+            order.InvNo = "INV-9";
+            PurchaseRepository.InsertPurchaseOrder(order);
+            PurchaseRepository.InsertPurchaseOrder(Order(PurchaseTypeEnum.Purchase, "20260505", Line("070002", 1, 2)));
 
-                DataSet ds = PurchaseRepository.LoadPurchaseData("20260505", "0001");
-                DataRow head = ds.Tables[0].Rows[0];
-                Assert.Equal("Acme Foods", head["LASTNAME"]);
-                Assert.Equal("INV-9", head["InvNo"]);
-                Assert.Equal("O'Brien's delivery", head["REMA"]);
-                Assert.Equal(43m, Convert.ToDecimal(head["AMT"]));
-                Assert.Equal(new[] { "070001", "070002" }, ds.Tables[1].Rows.Cast<DataRow>().Select(r => r["ITEM_CODE"].ToString()));
-                Assert.Equal("Kg", ds.Tables[1].Rows[0]["UNITIN"]);
-                Assert.Equal(36.75m, Convert.ToDecimal(ds.Tables[1].Rows[0]["SUMAMT"]));
-                Assert.Equal("1", clsDBProcess.DBSelect("SELECT COUNT(*) FROM SAD WHERE HTYPE = '23' AND HDATE = '20260505' AND HNO = '0002'"));
+            DataSet ds = PurchaseRepository.LoadPurchaseData("20260505", "0001");
+            DataRow head = ds.Tables[0].Rows[0];
+            Assert.Equal("Acme Foods", head["LASTNAME"]);
+            Assert.Equal("INV-9", head["InvNo"]);
+            Assert.Equal("O'Brien's delivery", head["REMA"]);
+            Assert.Equal(43m, Convert.ToDecimal(head["AMT"]));
+            Assert.Equal(new[] { "070001", "070002" }, ds.Tables[1].Rows.Cast<DataRow>().Select(r => r["ITEM_CODE"].ToString()));
+            Assert.Equal("Kg", ds.Tables[1].Rows[0]["UNITIN"]);
+            Assert.Equal(36.75m, Convert.ToDecimal(ds.Tables[1].Rows[0]["SUMAMT"]));
+            Assert.Equal("1", clsDBProcess.DBSelect("SELECT COUNT(*) FROM SAD WHERE HTYPE = '23' AND HDATE = '20260505' AND HNO = '0002'"));
 
-                order.HNO = "0001";
-                order.items = new List<PurchaseOrderItems> { Line("070002", 6, 2) };
-                order.TotalAmount = 12;
-                PurchaseRepository.InsertPurchaseOrder(order, Update: true);
-                ds = PurchaseRepository.LoadPurchaseData("20260505", "0001");
-                Assert.Equal(12m, Convert.ToDecimal(ds.Tables[0].Rows[0]["AMT"]));
-                Assert.Equal(6m, Convert.ToDecimal(Assert.Single(ds.Tables[1].Rows.Cast<DataRow>())["QTY"]));
-            }
-            finally
-            {
-                Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE = '00000501'");
-            }
+            order.HNO = "0001";
+            order.items = new List<PurchaseOrderItems> { Line("070002", 6, 2) };
+            order.TotalAmount = 12;
+            PurchaseRepository.InsertPurchaseOrder(order, Update: true);
+            ds = PurchaseRepository.LoadPurchaseData("20260505", "0001");
+            Assert.Equal(12m, Convert.ToDecimal(ds.Tables[0].Rows[0]["AMT"]));
+            Assert.Equal(6m, Convert.ToDecimal(Assert.Single(ds.Tables[1].Rows.Cast<DataRow>())["QTY"]));
         }
 
         [Fact]
