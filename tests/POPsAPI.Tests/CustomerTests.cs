@@ -12,6 +12,7 @@ namespace POPsAPI.Tests
         [Fact]
         public void CustomerIsInsertedAndFoundByPhoneAndCode()
         {
+            Database.Exec("DELETE FROM CUSTOMER");
             string code = CustomerRepository.InsertCustomer(new CustomerInfo { LastName = "O'Neil", FirstName = "Ann", Phone = "5550101" });
 
             Assert.Equal("10000001", code);
