@@ -1,7 +1,7 @@
 // Stand-in for PrintXP's DocumentPrinter (a device): a job is a List<string[]> of GetContent entries
 // {command, option, text}: FONT (FONTn/BOLDn/UNDERLINEn), FORMAT (NEAR/LEFT, CENTER, FAR/RIGHT),
-// STR (plain text, MEMO, STORENAME, REVR; LINE1/LINE3 a rule, LINE2 a double rule; ALIGNDOUBLE "a|b",
-// ALIGNTRIPLE "a|b|c"), BARCODE, IMAGE (the stored logo) and DIRECTIMAGE (a Base64 image).
+// STR (plain text, MEMO, STORENAME, REVR; LINE1/LINE3 a rule, LINE2 a double rule; ALIGNDOUBLE "a|b"
+// or "qty|name|amount", ALIGNTRIPLE "a|b|c"), BARCODE, IMAGE (the stored logo) and DIRECTIMAGE (a Base64 image).
 // PrintData appends the job's text lines (42 columns, each copy ending with "[CUT]") to the port's
 // spool file (PrintXP.Spool); GetBitmap / PrintRec draw the job into a Bitmap with System.Drawing.
 // There is no stored logo here, so IMAGE draws nothing; a barcode prints as its text.
@@ -87,7 +87,7 @@ namespace PrintXP.POSPrinter
                             case "LINE1": case "LINE3": yield return new string('-', POSPrinter.Columns); break;
                             case "LINE2": yield return new string('=', POSPrinter.Columns); break;
                             case "ALIGNDOUBLE": case "ALIGNDOUBLEREVR":
-                                yield return Paper.Two(parts[0], string.Join("|", parts.Skip(1))); break;
+                                yield return Paper.Two(Left(parts), Right(parts)); break;
                             case "ALIGNTRIPLE":
                                 yield return Paper.Three(parts[0], parts.ElementAtOrDefault(1) ?? "", string.Join("|", parts.Skip(2))); break;
                             default:
@@ -98,6 +98,10 @@ namespace PrintXP.POSPrinter
                 }
             }
         }
+
+        /// <summary>ALIGNDOUBLE "a|b" or, for an item line, "qty|name|amount": the left and right texts.</summary>
+        private static string Left(string[] parts) => parts.Length > 2 ? parts[0] + parts[1] : parts[0];
+        private static string Right(string[] parts) => string.Join("|", parts.Skip(parts.Length > 2 ? 2 : 1));
 
         private static char Align(string format)
         {
@@ -161,8 +165,8 @@ namespace PrintXP.POSPrinter
                                     break;
                                 case "ALIGNDOUBLE": case "ALIGNDOUBLEREVR":
                                     Band(g, draw, option == "ALIGNDOUBLEREVR", y, lineHeight, width);
-                                    Text(g, draw, parts[0], font, y, width, 'L', option == "ALIGNDOUBLEREVR");
-                                    Text(g, draw, string.Join("|", parts.Skip(1)), font, y, width, 'R', option == "ALIGNDOUBLEREVR");
+                                    Text(g, draw, Left(parts), font, y, width, 'L', option == "ALIGNDOUBLEREVR");
+                                    Text(g, draw, Right(parts), font, y, width, 'R', option == "ALIGNDOUBLEREVR");
                                     y += lineHeight;
                                     break;
                                 case "ALIGNTRIPLE":
