@@ -19,8 +19,11 @@ namespace POPsAPI.Tests
             Shop();
         }
 
+        /// <summary>New customer and address codes are MAX + 1, so the test's own ones go again.</summary>
         public void Dispose()
         {
+            Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE IN ('04000001', '04000002')");
+            Database.Exec("DELETE FROM CUSTOMER_ADDRESS WHERE ADDRESS_CODE = '040000001'");
             if (Directory.Exists(PrintXP.Spool.Folder))
                 Directory.Delete(PrintXP.Spool.Folder, true);
         }
@@ -134,8 +137,8 @@ namespace POPsAPI.Tests
         public void BillPrinterEmailSendsTheBillAsPdfToTheCustomer()
         {
             Order("40004");
-            Set("CUSTOMER WHERE CUSTOMER_CODE = '40000001'", "CUSTOMER (CUSTOMER_CODE, FIRSTNAME, LASTNAME, PHONE, Mail) VALUES ('40000001', 'Ann', 'Lee', '5550401', 'ann@example.com')");
-            Database.Exec($"UPDATE ORDER_H SET CUSTOMER_CODE = '40000001' WHERE SALEDATE = '{Day}' AND CHECK_NO = '40004'");
+            Set("CUSTOMER WHERE CUSTOMER_CODE = '04000001'", "CUSTOMER (CUSTOMER_CODE, FIRSTNAME, LASTNAME, PHONE, Mail) VALUES ('04000001', 'Ann', 'Lee', '5550401', 'ann@example.com')");
+            Database.Exec($"UPDATE ORDER_H SET CUSTOMER_CODE = '04000001' WHERE SALEDATE = '{Day}' AND CHECK_NO = '40004'");
             Database.Exec("UPDATE POSUNIT SET PORT = 'email' WHERE POS_ID = '01' AND UNITTYPE = 'B00'");
             using (var smtp = new SmtpListener())
             {
@@ -157,10 +160,10 @@ namespace POPsAPI.Tests
         [Fact]
         public void DeliveryAddressSlipSpoolsOnTheBillPrinter()
         {
-            Set("CUSTOMER WHERE CUSTOMER_CODE = '40000002'", "CUSTOMER (CUSTOMER_CODE, FIRSTNAME, LASTNAME, PHONE) VALUES ('40000002', 'Bo', 'Kang', '5550402')");
-            Set("CUSTOMER_ADDRESS WHERE ADDRESS_CODE = '400000001'",
-                "CUSTOMER_ADDRESS (ADDRESS_CODE, CUSTOMER_CODE, Address, City, State, Zip) VALUES ('400000001', '40000002', '12 Oak Ave', 'Springfield', 'IL', '62704')");
-            Database.Exec($"INSERT INTO ORDER_DEL (SALEDATE, CHECK_NO, ADDRESS_CODE, DEL_MEMO) VALUES ('{Day}', '40005', '400000001', 'Ring twice')");
+            Set("CUSTOMER WHERE CUSTOMER_CODE = '04000002'", "CUSTOMER (CUSTOMER_CODE, FIRSTNAME, LASTNAME, PHONE) VALUES ('04000002', 'Bo', 'Kang', '5550402')");
+            Set("CUSTOMER_ADDRESS WHERE ADDRESS_CODE = '040000001'",
+                "CUSTOMER_ADDRESS (ADDRESS_CODE, CUSTOMER_CODE, Address, City, State, Zip) VALUES ('040000001', '04000002', '12 Oak Ave', 'Springfield', 'IL', '62704')");
+            Database.Exec($"INSERT INTO ORDER_DEL (SALEDATE, CHECK_NO, ADDRESS_CODE, DEL_MEMO) VALUES ('{Day}', '40005', '040000001', 'Ring twice')");
             var job = new ArrayList();
 
             new OrdCommon().MakeDeliveryAddress(Day, "40005", job);
