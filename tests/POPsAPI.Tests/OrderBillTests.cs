@@ -158,7 +158,7 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
-        public void DeliveryAddressSlipSpoolsOnTheBillPrinter()
+        public void DeliveryAddressSlipSpoolsOnTheBillAndKitchenPrinters()
         {
             Set("CUSTOMER WHERE CUSTOMER_CODE = '04000002'", "CUSTOMER (CUSTOMER_CODE, FIRSTNAME, LASTNAME, PHONE) VALUES ('04000002', 'Bo', 'Kang', '5550402')");
             Set("CUSTOMER_ADDRESS WHERE ADDRESS_CODE = '040000001'",
@@ -171,6 +171,15 @@ namespace POPsAPI.Tests
             string slip = PrintedOn("BILL", job);
             foreach (string expected in new[] { "CHECK NO", "40-005", "Address : 12 Oak Ave", "Springfield,IL 62704", "Phone   : 5550402", "Customer: Bo Kang", "Memo    : Ring twice", "[CUT]" })
                 Assert.Contains(expected, slip);
+
+            Set("POSUNIT WHERE POS_ID = '01' AND UNITTYPE = 'K04'", "POSUNIT (POS_ID, UNITTYPE, PORT) VALUES ('01', 'K04', 'KITCHEN4')");
+            Set("BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '120'", "BAS_D (BASH_CODE, BASD_CODE, FILED3) VALUES ('CF', '120', '2')");
+            new OrdCommon().DirectPrint_DeliveryAddress(Day, "40005");
+
+            string kitchen = Spooled("KITCHEN4");
+            foreach (string expected in new[] { "40005", "12 Oak Ave", "Springfield", "IL", "62704", "5550402", "Bo Kang", "MEMO", "Ring twice" })
+                Assert.Contains(expected, kitchen);
+            Assert.Equal(2, kitchen.Split(new[] { "[CUT]" }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]
@@ -210,6 +219,11 @@ namespace POPsAPI.Tests
             string slip = PrintedOn("RECEIPT", job);
             foreach (string expected in new[] { "Check# 40-007", "1/2 : 10.75", "2/2 : 10.75", "[CUT]" })
                 Assert.Contains(expected, slip);
+
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            new OrdCommon().Direct_Print_SplitAmt("40007", new ArrayList { "1/3 : 7.17" });
+            Assert.Contains("Check# 40-007", Spooled("RECEIPT"));
+            Assert.Contains("1/3 : 7.17", Spooled("RECEIPT"));
         }
     }
 }
