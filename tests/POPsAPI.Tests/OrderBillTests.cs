@@ -19,9 +19,12 @@ namespace POPsAPI.Tests
             Shop();
         }
 
-        /// <summary>New customer and address codes are MAX + 1, so the test's own ones go again.</summary>
+        /// <summary>Codes of new customers, addresses, items and tables are MAX + 1 and lists show
+        /// every row, so the test's own rows go again.</summary>
         public void Dispose()
         {
+            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('040001', '040002')");
+            Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0401'");
             Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE IN ('04000001', '04000002')");
             Database.Exec("DELETE FROM CUSTOMER_ADDRESS WHERE ADDRESS_CODE = '040000001'");
             if (Directory.Exists(PrintXP.Spool.Folder))
@@ -57,17 +60,17 @@ namespace POPsAPI.Tests
         private static void Order(string check)
         {
             Set("EMPLOYEE WHERE EMPLOYEE_CODE = '4001'", "EMPLOYEE (EMPLOYEE_CODE, FIRSTNAME, LASTNAME) VALUES ('4001', 'Kim', 'Park')");
-            Set("TAB WHERE TAB_CODE = '4001'", "TAB (TAB_CODE, NAME) VALUES ('4001', 'T5')");
-            Set("ITEM WHERE ITEM_CODE IN ('400001', '400002')", "ITEM (ITEM_CODE, NAME1) VALUES ('400001', 'Burger'), ('400002', 'Fries')");
-            Set("MODIFIER_ENTITY WHERE MODIFIER_ECODE = '400001'", "MODIFIER_ENTITY (MODIFIER_ECODE, NAME) VALUES ('400001', 'Cheese')");
+            Set("TAB WHERE TAB_CODE = '0401'", "TAB (TAB_CODE, NAME) VALUES ('0401', 'T5')");
+            Set("ITEM WHERE ITEM_CODE IN ('040001', '040002')", "ITEM (ITEM_CODE, NAME1) VALUES ('040001', 'Burger'), ('040002', 'Fries')");
+            Set("MODIFIER_ENTITY WHERE MODIFIER_ECODE = '040001'", "MODIFIER_ENTITY (MODIFIER_ECODE, NAME) VALUES ('040001', 'Cheese')");
             Set("BAS_D WHERE BASH_CODE IN ('AD', 'DC', 'PY') AND BASD_CODE IN ('400', '100')",
                 "BAS_D (BASH_CODE, BASD_CODE, NAME) VALUES ('AD', '400', 'Extra'), ('DC', '400', 'Happy hour'), ('PY', '100', 'CASH')");
             Database.Exec("INSERT INTO ORDER_H (SALEDATE, CHECK_NO, TAB_CODE, SERVER_EMPCODE, BUSI_TYPE, AMT, TAX) " +
-                          $"VALUES ('{Day}', '{check}', '4001', '4001', 'D', 20, 1.5)");
+                          $"VALUES ('{Day}', '{check}', '0401', '4001', 'D', 20, 1.5)");
             Database.Exec("INSERT INTO ORDER_D (SALEDATE, CHECK_NO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE, MPRICE, DC_AMT, DC_BAS) " +
-                          $"VALUES ('{Day}', '{check}', 1, 0, '400001', '400001', 2, 8, 1, 1, 'DC400'), ('{Day}', '{check}', 2, 0, '400002', '400002', 1, 4, 0, 0, NULL)");
+                          $"VALUES ('{Day}', '{check}', 1, 0, '040001', '040001', 2, 8, 1, 1, 'DC400'), ('{Day}', '{check}', 2, 0, '040002', '040002', 1, 4, 0, 0, NULL)");
             Database.Exec("INSERT INTO ORDER_M (SALEDATE, CHECK_NO, SNO, LNO, TNO, MODIFIER_HCODE, MODIFIER_ECODE, ADDITIONAL_CODE) " +
-                          $"VALUES ('{Day}', '{check}', 1, 0, 1, '4000', '400001', 'AD400')");
+                          $"VALUES ('{Day}', '{check}', 1, 0, 1, '4000', '040001', 'AD400')");
             Database.Exec($"INSERT INTO ORDER_AC (SALEDATE, CHECK_NO, SNO, PAY_TYPE, APPAMT, APPTYPE) VALUES ('{Day}', '{check}', 1, 'PY100', 5, '0')");
         }
 
