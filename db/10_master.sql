@@ -4,9 +4,6 @@
 -- HDATE/SALEDATE char(8) yyyyMMdd, 0/1 flags smallint.
 SET search_path TO dbo, public;
 
--- BAS_D (schema.sql): units ('UN') and payment accounts ('PY') also carry a second-language name.
-ALTER TABLE BAS_D ADD COLUMN IF NOT EXISTS NAME2 varchar(200);
-
 -- Menu and inventory items. ITEMTYPE 0 menu, 1 inventory, 2 both; SUBPROCESS S combo (has
 -- ITEM_SUBMENU rows), M modifiers, X plain, C; UNITIN is a BAS_D 'UN' code ('UN' + BASD_CODE).
 CREATE TABLE ITEM_CATEGORY (

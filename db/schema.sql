@@ -9,6 +9,7 @@ CREATE TABLE BAS_D (
     BASH_CODE varchar(2) NOT NULL,
     BASD_CODE varchar(10) NOT NULL,
     NAME varchar(200),
+    NAME2 varchar(200),
     FILED1 varchar(200), FILED2 varchar(200), FILED3 varchar(200), FILED4 varchar(200),
     FILED5 varchar(200), FILED6 varchar(200), FILED7 varchar(200), FILED8 varchar(200),
     FILED9 varchar(200), FILED10 varchar(200), FILED11 varchar(200), FILED12 varchar(200),

@@ -25,12 +25,12 @@ namespace POPsAPI.Tests
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         /// <summary>EmailSender reads host, port, sender and password as columns 4 to 7 of the row
-        /// (FILED2..FILED5 here) and SSL from FILED7; CanSendEmail wants FILED1..FILED6 set.</summary>
+        /// (FILED1..FILED4) and SSL from FILED7; CanSendEmail wants FILED1..FILED6 set.</summary>
         public void Configure(string from = "shop@example.com")
         {
             Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'EM' AND BASD_CODE = '100'");
             Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, NAME, FILED1, FILED2, FILED3, FILED4, FILED5, FILED6, FILED7) " +
-                          $"VALUES ('EM', '100', 'E-mail', 'SMTP', '127.0.0.1', '{Port}', '{from}', 'secret', 'Shop', 'False')");
+                          $"VALUES ('EM', '100', 'E-mail', '127.0.0.1', '{Port}', '{from}', 'secret', 'Shop', 'SMTP', 'False')");
         }
 
         /// <summary>The message as sent (headers and body), or null when none came in time.</summary>
