@@ -204,10 +204,10 @@ namespace POPsAPI.Common
                             qty = clsUtil.str2float(row[1]?.ToString());
                             //[CF122] Config 3[Multi Row Count(1~8)] > 8[Decimal of Unit Qty]
                             //요리별 단위별 포맷
-                            if ((!string.IsNullOrWhiteSpace(row[12]?.ToString())) || row[7] == "1")
+                            if ((!string.IsNullOrWhiteSpace(row.ElementAtOrDefault(12))) || row[7] == "1")
                             {
                                 if ((!string.IsNullOrEmpty(row[1])) && qty != 0)
-                                    qtyStr = qty.ToString(Helper.Util.GetUnitFormat(row[12]?.ToString()));
+                                    qtyStr = qty.ToString(Helper.Util.GetUnitFormat(row.ElementAtOrDefault(12)));
 
                             }
                             else
