@@ -20,10 +20,12 @@ namespace POPsAPI.Tests
         public KitchenTests()
         {
             PrintXP.Spool.Folder = spool;
-            Database.Exec(@"DELETE FROM POSUNIT WHERE POS_ID = '01';
+            Database.Exec($@"DELETE FROM POSUNIT WHERE POS_ID = '01';
                 DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '122';
-                DELETE FROM ITEM_PRINT; DELETE FROM ORDER_H; DELETE FROM ORDER_D; DELETE FROM ORDER_M; DELETE FROM ORDER_K;
+                DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('300001', '300002', '300003');
                 DELETE FROM ITEM WHERE ITEM_CODE IN ('300001', '300002', '300003'); DELETE FROM TAB WHERE TAB_CODE = '1005';
+                DELETE FROM ORDER_H WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_D WHERE SALEDATE = '{Day}';
+                DELETE FROM ORDER_M WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_K WHERE SALEDATE = '{Day}';
                 INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED3, FILED6) VALUES ('CF', '122', '1', '0');
                 INSERT INTO POSUNIT (POS_ID, UNITTYPE, BAS_PT, PORT, NAME, POSMODEL) VALUES
                     ('01', 'K01', 'PT101', 'GRILL', 'Grill', 'MD200'), ('01', 'K02', 'PT102', 'BAR', 'Bar', 'MD200');
@@ -37,6 +39,7 @@ namespace POPsAPI.Tests
         public void Dispose()
         {
             ord.setPrintTimer(false);
+            Database.Exec("DELETE FROM POSUNIT WHERE POS_ID = '01'; DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '122'");
             PrintXP.Spool.Folder = null;
             if (Directory.Exists(spool)) Directory.Delete(spool, true);
         }
