@@ -81,6 +81,47 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void LikeLinesMergeOnOneTicketPerPrinter()
+        {
+            Database.Exec("UPDATE BAS_D SET FILED6 = '1', FILED10 = '1' WHERE BASH_CODE = 'CF' AND BASD_CODE = '122'");
+            Order("00007", "300003", "300001", "300003");
+
+            ord.MakeKitchenBill(Day, "00007", false, 1, "DINEIN", "D", false, null, "01");
+
+            string grill = Ticket("PT101");
+            Assert.Single(grill.Split(new[] { "[CUT]" }, StringSplitOptions.RemoveEmptyEntries), t => t.Trim() != "");
+            Assert.Contains("Burger", grill);
+            Assert.Matches(@"2 +Fries", grill);
+            Assert.Matches(@"2 +Fries", Ticket("PT102"));
+        }
+
+        [Fact]
+        public void LabelPrinterGetsALabelPerLine()
+        {
+            Database.Exec(@"INSERT INTO POSUNIT (POS_ID, UNITTYPE, BAS_PT, PORT, NAME, POSMODEL) VALUES ('01', 'K03', 'PT103', 'LABEL', 'Label', 'MD200');
+                INSERT INTO ITEM_PRINT (ITEM_CODE, BAS_PT) VALUES ('300001', 'PT103')");
+            Order("00008", "300001", "300001");
+
+            ord.MakeKitchenBill(Day, "00008", false, 0, "DINEIN", "D", false, null, "01");
+
+            string[] labels = Ticket("PT103").Split(new[] { "[CUT]" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, Array.FindAll(labels, l => l.Contains("Burger")).Length);
+            Assert.DoesNotContain("Label", labels[0]);
+            Assert.Contains("Grill", Ticket("PT101"));
+        }
+
+        [Fact]
+        public void ReprintSendsTheChosenLinesAgain()
+        {
+            Order("00009", "300001", "300003");
+
+            ord.PrintKitchenNow_Reprint(Day, "00009", new ArrayList { "2" }, false, false);
+
+            Assert.Contains("Fries", Ticket("PT101"));
+            Assert.DoesNotContain("Burger", Ticket("PT101"));
+        }
+
+        [Fact]
         public void UpdatePrintsOnlyTheLastChange()
         {
             Order("00002", "300001", "300002");
@@ -166,6 +207,13 @@ namespace POPsAPI.Tests
             Assert.Contains("TABLE MOVE", bar);
             Assert.Contains("SOURCE TABLE : T5", bar);
             Assert.Contains("TARGET TABLE : T6", bar);
+
+            Database.Exec("DELETE FROM BAS_MESSAGE WHERE MSG_ID IN ('6266', '6267', '6268'); INSERT INTO BAS_MESSAGE (MSG_ID, PRINTMSG) VALUES ('6266', 'ITEM MOVE'), ('6267', 'FROM'), ('6268', 'TO')");
+            ord.Direct_MakeMoveTabBill("T5", "T7", false, units.Rows[0]);
+            string slip = Ticket("PT102");
+            Assert.Contains("ITEM MOVE", slip);
+            Assert.Contains("FROM : T5", slip);
+            Assert.Contains("TO : T7", slip);
         }
     }
 }
