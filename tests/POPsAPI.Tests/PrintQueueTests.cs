@@ -76,6 +76,21 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void BillJobsPrintTheirCopiesAndUnknownJobsAreDropped()
+        {
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '121'; INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED3) VALUES ('CF', '121', '2')");
+            ord.Printout(new ArrayList { "MEMO", "lost" });
+            ord.Printout(new ArrayList { "ORDER", "PRTF(@)", "Bill 00012", "Total 9.00", "PRTF(CUT,F)" });
+
+            ord.init();
+            WaitFor(() => Port("BILL") != "", 10);
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '121'");
+
+            Assert.Equal("Bill 00012\nTotal 9.00\n[CUT]\nBill 00012\nTotal 9.00\n[CUT]\n", Port("BILL"));
+            Assert.Single(Directory.GetFiles(spool));
+        }
+
+        [Fact]
         public void KitchenPrintoutPrintsEachPrinterAtOnce()
         {
             ord.kitchenPrintout(new SortedList
@@ -102,6 +117,13 @@ namespace POPsAPI.Tests
             ord.CASHOPEN("GIFTCARD", "CARD");
             WaitFor(() => Port("RECEIPT").Length > 15, 10);
             Assert.Equal("[DRAWER OPEN]\n\n[DRAWER OPEN]\n\n", Port("RECEIPT"));
+        }
+
+        [Fact]
+        public void PortCheckPassesTheConfiguredComPrinters()
+        {
+            ord.CheckPorts();
+            Assert.False(Directory.Exists(spool));
         }
 
         [Fact]
