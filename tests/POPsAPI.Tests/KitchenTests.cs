@@ -39,7 +39,8 @@ namespace POPsAPI.Tests
         public void Dispose()
         {
             ord.setPrintTimer(false);
-            Database.Exec("DELETE FROM POSUNIT WHERE POS_ID = '01'; DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '122'");
+            Database.Exec("DELETE FROM POSUNIT WHERE POS_ID = '01'; DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '122';" +
+                "DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('300001', '300002', '300003'); DELETE FROM ITEM WHERE ITEM_CODE IN ('300001', '300002', '300003')");
             PrintXP.Spool.Folder = null;
             if (Directory.Exists(spool)) Directory.Delete(spool, true);
         }
