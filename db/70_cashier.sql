@@ -1,0 +1,88 @@
+-- Cashier shifts (CashierRepository) and sale receipts (OrdCommon receipts).
+
+-- Cash movements of a drawer: '0' opening float, '1' pay-in, '2' pay-out.
+CREATE TABLE IF NOT EXISTS CASH (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10) NOT NULL,
+    POS_ID varchar(10),
+    CASH_TYPE char(1),
+    ACCOUNT_CODE varchar(10),
+    AMT numeric(18,4) DEFAULT 0,
+    CLOSE_TYPE char(1) DEFAULT '0',
+    REG_EMPCODE varchar(6),
+    REG_DATE timestamp DEFAULT now()
+);
+
+-- Counted denominations (BAS_D 'CU' CU100..CU115) at cashier in ('0') and out ('1').
+CREATE TABLE IF NOT EXISTS CASHIER_CASHUNIT (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10) NOT NULL,
+    CASHIER_TYPE char(1) NOT NULL,
+    CLOSE_TYPE char(1) NOT NULL,
+    CU100 numeric(18,4) DEFAULT 0, CU101 numeric(18,4) DEFAULT 0, CU102 numeric(18,4) DEFAULT 0, CU103 numeric(18,4) DEFAULT 0,
+    CU104 numeric(18,4) DEFAULT 0, CU105 numeric(18,4) DEFAULT 0, CU106 numeric(18,4) DEFAULT 0, CU107 numeric(18,4) DEFAULT 0,
+    CU108 numeric(18,4) DEFAULT 0, CU109 numeric(18,4) DEFAULT 0, CU110 numeric(18,4) DEFAULT 0, CU111 numeric(18,4) DEFAULT 0,
+    CU112 numeric(18,4) DEFAULT 0, CU113 numeric(18,4) DEFAULT 0, CU114 numeric(18,4) DEFAULT 0, CU115 numeric(18,4) DEFAULT 0,
+    AMT numeric(18,4) DEFAULT 0,
+    PRIMARY KEY (HDATE, HNO, CASHBOX, CASHIER_TYPE, CLOSE_TYPE)
+);
+
+-- Foreign cash at cashier out: one row with the loose amount (Cash) per currency, one per counted unit (Unit, Qty).
+CREATE TABLE IF NOT EXISTS CASHIER_FOREIGNCASHUNIT (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    SNO int NOT NULL,
+    CASHBOX varchar(10),
+    CASHIER_TYPE char(1),
+    CLOSE_TYPE char(1),
+    Currency varchar(10),
+    Cash numeric(18,4),
+    Unit varchar(10),
+    Qty numeric(18,4),
+    PRIMARY KEY (HDATE, HNO, SNO)
+);
+
+-- Delivery shortages booked against a shift.
+CREATE TABLE IF NOT EXISTS DEL_SHORT_H (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10),
+    AMOUNT numeric(18,4) DEFAULT 0
+);
+
+
+ALTER TABLE SALE_H
+    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
+    ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
+    ADD COLUMN IF NOT EXISTS PERSON numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS ENDCLOSE char(1) DEFAULT '0';
+
+ALTER TABLE SALE_AC
+    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
+    ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
+    ADD COLUMN IF NOT EXISTS APPTYPE char(1) DEFAULT '0',
+    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SETTLE_END char(1),
+    ADD COLUMN IF NOT EXISTS FIELD1 varchar(100);
+
+-- One row per payment of a sale with its drawer; TAPPAMT is the amount taken.
+CREATE OR REPLACE VIEW dbo.VIEW_SALE_AC AS
+SELECT ac.hdate, ac.hno, ac.sno, ac.pos_id, ac.cashbox, ac.pay_type, ac.apptype, ac.appamt AS tappamt, ac.tip_amt, ac.reg_date
+  FROM dbo.sale_ac ac;
+
+-- The business day (yyyyMMdd: before the close time hh:mm it is still the day before) and the
+-- next shift number of that day in the table p_table (CASH or CASHIER_BANK), as one 12-char text.
+CREATE OR REPLACE FUNCTION dbo.F_HDATEHNO(p_table varchar, p_close varchar) RETURNS varchar
+LANGUAGE plpgsql STABLE AS $$
+DECLARE
+    d text := to_char(CASE WHEN localtime < p_close::time THEN current_date - 1 ELSE current_date END, 'YYYYMMDD');
+    n int;
+BEGIN
+    EXECUTE format('SELECT COALESCE(MAX(hno::int), 0) + 1 FROM dbo.%I WHERE hdate = $1 AND hno ~ ''^[0-9]+$''', lower(p_table)) INTO n USING d;
+    RETURN d || lpad(n::text, 4, '0');
+END $$;
