@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Models;
 using POPsAPI.Common;
 using POPsAPI.Repositories;
@@ -13,7 +14,7 @@ namespace POPsAPI.Tests
     [Collection("db")]
     public class CashierTests : IDisposable
     {
-        private const string Pos = "71", Box = "CB71";
+        private const string Pos = "01", Box = "CB71";
 
         public CashierTests()
         {
@@ -47,7 +48,14 @@ namespace POPsAPI.Tests
             Database.Exec($"INSERT INTO CASH (HDATE, HNO, CASHBOX, POS_ID, CASH_TYPE, AMT, REG_DATE) VALUES ('20260710', '0001', '{Box}', '{Pos}', '2', 10, DATEADD(minute, -5, GETDATE()))");
         }
 
-        private static ArrayList Units(params int[] counts) => new ArrayList(counts);
+        /// <summary>The counts of the 16 cash units CU100..CU115, as the cashier screen hands them over.</summary>
+        private static ArrayList Units(params int[] counts)
+        {
+            var units = new ArrayList(counts);
+            while (units.Count < 16)
+                units.Add(0);
+            return units;
+        }
 
         [Fact]
         public void ShiftOpensWithTheFloatAndClosesWithTheTakings()
@@ -70,6 +78,97 @@ namespace POPsAPI.Tests
             Assert.Equal("5.00", data.Diffamt);
             Assert.Equal("Front till", data.CashBoxName);
             Assert.Equal("1|1001|2|3", clsDBProcess.DBSelect($"SELECT CLOSE_TYPE || '|' || CLOSE_EMPCODE || '|' || SCOUNT::int || '|' || PERSON::int FROM CASHIER_BANK WHERE HDATE = '{shift.Item1}' AND HNO = '{shift.Item2}' AND CASHBOX = '{Box}'"));
+        }
+
+        [Fact]
+        public void StaffBankOpensAndClosesWithForeignCashCounted()
+        {
+            Tuple<string, string> shift = CashierRepository.StaffBankIn(new CLS_COMMON(), Units(0, 4), "5", Box, 45, Pos, "1001");
+            Sales();
+            var dollars = new ForeignCashUnit { currency = new Currencies { Code = "FC100", Name = "US Dollar", ConvRate = 0.5 }, Cash = 3 };
+            dollars.cashUnits.Add(new CashUnit { UnitCode = "CU100", UnitName = "10", Qty = 2, Total = 20 });
+
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+            Assert.Equal(0, CashierRepository.StaffBankOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(3), 0, 30, "1001", null, new[] { dollars }));
+
+            Assert.Equal("45.00", data.CashInAmt);
+            Assert.Equal("-5.00", data.Diffamt);
+            Assert.Equal("S|1|S|4|3", clsDBProcess.DBSelect($"SELECT b.CASHIER_TYPE || '|' || b.CLOSE_TYPE || '|' || u.CASHIER_TYPE || '|' || i.CU101::int || '|' || u.CU100::int FROM CASHIER_BANK b " +
+                $"JOIN CASHIER_CASHUNIT u ON u.HDATE = b.HDATE AND u.HNO = b.HNO AND u.CASHBOX = b.CASHBOX AND u.CLOSE_TYPE = '1' " +
+                $"JOIN CASHIER_CASHUNIT i ON i.HDATE = b.HDATE AND i.HNO = b.HNO AND i.CASHBOX = b.CASHBOX AND i.CLOSE_TYPE = '0' WHERE b.CASHBOX = '{Box}'"));
+            Assert.Equal("0|FC100|CU100|2", clsDBProcess.DBSelect($"SELECT SNO || '|' || Currency || '|' || Unit || '|' || Qty::int FROM CASHIER_FOREIGNCASHUNIT WHERE CASHBOX = '{Box}'"));
+        }
+
+        [Fact]
+        public void CashierInfosListTheCashUnitsAndTheShiftsNonCashTenders()
+        {
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, NAME, HIDE, FILED1) VALUES ('CU', '171', '5 dollars', '0', '5'), ('CU', '172', '20 dollars', '0', '20')");
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 0, Pos, "1001");
+            Sales();
+            string from = DateTime.Now.AddHours(-2).ToString(), to = DateTime.Now.ToString();
+            try
+            {
+                DataSet infos = CashierRepository.LoadCashierInfos(1, Box, from, to);
+
+                Assert.Equal(new[] { "20 dollars", "5 dollars" }, infos.Tables[0].Rows.Cast<DataRow>().Where(r => r["BASD_CODE"].ToString().StartsWith("17")).Select(r => r["NAME"].ToString()));
+                Assert.Equal("PY101|12.5", string.Join(";", infos.Tables[1].Rows.Cast<DataRow>().Select(r => r["PAY_TYPE"] + "|" + Convert.ToDouble(r["AMTS"]))));
+                Assert.Single(CashierRepository.LoadCashierInfos(0, Box, from, to).Tables);
+            }
+            finally
+            {
+                Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CU' AND BASD_CODE IN ('171', '172')");
+            }
+        }
+
+        [Fact]
+        public void DeclinedBatchClosesTheShiftButLeavesCardsUnsettled()
+        {
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED1) VALUES ('CF', '143', 'VN100')");
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 0, Pos, "1001");
+            Sales();
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+
+            Assert.Equal(-2, CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(), 0, 0, false, false, true, "1001", null));
+            Assert.Equal("1", clsDBProcess.DBSelect($"SELECT CLOSE_TYPE FROM CASHIER_BANK WHERE CASHBOX = '{Box}'"));
+            Assert.Equal("0", clsDBProcess.DBSelect($"SELECT COUNT(*) FROM SALE_AC WHERE CASHBOX = '{Box}' AND SETTLE_END = '1'"));
+        }
+
+        [Fact]
+        public void ApprovedBatchSettlesTheCardPayments()
+        {
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED1) VALUES ('CF', '143', 'VN101')");
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 0, Pos, "1001");
+            Sales();
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+            PayPlus.Terminal.Approve = true;
+            try
+            {
+                Assert.Equal(0, CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(), 0, 0, false, false, true, "1001", null));
+            }
+            finally
+            {
+                PayPlus.Terminal.Approve = false;
+            }
+            Assert.Equal("2", clsDBProcess.DBSelect($"SELECT COUNT(*) FROM SALE_AC WHERE CASHBOX = '{Box}' AND SETTLE_END = '1'"));
+        }
+
+        [Fact]
+        public void BlindCountIsCorrectedOnAClosedShift()
+        {
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 100, Pos, "1001");
+            Sales();
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+            CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(1), 0, 80, false, false, false, "1001", null);
+            Database.Exec($"UPDATE CASHIER_BANK SET BLIND_FLAG = '1' WHERE CASHBOX = '{Box}'");
+
+            Assert.Equal(0, CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(2), 0, 90, true, false, false, "2002", null));
+
+            Assert.Equal("90|0|1|2002", clsDBProcess.DBSelect($"SELECT CASHEROUTAMT::int || '|' || DIFFAMT::int || '|' || BLIND_FLAG || '|' || BLIND_EDITEMP FROM CASHIER_BANK WHERE CASHBOX = '{Box}'"));
+            Assert.Equal("2", clsDBProcess.DBSelect($"SELECT CU100::int FROM CASHIER_CASHUNIT WHERE CASHBOX = '{Box}' AND CLOSE_TYPE = '1'"));
         }
     }
 }
