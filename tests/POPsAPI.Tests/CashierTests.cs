@@ -21,6 +21,11 @@ namespace POPsAPI.Tests
             PrintXP.Spool.Folder = Path.Combine(Path.GetTempPath(), "popsapi-cashier-" + Guid.NewGuid().ToString("N"));
             OrderBillTests.Shop();
             OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '110'", "BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '110', '0000')");
+            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('5390', '6771', '5393', '5375', '5391', '6778', '1775', '5019', '1911', '1523', '5392', '5399', '6868', '6062', '6008', '6865')",
+                "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('5390', 'Cashier in', 'Cashier in'), ('6771', 'Staff bank in', 'Staff bank in'), ('5393', 'Cash count', 'Cash count'), " +
+                "('5375', 'Employee', 'Employee'), ('5391', 'Drawer', 'Drawer'), ('6778', 'Staff bank', 'Staff bank'), ('1775', 'Date', 'Date'), ('5019', 'Unit', 'Unit'), " +
+                "('1911', 'Qty', 'Qty'), ('1523', 'Amount', 'Amount'), ('5392', 'Cash total', 'Cash total'), ('5399', 'Opening cash', 'Opening cash'), ('6868', 'Change', 'Change'), " +
+                "('6062', 'Cashier out', 'Cashier out'), ('6008', 'Over/short', 'Over/short'), ('6865', 'Counted', 'Counted')");
             OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'CB' AND BASD_CODE = '71'", "BAS_D (BASH_CODE, BASD_CODE, NAME) VALUES ('CB', '71', 'Front till')");
         }
 
@@ -169,6 +174,45 @@ namespace POPsAPI.Tests
 
             Assert.Equal("90|0|1|2002", clsDBProcess.DBSelect($"SELECT CASHEROUTAMT::int || '|' || DIFFAMT::int || '|' || BLIND_FLAG || '|' || BLIND_EDITEMP FROM CASHIER_BANK WHERE CASHBOX = '{Box}'"));
             Assert.Equal("2", clsDBProcess.DBSelect($"SELECT CU100::int FROM CASHIER_CASHUNIT WHERE CASHBOX = '{Box}' AND CLOSE_TYPE = '1'"));
+        }
+
+        private static readonly string[] Money = { "20.00", "5.00" }, Qty = { "2", "3" }, Total = { "40.00", "15.00" };
+
+        [Fact]
+        public void CashierInSlipListsTheCountedFloat()
+        {
+            Assert.Null(CashierRepository.PrintCashierIn("Front till", "Kim", Money, Qty, Total, "55.00", "0.00", "Custom"));
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Cashier in", "Employee/Drawer", "Kim/Front till", "Unit", "Qty", "Amount", "20.00", "2", "40.00", "5.00", "3", "15.00", "Custom", "Cash total", "55.00" })
+                Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void StaffBankInSlipIsReturnedAsImage()
+        {
+            using (var image = CashierRepository.PrintStaffBankIn("Kim bank", "Kim", Money, Qty, Total, "55.00", "0.00", "Custom", true))
+                Assert.True(image.Height > 200);
+            Assert.Equal("", OrderBillTests.Spooled("RECEIPT"));
+        }
+
+        [Fact]
+        public void CashCountSlipsAddForeignCashAtItsRate()
+        {
+            var dollars = new ForeignCashUnit { currency = new Currencies { Code = "FC100", Name = "US Dollar", ConvRate = 0.5 }, Cash = 3 };
+            dollars.cashUnits.Add(new CashUnit { UnitCode = "CU100", UnitName = "10", Qty = 2, Total = 20 });
+
+            CashierRepository.PrintCashUnit("Front till", "Kim", Money, Qty, Total, "55.00", "0.00", "Custom", new[] { dollars });
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Cash count", "US Dollar", "10", "20.00", "3.00", "Cash total", "101.00" })
+                Assert.Contains(expected, slip);
+
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            var inRegister = new ForeignCashOut { currency = dollars.currency, CashOut = 20, TotalCashInRegister = 25 };
+            CashierRepository.PrintCashOutUnit("Front till", "Kim", Money, Qty, Total, "55.00", "0.00", "Custom", 100, 150, 55, -95, 0, new[] { dollars }, new[] { inRegister }, "6062");
+            slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Cashier out", "Counted", "Opening cash", "100.00", "150.00", "-95.00", "US Dollar", "23.00", "-2.00", "Cash total Counted", "101.00" })
+                Assert.Contains(expected, slip);
         }
     }
 }
