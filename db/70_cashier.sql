@@ -86,3 +86,110 @@ BEGIN
     EXECUTE format('SELECT COALESCE(MAX(hno::int), 0) + 1 FROM dbo.%I WHERE hdate = $1 AND hno ~ ''^[0-9]+$''', lower(p_table)) INTO n USING d;
     RETURN d || lpad(n::text, 4, '0');
 END $$;
+
+-- Sale receipts: the header, line, discount, modifier and payment columns the receipts read.
+ALTER TABLE SALE_H
+    ADD COLUMN IF NOT EXISTS CHECK_LINK varchar(13),
+    ADD COLUMN IF NOT EXISTS REFUND_LINK varchar(12),
+    ADD COLUMN IF NOT EXISTS SALETYPE char(1),
+    ADD COLUMN IF NOT EXISTS CUSTOMER_CODE char(8),
+    ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6),
+    ADD COLUMN IF NOT EXISTS SERVER_EMPCODE varchar(6),
+    ADD COLUMN IF NOT EXISTS BUSI_TYPE char(1),
+    ADD COLUMN IF NOT EXISTS AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX1 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DEL_CHARGE_TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE_TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DEL_CHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TABLE_CHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS Coupon varchar(50),
+    ADD COLUMN IF NOT EXISTS CAR_NUMBER varchar(20),
+    ADD COLUMN IF NOT EXISTS ADDPOINT numeric(18,2) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS USEPOINT numeric(18,2) DEFAULT 0;
+
+ALTER TABLE SALE_D
+    ADD COLUMN IF NOT EXISTS SPRICE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS ItemSize varchar(10),
+    ADD COLUMN IF NOT EXISTS IsEntertainer smallint DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX1 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0;
+
+-- Discounts of a sale: SALE_DID is the discounted line's SNO, '0' for the whole check.
+CREATE TABLE IF NOT EXISTS SALE_DC (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    SNO int NOT NULL,
+    SALE_DID varchar(4) DEFAULT '0',
+    BAS_DC varchar(10),
+    DC_AMT numeric(18,4) DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS SALE_M (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    SNO int NOT NULL,
+    LNO int NOT NULL DEFAULT 0,
+    TNO int NOT NULL DEFAULT 1,
+    MODIFIER_HCODE varchar(4),
+    MODIFIER_ECODE varchar(6),
+    ADDITIONAL_CODE varchar(10),
+    MODIFIER_ENTITY_UNAME varchar(100)
+);
+
+ALTER TABLE SALE_AC
+    ADD COLUMN IF NOT EXISTS IDSTR varchar(200),
+    ADD COLUMN IF NOT EXISTS APPNO varchar(50),
+    ADD COLUMN IF NOT EXISTS APPDATE varchar(20),
+    ADD COLUMN IF NOT EXISTS CARDCOMPANY_CODE varchar(20),
+    ADD COLUMN IF NOT EXISTS CARDCOMPANY_NAME varchar(50),
+    ADD COLUMN IF NOT EXISTS COMPANYNO varchar(50),
+    ADD COLUMN IF NOT EXISTS IN_NAME varchar(100),
+    ADD COLUMN IF NOT EXISTS EXPDATE varchar(10),
+    ADD COLUMN IF NOT EXISTS CARDSWIP varchar(2),
+    ADD COLUMN IF NOT EXISTS RECALL_END char(1),
+    ADD COLUMN IF NOT EXISTS CASH_PAID numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CASH_CHANGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CurrencyCode varchar(10);
+DO $$ BEGIN
+    FOR i IN 2..20 LOOP
+        EXECUTE format('ALTER TABLE dbo.sale_ac ADD COLUMN IF NOT EXISTS field%s varchar(200)', i);
+    END LOOP;
+END $$;
+
+-- Gift cards: issued (IS_AMT) and used (US_AMT) amounts; CREDIT_LOG has each sale's load or use (SALE_ID = HDATE+HNO).
+CREATE TABLE IF NOT EXISTS CREDIT (
+    CREDIT_NO varchar(200) PRIMARY KEY,
+    IS_AMT numeric(18,4) DEFAULT 0,
+    US_AMT numeric(18,4) DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS CREDIT_LOG (
+    CREDIT_NO varchar(200),
+    SALE_ID varchar(12),
+    AMT numeric(18,4) DEFAULT 0,
+    SALE_TYPE varchar(2)
+);
+
+-- House-account ledger of a customer: CMM13 charged, CMM15 settled.
+CREATE TABLE IF NOT EXISTS CMM (
+    CUSTOMER_CODE char(8),
+    CMM13 numeric(18,4) DEFAULT 0,
+    CMM15 numeric(18,4) DEFAULT 0
+);
+
+-- Payment and discount masters of the POS program.
+CREATE TABLE IF NOT EXISTS PAY_MST (
+    PayCode varchar(10) PRIMARY KEY,
+    NAME varchar(50),
+    PayType varchar(10),
+    Field3 varchar(50),
+    Field11 varchar(50)
+);
+CREATE TABLE IF NOT EXISTS DC_MST (
+    DCCODE varchar(10) PRIMARY KEY,
+    DCNAME varchar(50)
+);

@@ -1,0 +1,156 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Models;
+using Models.Enum;
+using POPsAPI.Common;
+using Xunit;
+
+namespace POPsAPI.Tests
+{
+    [Collection("db")]
+    public class ReceiptTests : IDisposable
+    {
+        private const string Day = "20260715";
+
+        public ReceiptTests()
+        {
+            PrintXP.Spool.Folder = Path.Combine(Path.GetTempPath(), "popsapi-receipt-" + Guid.NewGuid().ToString("N"));
+            OrderBillTests.Shop();
+            OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('120', '124')",
+                "BAS_D (BASH_CODE, BASD_CODE, FILED2, FILED3, FILED6) VALUES ('CF', '120', 'F1100', '1', NULL), ('CF', '124', NULL, NULL, '1')");
+            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('1443', '5309', '6049', '2194', '5070', '1534', '6251', '6252')",
+                "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('1443', 'Receipt', 'Receipt'), ('5309', 'Reprint', 'Reprint'), ('6049', 'Cash paid', 'Cash paid'), " +
+                "('2194', 'Change', 'Change'), ('5070', 'Gift balance', 'Gift balance'), ('1534', 'Card no', 'Card no'), ('6251', 'Customer copy', 'Customer copy'), ('6252', 'Merchant copy', 'Merchant copy')");
+            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('6253', '6254', '6239', '6241', '6243', '6258', '5198', '6235', '5249', '6048')",
+                "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('6253', 'VOID', 'VOID'), ('6254', 'Cancel manually', 'Cancel manually'), ('6239', 'Card', 'Card'), " +
+                "('6241', 'Card type', 'Card type'), ('6243', 'Auth', 'Auth'), ('6258', 'DECLINED', 'DECLINED'), ('5198', 'Card', 'Card'), ('6235', 'Entry', 'Entry'), ('5249', 'Online', 'Online'), ('6048', 'Void bill', 'Void bill')");
+            OrderBillTests.Set("EMPLOYEE WHERE EMPLOYEE_CODE = '7101'", "EMPLOYEE (EMPLOYEE_CODE, FIRSTNAME, LASTNAME) VALUES ('7101', 'Mia', 'Cho')");
+            OrderBillTests.Set("TAB WHERE TAB_CODE = '0711'", "TAB (TAB_CODE, NAME) VALUES ('0711', 'T7')");
+            OrderBillTests.Set("ITEM WHERE ITEM_CODE IN ('071001', '071002')", "ITEM (ITEM_CODE, NAME1) VALUES ('071001', 'Pasta'), ('071002', 'Salad')");
+            OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'PY' AND BASD_CODE IN ('100', '101')",
+                "BAS_D (BASH_CODE, BASD_CODE, NAME, FILED20) VALUES ('PY', '100', 'CASH', '6049'), ('PY', '101', 'CARD', '1534')");
+        }
+
+        public void Dispose()
+        {
+            foreach (string table in new[] { "SALE_H", "SALE_D", "SALE_DC", "SALE_AC" })
+                Database.Exec($"DELETE FROM {table} WHERE HDATE = '{Day}'");
+            Database.Exec($"DELETE FROM ORDER_H WHERE SALEDATE = '{Day}'");
+            Database.Exec($"DELETE FROM ORDER_D WHERE SALEDATE = '{Day}'");
+            Database.Exec($"DELETE FROM ORDER_AC WHERE SALEDATE = '{Day}'");
+            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('071001', '071002')");
+            Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0711'");
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('120', '124')");
+            if (Directory.Exists(PrintXP.Spool.Folder))
+                Directory.Delete(PrintXP.Spool.Folder, true);
+        }
+
+        /// <summary>Check 71-00n at table T7 served by Mia Cho: 2 pasta at 9.00 and a salad at 6.00, GST 1.20,
+        /// total 25.20, paid 20.00 cash (30.00 handed over) and 5.20 by card.</summary>
+        private static void Sale(string hno)
+        {
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, TAB_CODE, BUSI_TYPE, REG_EMPCODE, SERVER_EMPCODE, AMT, DC_AMT, TAX1, TAMT, POS_ID) " +
+                          $"VALUES ('{Day}', '{hno}', '{Day}7{hno}', '0711', 'D', '7101', '7101', 24, 0, 1.2, 25.2, '01')");
+            Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE, SPRICE) " +
+                          $"VALUES ('{Day}', '{hno}', 1, 0, '071001', '071001', 2, 9, 9), ('{Day}', '{hno}', 2, 0, '071002', '071002', 1, 6, 6)");
+            Database.Exec("INSERT INTO SALE_AC (HDATE, HNO, SNO, PAY_TYPE, APPAMT, APPTYPE, CASH_PAID, CASH_CHANGE, POS_ID) " +
+                          $"VALUES ('{Day}', '{hno}', 1, 'PY100', 20, '0', 30, 10, '01')");
+            Database.Exec("INSERT INTO SALE_AC (HDATE, HNO, SNO, PAY_TYPE, APPAMT, APPTYPE, IDSTR, APPNO, CARDCOMPANY_NAME, CARDSWIP, POS_ID) " +
+                          $"VALUES ('{Day}', '{hno}', 2, 'PY101', 5.2, '0', '1111', '123456', 'VISA', 'S', '01')");
+        }
+
+        /// <summary>The tickets of a spool file (a cut ends each).</summary>
+        private static string[] Tickets(string spooled) => spooled.Split(new[] { "[CUT]" }, StringSplitOptions.None).Where(t => t.Trim() != "").ToArray();
+
+        [Fact]
+        public void FinalReceiptListsItemsTotalsAndTenders()
+        {
+            Sale("0001");
+
+            new OrdCommon("", 0).MakeFinalCheck(Day, "0001", new ArrayList(), new PAYINFO(), false, PrintTypeEnum.Receipt, false);
+
+            string receipt = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Corner Cafe", "T7", "Mia Cho", "Pasta", "18.00", "Salad", "6.00", "Sub Total", "24.00", "Total", "25.20", "Cash paid", "30.00", "Change", "10.00", "CARD", "5.20", "************1111", "VISA", "Merchant copy" })
+                Assert.Contains(expected, receipt);
+        }
+
+        [Fact]
+        public void FinalReceiptImageIsFoundByCheckLink()
+        {
+            Sale("0002");
+
+            using (var image = new OrdCommon("", 0).MakeFinalCheck(Day + "70002", new ArrayList(), "", new PAYINFO(), PrintTypeEnum.Receipt, 0, "", true))
+                Assert.True(image.Height > 300);
+            Assert.Equal("", OrderBillTests.Spooled("RECEIPT"));
+        }
+
+        [Fact]
+        public void ReprintGivesOneSlipPerPaymentOrForTheOneAsked()
+        {
+            Sale("0003");
+
+            new OrdCommon("", 0).RePrintChecks(Day, "0003", PrintTypeEnum.Receipt, 0, "");
+
+            string slips = OrderBillTests.Spooled("RECEIPT");
+            string[] parts = Tickets(slips);
+            Assert.Equal(2, parts.Length);
+            foreach (string expected in new[] { "REPRINT", "20260715-70003", "Pasta", "Total :", "25.20", "Cash paid :", "30.00", "Change :", "10.00", "Customer Copy" })
+                Assert.Contains(expected, parts[0]);
+            Assert.DoesNotContain("1111", parts[0]);
+            foreach (string expected in new[] { "REPRINT", "Card :", "5.20", "************1111", "VISA", "123456", "Customer Copy" })
+                Assert.Contains(expected, parts[1]);
+
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            new OrdCommon("", 0).RePrintChecks(Day, "0003", "1", false, PrintTypeEnum.Copy, OrdCommon.PrintTarget.CUSTOMER);
+            slips = OrderBillTests.Spooled("RECEIPT");
+            Assert.Single(Tickets(slips));
+            Assert.Contains("Cash paid", slips);
+        }
+
+        [Fact]
+        public void CardVoidErrorSlipAsksForManualCancel()
+        {
+            var card = new PAYINFO { strcardno = "4242", dorgbal = 12.5 };
+            new OrdCommon("", 0).Direct_MakeCardVoidBill(Day, "0004", card);
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "VOID", "Cancel manually", "RECNO :", Day + "0004", "************4242", "12.50" })
+                Assert.Contains(expected, slip);
+
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeCardVoidBill(Day, "0004", job, card);
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            slip = OrderBillTests.PrintedOn("RECEIPT", job);
+            foreach (string expected in new[] { "VOID ERROR", "Cancel Manually", Day + "0004", "************4242", "12.50" })
+                Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void DeclinedSlipShowsTheCardAndTheDecline()
+        {
+            new OrdCommon("", 0).DeclinedPrint(new PAYINFO { TranType = "Sale", TenderType = "Credit ", ApprovedAmount = "0.00", strcardno = "************4242", strcpname = "VISA" }, "R");
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Corner Cafe", "Sale", "Credit Card :", "0.00", "************4242", "VISA", "DECLINED" })
+                Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void FirstSaleCancelSlipShowsTheVoidedPayment()
+        {
+            Database.Exec($"INSERT INTO ORDER_H (SALEDATE, CHECK_NO, TAB_CODE, BUSI_TYPE, REG_EMPCODE, AMT) VALUES ('{Day}', '71005', '0711', 'D', '7101', 18)");
+            Database.Exec($"INSERT INTO ORDER_D (SALEDATE, CHECK_NO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE) VALUES ('{Day}', '71005', 1, 0, '071001', '071001', 2, 9)");
+            Database.Exec($"INSERT INTO ORDER_AC (SALEDATE, CHECK_NO, SNO, PAY_TYPE, APPTYPE, APPAMT, IDSTR, APPNO, CARDCOMPANY_NAME) VALUES ('{Day}', '71005', 1, 'PY101', '1', 18.9, '4242', '654321', 'VISA')");
+
+            new OrdCommon("", 0).Direct_MakeFirstSaleCancelBill(Day, "71005", "1");
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            string[] copies = Tickets(slip);
+            Assert.Equal(2, copies.Length);
+            foreach (string expected in new[] { "Void bill", "20260715-71005", "T7", "Mia Cho", "************4242", "VISA", "654321", "-18.90", "Merchant copy" })
+                Assert.Contains(expected, copies[0]);
+        }
+    }
+}
