@@ -193,3 +193,14 @@ CREATE TABLE IF NOT EXISTS DC_MST (
     DCCODE varchar(10) PRIMARY KEY,
     DCNAME varchar(50)
 );
+
+-- Gift card sold on an open check (MakeCheckBill).
+ALTER TABLE ORDER_H ADD COLUMN IF NOT EXISTS GIFTCARDNO varchar(200);
+CREATE TABLE IF NOT EXISTS ORDER_CREDIT (
+    SALEDATE char(8) NOT NULL,
+    CHECK_NO varchar(5) NOT NULL,
+    CREDIT_NO varchar(200),
+    PAY_AMT numeric(18,4) DEFAULT 0,
+    DC_AMT numeric(18,4) DEFAULT 0,
+    SALE_TYPE varchar(2)
+);

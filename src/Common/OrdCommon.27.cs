@@ -231,7 +231,7 @@ namespace POPsAPI.Common
             // This pass fixes vncode from the payment rows. Each PY101 row sets it from CF143
             // position 1, and each PY100 row clears it. The last matching row in table order wins,
             // and every switch on vncode below depends on that result.
-            foreach (DataRow dr in dsprt.Tables[3].Rows)
+            foreach (DataRow dr in dsprt.Tables[4].Rows)
             {
                 if (dr["PAY_TYPE"].ToString() == "PY101")
                 {							
@@ -475,7 +475,7 @@ namespace POPsAPI.Common
                 "where hdate = '" + EscapeSqlLiteral(_hdate) + "' and hno = '" + EscapeSqlLiteral(_hno) + "'  " + System.Environment.NewLine + 
                 "and not (customer_code = '10000000')", true);
 
-            foreach (DataRow dr in dsprt.Tables[3].Rows)
+            foreach (DataRow dr in dsprt.Tables[4].Rows)
             {
                 // Payment rows are laid out by pay type name, compared in upper case. Unlisted
                 // names get the generic name and amount block.

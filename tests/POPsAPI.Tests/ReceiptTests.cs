@@ -145,12 +145,107 @@ namespace POPsAPI.Tests
             Database.Exec($"INSERT INTO ORDER_AC (SALEDATE, CHECK_NO, SNO, PAY_TYPE, APPTYPE, APPAMT, IDSTR, APPNO, CARDCOMPANY_NAME) VALUES ('{Day}', '71005', 1, 'PY101', '1', 18.9, '4242', '654321', 'VISA')");
 
             new OrdCommon("", 0).Direct_MakeFirstSaleCancelBill(Day, "71005", "1");
-
             string slip = OrderBillTests.Spooled("RECEIPT");
             string[] copies = Tickets(slip);
             Assert.Equal(2, copies.Length);
             foreach (string expected in new[] { "Void bill", "20260715-71005", "T7", "Mia Cho", "************4242", "VISA", "654321", "-18.90", "Merchant copy" })
                 Assert.Contains(expected, copies[0]);
+
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeFirstSaleCancelBill(Day, "71005", "1", job);
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            copies = Tickets(OrderBillTests.PrintedOn("RECEIPT", job));
+            Assert.Equal(2, copies.Length);
+            foreach (string expected in new[] { "Voided", "20260715-71005", "T7", "Mia Cho", "************4242", "VISA", "-18.90" })
+                Assert.Contains(expected, copies[0]);
+        }
+
+        [Fact]
+        public void PaymentSlipListsTheSaleAndThePaymentChosen()
+        {
+            Sale("0006");
+
+            new OrdCommon("", 0).Direct_MakeSaleBill(Day + "0006" + "2", false, PrintTypeEnum.Receipt, new PAYINFO());
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "20260715-70006", "T7", "Mia Cho", "Pasta", "-18.00", "Sub Total :", "24.00", "Total :", "25.20", "CARD :", "5.20", "************1111", "VISA", "123456" })
+                Assert.Contains(expected, slip);
+
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeSaleBill(Day + "0006" + "2", job, false, PrintTypeEnum.Receipt);
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            slip = OrderBillTests.PrintedOn("RECEIPT", job);
+            foreach (string expected in new[] { "20260715-70006", "Pasta", "-18.00", "AMOUNT DUE :", "25.20", "Account NO :", "************1111", "TroutD No :", "123456" })
+                Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void VoidReceiptOfOnePaymentShowsItTakenBack()
+        {
+            Sale("0007");
+
+            new OrdCommon("", 0).Direct_MakeSaleBill(Day, "0007", "2", PrintTypeEnum.Void, 0, "", default(POPs.TABLEINFO), new PAYINFO(), false);
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "20260715-70007", "-2 Pasta", "-18.00", "Card :", "-5.20", "************1111", "VISA", "Customer copy" })
+                Assert.Contains(expected, slip);
+            Assert.DoesNotContain("20.00", slip);
+            using (var image = new OrdCommon("", 0).Direct_MakeSaleBill(Day, "0007", "2", PrintTypeEnum.Void, 0, "", default(POPs.TABLEINFO), new PAYINFO(), true))
+                Assert.True(image.Height > 300);
+        }
+
+        [Fact]
+        public void PaymentReceiptShowsTheTenderTaken()
+        {
+            Sale("0008");
+            var cash = new PAYINFO { dpayed = 20, dchange = 10, dorgbal = 25.2 };
+
+            new OrdCommon("", 0).Direct_MakeSaleBill(Day + "0008", "CASH", cash, 0);
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Receipt", "20260715-70008", "T7", "Mia Cho", "CASH :", "20.00", "Customer copy" })
+                Assert.Contains(expected, slip);
+
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeSaleBill(Day + "0008", "CASH", job, cash, 0);
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            slip = OrderBillTests.PrintedOn("RECEIPT", job);
+            foreach (string expected in new[] { "20260715-70008", "2    Pasta", "9.00", "1    Salad", "6.00", "CASH :", "20.00" })
+                Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void RefundReceiptListsTheReturnedLinesNegated()
+        {
+            Sale("0009");
+            var lines = new System.Data.DataTable();
+            foreach (string column in new[] { "SNO", "HDATE", "HNO", "PRICE", "NAME", "QTY" })
+                lines.Columns.Add(column);
+            lines.Rows.Add("1", Day, "0009", "9", "Pasta", "-1");
+            var cash = new PAYINFO { dpayed = 9.45 };
+
+            new OrdCommon("", 0).Direct_MakeSaleBill(Day + "0009", "CASH", lines.Copy(), cash, 0, 9, 0.45, OrdCommon.PrintTarget.CUSTOMER, default(POPs.TABLEINFO), new OrderCharges { Tax = 0.45 });
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "20260715-70009", "1      Pasta", "-9.00", "Sub Total :", "9.00", "-0.45", "-9.45" })
+                Assert.Contains(expected, slip);
+
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeSaleBill(Day + "0009", "CASH", lines.Copy(), job, cash, 0, 9, 0.45, OrdCommon.PrintTarget.CUSTOMER);
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            slip = OrderBillTests.PrintedOn("RECEIPT", job);
+            foreach (string expected in new[] { "Refund", "1    Pasta", "-9.00", "TAX :", "0.45", "CASH :", "-9.45" })
+                Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void CheckBillOfAnOpenCheckShowsItsPayment()
+        {
+            Database.Exec($"INSERT INTO ORDER_H (SALEDATE, CHECK_NO, TAB_CODE, BUSI_TYPE, REG_EMPCODE, AMT) VALUES ('{Day}', '71010', '0711', 'D', '7101', 18)");
+            Database.Exec($"INSERT INTO ORDER_D (SALEDATE, CHECK_NO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE) VALUES ('{Day}', '71010', 1, 0, '071001', '071001', 2, 9)");
+
+            new OrdCommon("", 0).MakeCheckBill(Day, "71010", new ArrayList(), "CASH", new PAYINFO { dpayed = 20, dchange = 2 }, PrintTypeEnum.Receipt, "");
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "20260715-71010", "T7", "Mia Cho", "2  Pasta", "18.00", "Total :", "20.00", "Change :", "2.00" })
+                Assert.Contains(expected, slip);
         }
     }
 }
