@@ -27,7 +27,6 @@ namespace POPsAPI.Tests
             Database.Exec($"DELETE FROM ORDER_H WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_D WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_M WHERE SALEDATE = '{Day}'; " +
                           $"DELETE FROM ORDER_K WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_AC WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_RECEIVED WHERE SALEDATE = '{Day}'");
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('950001', '950002'); DELETE FROM POS_LICENSE WHERE POS_ID IN ('01', '02'); DELETE FROM LANGUAGE WHERE ENG LIKE 'u-%'");
-            Database.Exec("DELETE FROM POS WHERE POS_ID = '01'");
         }
 
         private static void Taxes(string thirdRate)
@@ -136,6 +135,8 @@ namespace POPsAPI.Tests
         public void TerminalPasscodeAndPrintLanguages()
         {
             Database.Exec("INSERT INTO POS_LICENSE (POS_ID, DEVICE_NUMBER, SETTINGS_PASSCODE) VALUES ('01', 'DEV-A', '4321'), ('02', 'DEV-B', NULL)");
+            string pos = ZENMETOR.Util.clsDBProcess.DBSelect("SELECT COALESCE(LANGUAGE, '') FROM POS WHERE POS_ID = '01'");
+            bool hadPos = ZENMETOR.Util.clsDBProcess.DBSelect("SELECT COUNT(*) FROM POS WHERE POS_ID = '01'") == "1";
             Database.Exec("DELETE FROM POS WHERE POS_ID = '01'; INSERT INTO POS (POS_ID, NAME, LANGUAGE, SECOUNDLANGUAGE) VALUES ('01', 'Front', 'ENG', 'ARA')");
             Database.Exec("INSERT INTO LANGUAGE (ENG, ARA, PrintRcp) VALUES ('u-Total', 'u-Majmu', 0), ('u-Total', 'u-Al-Majmu', 1), ('u-Tea', 'u-Shai', 0)");
 
@@ -155,6 +156,7 @@ namespace POPsAPI.Tests
             Database.Exec("UPDATE POS SET SECOUNDLANGUAGE = NULL WHERE POS_ID = '01'");
             Assert.False(PrintTranslation.CanPrintInSecondLanguage);
             Assert.Equal("Coffee", PrintTranslation.GetWordBySecondaryLanguage("Coffee"));
+            Database.Exec(hadPos ? $"UPDATE POS SET LANGUAGE = NULLIF('{pos}', '') WHERE POS_ID = '01'" : "DELETE FROM POS WHERE POS_ID = '01'");
         }
 
         [Fact]
