@@ -214,5 +214,33 @@ namespace POPsAPI.Tests
             foreach (string expected in new[] { "Cashier out", "Counted", "Opening cash", "100.00", "150.00", "-95.00", "US Dollar", "23.00", "-2.00", "Cash total Counted", "101.00" })
                 Assert.Contains(expected, slip);
         }
+
+        [Fact]
+        public void NextShiftOfTheDayTakesTheNextNumber()
+        {
+            Tuple<string, string> first = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 50, Pos, "1001");
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+            CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), first.Item1, first.Item2, Pos, Box, Units(), 0, 50, false, false, false, "1001", null);
+
+            Tuple<string, string> second = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 60, Pos, "1001");
+
+            Assert.Equal(int.Parse(first.Item2) + 1, int.Parse(second.Item2));
+            Assert.Equal("0|60", clsDBProcess.DBSelect($"SELECT CLOSE_TYPE || '|' || CASHERINAMT::int FROM CASHIER_BANK WHERE HDATE = '{second.Item1}' AND HNO = '{second.Item2}' AND CASHBOX = '{Box}'"));
+        }
+
+        [Fact]
+        public void EndOfDayClosesTheDaysSales()
+        {
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 0, Pos, "1001");
+            Sales();
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+
+            Assert.Equal(0, CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(), 0, 0, false, true, false, "1001", null));
+
+            Assert.Equal("1", clsDBProcess.DBSelect($"SELECT IsEndOfDay FROM CASHIER_BANK WHERE CASHBOX = '{Box}'"));
+            Assert.Equal("0", clsDBProcess.DBSelect($"SELECT COUNT(*) FROM SALE_H WHERE CASHBOX = '{Box}' AND ENDCLOSE <> '1'"));
+        }
     }
 }
