@@ -40,6 +40,9 @@ namespace POPsAPI.Tests
             Database.Exec($"DELETE FROM ORDER_H WHERE SALEDATE = '{Day}'");
             Database.Exec($"DELETE FROM ORDER_D WHERE SALEDATE = '{Day}'");
             Database.Exec($"DELETE FROM ORDER_AC WHERE SALEDATE = '{Day}'");
+            Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE = '07100001'");
+            Database.Exec("DELETE FROM CREDIT WHERE CREDIT_NO = 'G-7100'");
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'PY' AND BASD_CODE = '103'");
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('071001', '071002')");
             Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0711'");
             Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('120', '124')");
@@ -246,6 +249,44 @@ namespace POPsAPI.Tests
             string slip = OrderBillTests.Spooled("RECEIPT");
             foreach (string expected in new[] { "20260715-71010", "T7", "Mia Cho", "2  Pasta", "18.00", "Total :", "20.00", "Change :", "2.00" })
                 Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void MembersReceiptShowsTheirCardAndPoints()
+        {
+            Sale("0011");
+            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('6090', '6091', '1649', '6053', '2100', '5332')",
+                "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('6090', 'Member', 'Member'), ('6091', 'Member card', 'Member card'), ('1649', 'Name', 'Name'), " +
+                "('6053', 'Phone', 'Phone'), ('2100', 'Points earned', 'Points earned'), ('5332', 'Points', 'Points')");
+            Database.Exec("INSERT INTO CUSTOMER (CUSTOMER_CODE, FIRSTNAME, LASTNAME, PHONE, CUSTOMER_CARD, ADDPOINT, USEPOINT) VALUES ('07100001', 'Ann', 'Lee', '5550711', 'M-7788', 120, 20)");
+            Database.Exec($"UPDATE SALE_H SET CUSTOMER_CODE = '07100001', ADDPOINT = 2.5 WHERE HDATE = '{Day}' AND HNO = '0011'");
+
+            new OrdCommon("", 0).MakeFinalCheck(Day, "0011", new ArrayList(), new PAYINFO(), false, PrintTypeEnum.Receipt, false);
+
+            string receipt = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Member", "Member card :", "M-7788", "Name :", "Ann Lee", "5550711", "Points earned", "2.50", "Points", "100.00" })
+                Assert.Contains(expected, receipt);
+        }
+
+        [Fact]
+        public void GiftCardBalanceComesFromTheCallerOrForVN200FromTheCardFile()
+        {
+            Sale("0012");
+            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID = '1886'", "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('1886', 'Gift card', 'Gift card')");
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, NAME) VALUES ('PY', '103', 'GIFT')");
+            Database.Exec("INSERT INTO CREDIT (CREDIT_NO, IS_AMT, US_AMT) VALUES ('G-7100', 50, 12)");
+            Database.Exec($"UPDATE SALE_AC SET PAY_TYPE = 'PY103', IDSTR = 'G-7100', CARDSWIP = NULL WHERE HDATE = '{Day}' AND HNO = '0012' AND SNO = 2");
+
+            new OrdCommon("", 0).MakeFinalCheck(Day + "70012", new ArrayList(), "", new PAYINFO(), PrintTypeEnum.Receipt, 15, "", false);
+            string receipt = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Gift card", "5.20", "Card no :", "G-7100", "Gift balance :", "15.00" })
+                Assert.Contains(expected, receipt);
+
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            new OrdCommon("", 0).MakeFinalCheck(Day + "70012", new ArrayList(), "", new PAYINFO(), PrintTypeEnum.Receipt, 15, "VN200", false);
+            receipt = OrderBillTests.Spooled("RECEIPT");
+            Assert.Contains("38.00", receipt);
+            Assert.DoesNotContain("15.00", receipt);
         }
     }
 }
