@@ -187,7 +187,8 @@ CREATE TABLE IF NOT EXISTS PAY_MST (
     NAME varchar(50),
     PayType varchar(10),
     Field3 varchar(50),
-    Field11 varchar(50)
+    Field11 varchar(50),
+    Field20 varchar(50)
 );
 CREATE TABLE IF NOT EXISTS DC_MST (
     DCCODE varchar(10) PRIMARY KEY,
@@ -203,4 +204,10 @@ CREATE TABLE IF NOT EXISTS ORDER_CREDIT (
     PAY_AMT numeric(18,4) DEFAULT 0,
     DC_AMT numeric(18,4) DEFAULT 0,
     SALE_TYPE varchar(2)
+);
+ALTER TABLE SALE_AC ALTER COLUMN CurrencyCode SET DEFAULT 'FC100';
+
+-- Notes of voids (HTYPE 'V', HDATE_LINK = HDATE + HNO) and cancellations.
+CREATE TABLE IF NOT EXISTS REASON_H (
+    HDATE_LINK varchar(20), HTYPE varchar(1), NOTE varchar(500), REG_DATE timestamp DEFAULT now()
 );

@@ -72,19 +72,19 @@ namespace POPsAPI.Common {
                 // Only LNO = 0 rows are selected.
                 sb.AppendLine("SELECT OD.QTY * -1 qty, NAME1, NAME2, OD.SPRICE AS PRICE, LNO ");
                 sb.AppendLine(", SDC.DC_AMT, (SELECT DCNAME FROM DC_MST ");
-                sb.AppendLine("LEFT OUTER JOIN SALE_DC SDC ON OD.HDATE = SDC.HDATE AND OD.HNO = SDC.HNO AND SDC.SALE_DID = OD.SNO ");
                 sb.AppendLine("WHERE DC_MST.DCCODE = SDC.BAS_DC) AS NAME, OD.SNO, WEIGHTCHK, OD.SPRICE - OD.PRICE AS MPRICE, IsEntertainer ");
                 sb.AppendLine("FROM SALE_D OD ");
+                sb.AppendLine("LEFT OUTER JOIN SALE_DC SDC ON OD.HDATE = SDC.HDATE AND OD.HNO = SDC.HNO AND SDC.SALE_DID = OD.SNO ");
                 sb.AppendLine("JOIN ITEM IT ON OD.ITEM_SUBMENU = IT.ITEM_CODE ");
-                sb.AppendLine("WHERE OD.HDATE = @hdate AND OD.HNO = @hno AND LNO = 0 AND SNO = @sno ");
+                sb.AppendLine("WHERE OD.HDATE = @hdate AND OD.HNO = @hno AND LNO = 0 AND OD.SNO = @sno ");
                 sb.AppendLine("");
             }
             else {
                 sb.AppendLine("SELECT OD.QTY, NAME1, NAME2, OD.SPRICE AS PRICE, LNO ");
                 sb.AppendLine(", SDC.DC_AMT, (SELECT DCNAME FROM DC_MST ");
-                sb.AppendLine("LEFT OUTER JOIN SALE_DC SDC ON OD.HDATE = SDC.HDATE AND OD.HNO = SDC.HNO AND SDC.SALE_DID = OD.SNO ");
                 sb.AppendLine("WHERE DC_MST.DCCODE = SDC.BAS_DC) AS NAME, OD.SNO, WEIGHTCHK, OD.SPRICE - OD.PRICE AS MPRICE, IsEntertainer ");
                 sb.AppendLine("FROM SALE_D OD ");
+                sb.AppendLine("LEFT OUTER JOIN SALE_DC SDC ON OD.HDATE = SDC.HDATE AND OD.HNO = SDC.HNO AND SDC.SALE_DID = OD.SNO ");
                 sb.AppendLine("JOIN ITEM IT ON OD.ITEM_SUBMENU = IT.ITEM_CODE ");
                 sb.AppendLine("WHERE OD.HDATE = @hdate AND OD.HNO = @hno AND LNO = 0 ");
                 sb.AppendLine("");
@@ -105,7 +105,7 @@ namespace POPsAPI.Common {
             sb.AppendLine("");
 
             if(_sno != null && _sno != "") {
-                sb.AppendLine("SELECT OA.SNO, NAME,FIELD20 AS CategoryCode,APPAMT,APPTYPE,IDSTR,APPNO,CARDCOMPANY_NAME ");
+                sb.AppendLine("SELECT OA.SNO, NAME,PAY_MST.FIELD20 AS CategoryCode,APPAMT,APPTYPE,IDSTR,APPNO,CARDCOMPANY_NAME ");
                 sb.AppendLine(", (CR.IS_AMT - CR.US_AMT) AS RE_AMT, COMPANYNO, IN_NAME, EXPDATE, CARDSWIP, CARDCOMPANY_CODE, FIELD4, FIELD12, APPDATE, PAY_TYPE ");
                 sb.AppendLine("FROM SALE_AC OA ");
                 sb.AppendLine("LEFT JOIN PAY_MST ON OA.PAY_TYPE = PayCode ");
@@ -119,7 +119,7 @@ namespace POPsAPI.Common {
                 cmd.Parameters.AddWithValue("@sno", SqlDbType.Char).Value = _sno == null ? string.Empty : _sno;
             }
             else {
-                sb.AppendLine("SELECT OA.SNO, NAME,FIELD20 AS CategoryCode,APPAMT,APPTYPE,IDSTR,APPNO,CARDCOMPANY_NAME");
+                sb.AppendLine("SELECT OA.SNO, NAME,PAY_MST.FIELD20 AS CategoryCode,APPAMT,APPTYPE,IDSTR,APPNO,CARDCOMPANY_NAME");
                 sb.AppendLine(", (CR.IS_AMT - CR.US_AMT) AS RE_AMT, COMPANYNO, IN_NAME, EXPDATE, CARDSWIP, CARDCOMPANY_CODE,field4, FIELD4, FIELD12, APPDATE, PAY_TYPE ");
                 sb.AppendLine("FROM SALE_AC OA ");
                 sb.AppendLine("LEFT JOIN PAY_MST ON OA.PAY_TYPE = PayCode ");
