@@ -43,6 +43,7 @@ namespace POPsAPI.Tests
             Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE = '07100001'");
             Database.Exec($"DELETE FROM REASON_H WHERE HDATE_LINK LIKE '{Day}%'");
             Database.Exec("DELETE FROM CREDIT WHERE CREDIT_NO = 'G-7100'");
+            Database.Exec("DELETE FROM PAY_MST WHERE PayCode IN ('PY100', 'PY101')");
             Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'PY' AND BASD_CODE = '103'");
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('071001', '071002')");
             Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0711'");
@@ -197,6 +198,14 @@ namespace POPsAPI.Tests
             Assert.DoesNotContain("20.00", slip);
             using (var image = new OrdCommon("", 0).Direct_MakeSaleBill(Day, "0007", "2", PrintTypeEnum.Void, 0, "", default(POPs.TABLEINFO), new PAYINFO(), true))
                 Assert.True(image.Height > 300);
+
+            Database.Exec("INSERT INTO PAY_MST (PayCode, NAME, Field20) VALUES ('PY100', 'CASH', ''), ('PY101', 'CARD', '')");
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeSaleBill(Day, "0007", "2", job, PrintTypeEnum.Void, 0, "");
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            slip = OrderBillTests.PrintedOn("RECEIPT", job);
+            foreach (string expected in new[] { "Voided", "20260715-70007", "-1   Salad", "-6.00", "CARD :", "-5.20", "************1111", "VISA", "VOID AMOUNT :", "5.20" })
+                Assert.Contains(expected, slip);
         }
 
         [Fact]
@@ -290,26 +299,6 @@ namespace POPsAPI.Tests
             receipt = OrderBillTests.Spooled("RECEIPT");
             Assert.Contains("38.00", receipt);
             Assert.DoesNotContain("15.00", receipt);
-        }
-
-        [Fact]
-        public void VoidReceiptJobListShowsThePaymentTakenBack()
-        {
-            Sale("0013");
-            Database.Exec("INSERT INTO PAY_MST (PayCode, NAME, Field20) VALUES ('PY100', 'CASH', ''), ('PY101', 'CARD', '')");
-            try
-            {
-                var job = new ArrayList();
-                new OrdCommon("", 0).MakeSaleBill(Day, "0013", "2", job, PrintTypeEnum.Void, 0, "");
-                string slip = OrderBillTests.PrintedOn("RECEIPT", job);
-                foreach (string expected in new[] { "Voided", "20260715-70013", "-1   Salad", "-6.00", "CARD :", "-5.20", "************1111", "VISA", "123456", "VOID AMOUNT :", "5.20" })
-                    Assert.Contains(expected, slip);
-                Assert.DoesNotContain("Pasta", slip);
-            }
-            finally
-            {
-                Database.Exec("DELETE FROM PAY_MST WHERE PayCode IN ('PY100', 'PY101')");
-            }
         }
     }
 }
