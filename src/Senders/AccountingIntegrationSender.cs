@@ -27,7 +27,7 @@ namespace POPsAPI.Senders
             var controllers = new List<BaseController>();
             foreach (System.Data.DataRow system in systems.Rows)
             {
-                controllers.Add(IntegrationFactory.GetIntegrationController((Models.Enum.AccountingSystemEnum)(int.Parse(system["ID"].ToString()))));
+                controllers.Add(IntegrationFactory.GetIntegrationController((Models.Enum.AccountingSystemEnum)(int.Parse(system["SYSTEM_CODE"].ToString()))));
             }
 
             LoadedControllers = controllers.ToArray();

@@ -204,8 +204,8 @@ namespace POPsAPI.Pipe.AccountingSystem.Controllers
                 items = GetItems();
                 itemClassesType = ItemClassesEnum;
                 IMsgSetResponse responseSet = sessionManager.DoRequests(requestMsgSet);
-                payMethodsName = GetStringArrayOfIRetList(responseSet, 0);
-                otherChargesName = GetStringArrayOfIRetList(responseSet, 1);
+                payMethodsName = GetStringArrayOfIRetList(responseSet, 1);
+                otherChargesName = GetStringArrayOfIRetList(responseSet, 0);
                 accountsName = GetStringArrayOfIRetList(responseSet, 2);
                 result.AddRange(new object[] { payMethodsName, otherChargesName, accountsName, items, itemClassesType });
                 return result;
