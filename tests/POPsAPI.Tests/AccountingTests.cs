@@ -79,7 +79,7 @@ namespace POPsAPI.Tests
         static MappingItem Map(string key, string value) => new MappingItem { Key = key, Value = value };
 
         /// <summary>A closed sale of the given day and number (check number = HNO) with its lines (item code, qty, price, VAT added)
-        /// and payments (pay code, amount), as the sale list hands it to the accounting link.</summary>
+        /// and payments (pay code, amount), as the list of normal sales hands it to the accounting link (a refund sale is not in it).</summary>
         static SaleIDAccounting Sale(string hdate, string hno, string customer, (string item, int qty, double price, double vat)[] lines,
                                      (string payType, double amount)[] payments, double surcharge = 0, string saleType = null, string refundOf = null)
         {
@@ -95,8 +95,8 @@ namespace POPsAPI.Tests
                 Database.Exec("INSERT INTO SALE_AC (HDATE, HNO, SNO, PAY_TYPE, APPAMT, REG_DATE) " +
                               $"VALUES ('{hdate}', '{hno}', {i + 1}, '{payments[i].payType}', {payments[i].amount}, '{hdate} 12:{30 + i}')");
             DateTime day = hdate.FromHdateOrCheckLinkToDate();
-            return SalesRepository.GetCheckLinkBetween(day, day, saleType == null ? SaleStatusEnum.Normal : SaleStatusEnum.Total)
-                .Single(s => s.Hno == hno).ToAccountingSaleID(QuickBooks());
+            SaleID listed = SalesRepository.GetCheckLinkBetween(day, day, SaleStatusEnum.Normal).SingleOrDefault(s => s.Hno == hno);
+            return listed?.ToAccountingSaleID(QuickBooks());
         }
 
         static DataTable Rows(string sql)
@@ -133,6 +133,210 @@ namespace POPsAPI.Tests
             Assert.Equal((int)AccountSystemLogStatusEnum.Done, Convert.ToInt32(log["Status"]));
             Assert.Equal("202702100012", AccountingSystemLogRepository.GetSaleLinkOfDoneInvoices(DateTime.Today, DateTime.Today).Rows[0]["SaleLink"].ToString());
             Assert.Equal("1001", AccountingSystemLogRepository.GetAuditEmployees().Rows[0]["EmpCode"].ToString());
+        }
+
+        [Fact]
+        public void RepositoryKeepsSettingsPosAndSyncTimeOfASystem()
+        {
+            AccountingSystemRepository.ResetDefault();
+            Assert.False(AccountingSystemRepository.IsConfigured(QB));
+            Assert.Null(AccountingSystemRepository.GetConnectionSettings<LocalConnectionSettings>(QB).DataPath);
+            Assert.Empty(AccountingSystemRepository.GetConfigSettings(QB).MappingConfig.PaymentsMethod);
+            Assert.Null(AccountingSystemRepository.GetLastSync(QB));
+
+            AccountingSystemRepository.SetConnectionSettings(QB, new LocalConnectionSettings { DataPath = @"C:\QB\Corner Cafe.qbw" });
+            var config = new BaseConfigSettings();
+            config.SyncConfig.SyncType = SyncConfiguration.SyncTypeEnum.PartialSync;
+            config.MappingConfig.PaymentsMethod.Add(Map("PY101", "Visa"));
+            AccountingSystemRepository.SetConfigSettings(QB, config);
+            AccountingSystemRepository.AssignToPosID(QB, "02");
+            AccountingSystemRepository.SetLastSync(QB);
+
+            Assert.True(AccountingSystemRepository.IsConfigured(QB));
+            Assert.Equal(@"C:\QB\Corner Cafe.qbw", AccountingSystemRepository.GetConnectionSettings<LocalConnectionSettings>(QB).DataPath);
+            BaseConfigSettings read = AccountingSystemRepository.GetConfigSettings(QB);
+            Assert.Equal(SyncConfiguration.SyncTypeEnum.PartialSync, read.SyncConfig.SyncType);
+            Assert.Equal("Visa", read.MappingConfig.PaymentsMethod.Single(m => m.Key == "PY101").Value);
+            Assert.Equal("02", AccountingSystemRepository.GetPosID(QB));
+            Assert.InRange(AccountingSystemRepository.GetLastSync(QB).Value, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            Assert.Equal("QuickBooks Desktop", AccountingSystemRepository.GetSystemsName().Select("SYSTEM_CODE = 1").Single()["NAME"]);
+            Assert.Contains(AccountingSystemRepository.LoadAccountingSysIntegration().Rows.Cast<DataRow>(), r => r["SYSTEM_CODE"].ToString() == "1");
+
+            AccountingSystemRepository.ResetConfiguration(QB);
+            Assert.False(AccountingSystemRepository.IsConfigured(QB));
+            Assert.Equal("", AccountingSystemRepository.GetPosID(QB));
+            Assert.NotNull(AccountingSystemRepository.GetConnectionSettings<LocalConnectionSettings>(QB).DataPath);
+            AccountingSystemRepository.ResetConnection(QB);
+            Assert.Null(AccountingSystemRepository.GetConnectionSettings<LocalConnectionSettings>(QB).DataPath);
+            Assert.NotNull(AccountingSystemRepository.GetLastSync(QB));
+            AccountingSystemRepository.ResetDefault(QB);
+            Assert.Null(AccountingSystemRepository.GetLastSync(QB));
+        }
+
+        [Fact]
+        public void SenderRunsWorkOnTheSystemsOfThisPosWhenTheyAreSetToSyncAtOnce()
+        {
+            BaseController qb = QuickBooks();
+            Assert.Same(qb, IntegrationFactory.GetIntegrationController(QB));
+            Assert.Equal("01", qb.RunOnPOSID);
+            Assert.Equal(CompanyFile, ((BaseController<LocalConnectionSettings>)qb).ConnectionSettings.DataPath);
+            Assert.Equal(new[] { qb }, AccountingIntegrationSender.Instance.LoadedControllers);
+
+            var ran = new List<BaseController>();
+            AccountingIntegrationSender.Instance.TryPerformInAllAccountingSystems(c => ran.Add(c));
+            Assert.Equal(new[] { qb }, ran);
+
+            qb.ConfigurationSettings.SyncConfig.SyncType = SyncConfiguration.SyncTypeEnum.FullSync;
+            AccountingIntegrationSender.Instance.TryPerformInAllAccountingSystems(c => ran.Add(c));
+            Assert.Single(ran);
+            AccountingIntegrationSender.Instance.TryPerformInAllAccountingSystems(c => ran.Add(c), false);
+            Assert.Equal(2, ran.Count);
+            qb.ConfigurationSettings.SyncConfig.SyncType = SyncConfiguration.SyncTypeEnum.Immediately;
+
+            qb.RunOnPOSID = "02";
+            AccountingIntegrationSender.Instance.TryPerformInAllAccountingSystems(c => ran.Add(c), false);
+            qb.RunOnPOSID = "01";
+            Assert.Equal(2, ran.Count);
+        }
+
+        [Fact]
+        public void SetupDataListsTheCompanyAndPosItemsAreAddedToIt()
+        {
+            BaseController qb = QuickBooks();
+            qb.TestConnection();
+
+            List<object> setup = qb.GetSetupData();
+            Assert.Contains("Visa", (string[])setup[0]);
+            Assert.Empty((string[])setup[1]);
+            Assert.Contains("Sales", (string[])setup[2]);
+            Assert.Contains("QB Burger", (string[])setup[3]);
+            Assert.Equal(typeof(QuickbooksItemClasses), setup[4]);
+
+            qb.InsertItem("QB Water", new[] { "Sales" }, QuickbooksItemClasses.NonInventory);
+            qb.InsertItem("QB Crate", new[] { "Sales", "Inventory Asset", "Cost of Goods Sold" }, QuickbooksItemClasses.Inventory);
+            Assert.Contains("QB Water", qb.GetItems());
+            Assert.Contains("QB Crate", qb.GetItems());
+            Assert.NotNull(qb.GetNonTaxCode());
+        }
+
+        [Fact]
+        public void ItemsNeedAPosItemAndANewNameAndCallsAnOpenSession()
+        {
+            BaseController qb = QuickBooks();
+            Assert.Throws<ItemNotValidException>(() => qb.InsertItem("QB Burger", new[] { "Sales" }, QuickbooksItemClasses.Service));
+            Assert.Equal("Error while processing item: No Such Dish",
+                         Assert.Throws<Exception>(() => qb.InsertItem("No Such Dish", new[] { "Sales" }, QuickbooksItemClasses.Service)).Message);
+
+            qb.UseManualOpenCloseConnection = true;
+            qb.Connect();
+            Assert.Contains("QB Fries", qb.GetItems());
+            qb.Disconnect();
+            Assert.Throws<InvalidOperationException>(() => qb.GetItems());
+            qb.UseManualOpenCloseConnection = false;
+        }
+
+        [Fact]
+        public void CustomersAreAddedOnceByTheirCode()
+        {
+            BaseController qb = QuickBooks();
+            var customer = new Customer { CustomerCode = "00000903", LastName = "Sato", Phone = "555-0903" };
+
+            string id = qb.InsertCustomer(customer);
+
+            Assert.Equal(id, qb.GetOrInsertCustomer(customer));
+            Assert.Equal(id, ((ICustomerRet)qb.GetCustomer("00000903")).ListID.GetValue());
+            Assert.StartsWith("Error while adding customer", Assert.Throws<InvalidOperationException>(() => qb.InsertCustomer(customer)).Message);
+            Assert.Null(qb.GetCustomer("09999999"));
+            Assert.NotEqual(id, qb.GetOrInsertCustomer(new Customer { CustomerCode = "00000904" }));
+        }
+
+        [Fact]
+        public void AnInvoiceSentAgainReplacesTheFirstAndAnUnmappedPaymentFailsIt()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270211", "0021", "00000901", new[] { ("090001", 1, 6.5, 0.0) }, new[] { ("PY100", 6.5) });
+            qb.InsertInvoice(sale, false);
+            Assert.Equal(6.5, qb.InsertInvoice(sale, false));
+            Assert.Single(qb.GetAllInvoicesRef(new DateTime(2027, 2, 11), new DateTime(2027, 2, 11)));
+            Assert.Empty(qb.GetPaymentIDs(sale));
+
+            SaleIDAccounting gift = Sale("20270211", "0022", "00000901", new[] { ("090002", 1, 3.0, 0.0) }, new[] { ("PY105", 3.0) });
+            Assert.Contains("Payment method is not mapped", Assert.Throws<PaymentException>(() => qb.InsertInvoice(gift, true)).Message);
+            Assert.Equal((int)AccountSystemLogStatusEnum.Failed, Convert.ToInt32(clsDBProcess.DBSelect(
+                "SELECT H.Status FROM ACT_SYS_INTEGRATION_LOG_H H JOIN ACT_SYS_INTEGRATION_LOG_INVOICE I ON I.LogID = H.LogID WHERE I.SaleLink = '202702110022'")));
+        }
+
+        [Fact]
+        public void HouseAccountPaymentPaysTheCustomersOpenInvoice()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270215", "0031", "00000902", new[] { ("090001", 2, 5.0, 0.0) }, new[] { ("PY104", 10.0) });
+            Assert.Equal(10.0, qb.InsertInvoice(sale, true));
+            Assert.Equal(10.0, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+            Database.Exec("INSERT INTO CUSTOMER_AC (HDATE, HNO, SNO, CUSTOMER_CODE, PAY_TYPE, APPAMT, REG_DATE) VALUES ('20270220', '0001', 1, '00000902', 'PY101', 10, '2027-02-20 09:00')");
+            HAPaymentID payment = HouseAccountRepository.GetPaymentRange(new DateTime(2027, 2, 20), new DateTime(2027, 2, 20)).Single();
+
+            qb.InsertHouseAccountsPayments(payment);
+
+            Assert.Equal(0.0, ((ICustomerRet)qb.GetCustomer("00000902")).TotalBalance.GetValue());
+            Assert.Equal(0.0, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+            DataRow log = AccountingSystemLogRepository.GetPaymentIDOfDonePayments(new DateTime(2027, 2, 20), new DateTime(2027, 2, 20)).Rows.Cast<DataRow>().Single();
+            Assert.Equal("2027022000011", log["LocalPaymentID"].ToString());
+            Assert.Equal("022000011", clsDBProcess.DBSelect("SELECT RefNumber FROM ACT_SYS_INTEGRATION_LOG_HA"));
+
+            Assert.Equal("House Account payment to customer (Levi) has been failed", Assert.Throws<Exception>(() => qb.InsertHouseAccountsPayments(payment)).Message);
+            Assert.Equal("1", clsDBProcess.DBSelect($"SELECT COUNT(*) FROM ACT_SYS_INTEGRATION_LOG_H WHERE Status = {(int)AccountSystemLogStatusEnum.Failed}"));
+        }
+
+        [Fact]
+        public void VoidedSaleZeroesTheInvoiceAndDropsItsPayment()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270212", "0041", "00000901", new[] { ("090001", 1, 6.5, 0.0), ("090002", 1, 3.0, 0.0) }, new[] { ("PY100", 9.5) });
+            qb.InsertInvoice(sale, true);
+
+            qb.VoidInvoice(sale);
+
+            Assert.Contains("\"Desc\": \"Void Item\"", File.ReadAllText(CompanyFile));
+            Assert.Empty(qb.GetPaymentIDs(sale));
+            Assert.Equal(0.0, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+            Assert.Equal($"{(int)AccountSystemLogOperationEnum.Void}|{(int)AccountSystemLogStatusEnum.Done}",
+                         clsDBProcess.DBSelect($"SELECT CAST(Operation AS varchar) + '|' + CAST(Status AS varchar) FROM ACT_SYS_INTEGRATION_LOG_H WHERE Operation <> {(int)AccountSystemLogOperationEnum.Insert}"));
+        }
+
+        [Fact]
+        public void RefundKeepsTheRefundedItemOnTheInvoice()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270213", "0051", "00000901", new[] { ("090001", 2, 6.5, 0.0), ("090002", 1, 3.0, 0.0) }, new[] { ("PY100", 16.0) });
+            qb.InsertInvoice(sale, true);
+            Sale("20270213", "0052", "00000901", new[] { ("090002", 1, -3.0, 0.0) }, new[] { ("PY100", -3.0) }, saleType: "R", refundOf: "202702130051");
+
+            qb.RefundInvoice(sale);
+
+            Assert.Contains("\"Desc\": \"Refund: Item\"", File.ReadAllText(CompanyFile));
+            Assert.Equal($"{(int)AccountSystemLogOperationEnum.Refund}|{(int)AccountSystemLogStatusEnum.Done}",
+                         clsDBProcess.DBSelect($"SELECT CAST(Operation AS varchar) + '|' + CAST(Status AS varchar) FROM ACT_SYS_INTEGRATION_LOG_H WHERE Operation <> {(int)AccountSystemLogOperationEnum.Insert}"));
+            Assert.Empty(qb.GetPaymentIDs(sale));
+            Assert.Equal(0.0, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+        }
+
+        [Fact]
+        public void ChangedPaymentMethodIsSentAgain()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270214", "0061", "00000901", new[] { ("090001", 1, 6.5, 0.0) }, new[] { ("PY100", 6.5) });
+            qb.InsertInvoice(sale, true);
+            string first = qb.GetPaymentIDs(sale).Single().PaymentId;
+            Database.Exec("UPDATE SALE_AC SET PAY_TYPE = 'PY101' WHERE HDATE = '20270214'");
+
+            qb.ChangeInvoicePaymentMethod(sale);
+
+            Assert.NotEqual(first, qb.GetPaymentIDs(sale).Single().PaymentId);
+            Assert.Contains("\"PaymentMethod\": \"Visa\"", File.ReadAllText(CompanyFile));
+            Assert.Equal(0.0, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+            Assert.Equal($"{(int)AccountSystemLogOperationEnum.Update}|{(int)AccountSystemLogStatusEnum.Done}",
+                         clsDBProcess.DBSelect($"SELECT CAST(Operation AS varchar) + '|' + CAST(Status AS varchar) FROM ACT_SYS_INTEGRATION_LOG_H WHERE Operation <> {(int)AccountSystemLogOperationEnum.Insert}"));
         }
     }
 }
