@@ -78,12 +78,15 @@ namespace POPsAPI.Tests
 
         static MappingItem Map(string key, string value) => new MappingItem { Key = key, Value = value };
 
-        /// <summary>A closed sale of the given day and number (check number = HNO) with its lines (item code, qty, price, VAT added)
+        /// <summary>A closed sale of the given day and number (check number = HNO) with its lines (item code, qty, price, VAT added), charges
         /// and payments (pay code, amount), as the list of normal sales hands it to the accounting link (a refund sale is not in it).</summary>
         static SaleIDAccounting Sale(string hdate, string hno, string customer, (string item, int qty, double price, double vat)[] lines,
-                                     (string payType, double amount)[] payments, double surcharge = 0, string saleType = null, string refundOf = null)
+                                     (string payType, double amount)[] payments, double surcharge = 0, double discount = 0,
+                                     string saleType = null, string refundOf = null)
         {
-            double total = lines.Sum(l => l.qty * l.price + l.vat) + surcharge;
+            double total = lines.Sum(l => l.qty * l.price + l.vat) + surcharge - discount;
+            if (discount != 0)
+                Database.Exec($"INSERT INTO SALE_DC (HDATE, HNO, SNO, SALE_DID, BAS_DC, DC_AMT) VALUES ('{hdate}', '{hno}', 1, '0', 'DC000', {discount})");
             Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, CUSTOMER_CODE, SERVER_EMPCODE, REG_EMPCODE, TAMT, SURCHARGE, SALETYPE, REFUND_LINK, CAN_INSERT_INTEGRATION, REG_DATE) " +
                           $"VALUES ('{hdate}', '{hno}', '{hdate}0{hno}', '{customer}', '9001', '9001', {total}, {surcharge}, {(saleType == null ? "NULL" : $"'{saleType}'")}, " +
                           $"{(refundOf == null ? "NULL" : $"'{refundOf}'")}, 1, '{hdate} 12:00')");
@@ -111,9 +114,9 @@ namespace POPsAPI.Tests
         {
             BaseController qb = QuickBooks();
             SaleIDAccounting sale = Sale("20270210", "0012", "00000901", new[] { ("090001", 2, 6.5, 0.0), ("090002", 1, 3.0, 0.3) },
-                                         new[] { ("PY100", 17.3) }, surcharge: 1);
+                                         new[] { ("PY100", 16.3) }, surcharge: 1, discount: 1);
 
-            Assert.Equal(17.3, qb.InsertInvoice(sale, true));
+            Assert.Equal(16.3, qb.InsertInvoice(sale, true));
 
             var invoice = (IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Heavy);
             Assert.Equal(0.0, invoice.BalanceRemaining.GetValue());
@@ -128,11 +131,15 @@ namespace POPsAPI.Tests
             DataRow log = Rows("SELECT * FROM ACT_SYS_INTEGRATION_LOG_INVOICE I JOIN ACT_SYS_INTEGRATION_LOG_H H ON H.LogID = I.LogID").Rows.Cast<DataRow>().Single();
             Assert.Equal("202702100012", log["SaleLink"].ToString());
             Assert.Equal("021000012", log["AccountingCheckNumber"].ToString());
-            Assert.Equal(17.3, Convert.ToDouble(log["TotalAmountPOPs"]));
-            Assert.Equal(17.3, Convert.ToDouble(log["TotalAmountAccounting"]));
+            Assert.Equal(16.3, Convert.ToDouble(log["TotalAmountPOPs"]));
+            Assert.Equal(16.3, Convert.ToDouble(log["TotalAmountAccounting"]));
             Assert.Equal((int)AccountSystemLogStatusEnum.Done, Convert.ToInt32(log["Status"]));
             Assert.Equal("202702100012", AccountingSystemLogRepository.GetSaleLinkOfDoneInvoices(DateTime.Today, DateTime.Today).Rows[0]["SaleLink"].ToString());
             Assert.Equal("1001", AccountingSystemLogRepository.GetAuditEmployees().Rows[0]["EmpCode"].ToString());
+            Assert.Contains(Rows("SELECT LogMsg FROM ACT_SYS_INTEGRATION_LOGMSG").Rows.Cast<DataRow>(), r => r[0].ToString() == "Invoice #2027021000012 has been inserted");
+            string company = File.ReadAllText(CompanyFile);
+            Assert.Contains("\"Desc\": \"Item VAT\"", company);
+            Assert.Contains("\"Desc\": \"POPs Discount\"", company);
         }
 
         [Fact]
@@ -251,19 +258,41 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
-        public void AnInvoiceSentAgainReplacesTheFirstAndAnUnmappedPaymentFailsIt()
+        public void AnInvoiceSentAgainReplacesTheFirst()
         {
             BaseController qb = QuickBooks();
             SaleIDAccounting sale = Sale("20270211", "0021", "00000901", new[] { ("090001", 1, 6.5, 0.0) }, new[] { ("PY100", 6.5) });
             qb.InsertInvoice(sale, false);
+
             Assert.Equal(6.5, qb.InsertInvoice(sale, false));
+
             Assert.Single(qb.GetAllInvoicesRef(new DateTime(2027, 2, 11), new DateTime(2027, 2, 11)));
             Assert.Empty(qb.GetPaymentIDs(sale));
+            Assert.Equal(6.5, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+        }
 
-            SaleIDAccounting gift = Sale("20270211", "0022", "00000901", new[] { ("090002", 1, 3.0, 0.0) }, new[] { ("PY105", 3.0) });
-            Assert.Contains("Payment method is not mapped", Assert.Throws<PaymentException>(() => qb.InsertInvoice(gift, true)).Message);
-            Assert.Equal((int)AccountSystemLogStatusEnum.Failed, Convert.ToInt32(clsDBProcess.DBSelect(
-                "SELECT H.Status FROM ACT_SYS_INTEGRATION_LOG_H H JOIN ACT_SYS_INTEGRATION_LOG_INVOICE I ON I.LogID = H.LogID WHERE I.SaleLink = '202702110022'")));
+        [Fact]
+        public void AnUnmappedChargeOrPaymentFailsTheInvoice()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270211", "0022", "00000901", new[] { ("090002", 1, 3.0, 0.0) }, new[] { ("PY105", 3.0) });
+            List<MappingItem> charges = qb.ConfigurationSettings.MappingConfig.ChargesMap;
+            MappingItem gratuity = charges.Single(m => m.Key == "Gratuity");
+            charges.Remove(gratuity);
+            try
+            {
+                Assert.Equal("[Gratuity] is not configure", Assert.Throws<Exception>(() => qb.InsertInvoice(sale, true)).Message);
+            }
+            finally
+            {
+                charges.Add(gratuity);
+            }
+            Assert.Null(qb.GetInvoice(sale, InvoiceFetchParameters.Light));
+
+            Assert.Contains("Payment method is not mapped", Assert.Throws<PaymentException>(() => qb.InsertInvoice(sale, true)).Message);
+            Assert.NotNull(qb.GetInvoice(sale, InvoiceFetchParameters.Light));
+            Assert.Equal(new[] { (int)AccountSystemLogStatusEnum.Failed, (int)AccountSystemLogStatusEnum.Failed },
+                         Rows("SELECT Status FROM ACT_SYS_INTEGRATION_LOG_H").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
         }
 
         [Fact]
