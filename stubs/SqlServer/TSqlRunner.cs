@@ -509,6 +509,24 @@ namespace SqlServer
             }
         }
 
+        // PostgreSQL's binary numeric (ndigits, weight, sign, dscale, base-10000 digits), cut to the 28 places of System.Decimal.
+        private static decimal WideNumeric(System.IO.Stream stream)
+        {
+            var r = new System.IO.BinaryReader(stream);
+            Func<int> next = () => (r.ReadByte() << 8) | r.ReadByte();
+            int ndigits = next(), weight = (short)next(), sign = next();
+            next();
+            decimal value = 0;
+            for (int k = 0; k < ndigits && weight - k >= -7; k++)
+            {
+                decimal d = next();
+                for (int e = weight - k; e > 0; e--) d *= 10000;
+                for (int e = weight - k; e < 0; e++) d /= 10000;
+                value += d;
+            }
+            return sign == 0x4000 ? -value : value;
+        }
+
         private static DataTable Read(NpgsqlDataReader reader)
         {
             var table = new DataTable();
@@ -531,7 +549,12 @@ namespace SqlServer
             table.BeginLoadData();
             while (reader.Read())
             {
-                reader.GetValues(values);
+                for (int i = 0; i < values.Length; i++)
+                {
+                    try { values[i] = reader.GetValue(i); }
+                    // A numeric quotient with more digits than System.Decimal holds (SQL Server caps them at 38).
+                    catch (OverflowException) { values[i] = WideNumeric(reader.GetStream(i)); }
+                }
                 table.Rows.Add(values);
             }
             table.EndLoadData();
