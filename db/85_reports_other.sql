@@ -36,6 +36,8 @@ ALTER TABLE SALE_AC
 ALTER TABLE SALE_D
     ADD COLUMN IF NOT EXISTS SPRICE numeric(18,4) DEFAULT 0,
     ADD COLUMN IF NOT EXISTS ItemSize varchar(10),
+    ADD COLUMN IF NOT EXISTS COST numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAXTYPE1 varchar(1) DEFAULT '0',
     ADD COLUMN IF NOT EXISTS REG_DATE timestamp DEFAULT now();
 
 ALTER TABLE SALE_DEL
@@ -53,11 +55,13 @@ ALTER TABLE CUSTOMER
 CREATE TABLE IF NOT EXISTS SALE_DC (
     HDATE char(8) NOT NULL,
     HNO varchar(4) NOT NULL,
-    SNO int NOT NULL DEFAULT 1,
-    SALE_DID varchar(10) DEFAULT '0',
-    BAS_DC varchar(10),
-    DC_AMT numeric(18,4) DEFAULT 0
+    SNO int NOT NULL,
+    PRIMARY KEY (HDATE, HNO, SNO)
 );
+ALTER TABLE SALE_DC
+    ADD COLUMN IF NOT EXISTS SALE_DID varchar(10) DEFAULT '0',
+    ADD COLUMN IF NOT EXISTS BAS_DC varchar(10),
+    ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0;
 
 -- Modifiers of the sold lines.
 CREATE TABLE IF NOT EXISTS SALE_M (
@@ -75,16 +79,17 @@ CREATE TABLE IF NOT EXISTS SALE_M (
 -- Pay-ins and pay-outs of the drawer: CASH_TYPE '0'..'4'.
 CREATE TABLE IF NOT EXISTS CASH (
     HDATE char(8) NOT NULL,
-    HNO varchar(4),
-    REG_DATE timestamp DEFAULT now(),
-    CASH_TYPE varchar(1),
-    AMT numeric(18,4) DEFAULT 0,
-    ACCOUNT_CODE varchar(10),
-    REG_EMPCODE varchar(6),
-    REMA varchar(500),
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10) NOT NULL,
     POS_ID varchar(10),
-    CASHBOX varchar(10)
+    CASH_TYPE char(1),
+    ACCOUNT_CODE varchar(10),
+    AMT numeric(18,4) DEFAULT 0,
+    CLOSE_TYPE char(1) DEFAULT '0',
+    REG_EMPCODE varchar(6),
+    REG_DATE timestamp DEFAULT now()
 );
+ALTER TABLE CASH ADD COLUMN IF NOT EXISTS REMA varchar(500);
 
 -- Every opening of the cash drawer; OPEN_TYPE 0 = with a sale, else without.
 CREATE TABLE IF NOT EXISTS CASHDRAW_LOG (
@@ -131,6 +136,23 @@ CREATE TABLE IF NOT EXISTS IV_SALE (
     IVTYPE varchar(1)
 );
 
+-- Stock taken by a modifier's additional choice: per item (ITEM_MODIFIER_ADDITIONAL), else per
+-- modifier entity (MODIFIER_ENTITY_ADDITIONAL); ADDITIONAL_CODE a BAS_D code, IVCONVERT the quantity.
+CREATE TABLE IF NOT EXISTS ITEM_MODIFIER_ADDITIONAL (
+    ITEM_CODE varchar(6) NOT NULL,
+    MODIFIER_HCODE varchar(10) NOT NULL,
+    MODIFIER_ECODE varchar(10) NOT NULL,
+    ADDITIONAL_CODE varchar(10) NOT NULL,
+    IVCONVERT numeric(18,5) DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS MODIFIER_ENTITY_ADDITIONAL (
+    MODIFIER_HCODE varchar(10) NOT NULL,
+    MODIFIER_ECODE varchar(10) NOT NULL,
+    ADDITIONAL_CODE varchar(10) NOT NULL,
+    ITEM_CODE varchar(6),
+    IVCONVERT numeric(18,5) DEFAULT 0
+);
+
 -- Customer survey answers.
 CREATE TABLE IF NOT EXISTS QuestionsTbl (
     ID int PRIMARY KEY,
@@ -151,41 +173,40 @@ CREATE TABLE IF NOT EXISTS ACT_SYS_INTEGRATION_LOG_H (
     SYSTEM_CODE int NOT NULL,
     LogID int NOT NULL,
     Operation int,
-    RegDate timestamp DEFAULT now(),
-    Status varchar(5),
+    RegDate timestamp,
+    Status int,
     EmpCode varchar(6),
-    hide smallint DEFAULT 0,
+    HIDE smallint DEFAULT 0,
     PRIMARY KEY (SYSTEM_CODE, LogID)
 );
-ALTER TABLE ACT_SYS_INTEGRATION_LOG_H ADD COLUMN IF NOT EXISTS hide smallint DEFAULT 0;
-
 CREATE TABLE IF NOT EXISTS ACT_SYS_INTEGRATION_LOG_INVOICE (
     SYSTEM_CODE int NOT NULL,
     LogID int NOT NULL,
     SaleLink varchar(12),
     CheckNumber varchar(20),
-    AccountingCheckNumber varchar(50),
+    AccountingCheckNumber varchar(20),
     LastSaleAC_REGDATE timestamp,
     TotalAmountPOPs numeric(18,4),
-    TotalAmountAccounting numeric(18,4)
+    TotalAmountAccounting numeric(18,4),
+    PRIMARY KEY (SYSTEM_CODE, LogID)
 );
-
 CREATE TABLE IF NOT EXISTS ACT_SYS_INTEGRATION_LOG_HA (
     SYSTEM_CODE int NOT NULL,
     LogID int NOT NULL,
     LocalPaymentID varchar(20),
     CUSTOMER_CODE varchar(8),
     LastCUSTOMER_AC_REGDATE timestamp,
-    RefNumber varchar(50),
-    TotalAmount numeric(18,4)
+    RefNumber varchar(20),
+    TotalAmount numeric(18,4),
+    PRIMARY KEY (SYSTEM_CODE, LogID)
 );
-
 CREATE TABLE IF NOT EXISTS ACT_SYS_INTEGRATION_LOGMSG (
     SYSTEM_CODE int NOT NULL,
     LogID int NOT NULL,
     DLogID int NOT NULL,
-    LogType varchar(5),
-    LogMsg text
+    LogType int,
+    LogMsg text,
+    PRIMARY KEY (SYSTEM_CODE, LogID, DLogID)
 );
 
 -- Views over payments and employees, made here only if another file has not made them.

@@ -27,12 +27,12 @@ namespace POPsAPI.Tests
 
         public void Dispose()
         {
-            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'FM' AND BASD_CODE = '101'");
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'FM' AND BASD_CODE = '101' OR BASH_CODE = 'CF' AND BASD_CODE IN ('101', '102', '103')");
             Database.Exec($"DELETE FROM BAS_MESSAGE WHERE MSG_ID IN ({Messages})");
             Database.Exec("DELETE FROM EMPLOYEE WHERE EMPLOYEE_CODE = '8501'; DELETE FROM CUSTOMER WHERE CUSTOMER_CODE LIKE '085000%'");
             foreach (string table in new[] { "SALE_H", "SALE_D", "SAH", "SAD", "CASH", "CASHDRAW_LOG", "EXPENSE" })
                 Database.Exec($"DELETE FROM {table} WHERE HDATE LIKE '202612%'");
-            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE LIKE '0850%'; DELETE FROM ITEM_CATEGORY WHERE CATEGORY_CODE = '0851'; DELETE FROM ITEM_RECIPE WHERE RECIPE_CODE LIKE '0850%'");
+            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE LIKE '0850%'; DELETE FROM ITEM_CATEGORY WHERE CATEGORY_CODE = '0851'; DELETE FROM ITEM_RECIPE WHERE RECIPE_CODE LIKE '0850%'; DELETE FROM ITEM_SIZE WHERE ItemCode LIKE '0850%'");
             Database.Exec("DELETE FROM IV WHERE ITEM_CODE LIKE '0850%'; DELETE FROM IV_SALE WHERE SH_LINK LIKE '202612%'; DELETE FROM POS WHERE POS_ID = '85'; DELETE FROM ACCOUNT WHERE ACCOUNT_CODE = '0851'");
             Database.Exec("DELETE FROM CUSTOMER_EVALUATION WHERE QuesID IN (8501, 8502); DELETE FROM QuestionsTbl WHERE ID IN (8501, 8502)");
             foreach (string table in new[] { "LOG_H", "LOG_INVOICE", "LOG_HA", "LOGMSG" })
@@ -98,11 +98,11 @@ namespace POPsAPI.Tests
         {
             Database.Exec("INSERT INTO POS (POS_ID, NAME) VALUES ('85', 'Front')");
             Database.Exec("INSERT INTO ACCOUNT (ACCOUNT_CODE, NAME, CUSTTYPE) VALUES ('0851', 'Supplies', 'E')");
-            Database.Exec("INSERT INTO CASH (HDATE, REG_DATE, CASH_TYPE, AMT, ACCOUNT_CODE, REG_EMPCODE, REMA, POS_ID) VALUES " +
-                          "('20261203', '2026-12-03 09:00', '1', 20, '0851', '8501', 'float', '85'), ('20261203', '2026-12-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), " +
-                          "('20261203', '2026-12-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), ('20261203', '2026-12-03 11:00', '2', 5, '0851', '8501', 'oops', '85'), " +
-                          "('20261203', '2026-12-03 11:00', '2', -5, '0851', '8501', 'oops', '85'), ('20261203', '2026-12-03 12:00', '4', 3, NULL, '8501', NULL, '85'), " +
-                          "('20261203', '2026-12-03 13:00', '3', 2, NULL, '8501', NULL, NULL)");
+            Database.Exec("INSERT INTO CASH (HDATE, HNO, CASHBOX, REG_DATE, CASH_TYPE, AMT, ACCOUNT_CODE, REG_EMPCODE, REMA, POS_ID) VALUES " +
+                          "('20261203', '0001', 'CB100', '2026-12-03 09:00', '1', 20, '0851', '8501', 'float', '85'), ('20261203', '0001', 'CB100', '2026-12-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), " +
+                          "('20261203', '0001', 'CB100', '2026-12-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), ('20261203', '0001', 'CB100', '2026-12-03 11:00', '2', 5, '0851', '8501', 'oops', '85'), " +
+                          "('20261203', '0001', 'CB100', '2026-12-03 11:00', '2', -5, '0851', '8501', 'oops', '85'), ('20261203', '0001', 'CB100', '2026-12-03 12:00', '4', 3, NULL, '8501', NULL, '85'), " +
+                          "('20261203', '0001', 'CB100', '2026-12-03 13:00', '3', 2, NULL, '8501', NULL, NULL)");
 
             DataTable cash = ReportsRepository.REP_CashInOut("20261203", "20261203");
 
@@ -172,6 +172,30 @@ namespace POPsAPI.Tests
             DataRow cola = Row(lines, "InvItem", "Cola can");
             Assert.Equal(2m, Dec(cola, "InvQty"));
             Assert.Equal(1m, Dec(cola, "Cost"));
+        }
+
+        [Fact]
+        public void ProfitAndLossTakesIncludedTaxOutOfThePriceAndCostsSizesAtTheirSizeCost()
+        {
+            // Tea: 2 at 5, cost 1 each; juice (size SZ1, cost 3): 1 at 11.50 with the 15 % tax included.
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '101', '15'), ('CF', '102', '0'), ('CF', '103', '0')");
+            Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('085006', 'Tea'), ('085007', 'Juice'); INSERT INTO ITEM_SIZE (ItemCode, SizeCode, Cost) VALUES ('085007', 'SZ1', 3)");
+            Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, SPRICE, COST, TAXTYPE1, ItemSize) VALUES " +
+                          "('20261209', '0001', 1, 0, '085006', '085006', 2, 5, 1, '0', NULL), ('20261209', '0001', 2, 0, '085007', '085007', 1, 11.5, 0, '2', 'SZ1')");
+
+            DataTable lines = ReportsRepository.REP_PROFIT_LOSS_REPORT("20261209", "20261209");
+
+            DataRow tea = Row(lines, "NAME1", "Tea"), juice = Row(lines, "NAME1", "Juice");
+            Assert.Equal(10m, Dec(tea, "TOTAL"));
+            Assert.Equal(8m, Dec(tea, "PROFIT"));
+            Assert.Equal(80m, Dec(tea, "MARGIN"));
+            Assert.Equal(10m, Math.Round(Dec(juice, "PRICE"), 2));
+            Assert.Equal(3m, Dec(juice, "COST"));
+            Assert.Equal(70m, Math.Round(Dec(juice, "MARGIN"), 2));
+            DataRow month = Assert.Single(ReportsRepository.REP_PROFIT_LOSS_REPORT("20261201", "20261231", 2, SelectedPeriodTabEnum.MONTH).Rows.Cast<DataRow>());
+            Assert.Equal("202612", month["Period"]);
+            Assert.Equal(20m, Dec(month, "TOTAL"));
+            Assert.Equal(15m, Dec(month, "PROFIT"));
         }
 
         [Fact]
