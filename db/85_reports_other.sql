@@ -161,10 +161,7 @@ CREATE TABLE IF NOT EXISTS QuestionsTbl (
 );
 
 CREATE TABLE IF NOT EXISTS CUSTOMER_EVALUATION (
-    QuesID int NOT NULL,
-    CUSTOMER_CODE varchar(8),
-    Answer varchar(500),
-    REG_DATE timestamp DEFAULT now()
+    ID int PRIMARY KEY, QuesID int, Answer varchar(1000), Customer_Code varchar(8), Reg_Date timestamp DEFAULT now()
 );
 
 -- Accounting-system integration log: one header per operation, its invoice or house-account

@@ -231,8 +231,8 @@ namespace POPsAPI.Tests
         public void CustomerEvaluationListsAnswersOfTheDaysFilteredByQuestion()
         {
             Database.Exec("INSERT INTO QuestionsTbl (ID, NAME, NAME2) VALUES (8501, 'Food quality', 'Q1'), (8502, 'Service speed', 'Q2')");
-            Database.Exec("INSERT INTO CUSTOMER_EVALUATION (QuesID, CUSTOMER_CODE, Answer, REG_DATE) VALUES (8501, '08500001', 'Good', '2026-12-07 12:00'), " +
-                          "(8502, NULL, 'Slow', '2026-12-07 13:00'), (8501, '08500003', 'Bad', '2026-12-08 12:00')");
+            Database.Exec("INSERT INTO CUSTOMER_EVALUATION (ID, QuesID, CUSTOMER_CODE, Answer, REG_DATE) VALUES (8501, 8501, '08500001', 'Good', '2026-12-07 12:00'), " +
+                          "(8502, 8502, NULL, 'Slow', '2026-12-07 13:00'), (8503, 8501, '08500003', 'Bad', '2026-12-08 12:00')");
 
             DataTable answers = ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20261207", "20261207");
             Assert.Equal(2, answers.Rows.Count);
