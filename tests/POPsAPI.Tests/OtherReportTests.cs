@@ -7,7 +7,7 @@ using Xunit;
 
 namespace POPsAPI.Tests
 {
-    /// <summary>Reports of tax, cash, inventory, customers and the accounting log (December 2026;
+    /// <summary>Reports of tax, cash, inventory, customers and the accounting log (February 2026;
     /// customers, items, category, account and POS with codes 085…, log ids 8501…).</summary>
     [Collection("db")]
     public class OtherReportTests : IDisposable
@@ -31,9 +31,9 @@ namespace POPsAPI.Tests
             Database.Exec($"DELETE FROM BAS_MESSAGE WHERE MSG_ID IN ({Messages})");
             Database.Exec("DELETE FROM EMPLOYEE WHERE EMPLOYEE_CODE = '8501'; DELETE FROM CUSTOMER WHERE CUSTOMER_CODE LIKE '085000%'");
             foreach (string table in new[] { "SALE_H", "SALE_D", "SAH", "SAD", "CASH", "CASHDRAW_LOG", "EXPENSE" })
-                Database.Exec($"DELETE FROM {table} WHERE HDATE LIKE '202612%'");
+                Database.Exec($"DELETE FROM {table} WHERE HDATE LIKE '202602%'");
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE LIKE '0850%'; DELETE FROM ITEM_CATEGORY WHERE CATEGORY_CODE = '0851'; DELETE FROM ITEM_RECIPE WHERE RECIPE_CODE LIKE '0850%'; DELETE FROM ITEM_SIZE WHERE ItemCode LIKE '0850%'");
-            Database.Exec("DELETE FROM IV WHERE ITEM_CODE LIKE '0850%'; DELETE FROM IV_SALE WHERE SH_LINK LIKE '202612%'; DELETE FROM POS WHERE POS_ID = '85'; DELETE FROM ACCOUNT WHERE ACCOUNT_CODE = '0851'");
+            Database.Exec("DELETE FROM IV WHERE ITEM_CODE LIKE '0850%'; DELETE FROM IV_SALE WHERE SH_LINK LIKE '202602%'; DELETE FROM POS WHERE POS_ID = '85'; DELETE FROM ACCOUNT WHERE ACCOUNT_CODE = '0851'");
             Database.Exec("DELETE FROM CUSTOMER_EVALUATION WHERE QuesID IN (8501, 8502); DELETE FROM QuestionsTbl WHERE ID IN (8501, 8502)");
             foreach (string table in new[] { "LOG_H", "LOG_INVOICE", "LOG_HA", "LOGMSG" })
                 Database.Exec($"DELETE FROM ACT_SYS_INTEGRATION_{table} WHERE LogID >= 8501");
@@ -47,11 +47,11 @@ namespace POPsAPI.Tests
         /// <summary>Sales of 100 (tax 15, surcharge tax 1) and 50 (tax 7.5); a purchase from Almarai of 2 packs of 12 for 40 plus 6 VAT.</summary>
         static void TaxedSalesAndPurchases()
         {
-            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, AMT, TAX1, SURCHARGE_TAX) VALUES ('20261201', '0001', 100, 15, 1), ('20261201', '0002', 50, 7.5, 0)");
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, AMT, TAX1, SURCHARGE_TAX) VALUES ('20260201', '0001', 100, 15, 1), ('20260201', '0002', 50, 7.5, 0)");
             Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('085002', 'Milk')");
-            Database.Exec("INSERT INTO SAH (HTYPE, HDATE, HNO, CUSTOMER_CODE, InvNo, AMT, VAT, MISU) VALUES ('23', '20261202', '0001', '08500002', 'INV-77', 40, 6, 46), " +
-                          "('80', '20261202', '0002', NULL, NULL, 3, 0, 0)");
-            Database.Exec("INSERT INTO SAD (HTYPE, HDATE, HNO, SNO, ITEM_CODE, QTY, PACKSIZE, PRICE, TAXRATE, VAT, AMT) VALUES ('23', '20261202', '0001', 1, '085002', 2, 12, 24, 0.15, 6, 40)");
+            Database.Exec("INSERT INTO SAH (HTYPE, HDATE, HNO, CUSTOMER_CODE, InvNo, AMT, VAT, MISU) VALUES ('23', '20260202', '0001', '08500002', 'INV-77', 40, 6, 46), " +
+                          "('80', '20260202', '0002', NULL, NULL, 3, 0, 0)");
+            Database.Exec("INSERT INTO SAD (HTYPE, HDATE, HNO, SNO, ITEM_CODE, QTY, PACKSIZE, PRICE, TAXRATE, VAT, AMT) VALUES ('23', '20260202', '0001', 1, '085002', 2, 12, 24, 0.15, 6, 40)");
         }
 
         [Fact]
@@ -59,16 +59,16 @@ namespace POPsAPI.Tests
         {
             TaxedSalesAndPurchases();
 
-            DataRow sales = Assert.Single(ReportsRepository.REP_SalesTaxTotal("20261201", "20261202").Rows.Cast<DataRow>());
+            DataRow sales = Assert.Single(ReportsRepository.REP_SalesTaxTotal("20260201", "20260202").Rows.Cast<DataRow>());
             Assert.Equal(150m, Dec(sales, "NetAmount"));
             Assert.Equal(23.5m, Dec(sales, "Vat"));
             Assert.Equal(173.5m, Dec(sales, "TotalAmount"));
-            DataRow purchases = Assert.Single(ReportsRepository.REP_PurchaseTaxTotal("20261201", "20261202").Rows.Cast<DataRow>());
+            DataRow purchases = Assert.Single(ReportsRepository.REP_PurchaseTaxTotal("20260201", "20260202").Rows.Cast<DataRow>());
             Assert.Equal(40m, Dec(purchases, "NetAmount"));
             Assert.Equal(6m, Dec(purchases, "VAT"));
             Assert.Equal(46m, Dec(purchases, "TotalAmount"));
 
-            DataSet vendors = ReportsRepository.REP_PurchaseTaxVendor("20261201", "20261202");
+            DataSet vendors = ReportsRepository.REP_PurchaseTaxVendor("20260201", "20260202");
             DataRow vendor = Assert.Single(vendors.Tables[0].Rows.Cast<DataRow>());
             Assert.Equal("Almarai", vendor["LASTNAME"]);
             Assert.Equal("300123", vendor["TaxNo"]);
@@ -76,7 +76,7 @@ namespace POPsAPI.Tests
             Assert.Equal(24m, Dec(line, "QTY"));
             Assert.Equal(2m, Dec(line, "PRICE"));
             Assert.Equal("Milk", line["NAME1"]);
-            Assert.Empty(ReportsRepository.REP_PurchaseTaxVendor("20261201", "20261202", InvNo: "INV-8").Tables[1].Rows);
+            Assert.Empty(ReportsRepository.REP_PurchaseTaxVendor("20260201", "20260202", InvNo: "INV-8").Tables[1].Rows);
         }
 
         [Fact]
@@ -84,7 +84,7 @@ namespace POPsAPI.Tests
         {
             TaxedSalesAndPurchases();
 
-            DataTable compare = ReportsRepository.REP_TAXCompareTotal("20261201", "20261202");
+            DataTable compare = ReportsRepository.REP_TAXCompareTotal("20260201", "20260202");
 
             Assert.Equal(2, compare.Rows.Count);
             Assert.Equal(6m, Dec(Row(compare, "TranType", "Purchases"), "VAT"));
@@ -99,12 +99,12 @@ namespace POPsAPI.Tests
             Database.Exec("INSERT INTO POS (POS_ID, NAME) VALUES ('85', 'Front')");
             Database.Exec("INSERT INTO ACCOUNT (ACCOUNT_CODE, NAME, CUSTTYPE) VALUES ('0851', 'Supplies', 'E')");
             Database.Exec("INSERT INTO CASH (HDATE, HNO, CASHBOX, REG_DATE, CASH_TYPE, AMT, ACCOUNT_CODE, REG_EMPCODE, REMA, POS_ID) VALUES " +
-                          "('20261203', '0001', 'CB100', '2026-12-03 09:00', '1', 20, '0851', '8501', 'float', '85'), ('20261203', '0001', 'CB100', '2026-12-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), " +
-                          "('20261203', '0001', 'CB100', '2026-12-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), ('20261203', '0001', 'CB100', '2026-12-03 11:00', '2', 5, '0851', '8501', 'oops', '85'), " +
-                          "('20261203', '0001', 'CB100', '2026-12-03 11:00', '2', -5, '0851', '8501', 'oops', '85'), ('20261203', '0001', 'CB100', '2026-12-03 12:00', '4', 3, NULL, '8501', NULL, '85'), " +
-                          "('20261203', '0001', 'CB100', '2026-12-03 13:00', '3', 2, NULL, '8501', NULL, NULL)");
+                          "('20260203', '0001', 'CB100', '2026-02-03 09:00', '1', 20, '0851', '8501', 'float', '85'), ('20260203', '0001', 'CB100', '2026-02-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), " +
+                          "('20260203', '0001', 'CB100', '2026-02-03 10:00', '2', 7.5, '0851', '8501', 'soap', '85'), ('20260203', '0001', 'CB100', '2026-02-03 11:00', '2', 5, '0851', '8501', 'oops', '85'), " +
+                          "('20260203', '0001', 'CB100', '2026-02-03 11:00', '2', -5, '0851', '8501', 'oops', '85'), ('20260203', '0001', 'CB100', '2026-02-03 12:00', '4', 3, NULL, '8501', NULL, '85'), " +
+                          "('20260203', '0001', 'CB100', '2026-02-03 13:00', '3', 2, NULL, '8501', NULL, NULL)");
 
-            DataTable cash = ReportsRepository.REP_CashInOut("20261203", "20261203");
+            DataTable cash = ReportsRepository.REP_CashInOut("20260203", "20260203");
 
             Assert.Equal(4, cash.Rows.Count);
             DataRow payOut = Row(cash, "REMA", "soap");
@@ -113,12 +113,12 @@ namespace POPsAPI.Tests
             Assert.Equal("Supplies", payOut["ACCOUNT_NAME"]);
             Assert.Equal("Front", payOut["COUNTER"]);
             Assert.Equal("Min Kim", payOut["EMP"]);
-            Assert.Equal(new DateTime(2026, 12, 3), payOut["HDATE"]);
+            Assert.Equal(new DateTime(2026, 2, 3), payOut["HDATE"]);
             Assert.Equal("Pay in", Row(cash, "REMA", "float")["CTYPE"]);
             Assert.Equal("Refund", cash.Rows.Cast<DataRow>().Single(r => Dec(r, "AMT") == 3m)["CTYPE"]);
             Assert.Equal(DBNull.Value, cash.Rows.Cast<DataRow>().Single(r => Dec(r, "AMT") == 2m)["CTYPE"]);
-            Assert.Equal(3, ReportsRepository.REP_CashInOut("20261203", "20261203", "Front").Rows.Count);
-            Assert.Equal(4, ReportsRepository.REP_CashInOut("20261203", "20261203", "ALL").Rows.Count);
+            Assert.Equal(3, ReportsRepository.REP_CashInOut("20260203", "20260203", "Front").Rows.Count);
+            Assert.Equal(4, ReportsRepository.REP_CashInOut("20260203", "20260203", "ALL").Rows.Count);
         }
 
         [Fact]
@@ -126,22 +126,22 @@ namespace POPsAPI.Tests
         {
             Database.Exec("INSERT INTO POS (POS_ID, NAME) VALUES ('85', 'Front')");
             Database.Exec("INSERT INTO CASHDRAW_LOG (HDATE, REG_DATE, POSID, OPEN_TYPE, REG_EMPCODE, NOTE) VALUES " +
-                          "('20261204', '2026-12-04 09:00', '85', 0, '8501', NULL), ('20261204', '2026-12-04 10:00', '85', 1, '8501', 'change')");
+                          "('20260204', '2026-02-04 09:00', '85', 0, '8501', NULL), ('20260204', '2026-02-04 10:00', '85', 1, '8501', 'change')");
             Database.Exec("INSERT INTO ACCOUNT (ACCOUNT_CODE, NAME, CUSTTYPE) VALUES ('0851', 'Supplies', 'E')");
             Database.Exec("INSERT INTO EXPENSE (HDATE, AMT, TAX, ACCOUNT_CODE, REG_EMPCODE, InvNo) VALUES " +
-                          "('20261204', 10, 1.5, '0851', '8501', 'E-1'), ('20261205', 20, 3, '0851', '8501', 'E-2')");
+                          "('20260204', 10, 1.5, '0851', '8501', 'E-1'), ('20260205', 20, 3, '0851', '8501', 'E-2')");
 
-            DataTable opens = ReportsRepository.REP_DrawerOpen("20261204", "20261204");
+            DataTable opens = ReportsRepository.REP_DrawerOpen("20260204", "20260204");
             Assert.Equal(new[] { "Sale", "No sale" }, opens.Rows.Cast<DataRow>().Select(r => (string)r["TYPE"]));
             Assert.Equal("Front", opens.Rows[1]["NAME"]);
             Assert.Equal("change", opens.Rows[1]["NOTE"]);
 
-            DataTable expenses = ReportsRepository.REP_Expense("20261204", "20261205", null, null);
+            DataTable expenses = ReportsRepository.REP_Expense("20260204", "20260205", null, null);
             Assert.Equal(2, expenses.Rows.Count);
             Assert.Equal(11.5m, Dec(Row(expenses, "InvNo", "E-1"), "TOTAL"));
             Assert.Equal("Supplies", Row(expenses, "InvNo", "E-2")["AccountName"]);
-            DataRow month = Assert.Single(ReportsRepository.REP_Expense("20261201", "20261231", 2, SelectedPeriodTabEnum.MONTH).Rows.Cast<DataRow>());
-            Assert.Equal("202612", month["Period"]);
+            DataRow month = Assert.Single(ReportsRepository.REP_Expense("20260201", "20260228", 2, SelectedPeriodTabEnum.MONTH).Rows.Cast<DataRow>());
+            Assert.Equal("202602", month["Period"]);
             Assert.Equal(34.5m, Dec(month, "TOTAL"));
         }
 
@@ -152,20 +152,20 @@ namespace POPsAPI.Tests
             Database.Exec("INSERT INTO ITEM_CATEGORY (CATEGORY_CODE, CATEGORY_NAME, CATEGORY_TYPE) VALUES ('0851', 'Dry', 'I')");
             Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1, CATEGORY_CODE, COST) VALUES ('085002', 'Flour', '0851', 1), ('085003', 'Bread', '0851', 0), ('085004', 'Cola can', '0851', 0.5)");
             Database.Exec("INSERT INTO ITEM_RECIPE (RECIPE_CODE, ItemSize, ITEM_CODE, IVCONVERT) VALUES ('085003', '', '085002', 0.5)");
-            Database.Exec("INSERT INTO SAD (HTYPE, HDATE, HNO, SNO, ITEM_CODE, QTY, PACKSIZE, PRICE) VALUES ('23', '20261201', '0001', 1, '085002', 1, 4, 8), ('23', '20261202', '0001', 1, '085002', 1, 4, 12)");
-            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK) VALUES ('20261204', '0001', '2026120400001')");
+            Database.Exec("INSERT INTO SAD (HTYPE, HDATE, HNO, SNO, ITEM_CODE, QTY, PACKSIZE, PRICE) VALUES ('23', '20260201', '0001', 1, '085002', 1, 4, 8), ('23', '20260202', '0001', 1, '085002', 1, 4, 12)");
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK) VALUES ('20260204', '0001', '2026020400001')");
             Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, SPRICE) VALUES " +
-                          "('20261204', '0001', 1, 0, '085003', '085003', 3, 2), ('20261204', '0001', 2, 0, '085004', '085004', 2, 1.5)");
-            Database.Exec("INSERT INTO IV_SALE (SH_LINK, SNO, LNO, TNO, ITEM_CODE, QTY, IVTYPE) VALUES ('202612040001', 1, 0, 0, '085002', -1.5, 'R'), ('202612040001', 2, 0, 0, '085004', -2, 'I')");
+                          "('20260204', '0001', 1, 0, '085003', '085003', 3, 2), ('20260204', '0001', 2, 0, '085004', '085004', 2, 1.5)");
+            Database.Exec("INSERT INTO IV_SALE (SH_LINK, SNO, LNO, TNO, ITEM_CODE, QTY, IVTYPE) VALUES ('202602040001', 1, 0, 0, '085002', -1.5, 'R'), ('202602040001', 2, 0, 0, '085004', -2, 'I')");
 
-            DataSet usage = ReportsRepository.REP_InvUsage("20261204", "20261204");
+            DataSet usage = ReportsRepository.REP_InvUsage("20260204", "20260204");
 
             Assert.Equal("Dry", Assert.Single(usage.Tables[0].Rows.Cast<DataRow>())["InvCategoryName"]);
             DataTable lines = usage.Tables[1];
             Assert.Equal(2, lines.Rows.Count);
             DataRow flour = Row(lines, "InvItem", "Flour");
             Assert.Equal("Bread", flour["ItemName"]);
-            Assert.Equal("20261204-00001", flour["RECEIPT_NUMBER"]);
+            Assert.Equal("20260204-00001", flour["RECEIPT_NUMBER"]);
             Assert.Equal(3m, Dec(flour, "ItemQty"));
             Assert.Equal(1.5m, Dec(flour, "InvQty"));
             Assert.Equal(4.5m, Dec(flour, "Cost"));
@@ -181,9 +181,9 @@ namespace POPsAPI.Tests
             Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '101', '15'), ('CF', '102', '0'), ('CF', '103', '0')");
             Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('085006', 'Tea'), ('085007', 'Juice'); INSERT INTO ITEM_SIZE (ItemCode, SizeCode, Cost) VALUES ('085007', 'SZ1', 3)");
             Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, SPRICE, COST, TAXTYPE1, ItemSize) VALUES " +
-                          "('20261209', '0001', 1, 0, '085006', '085006', 2, 5, 1, '0', NULL), ('20261209', '0001', 2, 0, '085007', '085007', 1, 11.5, 0, '2', 'SZ1')");
+                          "('20260209', '0001', 1, 0, '085006', '085006', 2, 5, 1, '0', NULL), ('20260209', '0001', 2, 0, '085007', '085007', 1, 11.5, 0, '2', 'SZ1')");
 
-            DataTable lines = ReportsRepository.REP_PROFIT_LOSS_REPORT("20261209", "20261209");
+            DataTable lines = ReportsRepository.REP_PROFIT_LOSS_REPORT("20260209", "20260209");
 
             DataRow tea = Row(lines, "NAME1", "Tea"), juice = Row(lines, "NAME1", "Juice");
             Assert.Equal(10m, Dec(tea, "TOTAL"));
@@ -192,8 +192,8 @@ namespace POPsAPI.Tests
             Assert.Equal(10m, Math.Round(Dec(juice, "PRICE"), 2));
             Assert.Equal(3m, Dec(juice, "COST"));
             Assert.Equal(70m, Math.Round(Dec(juice, "MARGIN"), 2));
-            DataRow month = Assert.Single(ReportsRepository.REP_PROFIT_LOSS_REPORT("20261201", "20261231", 2, SelectedPeriodTabEnum.MONTH).Rows.Cast<DataRow>());
-            Assert.Equal("202612", month["Period"]);
+            DataRow month = Assert.Single(ReportsRepository.REP_PROFIT_LOSS_REPORT("20260201", "20260228", 2, SelectedPeriodTabEnum.MONTH).Rows.Cast<DataRow>());
+            Assert.Equal("202602", month["Period"]);
             Assert.Equal(20m, Dec(month, "TOTAL"));
             Assert.Equal(15m, Dec(month, "PROFIT"));
         }
@@ -214,33 +214,33 @@ namespace POPsAPI.Tests
         [Fact]
         public void SalesByCustomerTotalsRegisteredCustomersWithSalesAndTheirPoints()
         {
-            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CUSTOMER_CODE, TAMT) VALUES ('20261205', '0001', '08500001', 30), ('20261205', '0002', '08500001', 12.5), " +
-                          "('20261205', '0003', '08500002', 9), ('20261206', '0001', '08500003', 4)");
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CUSTOMER_CODE, TAMT) VALUES ('20260205', '0001', '08500001', 30), ('20260205', '0002', '08500001', 12.5), " +
+                          "('20260205', '0003', '08500002', 9), ('20260206', '0001', '08500003', 4)");
 
-            DataTable customers = ReportsRepository.REP_SalesByCustomer("20261205", "20261205");
+            DataTable customers = ReportsRepository.REP_SalesByCustomer("20260205", "20260205");
 
             DataRow lee = Assert.Single(customers.Rows.Cast<DataRow>());
             Assert.Equal("Jo Lee", lee["FULLNAME"]);
             Assert.Equal("Female", lee["SEX"]);
             Assert.Equal(42.5m, Dec(lee, "TOTALSALE"));
             Assert.Equal(7m, Dec(lee, "REMPOINT"));
-            Assert.Equal("Male", Row(ReportsRepository.REP_SalesByCustomer("20261205", "20261206"), "CUSTOMER_CODE", "08500003")["SEX"]);
+            Assert.Equal("Male", Row(ReportsRepository.REP_SalesByCustomer("20260205", "20260206"), "CUSTOMER_CODE", "08500003")["SEX"]);
         }
 
         [Fact]
         public void CustomerEvaluationListsAnswersOfTheDaysFilteredByQuestion()
         {
             Database.Exec("INSERT INTO QuestionsTbl (ID, NAME, NAME2) VALUES (8501, 'Food quality', 'Q1'), (8502, 'Service speed', 'Q2')");
-            Database.Exec("INSERT INTO CUSTOMER_EVALUATION (ID, QuesID, CUSTOMER_CODE, Answer, REG_DATE) VALUES (8501, 8501, '08500001', 'Good', '2026-12-07 12:00'), " +
-                          "(8502, 8502, NULL, 'Slow', '2026-12-07 13:00'), (8503, 8501, '08500003', 'Bad', '2026-12-08 12:00')");
+            Database.Exec("INSERT INTO CUSTOMER_EVALUATION (ID, QuesID, CUSTOMER_CODE, Answer, REG_DATE) VALUES (8501, 8501, '08500001', 'Good', '2026-02-07 12:00'), " +
+                          "(8502, 8502, NULL, 'Slow', '2026-02-07 13:00'), (8503, 8501, '08500003', 'Bad', '2026-02-08 12:00')");
 
-            DataTable answers = ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20261207", "20261207");
+            DataTable answers = ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20260207", "20260207");
             Assert.Equal(2, answers.Rows.Count);
             Assert.Equal("Lee", Row(answers, "Answer", "Good")["LASTNAME"]);
 
-            DataTable food = ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20261207", "20261208", "Food", "NAME");
+            DataTable food = ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20260207", "20260208", "Food", "NAME");
             Assert.Equal(new[] { "Bad", "Good" }, food.Rows.Cast<DataRow>().Select(r => (string)r["Answer"]).OrderBy(a => a));
-            DataRow speed = Assert.Single(ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20261207", "20261208", "Q2", "NAME2").Rows.Cast<DataRow>());
+            DataRow speed = Assert.Single(ReportsRepository.F_REP_OTHER_CUSTEVALUATION("20260207", "20260208", "Q2", "NAME2").Rows.Cast<DataRow>());
             Assert.Equal("Slow", speed["Answer"]);
             Assert.Equal(DBNull.Value, speed["LASTNAME"]);
         }
@@ -249,21 +249,21 @@ namespace POPsAPI.Tests
         public void AccountingLogListsVisibleInvoiceAndPaymentEntriesAndTheirMessages()
         {
             Database.Exec("INSERT INTO ACT_SYS_INTEGRATION_LOG_H (SYSTEM_CODE, LogID, Operation, RegDate, Status, EmpCode, hide) VALUES " +
-                          "(1, 8501, 0, '2026-12-06 10:00', '1', '8501', 0), (1, 8502, 4, '2026-12-06 11:00', '2', '8501', 0), (1, 8503, 0, '2026-12-06 12:00', '1', '8501', 1)");
-            Database.Exec("INSERT INTO ACT_SYS_INTEGRATION_LOG_INVOICE (SYSTEM_CODE, LogID, SaleLink, CheckNumber, TotalAmountPOPs) VALUES (1, 8501, '202612060001', '2026120600001', 25), " +
-                          "(1, 8503, '202612060002', '2026120600002', 9)");
-            Database.Exec("INSERT INTO ACT_SYS_INTEGRATION_LOG_HA (SYSTEM_CODE, LogID, LocalPaymentID, CUSTOMER_CODE, TotalAmount) VALUES (1, 8502, '2026120600011', '08500001', 40)");
+                          "(1, 8501, 0, '2026-02-06 10:00', '1', '8501', 0), (1, 8502, 4, '2026-02-06 11:00', '2', '8501', 0), (1, 8503, 0, '2026-02-06 12:00', '1', '8501', 1)");
+            Database.Exec("INSERT INTO ACT_SYS_INTEGRATION_LOG_INVOICE (SYSTEM_CODE, LogID, SaleLink, CheckNumber, TotalAmountPOPs) VALUES (1, 8501, '202602060001', '2026020600001', 25), " +
+                          "(1, 8503, '202602060002', '2026020600002', 9)");
+            Database.Exec("INSERT INTO ACT_SYS_INTEGRATION_LOG_HA (SYSTEM_CODE, LogID, LocalPaymentID, CUSTOMER_CODE, TotalAmount) VALUES (1, 8502, '2026020600011', '08500001', 40)");
             Database.Exec("INSERT INTO ACT_SYS_INTEGRATION_LOGMSG (SYSTEM_CODE, LogID, DLogID, LogType, LogMsg) VALUES (1, 8501, 0, '0', 'begin'), (1, 8501, 1, '2', 'done'), (1, 8502, 0, '3', 'failed')");
 
-            DataSet log = ReportsRepository.REP_Audit_Accounting_Log("20261206", "20261206");
+            DataSet log = ReportsRepository.REP_Audit_Accounting_Log("20260206", "20260206");
 
             DataRow invoice = Assert.Single(log.Tables[0].Rows.Cast<DataRow>());
-            Assert.Equal("2026120600001", invoice["CheckNumber"]);
+            Assert.Equal("2026020600001", invoice["CheckNumber"]);
             Assert.Equal("Min Kim", invoice["EMPNAME"]);
             DataRow payment = Assert.Single(log.Tables[1].Rows.Cast<DataRow>());
             Assert.Equal("Lee", payment["LASTNAME"]);
             Assert.Equal(40m, Dec(payment, "TotalAmount"));
-            Assert.Empty(ReportsRepository.REP_Audit_Accounting_Log("20261207", "20261207").Tables[0].Rows);
+            Assert.Empty(ReportsRepository.REP_Audit_Accounting_Log("20260207", "20260207").Tables[0].Rows);
 
             DataTable messages = ReportsRepository.REP_Audit_Accounting_Log_Msg(AccountingSystemEnum.Quickbook, "8501");
             Assert.Equal(new[] { "begin", "done" }, messages.Rows.Cast<DataRow>().Select(r => (string)r["LogMsg"]).OrderBy(m => m));
