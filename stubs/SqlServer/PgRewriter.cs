@@ -337,6 +337,12 @@ namespace SqlServer
             list.Insert(first ? 0 : list.Count, new Edit { End = end, Text = text });
         }
 
+        /// <summary>The fragment cast to a PostgreSQL type, around the rewriting it already has.</summary>
+        public void Cast(TSqlFragment f, string type)
+        {
+            AddEdit(f.FirstTokenIndex, f.LastTokenIndex, () => "CAST((" + Emit(f) + ") AS " + type + ")", true);
+        }
+
         private void Replace(TSqlFragment f, Func<string> text)
         {
             AddEdit(f.FirstTokenIndex, f.LastTokenIndex, text);

@@ -278,10 +278,68 @@ namespace SqlServer
                 return;
             }
             var rw = new PgRewriter(this, select);
-            var table = Query(rw.Sql(select), rw.Parameters, out int affected);
+            DataTable table;
+            int affected;
+            if (!(select.QueryExpression is BinaryQueryExpression union))
+                table = Query(rw.Sql(select), rw.Parameters, out affected);
+            else
+            {
+                transaction.Save("union_types");
+                try { table = Query(rw.Sql(select), rw.Parameters, out affected); }
+                catch (PostgresException e) when (e.SqlState == "42804")
+                {
+                    transaction.Rollback("union_types");
+                    rw = new PgRewriter(this, select);
+                    MatchUnionTypes(rw, union);
+                    table = Query(rw.Sql(select), rw.Parameters, out affected);
+                }
+            }
             rowCount = table?.Rows.Count ?? affected;
             if (select.Into == null && table != null)
                 Results.Add(table);
+        }
+
+        /// <summary>UNION branches that put text beside numbers or dates in one column: SQL Server converts the
+        /// text to the type of higher precedence, PostgreSQL refuses; the text columns are cast.</summary>
+        private void MatchUnionTypes(PgRewriter rw, BinaryQueryExpression union)
+        {
+            var leaves = new List<QuerySpecification>();
+            Func<QueryExpression, bool> add = null;
+            add = q => q is BinaryQueryExpression b ? add(b.FirstQueryExpression) && add(b.SecondQueryExpression)
+                : q is QueryParenthesisExpression p ? add(p.QueryExpression)
+                : q is QuerySpecification spec && spec.SelectElements.All(e => e is SelectScalarExpression) && spec.OrderByClause == null && Add(leaves, spec);
+            if (!add(union))
+                return;
+            var types = leaves.Select(l => ColumnTypes(rw.Emit(l), rw.Parameters)).ToList();
+            Func<string, bool> text = t => t == "text" || t.StartsWith("character");
+            for (int i = 0; i < types[0].Length; i++)
+            {
+                var column = types.Select(t => i < t.Length ? t[i] : "text").ToList();
+                string target = column.Any(t => t.StartsWith("timestamp") || t == "date") ? "timestamp"
+                    : column.Any(t => t == "double precision" || t == "real") ? "float8"
+                    : column.Any(t => t == "numeric" || t.EndsWith("int") || t == "integer") ? "numeric" : null;
+                for (int k = 0; target != null && k < leaves.Count; k++)
+                    if (text(column[k]) && i < leaves[k].SelectElements.Count)
+                        rw.Cast(((SelectScalarExpression)leaves[k].SelectElements[i]).Expression, target);
+            }
+        }
+
+        private static bool Add<T>(List<T> list, T item)
+        {
+            list.Add(item);
+            return true;
+        }
+
+        /// <summary>The PostgreSQL type names of a query's columns (the query is described, not run).</summary>
+        private string[] ColumnTypes(string sql, List<NpgsqlParameter> parameters)
+        {
+            using (var command = new NpgsqlCommand(sql, connection, transaction))
+            {
+                foreach (var p in parameters)
+                    command.Parameters.Add(p.Clone());
+                using (var reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
+                    return Enumerable.Range(0, reader.FieldCount).Select(reader.GetDataTypeName).ToArray();
+            }
         }
 
         /// <summary>SELECT @a = e1, @b = e2 FROM …: the last row is assigned; no row leaves them unchanged.</summary>

@@ -27,7 +27,7 @@ namespace POPsAPI.Tests
 
         public void Dispose()
         {
-            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'FM' AND BASD_CODE = '101' OR BASH_CODE = 'CF' AND BASD_CODE IN ('101', '102', '103')");
+            Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'FM' AND BASD_CODE = '101' OR BASH_CODE = 'CF' AND BASD_CODE IN ('101', '102', '103', '109')");
             Database.Exec($"DELETE FROM BAS_MESSAGE WHERE MSG_ID IN ({Messages})");
             Database.Exec("DELETE FROM EMPLOYEE WHERE EMPLOYEE_CODE = '8501'; DELETE FROM CUSTOMER WHERE CUSTOMER_CODE LIKE '085000%'");
             foreach (string table in new[] { "SALE_H", "SALE_D", "SAH", "SAD", "CASH", "CASHDRAW_LOG", "EXPENSE" })
@@ -47,7 +47,7 @@ namespace POPsAPI.Tests
         /// <summary>Sales of 100 (tax 15, surcharge tax 1) and 50 (tax 7.5); a purchase from Almarai of 2 packs of 12 for 40 plus 6 VAT.</summary>
         static void TaxedSalesAndPurchases()
         {
-            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, AMT, TAX1, SURCHARGE_TAX) VALUES ('20260201', '0001', 100, 15, 1), ('20260201', '0002', 50, 7.5, 0)");
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, AMT, TAX1, SURCHARGE_TAX) VALUES ('20260201', '0001', '2026020100001', 100, 15, 1), ('20260201', '0002', '2026020100002', 50, 7.5, 0)");
             Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('085002', 'Milk')");
             Database.Exec("INSERT INTO SAH (HTYPE, HDATE, HNO, CUSTOMER_CODE, InvNo, AMT, VAT, MISU) VALUES ('23', '20260202', '0001', '08500002', 'INV-77', 40, 6, 46), " +
                           "('80', '20260202', '0002', NULL, NULL, 3, 0, 0)");
@@ -83,6 +83,7 @@ namespace POPsAPI.Tests
         public void TaxComparisonSetsPurchaseVatAgainstTheFirstSalesTaxOnly()
         {
             TaxedSalesAndPurchases();
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED1, FILED2, FILED9) VALUES ('CF', '101', '2200', '15', NULL), ('CF', '109', NULL, NULL, 'VAT-9')");
 
             DataTable compare = ReportsRepository.REP_TAXCompareTotal("20260201", "20260202");
 
@@ -91,6 +92,18 @@ namespace POPsAPI.Tests
             DataRow sales = Row(compare, "TranType", "Sales");
             Assert.Equal(22.5m, Dec(sales, "VAT"));
             Assert.Equal(172.5m, Dec(sales, "TotalAmount"));
+
+            DataTable lines = ReportsRepository.REP_TaxCompare("20260201", "20260202");
+            Assert.Equal(3, lines.Rows.Count);
+            DataRow purchase = Row(lines, "TranType", "Debit");
+            Assert.Equal(15m, Dec(purchase, "TAXRATE"));
+            Assert.Equal(6m, Dec(purchase, "TotalAmt"));
+            Assert.Equal("300123", purchase["TaxNo"]);
+            DataRow sale = Row(lines, "InvNo", "2026020100002");
+            Assert.Equal(15m, Dec(sale, "TAXRATE"));
+            Assert.Equal(7.5m, Dec(sale, "TotalAmt"));
+            Assert.Equal("VAT-9", sale["TaxNo"]);
+            Assert.Equal("2200", sale["Account"]);
         }
 
         [Fact]
