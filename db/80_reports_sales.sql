@@ -1,0 +1,330 @@
+-- Reports on shifts, sales and tenders (ReportsRepository groups J1-J7): the sale and payment
+-- columns they read, the payment views, and the shift and sales-total procedures as functions.
+-- Sales with SALETYPE 'V' (void) or 'R' (refund) are copies of a sale with negative amounts; the
+-- sales totals leave them out and the shift report lists them apart (other activity).
+-- Payments (SALE_AC): PY100 cash, PY101 card, PY102 check, PY103 gift card, PY104 house account,
+-- PY105 points, others "other"; APPAMT in the payment's currency (CurrencyCode, a BAS_D 'FC' code,
+-- FC100 the local one; CurrencyConvRate units per local unit); a row with CANCEL_SNO <> 0 cancels
+-- the payment SNO of the same sale, and both then count for nothing.
+SET search_path TO dbo, public;
+
+-- Shift tables, the same as the cashier shift's (made here only if that file has not).
+CREATE TABLE IF NOT EXISTS CASH (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10) NOT NULL,
+    POS_ID varchar(10),
+    CASH_TYPE char(1),                  -- '0' opening float, '1' pay-in, '2' pay-out
+    ACCOUNT_CODE varchar(10),
+    AMT numeric(18,4) DEFAULT 0,
+    CLOSE_TYPE char(1) DEFAULT '0',
+    REG_EMPCODE varchar(6),
+    REG_DATE timestamp DEFAULT now()
+);
+CREATE TABLE IF NOT EXISTS CASHIER_CASHUNIT (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10) NOT NULL,
+    CASHIER_TYPE char(1) NOT NULL,
+    CLOSE_TYPE char(1) NOT NULL,
+    CU100 numeric(18,4) DEFAULT 0, CU101 numeric(18,4) DEFAULT 0, CU102 numeric(18,4) DEFAULT 0, CU103 numeric(18,4) DEFAULT 0,
+    CU104 numeric(18,4) DEFAULT 0, CU105 numeric(18,4) DEFAULT 0, CU106 numeric(18,4) DEFAULT 0, CU107 numeric(18,4) DEFAULT 0,
+    CU108 numeric(18,4) DEFAULT 0, CU109 numeric(18,4) DEFAULT 0, CU110 numeric(18,4) DEFAULT 0, CU111 numeric(18,4) DEFAULT 0,
+    CU112 numeric(18,4) DEFAULT 0, CU113 numeric(18,4) DEFAULT 0, CU114 numeric(18,4) DEFAULT 0, CU115 numeric(18,4) DEFAULT 0,
+    AMT numeric(18,4) DEFAULT 0,
+    PRIMARY KEY (HDATE, HNO, CASHBOX, CASHIER_TYPE, CLOSE_TYPE)
+);
+CREATE TABLE IF NOT EXISTS CASHIER_FOREIGNCASHUNIT (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    SNO int NOT NULL,
+    CASHBOX varchar(10),
+    CASHIER_TYPE char(1),
+    CLOSE_TYPE char(1),
+    Currency varchar(10),
+    Cash numeric(18,4),
+    Unit varchar(10),
+    Qty numeric(18,4),
+    PRIMARY KEY (HDATE, HNO, SNO)
+);
+CREATE TABLE IF NOT EXISTS DEL_SHORT_H (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    CASHBOX varchar(10),
+    AMOUNT numeric(18,4) DEFAULT 0
+);
+-- Discounts of a sale: SALE_DID '0' the whole check, else the discounted line.
+CREATE TABLE IF NOT EXISTS SALE_DC (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    SNO int NOT NULL DEFAULT 1,
+    SALE_DID varchar(10) DEFAULT '0',
+    BAS_DC varchar(10),
+    DC_AMT numeric(18,4) DEFAULT 0
+);
+
+ALTER TABLE SALE_H
+    ADD COLUMN IF NOT EXISTS SALETYPE varchar(1),
+    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
+    ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
+    ADD COLUMN IF NOT EXISTS CUSTOMER_CODE varchar(8),
+    ADD COLUMN IF NOT EXISTS SOURCE_TYPE int,
+    ADD COLUMN IF NOT EXISTS TAX1 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE_TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DEL_CHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DEL_CHARGE_TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TABLE_CHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAMT numeric(18,4) DEFAULT 0;
+
+ALTER TABLE SALE_AC
+    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
+    ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
+    ADD COLUMN IF NOT EXISTS APPTYPE char(1) DEFAULT '0',
+    ADD COLUMN IF NOT EXISTS AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CASH_PAID numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CASH_CHANGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CurrencyCode varchar(10) DEFAULT 'FC100',
+    ADD COLUMN IF NOT EXISTS CARDCOMPANY_NAME varchar(50),
+    ADD COLUMN IF NOT EXISTS APPNO varchar(30),
+    ADD COLUMN IF NOT EXISTS IDSTR varchar(200),
+    ADD COLUMN IF NOT EXISTS FIELD1 varchar(100);
+
+-- One row per payment line; TAPPAMT the amount taken. (The cashier shift's view, with the card
+-- columns added at the end.)
+CREATE OR REPLACE VIEW dbo.VIEW_SALE_AC AS
+SELECT ac.hdate, ac.hno, ac.sno, ac.pos_id, ac.cashbox, ac.pay_type, ac.apptype, ac.appamt AS tappamt, ac.tip_amt, ac.reg_date,
+       ac.cardcompany_name, ac.appno, ac.idstr
+  FROM dbo.sale_ac ac;
+
+DO $$
+BEGIN
+    IF to_regclass('dbo.view_employee') IS NULL THEN
+        CREATE VIEW dbo.VIEW_EMPLOYEE AS
+        SELECT e.employee_code, dbo.F_GETEMPNAME(e.employee_code) AS employee_name FROM dbo.employee e;
+    END IF;
+    -- A sale's payments by tender, in local money.
+    IF to_regclass('dbo.view_sale_acsum') IS NULL THEN
+        CREATE VIEW dbo.VIEW_SALE_ACSUM AS
+        SELECT a.hdate, a.hno,
+               SUM(CASE WHEN a.pay_type = 'PY100' THEN a.appamt ELSE 0 END) AS cashamt,
+               SUM(CASE WHEN a.pay_type = 'PY101' THEN a.appamt ELSE 0 END) AS cardamt,
+               SUM(CASE WHEN a.pay_type = 'PY102' THEN a.appamt ELSE 0 END) AS checkamt,
+               SUM(CASE WHEN a.pay_type = 'PY103' THEN a.appamt ELSE 0 END) AS giftamt,
+               SUM(CASE WHEN a.pay_type = 'PY104' THEN a.appamt ELSE 0 END) AS houseaccountamt,
+               SUM(CASE WHEN a.pay_type = 'PY105' THEN a.appamt ELSE 0 END) AS pointamt,
+               SUM(CASE WHEN a.pay_type NOT IN ('PY100', 'PY101', 'PY102', 'PY103', 'PY104', 'PY105') THEN a.appamt ELSE 0 END) AS othertamt
+          FROM dbo.sale_ac a
+         GROUP BY a.hdate, a.hno;
+    END IF;
+END $$;
+
+-- Sales totals of a day range (yyyyMMdd), voids and refunds left out: the item amount after line
+-- discounts (TOTAMT; SALE_H.AMT is before any discount), the line discounts (saledc_amt, SALE_DC
+-- rows of a line), the check discounts (DC_AMT: SALE_H.DC_AMT, all discounts, less the line ones),
+-- charges, taxes (TAX1 with the surcharge and delivery-charge taxes) and the sales' total (SUBTOT).
+CREATE OR REPLACE FUNCTION dbo.SPC_REP_SALES_TOTAL(p_from varchar, p_to varchar)
+RETURNS TABLE (TOTAMT numeric, saledc_amt numeric, SUBTOT numeric, DC_AMT numeric, CNT bigint,
+               SURCHARGE numeric, DEL_CHARGE numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric)
+LANGUAGE sql STABLE AS $$
+    WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.hdate BETWEEN p_from AND p_to AND h.saletype IS NULL),
+         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno
+                WHERE c.sale_did <> '0')
+    SELECT COALESCE(SUM(s.amt), 0) - d.amt, d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, COUNT(s.hno),
+           COALESCE(SUM(s.surcharge), 0), COALESCE(SUM(s.del_charge), 0),
+           COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0), COALESCE(SUM(s.tax3), 0)
+      FROM d LEFT JOIN s ON true
+     GROUP BY d.amt
+$$;
+
+-- A shift: the CASHIER_BANK row (HDATE, HNO, CASHBOX); it runs from CASHIERIN to CASHIEROUT, or
+-- to now while open. A POS id of 0 means every terminal; an empty cash box every drawer.
+CREATE OR REPLACE FUNCTION dbo.F_CASHIERBANK_CASHIERIN(p_hdate varchar, p_hno varchar, p_cashbox varchar) RETURNS timestamp
+LANGUAGE sql STABLE AS $$
+    SELECT MIN(b.cashierin) FROM dbo.cashier_bank b WHERE b.hdate = p_hdate AND b.hno = p_hno AND b.cashbox = p_cashbox
+$$;
+CREATE OR REPLACE FUNCTION dbo.F_CASHIERBANK_CASHIEROUT(p_hdate varchar, p_hno varchar, p_cashbox varchar) RETURNS timestamp
+LANGUAGE sql STABLE AS $$
+    SELECT MAX(COALESCE(b.cashierout, dbo.getdate())) FROM dbo.cashier_bank b WHERE b.hdate = p_hdate AND b.hno = p_hno AND b.cashbox = p_cashbox
+$$;
+CREATE OR REPLACE FUNCTION dbo.F_BEGINNING_BALANCE(p_hdate varchar, p_hno varchar, p_cashbox varchar) RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(b.casherinamt), 0) FROM dbo.cashier_bank b WHERE b.hdate = p_hdate AND b.hno = p_hno AND b.cashbox = p_cashbox
+$$;
+
+CREATE OR REPLACE FUNCTION dbo.shift_has(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar,
+                                         p_pos varchar, p_box varchar, p_at timestamp) RETURNS boolean
+LANGUAGE sql STABLE AS $$
+    SELECT p_at BETWEEN dbo.F_CASHIERBANK_CASHIERIN(p_hdate, p_hno, p_cashbox) AND dbo.F_CASHIERBANK_CASHIEROUT(p_hdate, p_hno, p_cashbox)
+       AND (COALESCE(p_posid, 0) = 0 OR (p_pos ~ '^[0-9]+$' AND p_pos::int = p_posid))
+       AND (COALESCE(p_cashbox, '') = '' OR p_box = p_cashbox)
+$$;
+
+-- The live payments of a shift (cancelled ones and their cancelling rows left out) with their
+-- sale's type; AMT_LOCAL in local money.
+CREATE OR REPLACE FUNCTION dbo.shift_payments(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (HDATE char(8), HNO varchar, PAY_TYPE varchar, APPAMT numeric, AMT_LOCAL numeric, CurrencyCode varchar, SALETYPE varchar)
+LANGUAGE sql STABLE AS $$
+    SELECT a.hdate, a.hno, a.pay_type, a.appamt, a.appamt / COALESCE(NULLIF(a.currencyconvrate, 0), 1),
+           COALESCE(a.currencycode, 'FC100'), h.saletype
+      FROM dbo.sale_ac a
+      LEFT JOIN dbo.sale_h h ON h.hdate = a.hdate AND h.hno = a.hno
+     WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, a.pos_id, a.cashbox, a.reg_date)
+       AND COALESCE(a.cancel_sno, 0) = 0
+       AND NOT EXISTS (SELECT 1 FROM dbo.sale_ac c WHERE c.hdate = a.hdate AND c.hno = a.hno AND c.cancel_sno = a.sno)
+$$;
+
+-- Tenders of the shift's sales (voids and refunds apart) and, PRE_, the part payments taken on
+-- checks still open (ORDER_AC); counts are payment lines.
+CREATE OR REPLACE FUNCTION dbo.SPC_SALES_AMOUNT_TYPE_DETAIL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (CASHAMT numeric, CASHCNT bigint, CARDAMT numeric, CARDCNT bigint, CHECKAMT numeric, CHECKCNT bigint,
+               GIFTAMT numeric, GIFTCNT bigint, HOUSEACCOUNTAMT numeric, HOUSEACCOUNTCNT bigint, POINTAMT numeric, POINTCNT bigint,
+               OTHERAMT numeric, OTHERCNT bigint,
+               PRE_CASHAMT numeric, PRE_CASHCNT bigint, PRE_CARDAMT numeric, PRE_CARDCNT bigint, PRE_CHECKAMT numeric, PRE_CHECKCNT bigint,
+               PRE_GIFTAMT numeric, PRE_GIFTCNT bigint, PRE_HOUSEACCOUNTAMT numeric, PRE_HOUSEACCOUNTCNT bigint, PRE_POINTAMT numeric,
+               PRE_POINTCNT bigint, PRE_OTHERAMT numeric, PRE_OTHERCNT bigint, CharityAmt numeric, PreCharityAmt numeric)
+LANGUAGE sql STABLE AS $$
+    WITH s AS (SELECT p.pay_type AS t, p.amt_local AS a FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p WHERE p.saletype IS NULL),
+         o AS (SELECT o.pay_type AS t, o.appamt AS a FROM dbo.order_ac o
+                WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, o.pos_id, o.cashbox, o.reg_date)),
+         k(code) AS (VALUES ('PY100'), ('PY101'), ('PY102'), ('PY103'), ('PY104'), ('PY105'))
+    SELECT (SELECT COALESCE(SUM(a), 0) FROM s WHERE t = 'PY100'), (SELECT COUNT(*) FROM s WHERE t = 'PY100'),
+           (SELECT COALESCE(SUM(a), 0) FROM s WHERE t = 'PY101'), (SELECT COUNT(*) FROM s WHERE t = 'PY101'),
+           (SELECT COALESCE(SUM(a), 0) FROM s WHERE t = 'PY102'), (SELECT COUNT(*) FROM s WHERE t = 'PY102'),
+           (SELECT COALESCE(SUM(a), 0) FROM s WHERE t = 'PY103'), (SELECT COUNT(*) FROM s WHERE t = 'PY103'),
+           (SELECT COALESCE(SUM(a), 0) FROM s WHERE t = 'PY104'), (SELECT COUNT(*) FROM s WHERE t = 'PY104'),
+           (SELECT COALESCE(SUM(a), 0) FROM s WHERE t = 'PY105'), (SELECT COUNT(*) FROM s WHERE t = 'PY105'),
+           (SELECT COALESCE(SUM(a), 0) FROM s WHERE t NOT IN (SELECT code FROM k)), (SELECT COUNT(*) FROM s WHERE t NOT IN (SELECT code FROM k)),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY100'), (SELECT COUNT(*) FROM o WHERE t = 'PY100'),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY101'), (SELECT COUNT(*) FROM o WHERE t = 'PY101'),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY102'), (SELECT COUNT(*) FROM o WHERE t = 'PY102'),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY103'), (SELECT COUNT(*) FROM o WHERE t = 'PY103'),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY104'), (SELECT COUNT(*) FROM o WHERE t = 'PY104'),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY105'), (SELECT COUNT(*) FROM o WHERE t = 'PY105'),
+           (SELECT COALESCE(SUM(a), 0) FROM o WHERE t NOT IN (SELECT code FROM k)), (SELECT COUNT(*) FROM o WHERE t NOT IN (SELECT code FROM k)),
+           0::numeric, 0::numeric
+$$;
+
+-- The shift's sales (voids and refunds left out): item amount after line discounts, taxes,
+-- discounts (SALEDC_AMT the line discounts, DC_AMT the rest), charges, tips and the tips added on card payments.
+CREATE OR REPLACE FUNCTION dbo.SPC_SALESTOTAL_CATEGORY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (TOTAMT numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric, DC_AMT numeric, SALEDC_AMT numeric,
+               SURCHARGE numeric, DEL_CHARGE numeric, TIP_AMT numeric, TIP_ADJ numeric)
+LANGUAGE sql STABLE AS $$
+    WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.saletype IS NULL
+                  AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)),
+         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno WHERE c.sale_did <> '0'),
+         t AS (SELECT COALESCE(SUM(a.tip_amt), 0) AS amt FROM dbo.sale_ac a JOIN s ON s.hdate = a.hdate AND s.hno = a.hno)
+    SELECT COALESCE(SUM(s.amt), 0) - d.amt, COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0),
+           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, d.amt, COALESCE(SUM(s.surcharge), 0),
+           COALESCE(SUM(s.del_charge), 0), COALESCE(SUM(s.tip_amt), 0), t.amt
+      FROM d CROSS JOIN t LEFT JOIN s ON true
+     GROUP BY d.amt, t.amt
+$$;
+
+-- Other activity of the shift: pay-ins less pay-outs, refunds, voids, house-account payments.
+CREATE OR REPLACE FUNCTION dbo.SPC_SUMMARY_OTHER_ACTIVITY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (PAY_TYPE varchar, TAMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT 'PAY-IN-N-OUT'::varchar, COALESCE(SUM(CASE c.cash_type WHEN '1' THEN c.amt WHEN '2' THEN -c.amt ELSE 0 END), 0)
+      FROM dbo.cash c WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, c.pos_id, c.cashbox, c.reg_date)
+    UNION ALL
+    SELECT v.k, COALESCE(SUM(h.tamt), 0)
+      FROM (VALUES ('Refund'::varchar, 'R'), ('Void', 'V')) v(k, t)
+      LEFT JOIN dbo.sale_h h ON h.saletype = v.t AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)
+     GROUP BY v.k
+    UNION ALL
+    SELECT 'House Account', COALESCE(SUM(a.appamt), 0)
+      FROM dbo.customer_ac a WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, a.pos_id, a.cashbox, a.reg_date)
+$$;
+
+-- Part payments of the shift on checks still open.
+CREATE OR REPLACE FUNCTION dbo.SPC_PARTIALPAY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (PENDINGAMT numeric, PENDINGCNT bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(o.appamt), 0), COUNT(DISTINCT o.saledate || o.check_no)
+      FROM dbo.order_ac o WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, o.pos_id, o.cashbox, o.reg_date)
+$$;
+
+-- Local cash taken for sales in the shift, refunds and voids paid back included.
+CREATE OR REPLACE FUNCTION dbo.F_CASH_TOTAL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar) RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(p.appamt), 0) FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p
+     WHERE p.pay_type = 'PY100' AND p.currencycode = 'FC100'
+$$;
+
+CREATE OR REPLACE FUNCTION dbo.SPC_CASH_PAYMENT(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (cash_type varchar, TAMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT c.cash_type::varchar, SUM(c.amt) FROM dbo.cash c
+     WHERE c.cash_type IN ('1', '2') AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, c.pos_id, c.cashbox, c.reg_date)
+     GROUP BY c.cash_type
+$$;
+
+CREATE OR REPLACE FUNCTION dbo.SPC_CASHIER_INOUT_AMOUNT(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (CASHERINAMT numeric, CASHEROUTAMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT b.casherinamt, b.casheroutamt FROM dbo.cashier_bank b WHERE b.hdate = p_hdate AND b.hno = p_hno AND b.cashbox = p_cashbox
+$$;
+
+-- Gift-card activations and recharges of the shift: this database keeps no gift-card sales, so none.
+CREATE OR REPLACE FUNCTION dbo.SPC_GIFTCARD(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (ACT_CNT bigint, ACT_AMT numeric, RECH_CNT bigint, RECH_AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT 0::bigint, 0::numeric, 0::bigint, 0::numeric
+$$;
+
+-- Cash collected in the shift apart from sales: this database keeps none, so 0.
+CREATE OR REPLACE FUNCTION dbo.TotalCashCollections(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (TotalCash numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT 0::numeric
+$$;
+
+-- House-account payments received in the shift, by tender.
+CREATE OR REPLACE FUNCTION dbo.HouseAccountDetails(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (PayCode varchar, PayCount bigint, Total numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT a.pay_type, COUNT(*), SUM(a.appamt) FROM dbo.customer_ac a
+     WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, a.pos_id, a.cashbox, a.reg_date)
+     GROUP BY a.pay_type
+$$;
+
+-- The shift's payments by tender, and the items sold in it.
+CREATE OR REPLACE FUNCTION dbo.SPC_ESTIMATED_BALANCE_DETAIL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (PAY_TYPE varchar, CNT bigint, AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT p.pay_type, COUNT(*), SUM(p.amt_local) FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p GROUP BY p.pay_type
+$$;
+CREATE OR REPLACE FUNCTION dbo.SPC_CASHOUTITEMLIST(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (ITEM_CODE varchar, NAME varchar, QTY numeric, AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT d.item_code, i.name1, SUM(d.qty), SUM(d.qty * d.sprice)
+      FROM dbo.sale_h h JOIN dbo.sale_d d ON d.hdate = h.hdate AND d.hno = h.hno
+      LEFT JOIN dbo.item i ON i.item_code = d.item_code
+     WHERE d.lno = 0 AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)
+     GROUP BY d.item_code, i.name1
+$$;
+
+-- Foreign cash of a shift per currency (BAS_D 'FC', FILED1 its rate): the counted units at
+-- cashier out and the foreign cash taken for sales.
+CREATE OR REPLACE FUNCTION dbo.ForeignCashierOutDetails(p_hdate varchar, p_hno varchar, p_cashbox varchar)
+RETURNS TABLE (CashierOut numeric, Currency varchar, NAME varchar, ConvRate numeric, CashInRegister numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT x.cashierout, x.currency, b.name, dbo.tsql_num(b.filed1), x.inregister
+      FROM (SELECT c.code AS currency,
+                   (SELECT COALESCE(SUM(dbo.tsql_num(u.unit) * u.qty), 0) FROM dbo.cashier_foreigncashunit u
+                     WHERE u.hdate = p_hdate AND u.hno = p_hno AND u.cashbox = p_cashbox AND u.currency = c.code AND u.close_type <> '0') AS cashierout,
+                   (SELECT COALESCE(SUM(p.appamt), 0) FROM dbo.shift_payments(p_hdate, p_hno, 0, p_cashbox) p
+                     WHERE p.pay_type = 'PY100' AND p.currencycode = c.code) AS inregister
+              FROM (SELECT DISTINCT u.currency AS code FROM dbo.cashier_foreigncashunit u
+                     WHERE u.hdate = p_hdate AND u.hno = p_hno AND u.cashbox = p_cashbox
+                    UNION
+                    SELECT p.currencycode FROM dbo.shift_payments(p_hdate, p_hno, 0, p_cashbox) p
+                     WHERE p.pay_type = 'PY100' AND p.currencycode <> 'FC100') c) x
+      JOIN dbo.bas_d b ON b.bash_code || b.basd_code = x.currency
+$$;
