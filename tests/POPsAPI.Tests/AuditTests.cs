@@ -29,6 +29,9 @@ namespace POPsAPI.Tests
                 Database.Exec($"DELETE FROM {table} WHERE SALEDATE = '{Day}'");
             Database.Exec($"DELETE FROM SALE_H WHERE HDATE = '{Day}'");
             Database.Exec($"DELETE FROM SALE_D WHERE HDATE = '{Day}'");
+            // Item and table codes are numbered MAX + 1 elsewhere.
+            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('080001', '080002')");
+            Database.Exec("DELETE FROM TAB WHERE TAB_CODE IN ('0801', '0802')");
         }
 
         /// <summary>Open check 80001 moved from A1 to A2, then discounted (two logged versions); soup

@@ -22,6 +22,7 @@ namespace POPsAPI.Tests
         /// </summary>
         public SalesReportTests()
         {
+            Dispose();
             OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'FM' AND BASD_CODE = '101'", "BAS_D (BASH_CODE, BASD_CODE, FILED1, FILED3) VALUES ('FM', '101', '0.00', '2')");
             OrderBillTests.Set("BAS_D WHERE (BASH_CODE = 'CB' AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))",
                 "BAS_D (BASH_CODE, BASD_CODE, NAME, FILED1) VALUES ('CB', '801', 'Drawer 8', NULL), ('FC', '100', 'Local', '1'), ('FC', '101', 'Dollar', '0.5')");
@@ -31,7 +32,6 @@ namespace POPsAPI.Tests
             OrderBillTests.Set("TAB WHERE TAB_CODE = '0811'", "TAB (TAB_CODE, NAME) VALUES ('0811', 'B1')");
             OrderBillTests.Set("ITEM WHERE ITEM_CODE IN ('080101', '080102', '080103')", "ITEM (ITEM_CODE, NAME1) VALUES ('080101', 'Soup'), ('080102', 'Tea'), ('080103', 'Cake')");
             OrderBillTests.Set("EWALLET WHERE WalletCode = 801", "EWALLET (WalletCode, NAME, BAS_PY) VALUES (801, 'PayMe', 'PY180')");
-            Dispose();
             Database.Exec("INSERT INTO CASHIER_BANK (HDATE, HNO, CASHBOX, POS_ID, EMPLOYEE_CODE, CLOSE_TYPE, CASHIER_TYPE, CASHIERIN, CASHIEROUT, CASHERINAMT, CASHEROUTAMT) " +
                           $"VALUES ('{Day}', '0801', 'CB801', '01', '8101', '1', 'S', '2025-12-01 08:00', '2025-12-01 16:00', 100, 140)");
             Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, TAB_CODE, BUSI_TYPE, SALETYPE, PERSON, AMT, DC_AMT, TAX1, SURCHARGE, TIP_AMT, TAMT, POS_ID, CASHBOX, REG_DATE, FIRST_DATE) VALUES " +
@@ -64,6 +64,11 @@ namespace POPsAPI.Tests
         {
             foreach (string table in new[] { "SALE_H", "SALE_D", "SALE_AC", "SALE_DC", "CASH", "CASHIER_BANK", "CASHIER_CASHUNIT", "CASHIER_FOREIGNCASHUNIT" })
                 Database.Exec($"DELETE FROM {table} WHERE HDATE IN ('{Day}', '{NextDay}')");
+            // Codes numbered MAX + 1 elsewhere (items, tables, drawers, wallets) go again.
+            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('080101', '080102', '080103')");
+            Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0811'");
+            Database.Exec("DELETE FROM BAS_D WHERE (BASH_CODE = 'CB' AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))");
+            Database.Exec("DELETE FROM EWALLET WHERE WalletCode = 801");
         }
 
         static double Num(object value) => double.Parse(value.ToString(), CultureInfo.InvariantCulture);
