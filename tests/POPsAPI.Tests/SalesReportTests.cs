@@ -103,6 +103,21 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void CashierOutAddsTheForeignCashCountedInLocalMoney()
+        {
+            Database.Exec("INSERT INTO CASHIER_FOREIGNCASHUNIT (HDATE, HNO, SNO, CASHBOX, CASHIER_TYPE, CLOSE_TYPE, Currency, Cash, Unit, Qty) VALUES " +
+                          $"('{Day}', '0801', 0, 'CB801', 'S', '1', 'FC101', 2, NULL, NULL), ('{Day}', '0801', 1, 'CB801', 'S', '1', 'FC101', NULL, '20', 1)");
+
+            var report = ReportsRepository.MakeCashierOutReportData(Day + "0801", "CB801", 1);
+
+            var dollars = report.ForeignCashDetails.Single();
+            Assert.Equal("Dollar", dollars.currency.Name);
+            Assert.Equal(20, dollars.CashOut);
+            Assert.Equal(184, report.CashOutAmt);                  // 140 + (20 + 2) / 0.5
+            Assert.Equal(46, report.CashDifAmt);
+        }
+
+        [Fact]
         public void CashUnitReportsGiveTheClosingCountAndTheForeignUnitsByDenomination()
         {
             Database.Exec("INSERT INTO CASHIER_CASHUNIT (HDATE, HNO, CASHBOX, CASHIER_TYPE, CLOSE_TYPE, CU100, AMT) VALUES " +
@@ -169,6 +184,26 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void PeriodWithTimesKeepsTheSalesRegisteredInsideIt()
+        {
+            DataRow day = ReportsRepository.REP_DailySalesDataSet("2025-12-01 09:00", "2025-12-01 12:45").Tables[0].Rows.Cast<DataRow>().Single();
+
+            Assert.Equal(53.6, Num(day["TAMT"]), 2);               // 0801 and 0802; the 13:00 refund and the 17:30 sale fall outside
+            Assert.Equal(3, Num(day["PERSON"]));
+        }
+
+        [Fact]
+        public void SalesByHourGroupTheDaysSalesByTheHourTheyWereOpened()
+        {
+            var hours = ReportsRepository.REP_SALES_BY_HOUR(Day, Day, Models.Enum.SalesByHourType.ReportTotalSale).Rows.Cast<DataRow>().ToArray();
+
+            Assert.Equal(new[] { 9, 12, 17 }, hours.Select(h => (int)Num(h["HOUR"])));
+            Assert.Equal(new[] { 42.6, 0, 5 }, hours.Select(h => Math.Round(Num(h["TOTAL REVENUE"]), 2)));
+            Assert.Equal(2, Num(hours[1]["SALE COUNT"]));
+            Assert.Equal(42.6 / 47.6 * 100, Num(hours[0]["%"]), 2);
+        }
+
+        [Fact]
         public void SalesDetailListsEachReceiptLineWithoutLinesVoidedToNothing()
         {
             var lines = ReportsRepository.REP_SalesDetail(Day, Day).Rows.Cast<DataRow>().ToArray();
@@ -210,6 +245,9 @@ namespace POPsAPI.Tests
             Assert.Equal("PayMe", wallet["WalletName"]);
             Assert.Equal(5, Num(wallet["PayTAMT"]));
             Assert.Equal(1, Num(wallet["SaleCount"]));
+            DataRow walletSale = ReportsRepository.REP_SalesByEWallet_Details("801", Day).Rows.Cast<DataRow>().Single();
+            Assert.Equal("20251201-80104", walletSale["ReceptNumber"]);
+            Assert.Equal(5, Num(walletSale["PayTAMT"]));
 
             DataRow dollars = ReportsRepository.REP_FOREIGN_CURRENCY_SALES_BY_DAY(NextDay, NextDay).Rows.Cast<DataRow>().Single();
             Assert.Equal("Dollar", dollars["CurrencyName"]);
