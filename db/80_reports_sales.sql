@@ -8,6 +8,23 @@
 -- the payment SNO of the same sale, and both then count for nothing.
 SET search_path TO dbo, public;
 
+-- The procedures and functions below are this file's, whatever signature an earlier file gave them.
+DO $$
+DECLARE f regprocedure;
+BEGIN
+    FOR f IN SELECT p.oid::regprocedure FROM pg_proc p WHERE p.pronamespace = 'dbo'::regnamespace AND p.proname IN (
+            'spc_rep_sales_total', 'f_cashierbank_cashierin', 'f_cashierbank_cashierout', 'f_beginning_balance',
+            'shift_has', 'shift_payments', 'shift_tenders', 'spc_sales_amount_type_detail', 'spc_sales_amount_type_detail_local',
+            'spc_salestotal_category', 'spc_summary_other_activity', 'spc_partialpay', 'f_cash_total', 'f_cash_total_local',
+            'spc_cash_payment', 'spc_cashier_inout_amount', 'spc_giftcard', 'totalcashcollections', 'houseaccountdetails',
+            'spc_estimated_balance_detail', 'spc_cashoutitemlist', 'foreigncashieroutdetails', 'f_house_cashin', 'f_housepay',
+            'f_getcomplimentarycount', 'spc_current_cashierout', 'spc_cashier_bank_info', 'spc_sales_amount_type',
+            'spc_server_amount', 'spc_actual_salestotal_cat_summary', 'spc_rep_cashierout', 'spc_rep_cashierout_paytype') LOOP
+        EXECUTE 'DROP FUNCTION ' || f;
+    END LOOP;
+END $$;
+DROP TYPE IF EXISTS dbo.sales_amount_type_detail;
+
 -- Shift tables, the same as the cashier shift's (made here only if that file has not).
 CREATE TABLE IF NOT EXISTS CASH (
     HDATE char(8) NOT NULL,
@@ -178,17 +195,21 @@ LANGUAGE sql STABLE AS $$
        AND NOT EXISTS (SELECT 1 FROM dbo.sale_ac c WHERE c.hdate = a.hdate AND c.hno = a.hno AND c.cancel_sno = a.sno)
 $$;
 
--- Tenders of the shift's sales (voids and refunds apart) and, PRE_, the part payments taken on
--- checks still open (ORDER_AC); counts are payment lines.
-CREATE OR REPLACE FUNCTION dbo.SPC_SALES_AMOUNT_TYPE_DETAIL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
-RETURNS TABLE (CASHAMT numeric, CASHCNT bigint, CARDAMT numeric, CARDCNT bigint, CHECKAMT numeric, CHECKCNT bigint,
-               GIFTAMT numeric, GIFTCNT bigint, HOUSEACCOUNTAMT numeric, HOUSEACCOUNTCNT bigint, POINTAMT numeric, POINTCNT bigint,
-               OTHERAMT numeric, OTHERCNT bigint,
-               PRE_CASHAMT numeric, PRE_CASHCNT bigint, PRE_CARDAMT numeric, PRE_CARDCNT bigint, PRE_CHECKAMT numeric, PRE_CHECKCNT bigint,
-               PRE_GIFTAMT numeric, PRE_GIFTCNT bigint, PRE_HOUSEACCOUNTAMT numeric, PRE_HOUSEACCOUNTCNT bigint, PRE_POINTAMT numeric,
-               PRE_POINTCNT bigint, PRE_OTHERAMT numeric, PRE_OTHERCNT bigint, CharityAmt numeric, PreCharityAmt numeric)
+-- Tenders of the shift's sales (voids and refunds apart) in local money and, PRE_, the part
+-- payments taken on checks still open (ORDER_AC); counts are payment lines. p_local: payments in
+-- the local currency only (the _LOCAL procedure).
+CREATE TYPE dbo.sales_amount_type_detail AS (
+    CASHAMT numeric, CASHCNT bigint, CARDAMT numeric, CARDCNT bigint, CHECKAMT numeric, CHECKCNT bigint,
+    GIFTAMT numeric, GIFTCNT bigint, HOUSEACCOUNTAMT numeric, HOUSEACCOUNTCNT bigint, POINTAMT numeric, POINTCNT bigint,
+    OTHERAMT numeric, OTHERCNT bigint,
+    PRE_CASHAMT numeric, PRE_CASHCNT bigint, PRE_CARDAMT numeric, PRE_CARDCNT bigint, PRE_CHECKAMT numeric, PRE_CHECKCNT bigint,
+    PRE_GIFTAMT numeric, PRE_GIFTCNT bigint, PRE_HOUSEACCOUNTAMT numeric, PRE_HOUSEACCOUNTCNT bigint, PRE_POINTAMT numeric,
+    PRE_POINTCNT bigint, PRE_OTHERAMT numeric, PRE_OTHERCNT bigint, CharityAmt numeric, PreCharityAmt numeric);
+CREATE FUNCTION dbo.shift_tenders(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar, p_local boolean)
+RETURNS SETOF dbo.sales_amount_type_detail
 LANGUAGE sql STABLE AS $$
-    WITH s AS (SELECT p.pay_type AS t, p.amt_local AS a FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p WHERE p.saletype IS NULL),
+    WITH s AS (SELECT p.pay_type AS t, p.amt_local AS a FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p
+                WHERE p.saletype IS NULL AND (NOT p_local OR p.currencycode = 'FC100')),
          o AS (SELECT o.pay_type AS t, o.appamt AS a FROM dbo.order_ac o
                 WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, o.pos_id, o.cashbox, o.reg_date)),
          k(code) AS (VALUES ('PY100'), ('PY101'), ('PY102'), ('PY103'), ('PY104'), ('PY105'))
@@ -207,6 +228,15 @@ LANGUAGE sql STABLE AS $$
            (SELECT COALESCE(SUM(a), 0) FROM o WHERE t = 'PY105'), (SELECT COUNT(*) FROM o WHERE t = 'PY105'),
            (SELECT COALESCE(SUM(a), 0) FROM o WHERE t NOT IN (SELECT code FROM k)), (SELECT COUNT(*) FROM o WHERE t NOT IN (SELECT code FROM k)),
            0::numeric, 0::numeric
+$$;
+
+CREATE FUNCTION dbo.SPC_SALES_AMOUNT_TYPE_DETAIL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS SETOF dbo.sales_amount_type_detail LANGUAGE sql STABLE AS $$
+    SELECT * FROM dbo.shift_tenders(p_hdate, p_hno, p_posid, p_cashbox, false)
+$$;
+CREATE FUNCTION dbo.SPC_SALES_AMOUNT_TYPE_DETAIL_LOCAL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS SETOF dbo.sales_amount_type_detail LANGUAGE sql STABLE AS $$
+    SELECT * FROM dbo.shift_tenders(p_hdate, p_hno, p_posid, p_cashbox, true)
 $$;
 
 -- The shift's sales (voids and refunds left out): item amount after line discounts, taxes,
@@ -250,8 +280,13 @@ LANGUAGE sql STABLE AS $$
       FROM dbo.order_ac o WHERE dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, o.pos_id, o.cashbox, o.reg_date)
 $$;
 
--- Local cash taken for sales in the shift, refunds and voids paid back included.
+-- Cash taken for sales in the shift, refunds and voids paid back included, in local money
+-- (_LOCAL: the local currency's cash only).
 CREATE OR REPLACE FUNCTION dbo.F_CASH_TOTAL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar) RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(p.amt_local), 0) FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p WHERE p.pay_type = 'PY100'
+$$;
+CREATE OR REPLACE FUNCTION dbo.F_CASH_TOTAL_LOCAL(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar) RETURNS numeric
 LANGUAGE sql STABLE AS $$
     SELECT COALESCE(SUM(p.appamt), 0) FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p
      WHERE p.pay_type = 'PY100' AND p.currencycode = 'FC100'
@@ -328,3 +363,134 @@ LANGUAGE sql STABLE AS $$
                      WHERE p.pay_type = 'PY100' AND p.currencycode <> 'FC100') c) x
       JOIN dbo.bas_d b ON b.bash_code || b.basd_code = x.currency
 $$;
+-- House-account payments received in the shift: in cash (F_HOUSE_CASHIN), in any tender (F_HOUSEPAY).
+CREATE OR REPLACE FUNCTION dbo.F_HOUSE_CASHIN(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar) RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(h.total), 0) FROM dbo.HouseAccountDetails(p_hdate, p_hno, p_posid, p_cashbox) h WHERE h.paycode = 'PY100'
+$$;
+CREATE OR REPLACE FUNCTION dbo.F_HOUSEPAY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar) RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(SUM(h.total), 0) FROM dbo.HouseAccountDetails(p_hdate, p_hno, p_posid, p_cashbox) h
+$$;
+
+-- Complimentary (entertainer) lines sold in the shift.
+CREATE OR REPLACE FUNCTION dbo.F_GetComplimentaryCount(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar) RETURNS int
+LANGUAGE sql STABLE AS $$
+    SELECT COUNT(*)::int FROM dbo.sale_h h JOIN dbo.sale_d d ON d.hdate = h.hdate AND d.hno = h.hno
+     WHERE d.isentertainer = 1 AND d.lno = 0 AND h.saletype IS NULL
+       AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)
+$$;
+
+-- The open shifts of a terminal.
+CREATE OR REPLACE FUNCTION dbo.SPC_CURRENT_CASHIEROUT(p_pos_id varchar)
+RETURNS TABLE (HDATE char(8), HNO varchar, CASHBOX varchar, EMPLOYEE_CODE varchar, EMPLOYEE_NAME varchar, CASHIERIN timestamp, CASHERINAMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT b.hdate, b.hno, b.cashbox, b.employee_code, dbo.F_GETEMPNAME(b.employee_code), b.cashierin, b.casherinamt
+      FROM dbo.cashier_bank b WHERE b.pos_id = p_pos_id AND b.close_type = '0' ORDER BY b.cashierin
+$$;
+
+-- The shifts (cashier and staff banks) of a day range with their drawer and employee.
+CREATE OR REPLACE FUNCTION dbo.SPC_CASHIER_BANK_INFO(p_begdate varchar, p_enddate varchar)
+RETURNS TABLE (HDATE char(8), HNO varchar, CASHBOX varchar, CASHBOXNAME varchar, POS_ID varchar, CASHIER_TYPE char(1), CLOSE_TYPE char(1),
+               EMPLOYEE_NAME varchar, CASHIERIN timestamp, CASHIEROUT timestamp, CASHERINAMT numeric, CASHEROUTAMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT b.hdate, b.hno, b.cashbox, d.name, b.pos_id, b.cashier_type, b.close_type, dbo.F_GETEMPNAME(b.employee_code),
+           b.cashierin, b.cashierout, b.casherinamt, b.casheroutamt
+      FROM dbo.cashier_bank b LEFT JOIN dbo.bas_d d ON d.bash_code || d.basd_code = b.cashbox
+     WHERE b.hdate BETWEEN p_begdate AND p_enddate ORDER BY b.cashierin
+$$;
+
+-- Tenders of the sales of a day range (voids and refunds left out), in local money.
+CREATE OR REPLACE FUNCTION dbo.SPC_SALES_AMOUNT_TYPE(p_begdate varchar, p_enddate varchar)
+RETURNS TABLE (PAY_TYPE varchar, NAME varchar, CNT bigint, AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT a.pay_type, MAX(b.name), COUNT(*), SUM(a.appamt / COALESCE(NULLIF(a.currencyconvrate, 0), 1))
+      FROM dbo.sale_ac a JOIN dbo.sale_h h ON h.hdate = a.hdate AND h.hno = a.hno
+      LEFT JOIN dbo.bas_d b ON b.bash_code || b.basd_code = a.pay_type
+     WHERE a.hdate BETWEEN p_begdate AND p_enddate AND h.saletype IS NULL AND COALESCE(a.cancel_sno, 0) = 0
+       AND NOT EXISTS (SELECT 1 FROM dbo.sale_ac c WHERE c.hdate = a.hdate AND c.hno = a.hno AND c.cancel_sno = a.sno)
+     GROUP BY a.pay_type ORDER BY a.pay_type
+$$;
+
+-- Sales of a day range by server (voids and refunds left out).
+CREATE OR REPLACE FUNCTION dbo.SPC_SERVER_AMOUNT(p_begdate varchar, p_enddate varchar)
+RETURNS TABLE (SERVER_EMPCODE varchar, EMPLOYEE_NAME varchar, CNT bigint, PERSON numeric, AMT numeric, TAMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT h.server_empcode, dbo.F_GETEMPNAME(h.server_empcode), COUNT(*), SUM(h.person), SUM(h.amt - h.dc_amt), SUM(h.tamt)
+      FROM dbo.sale_h h WHERE h.hdate BETWEEN p_begdate AND p_enddate AND h.saletype IS NULL
+     GROUP BY h.server_empcode ORDER BY h.server_empcode
+$$;
+
+-- Items sold in a day range by category, net of voided lines and refunds.
+CREATE OR REPLACE FUNCTION dbo.SPC_ACTUAL_SALESTOTAL_CAT_SUMMARY(p_begdate varchar, p_enddate varchar)
+RETURNS TABLE (CATEGORY_CODE varchar, CATEGORY_NAME varchar, QTY numeric, AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT i.category_code, c.category_name, SUM(d.qty), SUM(d.qty * d.sprice)
+      FROM dbo.sale_d d LEFT JOIN dbo.item i ON i.item_code = d.item_code
+      LEFT JOIN dbo.item_category c ON c.category_code = i.category_code
+     WHERE d.hdate BETWEEN p_begdate AND p_enddate AND d.lno = 0
+     GROUP BY i.category_code, c.category_name HAVING SUM(d.qty) <> 0 ORDER BY i.category_code
+$$;
+
+-- Cashier out of a time window (start, end datetimes; POS 0 / empty drawer = all): the discounts
+-- given, and the payments taken by tender.
+CREATE OR REPLACE FUNCTION dbo.SPC_REP_CASHIEROUT(p_start varchar, p_end varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (BAS_DC varchar, NAME varchar, CNT bigint, DC_AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT c.bas_dc, MAX(b.name), COUNT(*), SUM(c.dc_amt)
+      FROM dbo.sale_dc c JOIN dbo.sale_h h ON h.hdate = c.hdate AND h.hno = c.hno
+      LEFT JOIN dbo.bas_d b ON b.bash_code || b.basd_code = c.bas_dc
+     WHERE h.reg_date BETWEEN p_start::timestamp AND p_end::timestamp AND h.saletype IS NULL
+       AND (COALESCE(p_posid, 0) = 0 OR (h.pos_id ~ '^[0-9]+$' AND h.pos_id::int = p_posid))
+       AND (COALESCE(p_cashbox, '') = '' OR h.cashbox = p_cashbox)
+     GROUP BY c.bas_dc
+$$;
+CREATE OR REPLACE FUNCTION dbo.SPC_REP_CASHIEROUT_PAYTYPE(p_start varchar, p_end varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (PAY_TYPE varchar, NAME varchar, CNT bigint, AMT numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT a.pay_type, MAX(b.name), COUNT(*), SUM(a.appamt / COALESCE(NULLIF(a.currencyconvrate, 0), 1))
+      FROM dbo.sale_ac a LEFT JOIN dbo.bas_d b ON b.bash_code || b.basd_code = a.pay_type
+     WHERE a.reg_date BETWEEN p_start::timestamp AND p_end::timestamp AND COALESCE(a.cancel_sno, 0) = 0
+       AND NOT EXISTS (SELECT 1 FROM dbo.sale_ac c WHERE c.hdate = a.hdate AND c.hno = a.hno AND c.cancel_sno = a.sno)
+       AND (COALESCE(p_posid, 0) = 0 OR (a.pos_id ~ '^[0-9]+$' AND a.pos_id::int = p_posid))
+       AND (COALESCE(p_cashbox, '') = '' OR a.cashbox = p_cashbox)
+     GROUP BY a.pay_type ORDER BY a.pay_type
+$$;
+
+-- Receipt-line listings: cancelled order lines (ORDER_CANCEL, with the time and the employee) and
+-- their reasons (REASON_H, HDATE_LINK = TAB_CODE + SALEDATE + CHECK_NO, or HDATE + HNO of a void),
+-- staff meals and costs of sale lines, sale modifiers, item accounts, deleted open checks.
+CREATE TABLE IF NOT EXISTS ORDER_CANCEL (LIKE ORDER_D INCLUDING DEFAULTS);
+ALTER TABLE ORDER_CANCEL
+    ADD COLUMN IF NOT EXISTS CANCEL_EMP varchar(6),
+    ADD COLUMN IF NOT EXISTS CANCEL_DATE timestamp DEFAULT now(),
+    ADD COLUMN IF NOT EXISTS BUSI_TYPE varchar(1),
+    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
+    ADD COLUMN IF NOT EXISTS ITEM_CODE varchar(6),
+    ADD COLUMN IF NOT EXISTS SPRICE numeric(18,4) DEFAULT 0;
+CREATE TABLE IF NOT EXISTS REASON_H (
+    HDATE_LINK varchar(20), HTYPE varchar(1), NOTE varchar(500), REG_DATE timestamp DEFAULT now()
+);
+ALTER TABLE SALE_D
+    ADD COLUMN IF NOT EXISTS COST numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS StaffMeal varchar(6),
+    ADD COLUMN IF NOT EXISTS StaffMealBy varchar(6);
+CREATE TABLE IF NOT EXISTS SALE_M (
+    HDATE char(8) NOT NULL,
+    HNO varchar(4) NOT NULL,
+    SNO int NOT NULL,
+    LNO int NOT NULL DEFAULT 0,
+    TNO int NOT NULL DEFAULT 0,
+    MODIFIER_HCODE varchar(10),
+    MODIFIER_ECODE varchar(10),
+    ADDITIONAL_CODE varchar(10),
+    MPRICE numeric(18,4) DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS ACCOUNT (
+    ACCOUNT_CODE varchar(10) PRIMARY KEY,
+    NAME varchar(100),
+    CUSTTYPE varchar(1)
+);
+-- Open checks deleted unsettled: ID numbers each deletion.
+CREATE TABLE IF NOT EXISTS DELETED_ORDER_H (ID int NOT NULL, LIKE ORDER_H INCLUDING DEFAULTS);
+CREATE TABLE IF NOT EXISTS DELETED_ORDER_D (ID int NOT NULL, LIKE ORDER_D INCLUDING DEFAULTS);

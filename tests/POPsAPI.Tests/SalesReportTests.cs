@@ -24,8 +24,9 @@ namespace POPsAPI.Tests
         {
             Dispose();
             OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'FM' AND BASD_CODE = '101'", "BAS_D (BASH_CODE, BASD_CODE, FILED1, FILED3) VALUES ('FM', '101', '0.00', '2')");
-            OrderBillTests.Set("BAS_D WHERE (BASH_CODE = 'CB' AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))",
-                "BAS_D (BASH_CODE, BASD_CODE, NAME, FILED1) VALUES ('CB', '801', 'Drawer 8', NULL), ('FC', '100', 'Local', '1'), ('FC', '101', 'Dollar', '0.5')");
+            OrderBillTests.Set("BAS_D WHERE (BASH_CODE IN ('CB', 'DC', 'AD') AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))",
+                "BAS_D (BASH_CODE, BASD_CODE, NAME, FILED1) VALUES ('CB', '801', 'Drawer 8', NULL), ('FC', '100', 'Local', '1'), ('FC', '101', 'Dollar', '0.5'), " +
+                "('DC', '801', '10% off', NULL), ('AD', '801', 'Extra', NULL)");
             OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('1134', '5451', '5452', '1137', '1136')",
                 "BAS_MESSAGE (MSG_ID, MSG) VALUES ('1134', 'Dine In'), ('5451', 'Take Out'), ('5452', 'To Go'), ('1137', 'Delivery'), ('1136', 'Drive Thru')");
             OrderBillTests.Set("EMPLOYEE WHERE EMPLOYEE_CODE = '8101'", "EMPLOYEE (EMPLOYEE_CODE, FIRSTNAME, LASTNAME) VALUES ('8101', 'Ana', 'Roy')");
@@ -34,14 +35,14 @@ namespace POPsAPI.Tests
             OrderBillTests.Set("EWALLET WHERE WalletCode = 801", "EWALLET (WalletCode, NAME, BAS_PY) VALUES (801, 'PayMe', 'PY180')");
             Database.Exec("INSERT INTO CASHIER_BANK (HDATE, HNO, CASHBOX, POS_ID, EMPLOYEE_CODE, CLOSE_TYPE, CASHIER_TYPE, CASHIERIN, CASHIEROUT, CASHERINAMT, CASHEROUTAMT) " +
                           $"VALUES ('{Day}', '0801', 'CB801', '01', '8101', '1', 'S', '2025-12-01 08:00', '2025-12-01 16:00', 100, 140)");
-            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, TAB_CODE, BUSI_TYPE, SALETYPE, PERSON, AMT, DC_AMT, TAX1, SURCHARGE, TIP_AMT, TAMT, POS_ID, CASHBOX, REG_DATE, FIRST_DATE) VALUES " +
-                          $"('{Day}', '0801', '{Day}80101', '0811', 'D', NULL, 2, 40, 4, 3.6, 2, 1, 42.6, '01', 'CB801', '2025-12-01 09:30', '2025-12-01 09:00'), " +
-                          $"('{Day}', '0802', '{Day}80102', '1000', 'E', NULL, 1, 10, 0, 1, 0, 0, 11, '01', 'CB801', '2025-12-01 12:30', '2025-12-01 12:20'), " +
-                          $"('{Day}', '0803', '{Day}80102', '1000', 'E', 'R', -1, -10, 0, -1, 0, 0, -11, '01', 'CB801', '2025-12-01 13:00', '2025-12-01 12:20'), " +
-                          $"('{Day}', '0804', '{Day}80104', '1000', 'E', NULL, 1, 5, 0, 0, 0, 0, 5, '01', 'CB801', '2025-12-01 17:30', '2025-12-01 17:25'), " +
-                          $"('{NextDay}', '0806', '{NextDay}80106', '1000', 'E', NULL, 1, 20, 0, 0, 0, 0, 20, '01', 'CB801', '2025-12-02 10:00', '2025-12-02 10:00')");
-            Database.Exec("INSERT INTO SALE_DC (HDATE, HNO, SNO, SALE_DID, DC_AMT) VALUES " +
-                          $"('{Day}', '0801', 1, '1', 1), ('{Day}', '0801', 2, '0', 3)");
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, TAB_CODE, BUSI_TYPE, SALETYPE, PERSON, AMT, DC_AMT, TAX1, SURCHARGE, TIP_AMT, TAMT, POS_ID, CASHBOX, REG_DATE, FIRST_DATE, SERVER_EMPCODE) VALUES " +
+                          $"('{Day}', '0801', '{Day}80101', '0811', 'D', NULL, 2, 40, 4, 3.6, 2, 1, 42.6, '01', 'CB801', '2025-12-01 09:30', '2025-12-01 09:00', '8101'), " +
+                          $"('{Day}', '0802', '{Day}80102', '1000', 'E', NULL, 1, 10, 0, 1, 0, 0, 11, '01', 'CB801', '2025-12-01 12:30', '2025-12-01 12:20', NULL), " +
+                          $"('{Day}', '0803', '{Day}80102', '1000', 'E', 'R', -1, -10, 0, -1, 0, 0, -11, '01', 'CB801', '2025-12-01 13:00', '2025-12-01 12:20', NULL), " +
+                          $"('{Day}', '0804', '{Day}80104', '1000', 'E', NULL, 1, 5, 0, 0, 0, 0, 5, '01', 'CB801', '2025-12-01 17:30', '2025-12-01 17:25', NULL), " +
+                          $"('{NextDay}', '0806', '{NextDay}80106', '1000', 'E', NULL, 1, 20, 0, 0, 0, 0, 20, '01', 'CB801', '2025-12-02 10:00', '2025-12-02 10:00', NULL)");
+            Database.Exec("INSERT INTO SALE_DC (HDATE, HNO, SNO, SALE_DID, BAS_DC, DC_AMT) VALUES " +
+                          $"('{Day}', '0801', 1, '1', 'DC801', 1), ('{Day}', '0801', 2, '0', 'DC000', 3)");
             Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE, SPRICE) VALUES " +
                           $"('{Day}', '0801', 1, 0, '080101', '080101', 2, 15, 15), ('{Day}', '0801', 2, 0, '080102', '080102', 2, 5, 5), " +
                           $"('{Day}', '0801', 3, 0, '080103', '080103', 1, 4, 4), ('{Day}', '0801', 4, 0, '080103', '080103', -1, 4, 4), " +
@@ -62,12 +63,13 @@ namespace POPsAPI.Tests
 
         public void Dispose()
         {
-            foreach (string table in new[] { "SALE_H", "SALE_D", "SALE_AC", "SALE_DC", "CASH", "CASHIER_BANK", "CASHIER_CASHUNIT", "CASHIER_FOREIGNCASHUNIT" })
+            foreach (string table in new[] { "SALE_H", "SALE_D", "SALE_AC", "SALE_DC", "SALE_M", "CASH", "CASHIER_BANK", "CASHIER_CASHUNIT", "CASHIER_FOREIGNCASHUNIT" })
                 Database.Exec($"DELETE FROM {table} WHERE HDATE IN ('{Day}', '{NextDay}')");
             // Codes numbered MAX + 1 elsewhere (items, tables, drawers, wallets) go again.
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('080101', '080102', '080103')");
             Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0811'");
-            Database.Exec("DELETE FROM BAS_D WHERE (BASH_CODE = 'CB' AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))");
+            Database.Exec("DELETE FROM BAS_D WHERE (BASH_CODE IN ('CB', 'DC', 'AD') AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))");
+            Database.Exec("DELETE FROM MODIFIER_ENTITY WHERE MODIFIER_ECODE = '080101'");
             Database.Exec("DELETE FROM EWALLET WHERE WalletCode = 801");
         }
 
@@ -218,6 +220,40 @@ namespace POPsAPI.Tests
             Assert.DoesNotContain(lines, l => l["MENU"].ToString() == "Cake");
             Assert.Equal(new[] { "20251201-80102" }, ReportsRepository.REP_SalesDetail(Day, Day, false, "80102").Rows.Cast<DataRow>()
                 .Select(l => l["RECEIPT_NUMBER"].ToString()).Distinct());
+        }
+
+        [Fact]
+        public void DiscountAndRefundListingsNameEachDiscountAndShowRefundedLinesAsPositive()
+        {
+            var discounts = ReportsRepository.REP_DiscountReport(Day, Day).Rows.Cast<DataRow>().OrderBy(r => r["Discount Type"].ToString()).ToArray();
+            Assert.Equal(new[] { "Item Discount", "Manual Discount" }, discounts.Select(d => d["Discount Type"].ToString()));
+            Assert.Equal("10% off", discounts[0]["Price"]);
+            Assert.Equal(3, Num(discounts[1]["Price"]));
+            Assert.Equal("2025120180101", discounts[1]["Check Number"]);
+            Assert.Equal("Roy", discounts[1]["Employee"]);
+
+            DataRow refund = ReportsRepository.REP_CancelledOrderHistory(Day, Day, null, false, false, false, true).Rows.Cast<DataRow>().Single();
+            Assert.Equal("20251201-80102", refund["CHECK_NUMBER"]);
+            Assert.Equal("Tea", refund["NAME1"]);
+            Assert.Equal(2, Num(refund["QTY"]));
+            Assert.Equal(10, Num(refund["SPRICE"]));
+            Assert.Equal("3", refund["GUBUN"]);
+            Assert.Empty(ReportsRepository.REP_CancelledOrderHistory(Day, Day, null, false, false, true, false).Rows);
+        }
+
+        [Fact]
+        public void ModifierUsageCountsTheModifiersOfTheSoldLines()
+        {
+            Database.Exec("INSERT INTO MODIFIER_ENTITY (MODIFIER_ECODE, NAME) VALUES ('080101', 'Cheese')");
+            Database.Exec($"INSERT INTO SALE_M (HDATE, HNO, SNO, LNO, TNO, MODIFIER_ECODE, ADDITIONAL_CODE, MPRICE) VALUES ('{Day}', '0801', 1, 0, 1, '080101', 'AD801', 1.5)");
+
+            DataSet usage = ReportsRepository.REP_MODIFIERUSAGE(Day, Day);
+
+            DataRow cheese = usage.Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal("Cheese", cheese["NAME"]);
+            Assert.Equal(2, Num(cheese["QTY"]));
+            Assert.Equal(1.5, Num(cheese["MPRICE"]));
+            Assert.Equal("Extra", usage.Tables[1].Rows.Cast<DataRow>().Single()["NAME"]);
         }
 
         [Fact]
