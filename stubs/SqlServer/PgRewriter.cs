@@ -534,6 +534,32 @@ namespace SqlServer
                 Replace(node, () => Emit(node.FirstTokenIndex, node.LastTokenIndex) + " LIMIT " + Emit(top.Expression));
         }
 
+        /// <summary>
+        /// ORDER BY of a UNION naming a column of the first SELECT by its table (OC.CANCEL_DATE):
+        /// SQL Server matches it to that select item; PostgreSQL takes only output columns, so
+        /// it becomes the item's position.
+        /// </summary>
+        public override void Visit(BinaryQueryExpression node)
+        {
+            if (node.OrderByClause == null)
+                return;
+            QueryExpression first = node;
+            while (first is BinaryQueryExpression b)
+                first = b.FirstQueryExpression;
+            var items = (first as QuerySpecification)?.SelectElements;
+            if (items == null)
+                return;
+            string Key(ScalarExpression e) => (e as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers.Count > 1
+                ? string.Join(".", ((ColumnReferenceExpression)e).MultiPartIdentifier.Identifiers.Select(i => i.Value.ToLowerInvariant())) : null;
+            foreach (var order in node.OrderByClause.OrderByElements)
+            {
+                string key = Key(order.Expression);
+                int at = key == null ? -1 : items.ToList().FindIndex(s => s is SelectScalarExpression x && Key(x.Expression) == key);
+                if (at >= 0)
+                    Replace(order.Expression, (at + 1).ToString());
+            }
+        }
+
         public override void Visit(SelectStatement node)
         {
             if (node.Into != null)

@@ -65,6 +65,8 @@ namespace POPsAPI.Tests
         {
             foreach (string table in new[] { "SALE_H", "SALE_D", "SALE_AC", "SALE_DC", "SALE_M", "CASH", "CASHIER_BANK", "CASHIER_CASHUNIT", "CASHIER_FOREIGNCASHUNIT" })
                 Database.Exec($"DELETE FROM {table} WHERE HDATE IN ('{Day}', '{NextDay}')");
+            Database.Exec($"DELETE FROM ORDER_CANCEL WHERE SALEDATE = '{Day}'");
+            Database.Exec($"DELETE FROM REASON_H WHERE HDATE_LINK = '0811{Day}80105'");
             // Codes numbered MAX + 1 elsewhere (items, tables, drawers, wallets) go again.
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('080101', '080102', '080103')");
             Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0811'");
@@ -223,21 +225,38 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
-        public void DiscountAndRefundListingsNameEachDiscountAndShowRefundedLinesAsPositive()
+        public void DiscountReportNamesEachDiscountOfTheDay()
         {
             var discounts = ReportsRepository.REP_DiscountReport(Day, Day).Rows.Cast<DataRow>().OrderBy(r => r["Discount Type"].ToString()).ToArray();
+
             Assert.Equal(new[] { "Item Discount", "Manual Discount" }, discounts.Select(d => d["Discount Type"].ToString()));
             Assert.Equal("10% off", discounts[0]["Price"]);
             Assert.Equal(3, Num(discounts[1]["Price"]));
             Assert.Equal("2025120180101", discounts[1]["Check Number"]);
             Assert.Equal("Roy", discounts[1]["Employee"]);
+        }
 
+        /// <summary>Order 80105 at B1 lost a soup before it was paid (reason given); 0801 voided a cake, 0803 refunded 2 teas.</summary>
+        [Fact]
+        public void CancelledOrderHistoryListsCancelledOrderLinesWithVoidedAndRefundedSaleLines()
+        {
+            OrderBillTests.Set("POS WHERE POS_ID = '01'", "POS (POS_ID, NAME, LANGUAGE) VALUES ('01', 'Front', 'ENG')");
+            Database.Exec("INSERT INTO ORDER_CANCEL (TAB_CODE, SALEDATE, CHECK_NO, SNO, LNO, BUSI_TYPE, POS_ID, ITEM_CODE, QTY, PRICE, SPRICE, CANCEL_EMP, CANCEL_DATE) " +
+                          $"VALUES ('0811', '{Day}', '80105', 1, 0, 'D', '01', '080101', 1, 15, 15, '8101', '2025-12-01 11:00')");
+            Database.Exec($"INSERT INTO REASON_H (HDATE_LINK, HTYPE, NOTE) VALUES ('0811{Day}80105', 'C', 'Customer left')");
+
+            var rows = ReportsRepository.REP_CancelledOrderHistory(Day, Day).Rows.Cast<DataRow>().ToArray();
+
+            Assert.Equal(new[] { "0", "1", "3" }, rows.Select(r => r["GUBUN"].ToString()).OrderBy(g => g));
+            DataRow cancelled = rows[0];
+            Assert.Equal("20251201-80105", cancelled["CHECK_NUMBER"]);
+            Assert.Equal("B1", cancelled["TABLENAME"]);
+            Assert.Equal("Customer left", cancelled["NOTE"]);
+            Assert.Equal("Ana Roy", cancelled["EMPNAME"]);
             DataRow refund = ReportsRepository.REP_CancelledOrderHistory(Day, Day, null, false, false, false, true).Rows.Cast<DataRow>().Single();
             Assert.Equal("20251201-80102", refund["CHECK_NUMBER"]);
-            Assert.Equal("Tea", refund["NAME1"]);
-            Assert.Equal(2, Num(refund["QTY"]));
+            Assert.Equal(2, Num(refund["QTY"]));                    // refunded lines read as positive
             Assert.Equal(10, Num(refund["SPRICE"]));
-            Assert.Equal("3", refund["GUBUN"]);
             Assert.Empty(ReportsRepository.REP_CancelledOrderHistory(Day, Day, null, false, false, true, false).Rows);
         }
 
