@@ -66,6 +66,9 @@ namespace POPsAPI.Tests
             foreach (string table in new[] { "SALE_H", "SALE_D", "SALE_AC", "SALE_DC", "SALE_M", "CASH", "CASHIER_BANK", "CASHIER_CASHUNIT", "CASHIER_FOREIGNCASHUNIT" })
                 Database.Exec($"DELETE FROM {table} WHERE HDATE IN ('{Day}', '{NextDay}')");
             Database.Exec($"DELETE FROM ORDER_CANCEL WHERE SALEDATE = '{Day}'");
+            Database.Exec($"DELETE FROM ORDER_H WHERE SALEDATE = '{Day}'");
+            Database.Exec($"DELETE FROM ORDER_MAPPING WHERE LOCAL_SALEDATE = '{Day}'");
+            Database.Exec("DELETE FROM BRANCHES WHERE BRANCH_CODE IN ('B801', 'B802')");
             Database.Exec($"DELETE FROM REASON_H WHERE HDATE_LINK = '0811{Day}80105'");
             // Codes numbered MAX + 1 elsewhere (items, tables, drawers, wallets) go again.
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('080101', '080102', '080103')");
@@ -205,6 +208,26 @@ namespace POPsAPI.Tests
             Assert.Equal(new[] { 42.6, 0, 5 }, hours.Select(h => Math.Round(Num(h["TOTAL REVENUE"]), 2)));
             Assert.Equal(2, Num(hours[1]["SALE COUNT"]));
             Assert.Equal(42.6 / 47.6 * 100, Num(hours[0]["%"]), 2);
+        }
+
+        /// <summary>Open orders of the day sent in by branch North (2) and South (1), one typed in here.</summary>
+        [Fact]
+        public void BranchOrdersAreCountedByBranchWithTheirShareAndMapping()
+        {
+            OrderBillTests.Set("BRANCHES WHERE BRANCH_CODE IN ('B801', 'B802')", "BRANCHES (BRANCH_CODE, NAME) VALUES ('B801', 'North'), ('B802', 'South')");
+            Database.Exec("INSERT INTO ORDER_H (SALEDATE, CHECK_NO, TAB_CODE, BUSI_TYPE, SOURCE_TYPE, BRANCH_CODE, SERVER_EMPCODE) VALUES " +
+                          $"('{Day}', '80111', '1000', 'R', 1, 'B801', '8101'), ('{Day}', '80112', '1000', 'R', 1, 'B801', '8101'), " +
+                          $"('{Day}', '80113', '1000', 'R', 1, 'B802', '8101'), ('{Day}', '80114', '1000', 'E', 0, NULL, '8101')");
+            Database.Exec($"INSERT INTO ORDER_MAPPING (LOCAL_SALEDATE, LOCAL_CHECKNO, REMOTE_SALEDATE, REMOTE_CHECKNO, STATUS) VALUES ('{Day}', '80113', '{Day}', '00042', 1)");
+
+            DataSet branches = ReportsRepository.REB_ORDERBYBRANCH(Day, Day);
+
+            Assert.Equal(new[] { "North", "South" }, branches.Tables[0].Rows.Cast<DataRow>().Select(r => r["NAME"].ToString()));
+            Assert.Equal(new[] { 2.0, 1.0 }, branches.Tables[0].Rows.Cast<DataRow>().Select(r => Num(r["CNT"])));
+            Assert.Equal(200.0 / 3, Num(branches.Tables[0].Rows[0]["%"]), 2);
+            DataRow mapped = branches.Tables[2].Rows.Cast<DataRow>().Single();
+            Assert.Equal("20251201-00042", mapped["REMOTECHECK"]);
+            Assert.Equal("Roy", mapped["EMPNAME"]);
         }
 
         [Fact]
