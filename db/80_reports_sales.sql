@@ -19,7 +19,8 @@ BEGIN
             'spc_cash_payment', 'spc_cashier_inout_amount', 'spc_giftcard', 'totalcashcollections', 'houseaccountdetails',
             'spc_estimated_balance_detail', 'spc_cashoutitemlist', 'foreigncashieroutdetails', 'f_house_cashin', 'f_housepay',
             'f_getcomplimentarycount', 'spc_current_cashierout', 'spc_cashier_bank_info', 'spc_sales_amount_type',
-            'spc_server_amount', 'spc_actual_salestotal_cat_summary', 'spc_rep_cashierout', 'spc_rep_cashierout_paytype') LOOP
+            'spc_server_amount', 'spc_actual_salestotal_cat_summary', 'spc_rep_cashierout', 'spc_rep_cashierout_paytype',
+            'f_get_ac_amount', 'serviceprovidersalesdetails') LOOP
         EXECUTE 'DROP FUNCTION ' || f;
     END LOOP;
 END $$;
@@ -184,9 +185,9 @@ $$;
 -- The live payments of a shift (cancelled ones and their cancelling rows left out) with their
 -- sale's type; AMT_LOCAL in local money.
 CREATE OR REPLACE FUNCTION dbo.shift_payments(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
-RETURNS TABLE (HDATE char(8), HNO varchar, PAY_TYPE varchar, APPAMT numeric, AMT_LOCAL numeric, CurrencyCode varchar, SALETYPE varchar)
+RETURNS TABLE (HDATE char(8), HNO varchar, SNO int, PAY_TYPE varchar, APPAMT numeric, AMT_LOCAL numeric, CurrencyCode varchar, SALETYPE varchar)
 LANGUAGE sql STABLE AS $$
-    SELECT a.hdate, a.hno, a.pay_type, a.appamt, a.appamt / COALESCE(NULLIF(a.currencyconvrate, 0), 1),
+    SELECT a.hdate, a.hno, a.sno, a.pay_type, a.appamt, a.appamt / COALESCE(NULLIF(a.currencyconvrate, 0), 1),
            COALESCE(a.currencycode, 'FC100'), h.saletype
       FROM dbo.sale_ac a
       LEFT JOIN dbo.sale_h h ON h.hdate = a.hdate AND h.hno = a.hno
@@ -512,3 +513,30 @@ CREATE TABLE IF NOT EXISTS ORDER_MAPPING (
     STATUS int DEFAULT 0,
     ORDER_LASTSTATUS int
 );
+
+-- A payment line's amount with its sign: APPTYPE '2' (a card cancellation) counts negative.
+CREATE FUNCTION dbo.F_GET_AC_AMOUNT(p_apptype varchar, p_amount numeric) RETURNS numeric
+LANGUAGE sql IMMUTABLE AS $$
+    SELECT CASE WHEN p_apptype = '2' THEN -abs(p_amount) ELSE p_amount END
+$$;
+
+-- The shift's payments for provider orders (SALE_H.SPROVIDER_CODE), per provider: paid on
+-- delivery (SALE_H.PAID 2), paid to the provider's account (PAID 1, PAY_TYPE = AccountCode) by
+-- credit (PAYCARD 1) or debit card (2), and all of them (Amount, OrdersCount sales).
+CREATE FUNCTION dbo.ServiceProviderSalesDetails(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
+RETURNS TABLE (ID bigint, SPROVIDER_CODE varchar, NAME varchar, PaidDelivery numeric, DeliveryCnt bigint, CreditPaid numeric,
+               CreditCnt bigint, DebitPaid numeric, DebitCnt bigint, Amount numeric, OrdersCount bigint)
+LANGUAGE sql STABLE AS $$
+    WITH p AS (SELECT sp.sprovider_code, sp.name, h.paid, h.paycard, p.pay_type = sp.accountcode AS own, p.hdate || p.hno AS sale,
+                      dbo.F_GET_AC_AMOUNT(a.apptype, p.amt_local) AS amt
+                 FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p
+                 JOIN dbo.sale_ac a ON a.hdate = p.hdate AND a.hno = p.hno AND a.sno = p.sno
+                 JOIN dbo.sale_h h ON h.hdate = p.hdate AND h.hno = p.hno
+                 JOIN dbo.service_provider sp ON sp.sprovider_code = h.sprovider_code)
+    SELECT row_number() OVER (ORDER BY sprovider_code), sprovider_code, MAX(name),
+           COALESCE(SUM(amt) FILTER (WHERE paid = 2), 0), COUNT(DISTINCT sale) FILTER (WHERE paid = 2),
+           COALESCE(SUM(amt) FILTER (WHERE paid = 1 AND own AND paycard = 1), 0), COUNT(DISTINCT sale) FILTER (WHERE paid = 1 AND own AND paycard = 1),
+           COALESCE(SUM(amt) FILTER (WHERE paid = 1 AND own AND paycard = 2), 0), COUNT(DISTINCT sale) FILTER (WHERE paid = 1 AND own AND paycard = 2),
+           SUM(amt), COUNT(DISTINCT sale)
+      FROM p GROUP BY sprovider_code
+$$;

@@ -76,6 +76,7 @@ namespace POPsAPI.Tests
             Database.Exec("DELETE FROM BAS_D WHERE (BASH_CODE IN ('CB', 'DC', 'AD') AND BASD_CODE = '801') OR (BASH_CODE = 'FC' AND BASD_CODE IN ('100', '101'))");
             Database.Exec("DELETE FROM MODIFIER_ENTITY WHERE MODIFIER_ECODE = '080101'");
             Database.Exec("DELETE FROM EWALLET WHERE WalletCode = 801");
+            Database.Exec("DELETE FROM SERVICE_PROVIDER WHERE SPROVIDER_CODE = '8801'");
         }
 
         static double Num(object value) => double.Parse(value.ToString(), CultureInfo.InvariantCulture);
@@ -122,6 +123,30 @@ namespace POPsAPI.Tests
             Assert.Equal(20, dollars.CashOut);
             Assert.Equal(184, report.CashOutAmt);                  // 140 + (20 + 2) / 0.5
             Assert.Equal(46, report.CashDifAmt);
+        }
+
+        /// <summary>In the shift: provider order 0807 paid 15 cash on delivery, 0808 paid 25 to the provider's account by credit card.</summary>
+        [Fact]
+        public void ProviderOrdersOfTheShiftAreTotalledByHowTheyWerePaid()
+        {
+            OrderBillTests.Set("SERVICE_PROVIDER WHERE SPROVIDER_CODE = '8801'", "SERVICE_PROVIDER (SPROVIDER_CODE, NAME, AccountCode) VALUES ('8801', 'Zoom', 'PY181')");
+            Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, TAB_CODE, BUSI_TYPE, AMT, TAMT, SPROVIDER_CODE, PAID, PAYCARD, POS_ID, CASHBOX, REG_DATE) VALUES " +
+                          $"('{Day}', '0807', '{Day}80107', '1000', 'R', 15, 15, '8801', 2, NULL, '01', 'CB801', '2025-12-01 14:00'), " +
+                          $"('{Day}', '0808', '{Day}80108', '1000', 'R', 25, 25, '8801', 1, 1, '01', 'CB801', '2025-12-01 14:30')");
+            Database.Exec("INSERT INTO SALE_AC (HDATE, HNO, SNO, PAY_TYPE, APPTYPE, APPAMT, AMT, POS_ID, CASHBOX, REG_DATE) VALUES " +
+                          $"('{Day}', '0807', 1, 'PY100', '0', 15, 15, '01', 'CB801', '2025-12-01 14:00'), ('{Day}', '0808', 1, 'PY181', '1', 25, 25, '01', 'CB801', '2025-12-01 14:30')");
+
+            Assert.Equal(40, ReportsRepository.ServiceProviderTotal(Day, "0801", 1, "CB801"));
+            Assert.Equal(15, ReportsRepository.ServiceProviderTotal(Day, "0801", 1, "CB801", Models.Enum.PayStatusEnum.OnDelivery, null));
+            Assert.Equal(25, ReportsRepository.ServiceProviderTotal(Day, "0801", 1, "CB801", Models.Enum.PayStatusEnum.Paid, Models.Enum.PayCardType.Credit));
+            Assert.Equal(0, ReportsRepository.ServiceProviderTotal(Day, "0801", 1, "CB801", Models.Enum.PayStatusEnum.Paid, Models.Enum.PayCardType.Debit));
+            var zoom = ReportsRepository.ServiceProviderSalesDetail(Day, "0801", 1, "CB801").Single();
+            Assert.Equal("Zoom", zoom.ProviderName);
+            Assert.Equal(40, zoom.OrdersAmt);
+            Assert.Equal(2, zoom.OrdersCnt);
+            Assert.Equal(15, zoom.PaidDelivery);
+            Assert.Equal(25, zoom.PaidCredit);
+            Assert.Equal(1, zoom.CreditCnt);
         }
 
         [Fact]
