@@ -154,10 +154,10 @@ namespace POPsAPI.Repositories
             sb.AppendLine(" , ROUND(AC.APPAMT, @ROUND) As PayTAMT");
             sb.AppendLine(" , AC.FIELD1 AS RefNumber FROM SALE_AC AC");
             sb.AppendLine("INNER JOIN SALE_H H ON H.HDATE = AC.HDATE AND H.HNO = AC.HNO ");
-            sb.AppendLine("INNER JOIN EWALLET E ");
+            sb.AppendLine("INNER JOIN EWALLET E ON AC.PAY_TYPE = E.BAS_PY ");
             if (!string.IsNullOrWhiteSpace(walletCode))
             {
-                sb.AppendLine("ON E.WalletCode = @walletCode ");
+                sb.AppendLine("AND E.WalletCode = @walletCode ");
                 oCommand.Parameters.AddWithValue("@walletCode", walletCode);
             }
             if (!string.IsNullOrWhiteSpace(date))

@@ -351,6 +351,9 @@ namespace POPsAPI.Tests
             DataRow walletSale = ReportsRepository.REP_SalesByEWallet_Details("801", Day).Rows.Cast<DataRow>().Single();
             Assert.Equal("20251201-80104", walletSale["ReceptNumber"]);
             Assert.Equal(5, Num(walletSale["PayTAMT"]));
+            var allWalletSales = ReportsRepository.REP_SalesByEWallet_Details().Rows.Cast<DataRow>().Select(r => r["ReceptNumber"].ToString()).ToArray();
+            Assert.Contains("20251201-80104", allWalletSales);             // no wallet or day given: every e-wallet payment
+            Assert.DoesNotContain("20251201-80101", allWalletSales);
 
             DataRow dollars = ReportsRepository.REP_FOREIGN_CURRENCY_SALES_BY_DAY(NextDay, NextDay).Rows.Cast<DataRow>().Single();
             Assert.Equal("Dollar", dollars["CurrencyName"]);
