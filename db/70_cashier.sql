@@ -123,8 +123,8 @@ ALTER TABLE SALE_D
 CREATE TABLE IF NOT EXISTS SALE_DC (
     HDATE char(8) NOT NULL,
     HNO varchar(4) NOT NULL,
-    SNO int NOT NULL,
-    SALE_DID varchar(4) DEFAULT '0',
+    SNO int NOT NULL DEFAULT 1,
+    SALE_DID varchar(10) DEFAULT '0',
     BAS_DC varchar(10),
     DC_AMT numeric(18,4) DEFAULT 0
 );
@@ -134,11 +134,14 @@ CREATE TABLE IF NOT EXISTS SALE_M (
     HNO varchar(4) NOT NULL,
     SNO int NOT NULL,
     LNO int NOT NULL DEFAULT 0,
-    TNO int NOT NULL DEFAULT 1,
-    MODIFIER_HCODE varchar(4),
-    MODIFIER_ECODE varchar(6),
+    TNO int NOT NULL DEFAULT 0,
+    TAB_CODE varchar(4),
+    ITEM_CODE varchar(6),
+    MODIFIER_HCODE varchar(10),
+    MODIFIER_ECODE varchar(10),
     ADDITIONAL_CODE varchar(10),
-    MODIFIER_ENTITY_UNAME varchar(100)
+    MPRICE numeric(18,4) DEFAULT 0,
+    MODIFIER_ENTITY_UNAME varchar(200)
 );
 
 ALTER TABLE SALE_AC

@@ -242,5 +242,45 @@ namespace POPsAPI.Tests
             Assert.Equal("1", clsDBProcess.DBSelect($"SELECT IsEndOfDay FROM CASHIER_BANK WHERE CASHBOX = '{Box}'"));
             Assert.Equal("0", clsDBProcess.DBSelect($"SELECT COUNT(*) FROM SALE_H WHERE CASHBOX = '{Box}' AND ENDCLOSE <> '1'"));
         }
+        /// <summary>A shift opened with 100.00 and closed with 118.00 counted, after the sales of <see cref="Sales"/>.</summary>
+        private static Tuple<string, string> ClosedShift()
+        {
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 100, Pos, "1001");
+            Sales();
+            var data = new Cash_Out_Data();
+            var print = new DataTable();
+            CashierRepository.CashierOut(ref data, ref print, new CLS_COMMON(), shift.Item1, shift.Item2, Pos, Box, Units(), 0, 118, false, false, false, "1001", null);
+            return shift;
+        }
+
+        [Fact]
+        public void CashierOutReportSumsTheShift()
+        {
+            Tuple<string, string> shift = ClosedShift();
+
+            CashierOutReport_N report = CashierRepository.MakeReportsData(shift.Item1, shift.Item2, 1, Box, out DataSet tables);
+
+            Assert.Equal(11, tables.Tables.Count);
+            Assert.Equal(new[] { 30.0, 1, 12.5, 1, 42.5 }, new[] { report.salecash, report.salecashcnt, report.salecard, report.salecardcnt, report.saletotal });
+            Assert.Equal(new[] { 100.0, 30, 10, 118, 120, -2 }, new[] { report.cashinamt, report.CashTotal, report.CashPayOut, report.CashOutAmt, report.CashRegister, report.CashDifAmt });
+        }
+
+        [Fact]
+        public void CashierOutSlipPrintsTheReport()
+        {
+            Tuple<string, string> shift = ClosedShift();
+
+            Assert.Null(CashierRepository.PrintCashierOut("6062", 1, shift.Item1, shift.Item2, Box));
+
+            string slip = OrderBillTests.Spooled("RECEIPT");
+            foreach (string expected in new[] { "Cashier out", "1/Front till", "Opening cash", "100.00", "30.00", "10.00", "Cash total", "120.00", "118.00", "Over/short", "-2.00",
+                                                 "C.", "42.50", "a.", "b.", "12.50" })
+                Assert.Contains(expected, slip);
+
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            using (var image = CashierRepository.PrintStaffBankOut("6062", 1, shift.Item1, shift.Item2, Box, getReceiptImage: true))
+                Assert.True(image.Height > 500);
+            Assert.Equal("", OrderBillTests.Spooled("RECEIPT"));
+        }
     }
 }
