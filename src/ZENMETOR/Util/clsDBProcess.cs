@@ -60,6 +60,14 @@ namespace ZENMETOR.Util
             }
         }
 
+        /// <summary>A procedure command runs as EXEC name @p = @p, … with its parameters.</summary>
+        static string TextOf(SqlCommand cmd)
+        {
+            if (cmd.CommandType != CommandType.StoredProcedure)
+                return cmd.CommandText;
+            return "EXEC " + cmd.CommandText + " " + string.Join(", ", cmd.Parameters.Cast<SqlParameter>().Select(p => p.ParameterName + " = " + p.ParameterName));
+        }
+
         static IDictionary<string, object> ParametersOf(SqlCommand cmd)
         {
             return cmd.Parameters.Cast<SqlParameter>().ToDictionary(p => p.ParameterName, p => p.Value);
@@ -86,7 +94,7 @@ namespace ZENMETOR.Util
 
         public static int DBSelect(SqlCommand cmd, DataTable dt, bool showError = true)
         {
-            return DBSelect(cmd.CommandText, ParametersOf(cmd), dt);
+            return DBSelect(TextOf(cmd), ParametersOf(cmd), dt);
         }
 
         static int DBSelect(string sql, IDictionary<string, object> parameters, DataTable dt)
@@ -109,7 +117,7 @@ namespace ZENMETOR.Util
 
         public static int DBSelect(SqlCommand cmd, DataSet ds, bool showError = true)
         {
-            return DBSelect(cmd.CommandText, ParametersOf(cmd), ds);
+            return DBSelect(TextOf(cmd), ParametersOf(cmd), ds);
         }
 
         static int DBSelect(string sql, IDictionary<string, object> parameters, DataSet ds)
@@ -139,7 +147,7 @@ namespace ZENMETOR.Util
 
         public static int DBExec(SqlCommand cmd)
         {
-            return Run(cmd.CommandText, ParametersOf(cmd), out _) == null ? -1 : 0;
+            return Run(TextOf(cmd), ParametersOf(cmd), out _) == null ? -1 : 0;
         }
 
         /// <summary>The stand-in runs every batch in one transaction; this is the same call.</summary>
