@@ -647,7 +647,7 @@ namespace POPsAPI.Repositories
                 foreach (KeyValuePair<string, Object> item in obj)
                 {
                     query.Append(tempSeparater == 0 ? "" : ", ");
-                    query.Append(item.Key + " = " + item.Value.ToString() + " ");
+                    query.Append(item.Key + " = " + (item.Value ?? "NULL") + " ");
                     query.AppendLine();
                     tempSeparater++;
                 }

@@ -119,5 +119,196 @@ namespace POPsAPI.Tests
             Assert.Contains("Burger", bill);
             Assert.Contains("Mia Choi", bill);
         }
+
+        [Fact]
+        public void ChangedOrderKeepsItsCheckAndLogsTheLinesItChanged()
+        {
+            OrderID id = Place(DineIn(Burger()));
+            string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
+            string first = Value($"SELECT FIRST_DATE FROM ORDER_H WHERE {check}");
+            Spooled("PT601", "Burger");
+
+            OrderID changed = OrderRepository.InsertOrder(DineIn(Burger(3), new OrderItem { ItemCode = "060002", Qty = 1, OverridePrice = 2 }),
+                new InsertOrderBundle(), SourceTypeEnum.POS_API, "", id.SaleDate, id.CheckNo);
+
+            Assert.Equal(id.CheckNo, changed.CheckNo);
+            Assert.Equal("2", Value($"SELECT COUNT(*) FROM ORDER_D WHERE {check}"));
+            Assert.Equal("3.0000", Value($"SELECT QTY FROM ORDER_D WHERE {check} AND SNO = 1"));
+            Assert.Equal(first, Value($"SELECT FIRST_DATE FROM ORDER_H WHERE {check}"));
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_H_LOG WHERE {check}"));
+            Assert.Equal("1|2.0000", Value($"SELECT CAST(ChangeID AS varchar) + '|' + CAST(QTY AS varchar) FROM ORDER_D_LOG WHERE {check}"));
+            Assert.Equal("0", Value($"SELECT COUNT(*) FROM TMP_ORDER_D WHERE {check}"));
+            Assert.Contains("ORDER CHANGED", Spooled("PT601", "ORDER CHANGED"));
+        }
+
+        [Fact]
+        public void ReOrderOpensANewCheck()
+        {
+            OrderID id = Place(DineIn(Burger()));
+
+            OrderID again = Place(DineIn(Burger()), saledate: id.SaleDate, checkNo: id.CheckNo, bundle: new InsertOrderBundle { ReOrder = true, PrintKitchen = false });
+
+            Assert.Equal(int.Parse(id.CheckNo) + 1, int.Parse(again.CheckNo));
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_D WHERE SALEDATE = '{again.SaleDate}' AND CHECK_NO = '{again.CheckNo}'"));
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_D WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'"));
+        }
+
+        [Fact]
+        public void CancellingEveryItemCancelsTheOrderAndFreesTheTable()
+        {
+            OrderID id = Place(DineIn(Burger()));
+            string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
+            Spooled("PT601", "Burger");
+            var cancelled = Burger();
+            cancelled.Cancelled = true;
+
+            OrderRepository.InsertOrder(DineIn(cancelled), new InsertOrderBundle(), SourceTypeEnum.POS_API, "", id.SaleDate, id.CheckNo, "Guest left");
+
+            Assert.Equal("0", Value($"SELECT COUNT(*) FROM ORDER_H WHERE {check}"));
+            Assert.Equal("0", Value($"SELECT COUNT(*) FROM ORDER_D WHERE {check}"));
+            Assert.Equal("060001|1001", Value($"SELECT ITEM_CODE + '|' + CANCEL_EMP FROM ORDER_CANCEL WHERE {check}"));
+            Assert.Equal("Guest left", Value($"SELECT NOTE FROM REASON_H WHERE HDATE_LINK = '1601{id.SaleDate}{id.CheckNo}' AND HTYPE = 'C'"));
+            Assert.Equal("0", Value("SELECT STATE FROM TAB WHERE TAB_CODE = '1601'"));
+            Assert.Contains("ALL CANCEL", Spooled("PT601", "ALL CANCEL"));
+        }
+
+        [Fact]
+        public void OutsideOrderIsHiddenUntilItsSourceIsAccepted()
+        {
+            OrderID kiosk = Place(DineIn(Burger()), SourceTypeEnum.Kiosk);
+
+            Assert.Equal(OrderStatusEnum.PENDING, OrderRepository.GetReceivedOrderStatus(kiosk.SaleDate, kiosk.CheckNo));
+            Assert.Equal("1", Value($"SELECT HIDE FROM ORDER_H WHERE SALEDATE = '{kiosk.SaleDate}' AND CHECK_NO = '{kiosk.CheckNo}'"));
+
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '153', '2,3')");
+            OrderID accepted = Place(DineIn(Burger()), SourceTypeEnum.Kiosk);
+
+            Assert.Equal(OrderStatusEnum.ACCEPTED, OrderRepository.GetReceivedOrderStatus(accepted.SaleDate, accepted.CheckNo));
+            Assert.Equal("0", Value($"SELECT HIDE FROM ORDER_H WHERE SALEDATE = '{accepted.SaleDate}' AND CHECK_NO = '{accepted.CheckNo}'"));
+            string kitchen = Spooled("PT601", "Burger");
+            Assert.Equal(2, kitchen.Split(new[] { "Burger" }, StringSplitOptions.None).Length);
+            Assert.Equal(OrderStatusEnum.COMPLETED, OrderRepository.GetReceivedOrderStatus(accepted.SaleDate, "99999"));
+        }
+
+        [Fact]
+        public void OutsideOrderGetsTheSurchargeOfItsTypeWithItsTax()
+        {
+            Database.Exec(@"INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED4) VALUES ('CF', '118', '1');
+                INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED14) VALUES ('CF', '111', '2.00');
+                UPDATE BAS_D SET FILED5 = '1' WHERE BASH_CODE = 'CF' AND BASD_CODE = '101'");
+            Order order = DineIn(Burger());
+            order.SubTotal = 20;
+
+            OrderID id = Place(order, SourceTypeEnum.Kiosk);
+
+            string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
+            Assert.Equal("2.0000|0.1000|1.5000", Value($"SELECT CAST(SURCHARGE AS varchar) + '|' + CAST(SURCHARGE_TAX AS varchar) + '|' + CAST(TAX AS varchar) FROM ORDER_H WHERE {check}"));
+            Assert.Equal("2.0000|0.1000|0.0000", Value($"SELECT CAST(CHARGEAMT AS varchar) + '|' + CAST(TAX1 AS varchar) + '|' + CAST(TAX2 AS varchar) FROM ORDER_TAX WHERE {check} AND TAXTYPE = '1'"));
+        }
+
+        [Fact]
+        public void DeliveryChargeIsAddedWithItsTaxOnlyForDeliveries()
+        {
+            Database.Exec("UPDATE BAS_D SET FILED6 = '1' WHERE BASH_CODE = 'CF' AND BASD_CODE = '101'");
+            var ord = new OrdCommon();
+            ord.settinfo(new POPs.TABLEINFO { dDelCharge = 4 });
+            double total = 20, tax = 1.5;
+
+            ord.StartCalcDelivery(ref total, ref tax, "DELIVERY");
+
+            Assert.Equal(24, total, 6);
+            Assert.Equal(1.7, tax, 6);
+            Assert.Equal(0.2, ord.gettinfo().dDelChargeTax, 6);
+            ord.StartCalcDelivery(ref total, ref tax, "TAKEOUT");
+            Assert.Equal(24, total, 6);
+        }
+
+        [Fact]
+        public void DeliveryOrderStoresTheCustomerAddressAndCharge()
+        {
+            var order = new Order
+            {
+                OrderType = Order.OrderTypeEnum.Delivery, IsDelivery = true, TableCode = "1601", ServerEmpCode = "6001", OrderingEmployee = "6001", OverrideAmt = 16,
+                Customer = new CustomerInfo { FirstName = "Bo", LastName = "Kang", Phone = "5550602" },
+                DeliveryInfo = new DeliveryInfo { DeliveryCharge = 3.5, DeliveryMemo = "Ring twice", Address = "12 Oak Ave", City = "Springfield", State = "IL", Zip = "62704" },
+                OrderItems = { Burger() },
+            };
+
+            OrderID id = Place(order, bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
+
+            string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
+            string customer = Value("SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE = '5550602'");
+            Assert.Equal(customer + "|R|3.5000", Value($"SELECT CUSTOMER_CODE + '|' + BUSI_TYPE + '|' + CAST(DEL_CHARGE AS varchar) FROM ORDER_H WHERE {check}"));
+            Assert.Equal("12 Oak Ave|Ring twice|3.5000", Value($"SELECT A.Address + '|' + D.DEL_MEMO + '|' + CAST(D.DEL_CHARGE AS varchar) FROM ORDER_DEL D JOIN CUSTOMER_ADDRESS A ON A.ADDRESS_CODE = D.ADDRESS_CODE WHERE D.{check.Replace("AND ", "AND D.")}"));
+            Assert.Equal("3.5000", Value($"SELECT CHARGEAMT FROM ORDER_TAX WHERE {check} AND TAXTYPE = '2'"));
+        }
+
+        [Fact]
+        public void TakeoutForACustomerTextsTheOrderStatus()
+        {
+            var gateway = new TcpListener(IPAddress.Loopback, 0);
+            gateway.Start();
+            int port = ((IPEndPoint)gateway.LocalEndpoint).Port;
+            Database.Exec($@"INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED1) VALUES ('CF', '153', '1');
+                INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED1, FILED2, FILED3) VALUES ('SM', '100', 'http://127.0.0.1:{port}/send?user={{0}}&pass={{1}}', 'shop', 'secret')");
+            Order order = DineIn(Burger());
+            order.OrderType = Order.OrderTypeEnum.Takeout;
+            order.Customer = new CustomerInfo { FirstName = "Ann", LastName = "Lee", Phone = "5550601" };
+
+            OrderID id = Place(order);
+
+            Assert.Equal("Lee|5550601", Value($"SELECT CUSTOMERNAME + '|' + CUSTOMERPHONE FROM ORDER_H WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'"));
+            Assert.NotEqual("", Value("SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE = '5550601' AND LASTNAME = 'Lee'"));
+            var accepted = gateway.AcceptTcpClientAsync();
+            Assert.True(accepted.Wait(10000));
+            using (TcpClient client = accepted.Result)
+            using (var reader = new StreamReader(client.GetStream()))
+            {
+                string request = Uri.UnescapeDataString(reader.ReadLine());
+                new StreamWriter(client.GetStream()) { AutoFlush = true }.Write("HTTP/1.0 200 OK\r\nContent-Length: 0\r\n\r\n");
+                Assert.Contains("/send?user=shop&pass=secret&sid=Corner Cafe", request);
+                Assert.Contains("Your Order number is: " + id.CheckNo, request);
+                Assert.Contains("(In Process)", request);
+                Assert.Contains("msisdn=5550601", request);
+            }
+            gateway.Stop();
+        }
+
+        [Fact]
+        public void UnknownItemNameIsRefused()
+        {
+            int before = int.Parse(Value("SELECT COUNT(*) FROM ORDER_H"));
+
+            Assert.Throws<ItemDoesNotExistsException>(() => OrderRepository.InsertOrder(DineIn(new OrderItem { Name = "Pizza", Qty = 1 }),
+                new InsertOrderBundle(), SourceTypeEnum.POS_API, ""));
+
+            Assert.Equal(before, int.Parse(Value("SELECT COUNT(*) FROM ORDER_H")));
+        }
+
+        [Fact]
+        public void TenderQueryRecordsThePaymentAndTheCustomerOnTheCheck()
+        {
+            OrderID id = Place(DineIn(Burger()), bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
+            var check = new SCHKINFO { saledate = id.SaleDate, check_num = id.CheckNo, tab_code = "1601", regempcode = "6001" };
+
+            var cmd = OrderRepository.GetOrderACInsertQuery(check, new PAYINFO { dpayed = 21.5, strcustomercode = "10000001" }, "PY150", "order-77", "paid online");
+            Assert.Equal(0, clsDBProcess.DBExec(cmd));
+
+            string where = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
+            Assert.Equal("1|PY150|21.5000|3|order-77|paid online", Value($"SELECT CAST(SNO AS varchar) + '|' + PAY_TYPE + '|' + CAST(APPAMT AS varchar) + '|' + APPTYPE + '|' + FIELD1 + '|' + FIELD2 FROM ORDER_AC WHERE {where}"));
+            Assert.Equal("10000001|6001", Value($"SELECT CUSTOMER_CODE + '|' + REG_EMPCODE FROM ORDER_H WHERE {where}"));
+        }
+
+        [Fact]
+        public void EvaluationAnswersAreStoredWithNewIds()
+        {
+            Database.Exec("DELETE FROM CUSTOMER_EVALUATION");
+
+            Assert.True(OrderRepository.AddQueryEvaluation(new[] { 1, 2 }, new[] { "Great", "Tom's fries" }, new[] { 10000001, 10000001 }));
+
+            Assert.Equal("100|1|Great", Value("SELECT CAST(ID AS varchar) + '|' + CAST(QuesID AS varchar) + '|' + Answer FROM CUSTOMER_EVALUATION WHERE QuesID = 1"));
+            Assert.Equal("101|Tom's fries", Value("SELECT CAST(ID AS varchar) + '|' + Answer FROM CUSTOMER_EVALUATION WHERE QuesID = 2"));
+            Database.Exec("DELETE FROM CUSTOMER_EVALUATION");
+        }
     }
 }
