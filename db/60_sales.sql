@@ -9,6 +9,7 @@ BEGIN
     FOREACH t IN ARRAY ARRAY['order_h', 'order_h_log', 'sale_h'] LOOP
         EXECUTE format('ALTER TABLE %I
             ADD COLUMN IF NOT EXISTS PERSON int DEFAULT 0,
+            ADD COLUMN IF NOT EXISTS AMT numeric(18,4) DEFAULT 0,
             ADD COLUMN IF NOT EXISTS TAX numeric(18,4) DEFAULT 0,
             ADD COLUMN IF NOT EXISTS DC_RATE numeric(18,4) DEFAULT 0,
             ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0,
@@ -225,24 +226,22 @@ ALTER TABLE SALE_H
     ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
     ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
     ADD COLUMN IF NOT EXISTS ADDPOINT numeric(18,2) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TABLE_CHARGE numeric(18,4) DEFAULT 0;
+    ADD COLUMN IF NOT EXISTS TABLE_CHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX1 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0;
+
+-- Discounts of a sale: SALE_DID the discounted line's SNO (DC_AMT off each unit), '0' for the
+-- whole check (DC_AMT off the check); BAS_DC the discount's BAS_D code.
+CREATE TABLE IF NOT EXISTS SALE_DC (
+    HDATE char(8) NOT NULL, HNO varchar(4) NOT NULL, SNO int NOT NULL, SALE_DID varchar(4) DEFAULT '0',
+    BAS_DC varchar(10), DC_AMT numeric(18,4) DEFAULT 0
+);
 
 CREATE TABLE IF NOT EXISTS SALE_D (
     HDATE char(8) NOT NULL, HNO varchar(4) NOT NULL, SNO int NOT NULL, LNO int NOT NULL DEFAULT 0,
     PRIMARY KEY (HDATE, HNO, SNO, LNO)
 );
-DO $$
-DECLARE c record;
-BEGIN
-    -- every ORDER_D column but the check key
-    FOR c IN SELECT column_name, format_type(a.atttypid, a.atttypmod) AS typ
-               FROM information_schema.columns ic
-               JOIN pg_attribute a ON a.attrelid = 'dbo.order_d'::regclass AND a.attname = ic.column_name
-              WHERE ic.table_schema = 'dbo' AND ic.table_name = 'order_d'
-                AND ic.column_name NOT IN ('saledate', 'check_no', 'sno', 'lno') LOOP
-        EXECUTE format('ALTER TABLE sale_d ADD COLUMN IF NOT EXISTS %I %s', c.column_name, c.typ);
-    END LOOP;
-END $$;
 
 CREATE TABLE IF NOT EXISTS SALE_M (
     HDATE char(8) NOT NULL, HNO varchar(4) NOT NULL, SNO int NOT NULL, LNO int NOT NULL DEFAULT 0, TNO int NOT NULL,
@@ -260,7 +259,21 @@ ALTER TABLE SALE_AC
     ADD COLUMN IF NOT EXISTS IDSTR varchar(200), ADD COLUMN IF NOT EXISTS APPNO varchar(30),
     ADD COLUMN IF NOT EXISTS APPDATE varchar(14), ADD COLUMN IF NOT EXISTS EXPDATE varchar(10),
     ADD COLUMN IF NOT EXISTS CASH_PAID numeric(18,4) DEFAULT 0, ADD COLUMN IF NOT EXISTS CASH_CHANGE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS CurrencyCode varchar(10), ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6);
+    ADD COLUMN IF NOT EXISTS CurrencyCode varchar(10), ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6),
+    ADD COLUMN IF NOT EXISTS CARDSWIP varchar(2);
+
+-- A sale line or payment has every column of the order line or payment it comes from.
+DO $$
+DECLARE c record;
+BEGIN
+    FOR c IN SELECT t.dst, ic.column_name, format_type(a.atttypid, a.atttypmod) AS typ
+               FROM (VALUES ('order_d', 'sale_d'), ('order_ac', 'sale_ac')) t(src, dst)
+               JOIN information_schema.columns ic ON ic.table_schema = 'dbo' AND ic.table_name = t.src
+               JOIN pg_attribute a ON a.attrelid = ('dbo.' || t.src)::regclass AND a.attname = ic.column_name
+              WHERE ic.column_name NOT IN ('saledate', 'check_no', 'sno', 'lno') LOOP
+        EXECUTE format('ALTER TABLE %I ADD COLUMN IF NOT EXISTS %I %s', c.dst, c.column_name, c.typ);
+    END LOOP;
+END $$;
 
 ALTER TABLE SALE_DEL
     ADD COLUMN IF NOT EXISTS DEL_EMPCODE varchar(6), ADD COLUMN IF NOT EXISTS DEL_COMP numeric(18,4) DEFAULT 0,
@@ -309,8 +322,17 @@ BEGIN
 
     EXECUTE format('INSERT INTO dbo.sale_h (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_h WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_h', 'sale_h', k)) USING v_hdate, v_hno, v_date, v_check;
+    UPDATE dbo.sale_h s SET tax1 = t.tax1, tax2 = t.tax2, tax3 = t.tax3
+      FROM dbo.F_CALCTAXDTL2(v_date, v_check) t WHERE s.hdate = v_hdate AND s.hno = v_hno;
+    INSERT INTO dbo.sale_dc (hdate, hno, sno, sale_did, bas_dc, dc_amt)
+    SELECT v_hdate, v_hno, row_number() OVER (ORDER BY x.did), x.did, x.bas, x.amt
+      FROM (SELECT d.sno::varchar AS did, d.dc_bas AS bas, d.dc_amt AS amt FROM dbo.order_d d
+             WHERE d.saledate = v_date AND d.check_no = v_check AND d.lno = 0 AND d.dc_amt <> 0
+            UNION ALL
+            SELECT '0', h.dc_rate_bas, h.dc_all FROM dbo.order_h h
+             WHERE h.saledate = v_date AND h.check_no = v_check AND h.dc_all <> 0) x;
     IF $12 = '1' THEN
-        UPDATE dbo.sale_h s SET tax = 0, surcharge_tax = 0, del_charge_tax = 0 WHERE s.hdate = v_hdate AND s.hno = v_hno;
+        UPDATE dbo.sale_h s SET tax = 0, tax1 = 0, tax2 = 0, tax3 = 0, surcharge_tax = 0, del_charge_tax = 0 WHERE s.hdate = v_hdate AND s.hno = v_hno;
     END IF;
     UPDATE dbo.sale_h s
        SET check_link = v_date || v_check, customer_code = NULLIF($8, ''), reg_empcode = $7, pos_id = $6, cashbox = $5,
@@ -319,6 +341,9 @@ BEGIN
      WHERE s.hdate = v_hdate AND s.hno = v_hno;
     EXECUTE format('INSERT INTO dbo.sale_d (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_d WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_d', 'sale_d', k)) USING v_hdate, v_hno, v_date, v_check;
+    -- a sale line's SPRICE is what the line comes to after its discount (the order's PRICE + SPRICE + MPRICE)
+    UPDATE dbo.sale_d s SET sprice = COALESCE(s.price, 0) + COALESCE(s.sprice, 0) + COALESCE(s.mprice, 0) - COALESCE(s.dc_amt, 0)
+     WHERE s.hdate = v_hdate AND s.hno = v_hno;
     EXECUTE format('INSERT INTO dbo.sale_m (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_m WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_m', 'sale_m', k)) USING v_hdate, v_hno, v_date, v_check;
     EXECUTE format('INSERT INTO dbo.sale_ac (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_ac WHERE saledate = $3 AND check_no = $4',
@@ -336,3 +361,22 @@ BEGIN
     END IF;
     RETURN QUERY SELECT 0, v_hdate, v_hno;
 END $$;
+
+-- What the sale receipt joins (same definitions as the receipts area's): gift cards and their use,
+-- the house-account ledger.
+CREATE TABLE IF NOT EXISTS CREDIT (
+    CREDIT_NO varchar(200) PRIMARY KEY,
+    IS_AMT numeric(18,4) DEFAULT 0,
+    US_AMT numeric(18,4) DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS CREDIT_LOG (
+    CREDIT_NO varchar(200),
+    SALE_ID varchar(12),
+    AMT numeric(18,4) DEFAULT 0,
+    SALE_TYPE varchar(2)
+);
+CREATE TABLE IF NOT EXISTS CMM (
+    CUSTOMER_CODE char(8),
+    CMM13 numeric(18,4) DEFAULT 0,
+    CMM15 numeric(18,4) DEFAULT 0
+);
