@@ -130,5 +130,96 @@ namespace POPsAPI.Tests
                 Assert.True(receipt.Height > 200);
             Assert.False(File.Exists(Path.Combine(spool, "RECEIPT.txt")));
         }
+
+        [Fact]
+        public void PartialPaymentLeavesTheCheckOpen()
+        {
+            SCHKINFO check = Open("61004", 10);
+
+            var result = SalesRepository.InsertFinalPay(new List<SCHKINFO> { check }, "", SettleType.NORMAL, "DINEIN", true, true, true, new PAYINFO { dpayed = 10 }, 9.35, "", 19.35, false);
+
+            Assert.True(result.Item1);
+            Assert.Null(SaleOf("61004"));
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_H WHERE SALEDATE = '{Day}' AND CHECK_NO = '61004'"));
+        }
+
+        [Fact]
+        public void CheckThatIsNotOpenIsNotClosed()
+        {
+            Assert.False(Close("DINEIN", false, new SCHKINFO { saledate = Day, check_num = "61999", tab_code = "1602" }).Item1);
+            Assert.Null(SaleOf("61999"));
+        }
+
+        [Fact]
+        public void CustomerEarnsPointsAndIsAddedWhenUnknown()
+        {
+            SCHKINFO check = Open("61005", 19.35);
+            check.customercode = "16100001";
+
+            Assert.True(Close("DINEIN", false, check).Item1);
+
+            SaleID sale = SaleOf("61005");
+            Assert.Equal("16100001|1.80", Value($"SELECT CUSTOMER_CODE + '|' + CAST(ADDPOINT AS varchar) FROM SALE_H WHERE HDATE = '{sale.Hdate}' AND HNO = '{sale.Hno}'"));
+            Assert.Equal("1.80", Value("SELECT ADDPOINT FROM CUSTOMER WHERE CUSTOMER_CODE = '16100001'"));
+        }
+
+        [Fact]
+        public void SettledDeliveriesArePaidInFullAndSummedForTheDriver()
+        {
+            Database.Exec(@"INSERT INTO SERVICE_PROVIDER (SPROVIDER_CODE, NAME, AccountCode) VALUES ('SP61', 'FoodNow', 'PY161');
+                DELETE FROM BAS_MESSAGE WHERE MSG_ID IN ('6054', '6056', '6058', '1868');
+                INSERT INTO BAS_MESSAGE (MSG_ID, PRINTMSG) VALUES ('6054', 'Driver report'), ('6056', 'Check'), ('6058', 'Orders'), ('1868', 'Total')");
+            SCHKINFO own = Open("61006", 0, "R"), provider = Open("61007", 0, "R");
+            Database.Exec($@"UPDATE ORDER_H SET SPROVIDER_CODE = 'SP61', PAID = 1, DEL_CHARGE = 3 WHERE SALEDATE = '{Day}' AND CHECK_NO = '61007';
+                INSERT INTO ORDER_DEL (TAB_CODE, SALEDATE, CHECK_NO, DEL_EMPCODE) VALUES ('1602', '{Day}', '61006', '6101'), ('1602', '{Day}', '61007', '6101')");
+
+            DeliveryRepository.SettleOrders(new[] { own, provider });
+
+            SaleID first = SaleOf("61006"), second = SaleOf("61007");
+            Assert.Equal("PY100|19.3500", Value($"SELECT PAY_TYPE + '|' + CAST(APPAMT AS varchar) FROM SALE_AC WHERE HDATE = '{first.Hdate}' AND HNO = '{first.Hno}'"));
+            Assert.Equal("PY161|22.3500", Value($"SELECT PAY_TYPE + '|' + CAST(APPAMT AS varchar) FROM SALE_AC WHERE HDATE = '{second.Hdate}' AND HNO = '{second.Hno}'"));
+            Assert.Equal("22.3500", Value($"SELECT TAMT FROM SALE_H WHERE HDATE = '{second.Hdate}' AND HNO = '{second.Hno}'"));
+            string report = Receipt("41.70");
+            Assert.Contains("Driver report", report);
+            Assert.Contains("Han", report);
+            Assert.Contains(first.Hdate + first.Hno, report);
+            Assert.Matches(@"Orders : +2", report);
+            Assert.Matches(@"Total : +41\.70", report);
+            Assert.DoesNotContain("Noodles", report);
+        }
+
+        [Fact]
+        public void DeliveryShortageIsBookedToTheOpenCashierBank()
+        {
+            Database.Exec($"INSERT INTO CASHIER_BANK (HDATE, HNO, CASHBOX, POS_ID, CLOSE_TYPE) VALUES ('{Day}', '0001', 'CB100', '01', '0'), ('{Day}', '0002', 'CB101', '01', '1')");
+
+            Assert.True(SalesRepository.InsertFinalPay(new List<SCHKINFO> { Open("61008", 15, "R") }, "", SettleType.Delivery, "DELIVERY", false, true, false,
+                new PAYINFO { dpayed = 15, shortage = 4.35 }, 0, "", 19.35));
+
+            SaleID sale = SaleOf("61008");
+            Assert.Equal($"{Day}|0001|CB100|01", Value($"SELECT HDATE + '|' + HNO + '|' + CASHBOX + '|' + POS_ID FROM DEL_SHORT_D WHERE SALE_HDATE = '{sale.Hdate}' AND SALE_HNO = '{sale.Hno}'"));
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM DEL_SHORT_D WHERE SALE_HDATE = '{sale.Hdate}' AND SALE_HNO = '{sale.Hno}'"));
+        }
+
+        [Fact]
+        public void ClosedSaleIsFoundByItsIdAndDates()
+        {
+            SCHKINFO check = Open("61009", 19.35);
+            check.customercode = "16100001";
+            Database.Exec("INSERT INTO CUSTOMER (CUSTOMER_CODE, LASTNAME) VALUES ('16100001', 'Yoon')");
+            Close("DINEIN", false, check);
+            SaleID sale = SaleOf("61009");
+
+            Assert.Equal(Day + "61009", SalesRepository.GetSale(sale)["CHECK_LINK"].ToString());
+            Assert.Equal("061001", Assert.Single(SalesRepository.GetSaleDetails(sale).Rows.Cast<System.Data.DataRow>())["ITEM_CODE"].ToString());
+            Assert.Equal(19.35, SalesRepository.GetTAMT(sale), 4);
+            Assert.True(SalesRepository.GetSaleMinDate() <= DateTime.Now);
+            SaleID listed = Assert.Single(SalesRepository.GetCheckLinkBetween(DateTime.Today, DateTime.Today, SaleStatusEnum.Normal), s => s.CheckLink == Day + "61009");
+            Assert.Equal(sale.Hno, listed.Hno);
+            Assert.Equal("Yoon", listed.CusotmerName);
+            Assert.Equal(19.35, listed.TAMT, 4);
+            Assert.NotNull(listed.SaleAcLastUpdate);
+            Assert.Null(SalesRepository.GetSale(new SaleID(sale.Hdate, "9999")));
+        }
     }
 }
