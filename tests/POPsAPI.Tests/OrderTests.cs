@@ -88,6 +88,9 @@ namespace POPsAPI.Tests
             return id;
         }
 
+        /// <summary>Kitchen tickets only: the bill, which the test does not read, would still be printing after it.</summary>
+        static InsertOrderBundle KitchenOnly => new InsertOrderBundle { PrintOrder = false };
+
         static string Value(string sql) => clsDBProcess.DBSelect(sql, true);
 
         string Spooled(string port, string expected)
@@ -123,13 +126,13 @@ namespace POPsAPI.Tests
         [Fact]
         public void ChangedOrderKeepsItsCheckAndLogsTheLinesItChanged()
         {
-            OrderID id = Place(DineIn(Burger()));
+            OrderID id = Place(DineIn(Burger()), bundle: KitchenOnly);
             string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
             string first = Value($"SELECT FIRST_DATE FROM ORDER_H WHERE {check}");
             Spooled("PT601", "Burger");
 
             OrderID changed = OrderRepository.InsertOrder(DineIn(Burger(3), new OrderItem { ItemCode = "060002", Qty = 1, OverridePrice = 2 }),
-                new InsertOrderBundle(), SourceTypeEnum.POS_API, "", id.SaleDate, id.CheckNo);
+                KitchenOnly, SourceTypeEnum.POS_API, "", id.SaleDate, id.CheckNo);
 
             Assert.Equal(id.CheckNo, changed.CheckNo);
             Assert.Equal("2", Value($"SELECT COUNT(*) FROM ORDER_D WHERE {check}"));
@@ -144,9 +147,9 @@ namespace POPsAPI.Tests
         [Fact]
         public void ReOrderOpensANewCheck()
         {
-            OrderID id = Place(DineIn(Burger()));
+            OrderID id = Place(DineIn(Burger()), bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
 
-            OrderID again = Place(DineIn(Burger()), saledate: id.SaleDate, checkNo: id.CheckNo, bundle: new InsertOrderBundle { ReOrder = true, PrintKitchen = false });
+            OrderID again = Place(DineIn(Burger()), saledate: id.SaleDate, checkNo: id.CheckNo, bundle: new InsertOrderBundle { ReOrder = true, PrintKitchen = false, PrintOrder = false });
 
             Assert.Equal(int.Parse(id.CheckNo) + 1, int.Parse(again.CheckNo));
             Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_D WHERE SALEDATE = '{again.SaleDate}' AND CHECK_NO = '{again.CheckNo}'"));
@@ -156,7 +159,7 @@ namespace POPsAPI.Tests
         [Fact]
         public void CancellingEveryItemCancelsTheOrderAndFreesTheTable()
         {
-            OrderID id = Place(DineIn(Burger()));
+            OrderID id = Place(DineIn(Burger()), bundle: KitchenOnly);
             string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
             Spooled("PT601", "Burger");
             var cancelled = Burger();
@@ -181,7 +184,7 @@ namespace POPsAPI.Tests
             Assert.Equal("1", Value($"SELECT HIDE FROM ORDER_H WHERE SALEDATE = '{kiosk.SaleDate}' AND CHECK_NO = '{kiosk.CheckNo}'"));
 
             Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '153', '2,3')");
-            OrderID accepted = Place(DineIn(Burger()), SourceTypeEnum.Kiosk);
+            OrderID accepted = Place(DineIn(Burger()), SourceTypeEnum.Kiosk, bundle: KitchenOnly);
 
             Assert.Equal(OrderStatusEnum.ACCEPTED, OrderRepository.GetReceivedOrderStatus(accepted.SaleDate, accepted.CheckNo));
             Assert.Equal("0", Value($"SELECT HIDE FROM ORDER_H WHERE SALEDATE = '{accepted.SaleDate}' AND CHECK_NO = '{accepted.CheckNo}'"));
@@ -255,7 +258,7 @@ namespace POPsAPI.Tests
             order.OrderType = Order.OrderTypeEnum.Takeout;
             order.Customer = new CustomerInfo { FirstName = "Ann", LastName = "Lee", Phone = "5550601" };
 
-            OrderID id = Place(order);
+            OrderID id = Place(order, bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
 
             Assert.Equal("Lee|5550601", Value($"SELECT CUSTOMERNAME + '|' + CUSTOMERPHONE FROM ORDER_H WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'"));
             Assert.NotEqual("", Value("SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE = '5550601' AND LASTNAME = 'Lee'"));

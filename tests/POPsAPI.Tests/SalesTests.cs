@@ -75,8 +75,9 @@ namespace POPsAPI.Tests
             return id.Length == 2 ? new SaleID(id[0], id[1]) : null;
         }
 
-        static Tuple<bool, List<Bitmap>> Close(string process, bool image, params SCHKINFO[] checks) =>
-            SalesRepository.InsertFinalPay(checks.ToList(), "", SettleType.NORMAL, process, false, true, true, new PAYINFO { dpayed = 19.35 }, 0, "", 19.35, image);
+        /// <summary>Closes the checks paid in full; receipts print only when asked (they print in the background).</summary>
+        static Tuple<bool, List<Bitmap>> Close(bool print, bool image, params SCHKINFO[] checks) =>
+            SalesRepository.InsertFinalPay(checks.ToList(), "", SettleType.NORMAL, "DINEIN", false, true, print, new PAYINFO { dpayed = 19.35 }, 0, "", 19.35, image);
 
         string Receipt(string expected)
         {
@@ -105,7 +106,7 @@ namespace POPsAPI.Tests
         {
             SCHKINFO check = Open("61002", 19.35);
 
-            Assert.True(Close("DINEIN", false, check).Item1);
+            Assert.True(Close(true, false, check).Item1);
 
             SaleID sale = SaleOf("61002");
             Assert.NotNull(sale);
@@ -123,7 +124,7 @@ namespace POPsAPI.Tests
         [Fact]
         public void ReceiptImageIsReturnedInsteadOfPrinted()
         {
-            var result = Close("DINEIN", true, Open("61003", 19.35));
+            var result = Close(false, true, Open("61003", 19.35));
 
             Assert.True(result.Item1);
             using (Bitmap receipt = Assert.Single(result.Item2))
@@ -146,7 +147,7 @@ namespace POPsAPI.Tests
         [Fact]
         public void CheckThatIsNotOpenIsNotClosed()
         {
-            Assert.False(Close("DINEIN", false, new SCHKINFO { saledate = Day, check_num = "61999", tab_code = "1602" }).Item1);
+            Assert.False(Close(false, false, new SCHKINFO { saledate = Day, check_num = "61999", tab_code = "1602" }).Item1);
             Assert.Null(SaleOf("61999"));
         }
 
@@ -156,7 +157,7 @@ namespace POPsAPI.Tests
             SCHKINFO check = Open("61005", 19.35);
             check.customercode = "16100001";
 
-            Assert.True(Close("DINEIN", false, check).Item1);
+            Assert.True(Close(false, false, check).Item1);
 
             SaleID sale = SaleOf("61005");
             Assert.Equal("16100001|1.80", Value($"SELECT CUSTOMER_CODE + '|' + CAST(ADDPOINT AS varchar) FROM SALE_H WHERE HDATE = '{sale.Hdate}' AND HNO = '{sale.Hno}'"));
@@ -207,7 +208,7 @@ namespace POPsAPI.Tests
             SCHKINFO check = Open("61009", 19.35);
             check.customercode = "16100001";
             Database.Exec("INSERT INTO CUSTOMER (CUSTOMER_CODE, LASTNAME) VALUES ('16100001', 'Yoon')");
-            Close("DINEIN", false, check);
+            Close(false, false, check);
             SaleID sale = SaleOf("61009");
 
             Assert.Equal(Day + "61009", SalesRepository.GetSale(sale)["CHECK_LINK"].ToString());
