@@ -152,6 +152,18 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void NoTaxCheckClosesWithoutTax()
+        {
+            SCHKINFO check = Open("61010", 18);
+            Database.Exec($"UPDATE ORDER_H SET NOTAX = 1 WHERE SALEDATE = '{Day}' AND CHECK_NO = '61010'");
+
+            Assert.True(Close(false, false, check).Item1);
+
+            SaleID sale = SaleOf("61010");
+            Assert.Equal("0.0000|0.0000|18.0000", Value($"SELECT CAST(TAX AS varchar) + '|' + CAST(TAX1 AS varchar) + '|' + CAST(TAMT AS varchar) FROM SALE_H WHERE HDATE = '{sale.Hdate}' AND HNO = '{sale.Hno}'"));
+        }
+
+        [Fact]
         public void CustomerEarnsPointsAndIsAddedWhenUnknown()
         {
             SCHKINFO check = Open("61005", 19.35);
