@@ -35,7 +35,7 @@ namespace POPsAPI.Tests
         }
 
         /// <summary>The shop's day start, kitchen printer and messages, the table, server and two items.</summary>
-        internal static void Shop()
+        static void Shop()
         {
             Database.Exec(@"DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('110', '118', '111', '122', '153');
                 INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2, FILED3, FILED6) VALUES ('CF', '110', '0000', NULL, NULL), ('CF', '122', NULL, '1', '0');
@@ -57,12 +57,15 @@ namespace POPsAPI.Tests
                     DELETE FROM ORDER_RECEIVED WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
                     DELETE FROM ORDER_CANCEL WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
                     DELETE FROM ORDER_D_LOG WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
-                    DELETE FROM ORDER_H_LOG WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'");
+                    DELETE FROM ORDER_H_LOG WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
+                    DELETE FROM REASON_H WHERE HDATE_LINK = '1601{id.SaleDate}{id.CheckNo}'");
             Database.Exec(@"DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('060001', '060002'); DELETE FROM ITEM WHERE ITEM_CODE IN ('060001', '060002');
                 DELETE FROM TAB WHERE TAB_CODE = '1601'; DELETE FROM POSUNIT WHERE POS_ID = '01' AND UNITTYPE = 'K06';
                 DELETE FROM CUSTOMER_ADDRESS WHERE CUSTOMER_CODE IN (SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE LIKE '555060%');
                 DELETE FROM CUSTOMER_CRM WHERE CUSTOMER_CODE IN (SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE LIKE '555060%');
-                DELETE FROM CUSTOMER WHERE PHONE LIKE '555060%'; DELETE FROM BAS_D WHERE BASH_CODE = 'SM'");
+                DELETE FROM CUSTOMER WHERE PHONE LIKE '555060%'; DELETE FROM BAS_D WHERE BASH_CODE = 'SM';
+                DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('110', '111', '118', '122', '153');
+                UPDATE BAS_D SET FILED5 = NULL, FILED6 = NULL WHERE BASH_CODE = 'CF' AND BASD_CODE = '101'");
             Database.Init();
             PrintXP.Spool.Folder = null;
             if (Directory.Exists(spool)) Directory.Delete(spool, true);
@@ -305,13 +308,13 @@ namespace POPsAPI.Tests
         [Fact]
         public void EvaluationAnswersAreStoredWithNewIds()
         {
-            Database.Exec("DELETE FROM CUSTOMER_EVALUATION");
+            int next = int.Parse(Value("SELECT ISNULL(MAX(ID), 99) + 1 FROM CUSTOMER_EVALUATION"));
 
-            Assert.True(OrderRepository.AddQueryEvaluation(new[] { 1, 2 }, new[] { "Great", "Tom's fries" }, new[] { 10000001, 10000001 }));
+            Assert.True(OrderRepository.AddQueryEvaluation(new[] { 1, 2 }, new[] { "Great", "Tom's fries" }, new[] { 16000001, 16000001 }));
 
-            Assert.Equal("100|1|Great", Value("SELECT CAST(ID AS varchar) + '|' + CAST(QuesID AS varchar) + '|' + Answer FROM CUSTOMER_EVALUATION WHERE QuesID = 1"));
-            Assert.Equal("101|Tom's fries", Value("SELECT CAST(ID AS varchar) + '|' + Answer FROM CUSTOMER_EVALUATION WHERE QuesID = 2"));
-            Database.Exec("DELETE FROM CUSTOMER_EVALUATION");
+            Assert.Equal($"{next}|1|Great", Value("SELECT CAST(ID AS varchar) + '|' + CAST(QuesID AS varchar) + '|' + Answer FROM CUSTOMER_EVALUATION WHERE Customer_Code = '16000001' AND QuesID = 1"));
+            Assert.Equal($"{next + 1}|Tom's fries", Value("SELECT CAST(ID AS varchar) + '|' + Answer FROM CUSTOMER_EVALUATION WHERE Customer_Code = '16000001' AND QuesID = 2"));
+            Database.Exec("DELETE FROM CUSTOMER_EVALUATION WHERE Customer_Code = '16000001'");
         }
     }
 }

@@ -49,7 +49,8 @@ namespace POPsAPI.Tests
                 DELETE FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%';
                 DELETE FROM CUSTOMER WHERE CUSTOMER_CODE = '16100001'; DELETE FROM CASHIER_BANK WHERE HDATE = '{Day}';
                 DELETE FROM SERVICE_PROVIDER WHERE SPROVIDER_CODE = 'SP61'; DELETE FROM ITEM WHERE ITEM_CODE = '061001';
-                DELETE FROM TAB WHERE TAB_CODE = '1602'");
+                DELETE FROM TAB WHERE TAB_CODE = '1602'; DELETE FROM BAS_D WHERE BASH_CODE IN ('PT', 'CB') AND BASD_CODE = '100';
+                DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('110', '120', '124', '130')");
             Database.Init();
             PrintXP.Spool.Folder = null;
             if (Directory.Exists(spool)) Directory.Delete(spool, true);
