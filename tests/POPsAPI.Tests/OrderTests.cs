@@ -45,7 +45,7 @@ namespace POPsAPI.Tests
                 INSERT INTO BAS_MESSAGE (MSG_ID, PRINTMSG) VALUES ('5337', 'ALL CANCEL'), ('6274', 'ORDER CHANGED');
                 DELETE FROM TAB WHERE TAB_CODE = '1601'; INSERT INTO TAB (TAB_CODE, NAME, STATE) VALUES ('1601', 'T16', 0);
                 DELETE FROM EMPLOYEE WHERE EMPLOYEE_CODE = '6001'; INSERT INTO EMPLOYEE (EMPLOYEE_CODE, FIRSTNAME, LASTNAME) VALUES ('6001', 'Mia', 'Choi');
-                DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('060001', '060002'); DELETE FROM ITEM WHERE ITEM_CODE IN ('060001', '060002');
+                DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('060001', '060002', '060003'); DELETE FROM ITEM WHERE ITEM_CODE IN ('060001', '060002', '060003');
                 INSERT INTO ITEM (ITEM_CODE, NAME1, PRICE) VALUES ('060001', 'Burger', 8), ('060002', 'Cola', 2);
                 INSERT INTO ITEM_PRINT (ITEM_CODE, BAS_PT) VALUES ('060001', 'PT601')");
         }
@@ -59,7 +59,7 @@ namespace POPsAPI.Tests
                     DELETE FROM ORDER_D_LOG WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
                     DELETE FROM ORDER_H_LOG WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
                     DELETE FROM REASON_H WHERE HDATE_LINK = '1601{id.SaleDate}{id.CheckNo}'");
-            Database.Exec(@"DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('060001', '060002'); DELETE FROM ITEM WHERE ITEM_CODE IN ('060001', '060002');
+            Database.Exec(@"DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('060001', '060002', '060003'); DELETE FROM ITEM WHERE ITEM_CODE IN ('060001', '060002', '060003');
                 DELETE FROM TAB WHERE TAB_CODE = '1601'; DELETE FROM POSUNIT WHERE POS_ID = '01' AND UNITTYPE = 'K06';
                 DELETE FROM CUSTOMER_ADDRESS WHERE CUSTOMER_CODE IN (SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE LIKE '555060%');
                 DELETE FROM CUSTOMER_CRM WHERE CUSTOMER_CODE IN (SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE LIKE '555060%');
@@ -145,6 +145,27 @@ namespace POPsAPI.Tests
             Assert.Equal("1|2.0000", Value($"SELECT CAST(ChangeID AS varchar) + '|' + CAST(QTY AS varchar) FROM ORDER_D_LOG WHERE {check}"));
             Assert.Equal("0", Value($"SELECT COUNT(*) FROM TMP_ORDER_D WHERE {check}"));
             Assert.Contains("ORDER CHANGED", Spooled("PT601", "ORDER CHANGED"));
+        }
+
+        [Fact]
+        public void UnchangedLinesKeepTheirTimeAndAreNotSentToTheKitchenAgain()
+        {
+            Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('060003', 'Fries'); INSERT INTO ITEM_PRINT (ITEM_CODE, BAS_PT) VALUES ('060003', 'PT601')");
+            var fries = new OrderItem { ItemCode = "060003", Qty = 1, OverridePrice = 3 };
+            OrderID id = Place(DineIn(Burger(), fries), bundle: KitchenOnly);
+            string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
+            Spooled("PT601", "Fries");
+            Database.Exec($@"ALTER TABLE ORDER_D DISABLE TRIGGER UpdateLog_ORDER_D;
+                UPDATE ORDER_D SET REG_DATE = DATEADD(minute, -10, GETDATE()) WHERE {check};
+                ALTER TABLE ORDER_D ENABLE TRIGGER UpdateLog_ORDER_D;");
+            File.Delete(Path.Combine(spool, "PT601.txt"));
+
+            OrderRepository.InsertOrder(DineIn(Burger(3), fries), KitchenOnly, SourceTypeEnum.POS_API, "", id.SaleDate, id.CheckNo);
+
+            string kitchen = Spooled("PT601", "Burger");
+            Assert.Contains("ORDER CHANGED", kitchen);
+            Assert.DoesNotContain("Fries", kitchen);
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_D WHERE {check} AND SNO = 2 AND REG_DATE < DATEADD(minute, -5, GETDATE())"));
         }
 
         [Fact]
