@@ -263,7 +263,8 @@ ALTER TABLE SALE_AC
     ADD COLUMN IF NOT EXISTS CurrencyCode varchar(10), ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6),
     ADD COLUMN IF NOT EXISTS CARDSWIP varchar(2);
 
--- A sale line or payment has every column of the order line or payment it comes from.
+-- A sale line or payment has every column of the order line or payment it comes from, but a sale
+-- line's modifier price and cancel link (ORDER_D's MPRICE and CANCEL_SNO).
 DO $$
 DECLARE c record;
 BEGIN
@@ -271,7 +272,8 @@ BEGIN
                FROM (VALUES ('order_d', 'sale_d'), ('order_ac', 'sale_ac')) t(src, dst)
                JOIN information_schema.columns ic ON ic.table_schema = 'dbo' AND ic.table_name = t.src
                JOIN pg_attribute a ON a.attrelid = ('dbo.' || t.src)::regclass AND a.attname = ic.column_name
-              WHERE ic.column_name NOT IN ('saledate', 'check_no', 'sno', 'lno') LOOP
+              WHERE ic.column_name NOT IN ('saledate', 'check_no', 'sno', 'lno')
+                AND NOT (t.dst = 'sale_d' AND ic.column_name IN ('mprice', 'cancel_sno')) LOOP
         EXECUTE format('ALTER TABLE %I ADD COLUMN IF NOT EXISTS %I %s', c.dst, c.column_name, c.typ);
     END LOOP;
 END $$;
@@ -343,8 +345,9 @@ BEGIN
     EXECUTE format('INSERT INTO dbo.sale_d (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_d WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_d', 'sale_d', k)) USING v_hdate, v_hno, v_date, v_check;
     -- a sale line's SPRICE is what the line comes to after its discount (the order's PRICE + SPRICE + MPRICE)
-    UPDATE dbo.sale_d s SET sprice = COALESCE(s.price, 0) + COALESCE(s.sprice, 0) + COALESCE(s.mprice, 0) - COALESCE(s.dc_amt, 0)
-     WHERE s.hdate = v_hdate AND s.hno = v_hno;
+    UPDATE dbo.sale_d s SET sprice = COALESCE(s.price, 0) + COALESCE(s.sprice, 0) + COALESCE(o.mprice, 0) - COALESCE(s.dc_amt, 0)
+      FROM dbo.order_d o
+     WHERE s.hdate = v_hdate AND s.hno = v_hno AND o.saledate = v_date AND o.check_no = v_check AND o.sno = s.sno AND o.lno = s.lno;
     EXECUTE format('INSERT INTO dbo.sale_m (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_m WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_m', 'sale_m', k)) USING v_hdate, v_hno, v_date, v_check;
     EXECUTE format('INSERT INTO dbo.sale_ac (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_ac WHERE saledate = $3 AND check_no = $4',
