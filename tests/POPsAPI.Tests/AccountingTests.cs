@@ -318,10 +318,10 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
-        public void VoidedSaleZeroesTheInvoiceAndDropsItsPayment()
+        public void VoidedSaleZeroesTheInvoiceAndDropsItsPayments()
         {
             BaseController qb = QuickBooks();
-            SaleIDAccounting sale = Sale("20270212", "0041", "00000901", new[] { ("090001", 1, 6.5, 0.0), ("090002", 1, 3.0, 0.0) }, new[] { ("PY100", 9.5) });
+            SaleIDAccounting sale = Sale("20270212", "0041", "00000901", new[] { ("090001", 1, 6.5, 0.0), ("090002", 1, 3.0, 0.0) }, new[] { ("PY100", 5.0), ("PY101", 4.5) });
             qb.InsertInvoice(sale, true);
 
             qb.VoidInvoice(sale);

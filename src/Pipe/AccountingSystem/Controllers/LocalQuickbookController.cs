@@ -701,6 +701,7 @@ namespace POPsAPI.Pipe.AccountingSystem.Controllers
                         }
                         else
                         {
+                            requestMsgSet.ClearRequests();
                             var txnDel = requestMsgSet.AppendTxnDelRq();
                             txnDel.TxnID.SetValue(item.TxnID.GetValue());
                             txnDel.TxnDelType.SetValue(ENTxnDelType.tdtReceivePayment);
@@ -739,6 +740,7 @@ namespace POPsAPI.Pipe.AccountingSystem.Controllers
                         }
                         else
                         {
+                            requestMsgSet.ClearRequests();
                             var txnDel = requestMsgSet.AppendTxnDelRq();
                             txnDel.TxnID.SetValue(item.TxnID.GetValue());
                             txnDel.TxnDelType.SetValue(ENTxnDelType.tdtReceivePayment);
@@ -910,6 +912,7 @@ namespace POPsAPI.Pipe.AccountingSystem.Controllers
                 var payments = GetPaymentIDs(saleIDAccounting);
                 foreach (var payment in payments)
                 {
+                    requestMsgSet.ClearRequests();
                     var txnDel = requestMsgSet.AppendTxnDelRq();
                     txnDel.TxnID.SetValue(payment.PaymentId);
                     txnDel.TxnDelType.SetValue(ENTxnDelType.tdtReceivePayment);
