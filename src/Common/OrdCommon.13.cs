@@ -96,7 +96,7 @@ namespace POPsAPI.Common
                 sb.AppendLine(@"SELECT dbo.F_GETEMPNAME(" + currentEmployee + ") AS EMPNAME ");
                 sb.AppendLine(@"            , CHECK_LINK as CHECK_NO ");
                 sb.AppendLine(@"            , dbo.F_GETTABLENAME(TAB_CODE) AS TABLENAME ");
-                sb.AppendLine(@"            , (OH.AMT-OH.DC_AMT) as SUBTOTAL, TAX1, TAX2, TAX3, DEL_CHARGE_TAX, SURCHARGE_TAX , (TAMT) as TOTALDUE,SDC.BAS_DC,SDC.DC_AMT, OH.BUSI_TYPE ");
+                sb.AppendLine(@"            , (OH.AMT-OH.DC_AMT) as SUBTOTAL, TAX, TAX1, TAX2, TAX3, DEL_CHARGE_TAX, SURCHARGE_TAX , (TAMT) as TOTALDUE,SDC.BAS_DC,SDC.DC_AMT, OH.BUSI_TYPE ");
                 sb.AppendLine(@"            , OH.SURCHARGE, OH.DEL_CHARGE, OH.TIP_AMT, OH.REG_DATE,OH.Coupon, OH.CAR_NUMBER, OH.TABLE_CHARGE, OH.SPROVIDER_CODE, OH.PAID, OH.PAYCARD ");
                 sb.AppendLine(@"FROM SALE_H OH ");
                 // SALE_DID '0' marks order-level discounts. More than one such discount gives more
@@ -520,7 +520,7 @@ namespace POPsAPI.Common
                 // date, footer and barcode. Only the copy label and cut remain.
                 if (!isMultiDelivery)
                 {
-                    foreach (DataRow dr in ds.Tables[4].Rows)
+                    foreach (DataRow dr in ds.Tables[5].Rows)
                     {
                         switch (dr["NAME"].ToString().ToUpper())
                         {

@@ -82,6 +82,20 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void FinalReceiptJobListHoldsTheSameReceipt()
+        {
+            Sale("0003");
+            var job = new ArrayList();
+
+            new OrdCommon("", 0).MakeFinalCheck(Day, "0003", job, "", new PAYINFO(), false, PrintTypeEnum.Receipt, false, false, 0d, "");
+
+            string lines = string.Join("\n", job.Cast<object>());
+            Assert.Equal("CHECK", job[0]);
+            foreach (string expected in new[] { "Pasta", "18.00", "Salad", "25.20", "CASH", "20.00", "CARD", "5.20" })
+                Assert.Contains(expected, lines);
+        }
+
+        [Fact]
         public void FinalReceiptImageIsFoundByCheckLink()
         {
             Sale("0002");
