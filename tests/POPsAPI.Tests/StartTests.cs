@@ -46,6 +46,32 @@ namespace POPsAPI.Tests
             }
         }
 
+        [Fact]
+        public void InitWithoutAnAddressTakesTheDatabaseFromTheSettingsFile()
+        {
+            string settings = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(settings, $"POS_ID=01\nDB_HOST=127.0.0.1\nDB_NAME={Database.Name}\nDB_USER={Database.User}\nDB_PASSWORD={Database.Password}\n");
+            AppDomain domain = AppDomain.CreateDomain("settings-file", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("settings", settings);
+                domain.DoCallBack(InitFromSettings);
+                Assert.Equal("Unknown (000)", domain.GetData("answer"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                System.IO.File.Delete(settings);
+            }
+        }
+
+        static void InitFromSettings()
+        {
+            ZENMETOR.Util.TerminalSettings.FilePath = (string)AppDomain.CurrentDomain.GetData("settings");
+            Initializer.Init(new Initializer.ApiConfig());
+            AppDomain.CurrentDomain.SetData("answer", CustomerRepository.GetCustomerName("000"));
+        }
+
         static void CallBeforeInit()
         {
             try
