@@ -13,12 +13,12 @@ namespace ZENMETOR.Util
         /// <summary>The first value of the first row; "" when nothing comes back.</summary>
         public static string DBSelect(SqlCommand cmd, bool showError = true)
         {
-            return Scalar(cmd.CommandText, ParametersOf(cmd));
+            return Scalar(TextOf(cmd), ParametersOf(cmd));
         }
 
         public static int DBSelect(SqlCommand cmd, ArrayList list, bool showError = true)
         {
-            return DBSelect(cmd.CommandText, ParametersOf(cmd), list);
+            return DBSelect(TextOf(cmd), ParametersOf(cmd), list);
         }
 
         /// <summary>Runs the statements of the list as one batch; table i of ds holds the i-th result set.</summary>
