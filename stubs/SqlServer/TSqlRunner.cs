@@ -30,7 +30,10 @@ namespace SqlServer
             using (var connection = new NpgsqlConnection(connectionString))
             {
                 connection.Open();
-                using (var command = new NpgsqlCommand("SET search_path TO dbo, public", connection))
+                // SQL Server's clock is the shop's local time: GETDATE() answers in this machine's time zone.
+                TimeSpan offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
+                string zone = (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString(@"hh\:mm");
+                using (var command = new NpgsqlCommand($"SET search_path TO dbo, public; SET TIME ZONE INTERVAL '{zone}' HOUR TO MINUTE", connection))
                     command.ExecuteNonQuery();
                 using (var transaction = connection.BeginTransaction())
                 {
