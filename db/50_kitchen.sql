@@ -1,5 +1,5 @@
--- Kitchen tickets: the order columns the kitchen reads, modifiers (ORDER_M) and kitchen memos
--- (ORDER_K) of an order line, and the functions that list the lines each kitchen printer gets.
+-- Kitchen tickets: the order columns the kitchen reads, kitchen memos (ORDER_K) of an order line,
+-- and the functions that list the lines each kitchen printer gets.
 -- A line goes to every print point of its item (ITEM_PRINT.BAS_PT) that is a kitchen unit (K__)
 -- of the POS in question; the print point is the ticket's PORT.
 SET search_path TO dbo, public;
@@ -9,51 +9,17 @@ DECLARE t text;
 BEGIN
     FOREACH t IN ARRAY ARRAY['order_h', 'order_h_log'] LOOP
         EXECUTE format('ALTER TABLE %I
-            ADD COLUMN IF NOT EXISTS SERVER_EMPCODE varchar(6),
-            ADD COLUMN IF NOT EXISTS CUSTOMER_CODE varchar(8),
-            ADD COLUMN IF NOT EXISTS CUSTOMERPHONE varchar(30),
-            ADD COLUMN IF NOT EXISTS BUSI_TYPE varchar(1),
             ADD COLUMN IF NOT EXISTS PERSON int DEFAULT 0,
             ADD COLUMN IF NOT EXISTS SOURCE_TYPE int,
-            ADD COLUMN IF NOT EXISTS NOTE varchar(500),
-            ADD COLUMN IF NOT EXISTS SPROVIDER_CODE varchar(10),
-            ADD COLUMN IF NOT EXISTS PAID smallint DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS PAYCARD smallint', t);
+            ADD COLUMN IF NOT EXISTS NOTE varchar(500)', t);
     END LOOP;
 END $$;
 
--- POS_ID: the terminal that took the line; HOLDTIME: the line waits for the kitchen until then;
--- CANCEL_SNO: the SNO a cancelling line voids.
+-- POS_ID: the terminal that took the line; HOLDTIME: the line waits for the kitchen until then.
 ALTER TABLE ORDER_D
     ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
     ADD COLUMN IF NOT EXISTS STATE varchar(1),
-    ADD COLUMN IF NOT EXISTS ITEM_CODE varchar(6),
-    ADD COLUMN IF NOT EXISTS ITEM_SUBMENU varchar(6),
-    ADD COLUMN IF NOT EXISTS CANCEL_SNO int,
-    ADD COLUMN IF NOT EXISTS IsEntertainer smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS HOLDTIME timestamp;
-
-CREATE TABLE IF NOT EXISTS MODIFIER_ENTITY (
-    MODIFIER_ECODE varchar(6) PRIMARY KEY,
-    MODIFIER_HCODE varchar(4),
-    NAME varchar(200),
-    ITEM_CODE varchar(6)
-);
-
-CREATE TABLE IF NOT EXISTS ORDER_M (
-    TAB_CODE varchar(4),
-    SALEDATE char(8) NOT NULL,
-    CHECK_NO varchar(5) NOT NULL,
-    SNO int NOT NULL,
-    LNO int NOT NULL DEFAULT 0,
-    TNO int NOT NULL,
-    ITEM_CODE varchar(6),
-    MODIFIER_HCODE varchar(4),
-    MODIFIER_ECODE varchar(6),
-    ADDITIONAL_CODE varchar(10),
-    MPRICE numeric(18,4) DEFAULT 0,
-    MODIFIER_ENTITY_UNAME varchar(200)
-);
 
 -- Kitchen memos of an order line: typed text (USEMEMO) or a stored memo (BAS_KM, a BAS_D code).
 CREATE TABLE IF NOT EXISTS ORDER_K (
@@ -80,11 +46,6 @@ ALTER TABLE SALE_D
     ADD COLUMN IF NOT EXISTS ITEM_SUBMENU varchar(6),
     ADD COLUMN IF NOT EXISTS QTY numeric(18,4) DEFAULT 0,
     ADD COLUMN IF NOT EXISTS PRICE numeric(18,4) DEFAULT 0;
-
-CREATE OR REPLACE FUNCTION dbo.F_GETTABLENAME(p_tab varchar) RETURNS varchar
-LANGUAGE sql STABLE AS $$
-    SELECT t.name FROM dbo.tab t WHERE t.tab_code = p_tab
-$$;
 
 -- Every kitchen row of the open orders: the line's item (KIND 0), its modifiers (1) and memos (2),
 -- once per print point of the item. HOLDTIME is the hold of the line's item (LNO 0); VOIDED marks

@@ -6,75 +6,73 @@ SET search_path TO dbo, public;
 DO $$
 DECLARE t text;
 BEGIN
-    FOREACH t IN ARRAY ARRAY['order_h', 'order_h_log', 'sale_h'] LOOP
+    FOREACH t IN ARRAY ARRAY['order_h', 'order_h_log'] LOOP
         EXECUTE format('ALTER TABLE %I
-            ADD COLUMN IF NOT EXISTS PERSON int DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS AMT numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS TAX numeric(18,4) DEFAULT 0,
             ADD COLUMN IF NOT EXISTS DC_RATE numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS DC_ALL numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS DC_RATE_BAS varchar(10),
             ADD COLUMN IF NOT EXISTS DC_Auth varchar(100),
             ADD COLUMN IF NOT EXISTS FIRST_EMPCODE varchar(6),
-            ADD COLUMN IF NOT EXISTS SERVER_EMPCODE varchar(6),
-            ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6),
-            ADD COLUMN IF NOT EXISTS CUSTOMER_CODE varchar(8),
-            ADD COLUMN IF NOT EXISTS CUSTOMERNAME varchar(100),
-            ADD COLUMN IF NOT EXISTS CUSTOMERPHONE varchar(30),
-            ADD COLUMN IF NOT EXISTS DEL_CHARGE numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS DEL_CHARGE_TAX numeric(18,4) DEFAULT 0,
             ADD COLUMN IF NOT EXISTS SURCHARGE_RATE numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS SURCHARGE numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS SURCHARGE_TAX numeric(18,4) DEFAULT 0,
             ADD COLUMN IF NOT EXISTS SURCHARGE_RATE_BAS varchar(10),
             ADD COLUMN IF NOT EXISTS NOTAX smallint DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
-            ADD COLUMN IF NOT EXISTS FIRST_DATE timestamp,
             ADD COLUMN IF NOT EXISTS LAST_DATE timestamp,
-            ADD COLUMN IF NOT EXISTS BUSI_TYPE varchar(1),
-            ADD COLUMN IF NOT EXISTS SOURCE_TYPE int,
             ADD COLUMN IF NOT EXISTS BRANCH_CODE varchar(10),
             ADD COLUMN IF NOT EXISTS SOURCE_ID varchar(100),
-            ADD COLUMN IF NOT EXISTS NOTE varchar(500),
             ADD COLUMN IF NOT EXISTS STATE varchar(1),
-            ADD COLUMN IF NOT EXISTS PAGER_NO varchar(20),
-            ADD COLUMN IF NOT EXISTS Coupon varchar(50),
-            ADD COLUMN IF NOT EXISTS CAR_NUMBER varchar(30),
             ADD COLUMN IF NOT EXISTS HIDE smallint DEFAULT 0', t);
     END LOOP;
 END $$;
+-- The sale header carries the same columns.
+ALTER TABLE SALE_H
+    ADD COLUMN IF NOT EXISTS PERSON int DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DC_RATE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DC_ALL numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DC_RATE_BAS varchar(10),
+    ADD COLUMN IF NOT EXISTS DC_Auth varchar(100),
+    ADD COLUMN IF NOT EXISTS FIRST_EMPCODE varchar(6),
+    ADD COLUMN IF NOT EXISTS SERVER_EMPCODE varchar(6),
+    ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6),
+    ADD COLUMN IF NOT EXISTS CUSTOMER_CODE varchar(8),
+    ADD COLUMN IF NOT EXISTS CUSTOMERNAME varchar(100),
+    ADD COLUMN IF NOT EXISTS CUSTOMERPHONE varchar(30),
+    ADD COLUMN IF NOT EXISTS DEL_CHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DEL_CHARGE_TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE_RATE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE_TAX numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS SURCHARGE_RATE_BAS varchar(10),
+    ADD COLUMN IF NOT EXISTS NOTAX smallint DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS FIRST_DATE timestamp,
+    ADD COLUMN IF NOT EXISTS LAST_DATE timestamp,
+    ADD COLUMN IF NOT EXISTS BUSI_TYPE varchar(1),
+    ADD COLUMN IF NOT EXISTS SOURCE_TYPE int,
+    ADD COLUMN IF NOT EXISTS BRANCH_CODE varchar(10),
+    ADD COLUMN IF NOT EXISTS SOURCE_ID varchar(100),
+    ADD COLUMN IF NOT EXISTS NOTE varchar(500),
+    ADD COLUMN IF NOT EXISTS STATE varchar(1),
+    ADD COLUMN IF NOT EXISTS PAGER_NO varchar(20),
+    ADD COLUMN IF NOT EXISTS Coupon varchar(50),
+    ADD COLUMN IF NOT EXISTS CAR_NUMBER varchar(30),
+    ADD COLUMN IF NOT EXISTS HIDE smallint DEFAULT 0;
 
 -- Order lines and their copies: TMP_ORDER_D holds the lines as they were before a change (the
 -- trigger below), ORDER_D_LOG the changed ones per ChangeID of ORDER_H_LOG, ORDER_CANCEL the lines
--- of cancelled orders.
+-- of cancelled orders. DC_Auth: who authorised the discount; OLD_LINK: the table code and check a
+-- moved line came from (first 4 characters the table).
 ALTER TABLE ORDER_D
-    ADD COLUMN IF NOT EXISTS STATE varchar(1),
-    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
     ADD COLUMN IF NOT EXISTS ORDER_TYPE varchar(1),
-    ADD COLUMN IF NOT EXISTS ITEM_CODE varchar(6),
-    ADD COLUMN IF NOT EXISTS ITEM_SUBMENU varchar(6),
-    ADD COLUMN IF NOT EXISTS SPRICE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS MPRICE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS DC_AMT numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS DC_BAS varchar(5),
     ADD COLUMN IF NOT EXISTS DC_Auth varchar(100),
     ADD COLUMN IF NOT EXISTS OLD_LINK varchar(20),
     ADD COLUMN IF NOT EXISTS BUSI_TYPE varchar(1),
-    ADD COLUMN IF NOT EXISTS CANCEL_SNO int,
-    ADD COLUMN IF NOT EXISTS HOLDTIME timestamp,
     ADD COLUMN IF NOT EXISTS REG_EMPCODE varchar(6),
     ADD COLUMN IF NOT EXISTS TM_CODE varchar(10),
-    ADD COLUMN IF NOT EXISTS SEAT_NO varchar(5) DEFAULT '',
-    ADD COLUMN IF NOT EXISTS ItemSize varchar(10),
     ADD COLUMN IF NOT EXISTS SizePrice numeric(18,4),
-    ADD COLUMN IF NOT EXISTS IsEntertainer smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS SALEMAN varchar(6),
     ADD COLUMN IF NOT EXISTS StaffMeal varchar(6),
-    ADD COLUMN IF NOT EXISTS StaffMealBy varchar(6),
-    ADD COLUMN IF NOT EXISTS TAX1 numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0;
+    ADD COLUMN IF NOT EXISTS StaffMealBy varchar(6);
 
 CREATE TABLE IF NOT EXISTS TMP_ORDER_D (LIKE ORDER_D);
 CREATE TABLE IF NOT EXISTS ORDER_D_LOG (ChangeID int NOT NULL, LIKE ORDER_D);
@@ -125,11 +123,6 @@ ALTER TABLE ORDER_DEL
     ADD COLUMN IF NOT EXISTS DEL_CHARGE numeric(18,4) DEFAULT 0,
     ADD COLUMN IF NOT EXISTS DEL_COMP numeric(18,4) DEFAULT 0;
 
-CREATE TABLE IF NOT EXISTS ORDER_K (
-    TAB_CODE varchar(4), SALEDATE char(8) NOT NULL, CHECK_NO varchar(5) NOT NULL,
-    SNO int NOT NULL, LNO int NOT NULL DEFAULT 0, TNO int NOT NULL, USEMEMO varchar(500), BAS_KM varchar(10)
-);
-
 DROP TRIGGER IF EXISTS Delete_ORDER_H ON ORDER_H;
 CREATE TRIGGER Delete_ORDER_H AFTER DELETE ON ORDER_H
     FOR EACH ROW EXECUTE FUNCTION dbo.Delete_ORDER_H();
@@ -154,7 +147,7 @@ CREATE TABLE IF NOT EXISTS ORDER_KDS_D (
 );
 
 -- Check numbers handed out (SALEDATE, CHECK_NO), and the notes of cancellations (HTYPE 'C';
--- HDATE_LINK = TAB_CODE + SALEDATE + CHECK_NO).
+-- HDATE_LINK = TAB_CODE + SALEDATE + CHECK_NO) and voids (HTYPE 'V', HDATE_LINK = HDATE + HNO).
 CREATE TABLE IF NOT EXISTS CHECK_NUM (SALEDATE char(8) NOT NULL, CHECK_NO char(5) NOT NULL);
 CREATE TABLE IF NOT EXISTS REASON_H (
     HDATE_LINK varchar(20), HTYPE varchar(1), NOTE varchar(500), REG_DATE timestamp DEFAULT now()
@@ -218,8 +211,6 @@ $$;
 -- CHECK_LINK (SALEDATE + CHECK_NO), TAMT, where it was paid, points; SALE_D/SALE_M/SALE_AC the
 -- lines, modifiers and payments.
 ALTER TABLE SALE_H
-    ADD COLUMN IF NOT EXISTS CHECK_LINK varchar(13),
-    ADD COLUMN IF NOT EXISTS TAMT numeric(18,4) DEFAULT 0,
     ADD COLUMN IF NOT EXISTS SALETYPE varchar(1),
     ADD COLUMN IF NOT EXISTS REFUND_LINK varchar(12),
     ADD COLUMN IF NOT EXISTS CAN_INSERT_INTEGRATION smallint DEFAULT 1,
@@ -231,16 +222,11 @@ ALTER TABLE SALE_H
     ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
     ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0;
 
--- Discounts of a sale: SALE_DID the discounted line's SNO (DC_AMT off each unit), '0' for the
--- whole check (DC_AMT off the check); BAS_DC the discount's BAS_D code.
+-- Discounts of a sale: SALE_DID the discounted line's SNO (DC_AMT off each unit), '0' (or BAS_DC
+-- 'DC000') for the whole check (DC_AMT off the check); BAS_DC the discount's BAS_D code.
 CREATE TABLE IF NOT EXISTS SALE_DC (
     HDATE char(8) NOT NULL, HNO varchar(4) NOT NULL, SNO int NOT NULL, SALE_DID varchar(4) DEFAULT '0',
     BAS_DC varchar(10), DC_AMT numeric(18,4) DEFAULT 0
-);
-
-CREATE TABLE IF NOT EXISTS SALE_D (
-    HDATE char(8) NOT NULL, HNO varchar(4) NOT NULL, SNO int NOT NULL, LNO int NOT NULL DEFAULT 0,
-    PRIMARY KEY (HDATE, HNO, SNO, LNO)
 );
 
 CREATE TABLE IF NOT EXISTS SALE_M (
@@ -279,7 +265,7 @@ BEGIN
 END $$;
 
 ALTER TABLE SALE_DEL
-    ADD COLUMN IF NOT EXISTS DEL_EMPCODE varchar(6), ADD COLUMN IF NOT EXISTS DEL_COMP numeric(18,4) DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DEL_COMP numeric(18,4) DEFAULT 0,
     ADD COLUMN IF NOT EXISTS DEL_MEMO varchar(500), ADD COLUMN IF NOT EXISTS ADDRESS_CODE varchar(10),
     ADD COLUMN IF NOT EXISTS DEP_DATE timestamp, ADD COLUMN IF NOT EXISTS ARR_DATE timestamp;
 
@@ -366,8 +352,9 @@ BEGIN
     RETURN QUERY SELECT 0, v_hdate, v_hno;
 END $$;
 
--- What the sale receipt joins (same definitions as the receipts area's): gift cards and their use,
--- the house-account ledger.
+-- What the sale receipt joins: gift cards with their issued (IS_AMT) and used (US_AMT) amounts and
+-- each sale's load or use of them (CREDIT_LOG, SALE_ID = HDATE + HNO), and the house-account ledger
+-- of a customer (CMM: CMM13 charged, CMM15 settled).
 CREATE TABLE IF NOT EXISTS CREDIT (
     CREDIT_NO varchar(200) PRIMARY KEY,
     IS_AMT numeric(18,4) DEFAULT 0,

@@ -26,94 +26,7 @@ BEGIN
 END $$;
 DROP TYPE IF EXISTS dbo.sales_amount_type_detail;
 
--- Shift tables, the same as the cashier shift's (made here only if that file has not).
-CREATE TABLE IF NOT EXISTS CASH (
-    HDATE char(8) NOT NULL,
-    HNO varchar(4) NOT NULL,
-    CASHBOX varchar(10) NOT NULL,
-    POS_ID varchar(10),
-    CASH_TYPE char(1),                  -- '0' opening float, '1' pay-in, '2' pay-out
-    ACCOUNT_CODE varchar(10),
-    AMT numeric(18,4) DEFAULT 0,
-    CLOSE_TYPE char(1) DEFAULT '0',
-    REG_EMPCODE varchar(6),
-    REG_DATE timestamp DEFAULT now()
-);
-CREATE TABLE IF NOT EXISTS CASHIER_CASHUNIT (
-    HDATE char(8) NOT NULL,
-    HNO varchar(4) NOT NULL,
-    CASHBOX varchar(10) NOT NULL,
-    CASHIER_TYPE char(1) NOT NULL,
-    CLOSE_TYPE char(1) NOT NULL,
-    CU100 numeric(18,4) DEFAULT 0, CU101 numeric(18,4) DEFAULT 0, CU102 numeric(18,4) DEFAULT 0, CU103 numeric(18,4) DEFAULT 0,
-    CU104 numeric(18,4) DEFAULT 0, CU105 numeric(18,4) DEFAULT 0, CU106 numeric(18,4) DEFAULT 0, CU107 numeric(18,4) DEFAULT 0,
-    CU108 numeric(18,4) DEFAULT 0, CU109 numeric(18,4) DEFAULT 0, CU110 numeric(18,4) DEFAULT 0, CU111 numeric(18,4) DEFAULT 0,
-    CU112 numeric(18,4) DEFAULT 0, CU113 numeric(18,4) DEFAULT 0, CU114 numeric(18,4) DEFAULT 0, CU115 numeric(18,4) DEFAULT 0,
-    AMT numeric(18,4) DEFAULT 0,
-    PRIMARY KEY (HDATE, HNO, CASHBOX, CASHIER_TYPE, CLOSE_TYPE)
-);
-CREATE TABLE IF NOT EXISTS CASHIER_FOREIGNCASHUNIT (
-    HDATE char(8) NOT NULL,
-    HNO varchar(4) NOT NULL,
-    SNO int NOT NULL,
-    CASHBOX varchar(10),
-    CASHIER_TYPE char(1),
-    CLOSE_TYPE char(1),
-    Currency varchar(10),
-    Cash numeric(18,4),
-    Unit varchar(10),
-    Qty numeric(18,4),
-    PRIMARY KEY (HDATE, HNO, SNO)
-);
-CREATE TABLE IF NOT EXISTS DEL_SHORT_H (
-    HDATE char(8) NOT NULL,
-    HNO varchar(4) NOT NULL,
-    CASHBOX varchar(10),
-    AMOUNT numeric(18,4) DEFAULT 0
-);
--- Discounts of a sale: SALE_DID '0' the whole check, else the discounted line.
-CREATE TABLE IF NOT EXISTS SALE_DC (
-    HDATE char(8) NOT NULL,
-    HNO varchar(4) NOT NULL,
-    SNO int NOT NULL DEFAULT 1,
-    SALE_DID varchar(10) DEFAULT '0',
-    BAS_DC varchar(10),
-    DC_AMT numeric(18,4) DEFAULT 0
-);
-
-ALTER TABLE SALE_H
-    ADD COLUMN IF NOT EXISTS SALETYPE varchar(1),
-    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
-    ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
-    ADD COLUMN IF NOT EXISTS CUSTOMER_CODE varchar(8),
-    ADD COLUMN IF NOT EXISTS SOURCE_TYPE int,
-    ADD COLUMN IF NOT EXISTS TAX1 numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TAX2 numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TAX3 numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS SURCHARGE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS SURCHARGE_TAX numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS DEL_CHARGE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS DEL_CHARGE_TAX numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TABLE_CHARGE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TAMT numeric(18,4) DEFAULT 0;
-
-ALTER TABLE SALE_AC
-    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
-    ADD COLUMN IF NOT EXISTS CASHBOX varchar(10),
-    ADD COLUMN IF NOT EXISTS APPTYPE char(1) DEFAULT '0',
-    ADD COLUMN IF NOT EXISTS AMT numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS TIP_AMT numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS CASH_PAID numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS CASH_CHANGE numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS CurrencyCode varchar(10) DEFAULT 'FC100',
-    ADD COLUMN IF NOT EXISTS CARDCOMPANY_NAME varchar(50),
-    ADD COLUMN IF NOT EXISTS APPNO varchar(30),
-    ADD COLUMN IF NOT EXISTS IDSTR varchar(200),
-    ADD COLUMN IF NOT EXISTS FIELD1 varchar(100);
-
--- One row per payment line; TAPPAMT the amount taken. (The cashier shift's view, with the card
--- columns added at the end.)
+-- One row per payment line with its drawer; TAPPAMT the amount taken; the card columns at the end.
 CREATE OR REPLACE VIEW dbo.VIEW_SALE_AC AS
 SELECT ac.hdate, ac.hno, ac.sno, ac.pos_id, ac.cashbox, ac.pay_type, ac.apptype, ac.appamt AS tappamt, ac.tip_amt, ac.reg_date,
        ac.cardcompany_name, ac.appno, ac.idstr
@@ -458,35 +371,13 @@ LANGUAGE sql STABLE AS $$
      GROUP BY a.pay_type ORDER BY a.pay_type
 $$;
 
--- Receipt-line listings: cancelled order lines (ORDER_CANCEL, with the time and the employee) and
--- their reasons (REASON_H, HDATE_LINK = TAB_CODE + SALEDATE + CHECK_NO, or HDATE + HNO of a void),
--- staff meals and costs of sale lines, sale modifiers, item accounts, deleted open checks.
-CREATE TABLE IF NOT EXISTS ORDER_CANCEL (LIKE ORDER_D INCLUDING DEFAULTS);
+-- Receipt-line listings: when a cancelled order line (ORDER_CANCEL) was cancelled, costs of sale
+-- lines, item accounts, deleted open checks.
 ALTER TABLE ORDER_CANCEL
-    ADD COLUMN IF NOT EXISTS CANCEL_EMP varchar(6),
-    ADD COLUMN IF NOT EXISTS CANCEL_DATE timestamp DEFAULT now(),
-    ADD COLUMN IF NOT EXISTS BUSI_TYPE varchar(1),
-    ADD COLUMN IF NOT EXISTS POS_ID varchar(10),
-    ADD COLUMN IF NOT EXISTS ITEM_CODE varchar(6),
-    ADD COLUMN IF NOT EXISTS SPRICE numeric(18,4) DEFAULT 0;
-CREATE TABLE IF NOT EXISTS REASON_H (
-    HDATE_LINK varchar(20), HTYPE varchar(1), NOTE varchar(500), REG_DATE timestamp DEFAULT now()
-);
+    ADD COLUMN IF NOT EXISTS CANCEL_DATE timestamp DEFAULT now();
 ALTER TABLE SALE_D
-    ADD COLUMN IF NOT EXISTS COST numeric(18,4) DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS StaffMeal varchar(6),
-    ADD COLUMN IF NOT EXISTS StaffMealBy varchar(6);
-CREATE TABLE IF NOT EXISTS SALE_M (
-    HDATE char(8) NOT NULL,
-    HNO varchar(4) NOT NULL,
-    SNO int NOT NULL,
-    LNO int NOT NULL DEFAULT 0,
-    TNO int NOT NULL DEFAULT 0,
-    MODIFIER_HCODE varchar(10),
-    MODIFIER_ECODE varchar(10),
-    ADDITIONAL_CODE varchar(10),
-    MPRICE numeric(18,4) DEFAULT 0
-);
+    ADD COLUMN IF NOT EXISTS COST numeric(18,4) DEFAULT 0;
+-- Expense accounts: CUSTTYPE E expense, M miscellaneous.
 CREATE TABLE IF NOT EXISTS ACCOUNT (
     ACCOUNT_CODE varchar(10) PRIMARY KEY,
     NAME varchar(100),
@@ -496,9 +387,9 @@ CREATE TABLE IF NOT EXISTS ACCOUNT (
 CREATE TABLE IF NOT EXISTS DELETED_ORDER_H (ID int NOT NULL, LIKE ORDER_H INCLUDING DEFAULTS);
 CREATE TABLE IF NOT EXISTS DELETED_ORDER_D (ID int NOT NULL, LIKE ORDER_D INCLUDING DEFAULTS);
 
--- Orders sent in by other branches (SOURCE_TYPE 1, BRANCH_CODE): the branch and the mapping of the
--- local check to the branch's own check.
-ALTER TABLE ORDER_H ADD COLUMN IF NOT EXISTS BRANCH_CODE varchar(10), ADD COLUMN IF NOT EXISTS SOURCE_TYPE int;
+-- Orders sent in by other branches (SOURCE_TYPE 1, BRANCH_CODE): the branch (PRODUCT_KEY, the
+-- product key of its licence, by which a call centre sends it orders) and the mapping of the local
+-- check to the branch's own check.
 CREATE TABLE IF NOT EXISTS BRANCHES (
     BRANCH_CODE varchar(10) PRIMARY KEY,
     NAME varchar(100),

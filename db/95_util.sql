@@ -1,5 +1,4 @@
--- Small look-ups of Helper.Util: terminal licences, received orders, item price lists and the
--- business-day boundary.
+-- Small look-ups of Helper.Util: terminal licences, item price lists and the business-day boundary.
 SET search_path TO dbo, public;
 
 -- A terminal's licence: the device it runs on and the passcode of its settings screen.
@@ -7,17 +6,6 @@ CREATE TABLE IF NOT EXISTS POS_LICENSE (
     POS_ID varchar(10) PRIMARY KEY,
     DEVICE_NUMBER varchar(100),
     SETTINGS_PASSCODE varchar(50)
-);
-
--- Orders received from outside (apps, call centre) and their OrderStatusEnum STATUS.
-CREATE TABLE IF NOT EXISTS ORDER_RECEIVED (
-    TAB_CODE varchar(4),
-    SALEDATE char(8) NOT NULL,
-    CHECK_NO varchar(5) NOT NULL,
-    TIME_PLACED timestamp,
-    CUSTOMER_CODE varchar(8),
-    STATUS int,
-    SOURCE_TYPE int
 );
 
 -- The price of an item in a price list: '.' the normal price, 'D' dine-in, 'T' take-out,
