@@ -8,51 +8,27 @@
 -- the payment SNO of the same sale, and both then count for nothing.
 SET search_path TO dbo, public;
 
--- The procedures and functions below are this file's, whatever signature an earlier file gave them.
-DO $$
-DECLARE f regprocedure;
-BEGIN
-    FOR f IN SELECT p.oid::regprocedure FROM pg_proc p WHERE p.pronamespace = 'dbo'::regnamespace AND p.proname IN (
-            'spc_rep_sales_total', 'f_cashierbank_cashierin', 'f_cashierbank_cashierout', 'f_beginning_balance',
-            'shift_has', 'shift_payments', 'shift_tenders', 'spc_sales_amount_type_detail', 'spc_sales_amount_type_detail_local',
-            'spc_salestotal_category', 'spc_summary_other_activity', 'spc_partialpay', 'f_cash_total', 'f_cash_total_local',
-            'spc_cash_payment', 'spc_cashier_inout_amount', 'spc_giftcard', 'totalcashcollections', 'houseaccountdetails',
-            'spc_estimated_balance_detail', 'spc_cashoutitemlist', 'foreigncashieroutdetails', 'f_house_cashin', 'f_housepay',
-            'f_getcomplimentarycount', 'spc_current_cashierout', 'spc_cashier_bank_info', 'spc_sales_amount_type',
-            'spc_server_amount', 'spc_actual_salestotal_cat_summary', 'spc_rep_cashierout', 'spc_rep_cashierout_paytype',
-            'f_get_ac_amount', 'serviceprovidersalesdetails') LOOP
-        EXECUTE 'DROP FUNCTION ' || f;
-    END LOOP;
-END $$;
-DROP TYPE IF EXISTS dbo.sales_amount_type_detail;
-
 -- One row per payment line with its drawer; TAPPAMT the amount taken; the card columns at the end.
 CREATE OR REPLACE VIEW dbo.VIEW_SALE_AC AS
 SELECT ac.hdate, ac.hno, ac.sno, ac.pos_id, ac.cashbox, ac.pay_type, ac.apptype, ac.appamt AS tappamt, ac.tip_amt, ac.reg_date,
        ac.cardcompany_name, ac.appno, ac.idstr
   FROM dbo.sale_ac ac;
 
-DO $$
-BEGIN
-    IF to_regclass('dbo.view_employee') IS NULL THEN
-        CREATE VIEW dbo.VIEW_EMPLOYEE AS
-        SELECT e.employee_code, dbo.F_GETEMPNAME(e.employee_code) AS employee_name FROM dbo.employee e;
-    END IF;
-    -- A sale's payments by tender, in local money.
-    IF to_regclass('dbo.view_sale_acsum') IS NULL THEN
-        CREATE VIEW dbo.VIEW_SALE_ACSUM AS
-        SELECT a.hdate, a.hno,
-               SUM(CASE WHEN a.pay_type = 'PY100' THEN a.appamt ELSE 0 END) AS cashamt,
-               SUM(CASE WHEN a.pay_type = 'PY101' THEN a.appamt ELSE 0 END) AS cardamt,
-               SUM(CASE WHEN a.pay_type = 'PY102' THEN a.appamt ELSE 0 END) AS checkamt,
-               SUM(CASE WHEN a.pay_type = 'PY103' THEN a.appamt ELSE 0 END) AS giftamt,
-               SUM(CASE WHEN a.pay_type = 'PY104' THEN a.appamt ELSE 0 END) AS houseaccountamt,
-               SUM(CASE WHEN a.pay_type = 'PY105' THEN a.appamt ELSE 0 END) AS pointamt,
-               SUM(CASE WHEN a.pay_type NOT IN ('PY100', 'PY101', 'PY102', 'PY103', 'PY104', 'PY105') THEN a.appamt ELSE 0 END) AS othertamt
-          FROM dbo.sale_ac a
-         GROUP BY a.hdate, a.hno;
-    END IF;
-END $$;
+CREATE OR REPLACE VIEW dbo.VIEW_EMPLOYEE AS
+SELECT e.employee_code, dbo.F_GETEMPNAME(e.employee_code) AS employee_name FROM dbo.employee e;
+
+-- A sale's payments by tender, in local money.
+CREATE OR REPLACE VIEW dbo.VIEW_SALE_ACSUM AS
+SELECT a.hdate, a.hno,
+       SUM(CASE WHEN a.pay_type = 'PY100' THEN a.appamt ELSE 0 END) AS cashamt,
+       SUM(CASE WHEN a.pay_type = 'PY101' THEN a.appamt ELSE 0 END) AS cardamt,
+       SUM(CASE WHEN a.pay_type = 'PY102' THEN a.appamt ELSE 0 END) AS checkamt,
+       SUM(CASE WHEN a.pay_type = 'PY103' THEN a.appamt ELSE 0 END) AS giftamt,
+       SUM(CASE WHEN a.pay_type = 'PY104' THEN a.appamt ELSE 0 END) AS houseaccountamt,
+       SUM(CASE WHEN a.pay_type = 'PY105' THEN a.appamt ELSE 0 END) AS pointamt,
+       SUM(CASE WHEN a.pay_type NOT IN ('PY100', 'PY101', 'PY102', 'PY103', 'PY104', 'PY105') THEN a.appamt ELSE 0 END) AS othertamt
+  FROM dbo.sale_ac a
+ GROUP BY a.hdate, a.hno;
 
 -- Sales totals of a day range (yyyyMMdd), voids and refunds left out: the item amount after line
 -- discounts (TOTAMT; SALE_H.AMT is before any discount), the line discounts (saledc_amt, SALE_DC

@@ -37,16 +37,7 @@ namespace POPsServiceClient
 
         private static int ReadPort()
         {
-            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pos.settings");
-            if (File.Exists(file))
-                foreach (string line in File.ReadAllLines(file))
-                {
-                    int eq = line.IndexOf('=');
-                    if (eq > 0 && line.Substring(0, eq).Trim().Equals("SOCKET_PORT", StringComparison.OrdinalIgnoreCase)
-                        && int.TryParse(line.Substring(eq + 1).Trim(), out int port))
-                        return port;
-                }
-            return DefaultPort;
+            return int.TryParse(Stubs.PosSettings.Get("SOCKET_PORT", ""), out int port) ? port : DefaultPort;
         }
 
         /// <summary>Starts listening; if the port cannot be had, IsListening stays false.</summary>

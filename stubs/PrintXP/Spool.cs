@@ -17,7 +17,7 @@ namespace PrintXP
 
         public static string Folder
         {
-            get => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder ?? Setting("SPOOL", "spool"));
+            get => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder ?? Stubs.PosSettings.Get("SPOOL", "spool"));
             set => folder = value;
         }
 
@@ -41,19 +41,6 @@ namespace PrintXP
                 File.AppendAllLines(file, lines, new UTF8Encoding(false));
             }
             return true;
-        }
-
-        private static string Setting(string key, string defaultValue)
-        {
-            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pos.settings");
-            if (File.Exists(file))
-                foreach (string line in File.ReadAllLines(file))
-                {
-                    int eq = line.IndexOf('=');
-                    if (eq > 0 && line.Substring(0, eq).Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
-                        return line.Substring(eq + 1).Trim();
-                }
-            return defaultValue;
         }
     }
 }
