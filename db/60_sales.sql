@@ -311,6 +311,13 @@ BEGIN
 
     EXECUTE format('INSERT INTO dbo.sale_h (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_h WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_h', 'sale_h', k)) USING v_hdate, v_hno, v_date, v_check;
+    -- the order's AMT is net of its line discounts; the sale's AMT is before any discount and its
+    -- DC_AMT the whole discount, the lines' (off each unit, a weighed line's off the line) and the check's
+    UPDATE dbo.sale_h s SET amt = s.amt + x.dc, dc_amt = s.dc_all + x.dc
+      FROM (SELECT COALESCE(SUM(CASE WHEN i.weightchk = 1 THEN d.dc_amt ELSE d.dc_amt * d.qty END), 0) AS dc
+              FROM dbo.order_d d LEFT JOIN dbo.item i ON i.item_code = d.item_submenu
+             WHERE d.saledate = v_date AND d.check_no = v_check AND d.lno = 0) x
+     WHERE s.hdate = v_hdate AND s.hno = v_hno;
     UPDATE dbo.sale_h s SET tax1 = t.tax1, tax2 = t.tax2, tax3 = t.tax3
       FROM dbo.F_CALCTAXDTL2(v_date, v_check) t WHERE s.hdate = v_hdate AND s.hno = v_hno;
     INSERT INTO dbo.sale_dc (hdate, hno, sno, sale_did, bas_dc, dc_amt)
@@ -326,7 +333,7 @@ BEGIN
     UPDATE dbo.sale_h s
        SET check_link = v_date || v_check, customer_code = NULLIF($8, ''), reg_empcode = $7, pos_id = $6, cashbox = $5,
            addpoint = COALESCE($9, 0), pager_no = COALESCE(NULLIF($11, ''), s.pager_no), reg_date = now(),
-           tamt = ROUND(s.amt - s.dc_all + s.tip_amt + s.surcharge + s.tax + s.surcharge_tax + s.del_charge + s.del_charge_tax, 4)
+           tamt = ROUND(s.amt - s.dc_amt + s.tip_amt + s.surcharge + s.tax + s.surcharge_tax + s.del_charge + s.del_charge_tax, 4)
      WHERE s.hdate = v_hdate AND s.hno = v_hno;
     EXECUTE format('INSERT INTO dbo.sale_d (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_d WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_d', 'sale_d', k)) USING v_hdate, v_hno, v_date, v_check;
@@ -334,6 +341,10 @@ BEGIN
     UPDATE dbo.sale_d s SET sprice = COALESCE(s.price, 0) + COALESCE(s.sprice, 0) + COALESCE(o.mprice, 0) - COALESCE(s.dc_amt, 0)
       FROM dbo.order_d o
      WHERE s.hdate = v_hdate AND s.hno = v_hno AND o.saledate = v_date AND o.check_no = v_check AND o.sno = s.sno AND o.lno = s.lno;
+    -- a line's tax types, unless the sale carries no tax: '1' for each tax it carries, '0' for the others
+    UPDATE dbo.sale_d s SET taxtype1 = CASE WHEN COALESCE(s.tax1, 0) <> 0 THEN '1' ELSE '0' END,
+           taxtype2 = CASE WHEN COALESCE(s.tax2, 0) <> 0 THEN '1' ELSE '0' END, taxtype3 = CASE WHEN COALESCE(s.tax3, 0) <> 0 THEN '1' ELSE '0' END
+     WHERE s.hdate = v_hdate AND s.hno = v_hno AND $12 IS DISTINCT FROM '1';
     EXECUTE format('INSERT INTO dbo.sale_m (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_m WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_m', 'sale_m', k)) USING v_hdate, v_hno, v_date, v_check;
     EXECUTE format('INSERT INTO dbo.sale_ac (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_ac WHERE saledate = $3 AND check_no = $4',

@@ -30,10 +30,10 @@ SELECT a.hdate, a.hno,
   FROM dbo.sale_ac a
  GROUP BY a.hdate, a.hno;
 
--- Sales totals of a day range (yyyyMMdd), voids and refunds left out: the item amount after line
--- discounts (TOTAMT; SALE_H.AMT is before any discount), the line discounts (saledc_amt, SALE_DC
--- rows of a line), the check discounts (DC_AMT: SALE_H.DC_AMT, all discounts, less the line ones),
--- charges, taxes (TAX1 with the surcharge and delivery-charge taxes) and the sales' total (SUBTOT).
+-- Sales totals of a day range (yyyyMMdd), voids and refunds left out: the item amount before any
+-- discount (TOTAMT, SALE_H.AMT), the line discounts (saledc_amt, SALE_DC rows of a line), all
+-- discounts (DC_AMT, SALE_H.DC_AMT, the line ones among them), charges, taxes (TAX1 with the
+-- surcharge and delivery-charge taxes) and the sales' total (SUBTOT).
 CREATE OR REPLACE FUNCTION dbo.SPC_REP_SALES_TOTAL(p_from varchar, p_to varchar)
 RETURNS TABLE (TOTAMT numeric, saledc_amt numeric, SUBTOT numeric, DC_AMT numeric, CNT bigint,
                SURCHARGE numeric, DEL_CHARGE numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric)
@@ -41,7 +41,7 @@ LANGUAGE sql STABLE AS $$
     WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.hdate BETWEEN p_from AND p_to AND h.saletype IS NULL),
          d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno
                 WHERE c.sale_did <> '0')
-    SELECT COALESCE(SUM(s.amt), 0) - d.amt, d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, COUNT(s.hno),
+    SELECT COALESCE(SUM(s.amt), 0), d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0), COUNT(s.hno),
            COALESCE(SUM(s.surcharge), 0), COALESCE(SUM(s.del_charge), 0),
            COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0), COALESCE(SUM(s.tax3), 0)
       FROM d LEFT JOIN s ON true
@@ -129,8 +129,8 @@ RETURNS SETOF dbo.sales_amount_type_detail LANGUAGE sql STABLE AS $$
     SELECT * FROM dbo.shift_tenders(p_hdate, p_hno, p_posid, p_cashbox, true)
 $$;
 
--- The shift's sales (voids and refunds left out): item amount after line discounts, taxes,
--- discounts (SALEDC_AMT the line discounts, DC_AMT the rest), charges, tips and the tips added on card payments.
+-- The shift's sales (voids and refunds left out): item amount before any discount, taxes,
+-- discounts (DC_AMT all, SALEDC_AMT the line ones among them), charges, tips and the tips added on card payments.
 CREATE OR REPLACE FUNCTION dbo.SPC_SALESTOTAL_CATEGORY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
 RETURNS TABLE (TOTAMT numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric, DC_AMT numeric, SALEDC_AMT numeric,
                SURCHARGE numeric, DEL_CHARGE numeric, TIP_AMT numeric, TIP_ADJ numeric)
@@ -139,8 +139,8 @@ LANGUAGE sql STABLE AS $$
                   AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)),
          d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno WHERE c.sale_did <> '0'),
          t AS (SELECT COALESCE(SUM(a.tip_amt), 0) AS amt FROM dbo.sale_ac a JOIN s ON s.hdate = a.hdate AND s.hno = a.hno)
-    SELECT COALESCE(SUM(s.amt), 0) - d.amt, COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0),
-           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, d.amt, COALESCE(SUM(s.surcharge), 0),
+    SELECT COALESCE(SUM(s.amt), 0), COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0),
+           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0), d.amt, COALESCE(SUM(s.surcharge), 0),
            COALESCE(SUM(s.del_charge), 0), COALESCE(SUM(s.tip_amt), 0), t.amt
       FROM d CROSS JOIN t LEFT JOIN s ON true
      GROUP BY d.amt, t.amt
@@ -226,7 +226,7 @@ LANGUAGE sql STABLE AS $$
     SELECT p.pay_type, COUNT(*), SUM(p.amt_local) FROM dbo.shift_payments(p_hdate, p_hno, p_posid, p_cashbox) p GROUP BY p.pay_type
 $$;
 CREATE OR REPLACE FUNCTION dbo.SPC_CASHOUTITEMLIST(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
-RETURNS TABLE (ITEM_CODE varchar, NAME varchar, QTY numeric, AMT numeric)
+RETURNS TABLE (ITEM_CODE varchar, NAME varchar, CNT numeric, AMT numeric)
 LANGUAGE sql STABLE AS $$
     SELECT d.item_code, i.name1, SUM(d.qty), SUM(d.qty * d.sprice)
       FROM dbo.sale_h h JOIN dbo.sale_d d ON d.hdate = h.hdate AND d.hno = h.hno

@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using Models;
+using Models.Enum;
 using POPsAPI.Common;
 using POPsAPI.Repositories;
 using Xunit;
@@ -27,20 +29,24 @@ namespace POPsAPI.Tests
                 "('1911', 'Qty', 'Qty'), ('1523', 'Amount', 'Amount'), ('5392', 'Cash total', 'Cash total'), ('5399', 'Opening cash', 'Opening cash'), ('6868', 'Change', 'Change'), " +
                 "('6062', 'Cashier out', 'Cashier out'), ('6008', 'Over/short', 'Over/short'), ('6865', 'Counted', 'Counted')");
             OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'CB' AND BASD_CODE = '71'", "BAS_D (BASH_CODE, BASD_CODE, NAME) VALUES ('CB', '71', 'Front till')");
+            OrderBillTests.Set("ITEM WHERE ITEM_CODE = '071001'", "ITEM (ITEM_CODE, NAME1) VALUES ('071001', 'Ramen')");
         }
 
         public void Dispose()
         {
             foreach (string table in new[] { "CASH", "CASHIER_BANK", "CASHIER_CASHUNIT", "CASHIER_FOREIGNCASHUNIT", "DEL_SHORT_H" })
                 Database.Exec($"DELETE FROM {table} WHERE CASHBOX = '{Box}'");
+            foreach (string table in new[] { "SALE_D", "SALE_DC" })
+                Database.Exec($"DELETE FROM {table} WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CASHBOX = '{Box}')");
             Database.Exec($"DELETE FROM SALE_H WHERE CASHBOX = '{Box}'");
+            Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE = '071001'");
             Database.Exec($"DELETE FROM SALE_AC WHERE CASHBOX = '{Box}'");
             Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE IN ('CB', 'CF') AND BASD_CODE IN ('71', '110', '143')");
             if (Directory.Exists(PrintXP.Spool.Folder))
                 Directory.Delete(PrintXP.Spool.Folder, true);
         }
 
-        /// <summary>The shift opened an hour ago; since then a cash sale of 30.00 for 2 at table 0101, a card sale
+        /// <summary>The shift opened an hour ago; since then a cash sale of 30.00 for 2 at table 0101 (2 ramen), a card sale
         /// of 12.50 for 1 at 0102 and a 10.00 pay-out.</summary>
         private static void Sales()
         {
@@ -48,6 +54,7 @@ namespace POPsAPI.Tests
             Database.Exec($"UPDATE CASH SET REG_DATE = DATEADD(hour, -1, REG_DATE) WHERE CASHBOX = '{Box}'");
             Database.Exec($"INSERT INTO SALE_H (HDATE, HNO, POS_ID, CASHBOX, TAB_CODE, PERSON, TAMT, REG_DATE) VALUES ('20260710', '0001', '{Pos}', '{Box}', '0101', 2, 30, DATEADD(minute, -20, GETDATE())), " +
                           $"('20260710', '0002', '{Pos}', '{Box}', '0102', 1, 12.5, DATEADD(minute, -10, GETDATE()))");
+            Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, SPRICE) VALUES ('20260710', '0001', 1, 0, '071001', '071001', 2, 15)");
             Database.Exec($"INSERT INTO SALE_AC (HDATE, HNO, SNO, POS_ID, CASHBOX, PAY_TYPE, APPAMT, REG_DATE) VALUES ('20260710', '0001', 1, '{Pos}', '{Box}', 'PY100', 30, DATEADD(minute, -20, GETDATE())), " +
                           $"('20260710', '0002', 1, '{Pos}', '{Box}', 'PY101', 12.5, DATEADD(minute, -10, GETDATE()))");
             Database.Exec($"INSERT INTO CASH (HDATE, HNO, CASHBOX, POS_ID, CASH_TYPE, AMT, REG_DATE) VALUES ('20260710', '0001', '{Box}', '{Pos}', '2', 10, DATEADD(minute, -5, GETDATE()))");
@@ -274,13 +281,31 @@ namespace POPsAPI.Tests
 
             string slip = OrderBillTests.Spooled("RECEIPT");
             foreach (string expected in new[] { "Cashier out", "1/Front till", "Opening cash", "100.00", "30.00", "10.00", "Cash total", "120.00", "118.00", "Over/short", "-2.00",
-                                                 "C.", "42.50", "a.", "b.", "12.50" })
+                                                 "C.", "42.50", "a.", "b.", "12.50", "Ramen" })
                 Assert.Contains(expected, slip);
 
             File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
             using (var image = CashierRepository.PrintStaffBankOut("6062", 1, shift.Item1, shift.Item2, Box, getReceiptImage: true))
                 Assert.True(image.Height > 500);
             Assert.Equal("", OrderBillTests.Spooled("RECEIPT"));
+        }
+
+        [Fact]
+        public void LineDiscountCountsOnceInTheShiftAndDayTotals()
+        {
+            Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 100, Pos, "1001");
+            // 2 x 25.00 and 18.00 with 2.00 off: 68.00 in items, the open check 66.00 after its line discount
+            Database.Exec("INSERT INTO ORDER_H (TAB_CODE, SALEDATE, CHECK_NO, BUSI_TYPE, AMT) VALUES ('0101', '20260711', '71001', 'D', 66)");
+            Database.Exec("INSERT INTO ORDER_D (TAB_CODE, SALEDATE, CHECK_NO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE, DC_AMT) VALUES " +
+                          "('0101', '20260711', '71001', 1, 0, '071001', '071001', 2, 25, 0), ('0101', '20260711', '71001', 2, 0, '071001', '071001', 1, 18, 2)");
+            var check = new SCHKINFO { saledate = "20260711", check_num = "71001", tab_code = "0101", regempcode = "1001" };
+            Assert.True(SalesRepository.InsertFinalPay(new List<SCHKINFO> { check }, "", SettleType.NORMAL, "DINEIN", false, false, false, new PAYINFO { dpayed = 66 }, 0, "", 66, false, Pos, Box).Item1);
+
+            CashierOutReport_N report = CashierRepository.MakeReportsData(shift.Item1, shift.Item2, 1, Box, out DataSet _);
+            Assert.Equal(new[] { 68.0, 2, 2, 66 }, new[] { report.itemTotal, report.itemDC, report.discount, report.SalesTotal });
+            string hdate = clsDBProcess.DBSelect("SELECT HDATE FROM SALE_H WHERE CHECK_LINK = '2026071171001'", true);
+            var rows = ReportsRepository.REP_TotalSales(hdate, hdate).Rows.Cast<DataRow>().ToDictionary(r => r[0].ToString(), r => r[1].ToString());
+            Assert.Equal(new[] { "68.00", "2.00", "-2.00", "66.00" }, new[] { rows["Sub Total"], rows["Item Discount"], rows["Discount"], rows["Total Amount"] });
         }
     }
 }

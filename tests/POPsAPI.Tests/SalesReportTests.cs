@@ -94,9 +94,9 @@ namespace POPsAPI.Tests
             Assert.Equal(138, rows["lbATotalCashinRegister"]);
             Assert.Equal(140, rows["lbACashierOut"]);
             Assert.Equal(2, rows["lbACashOverShort"]);
-            Assert.Equal(49, rows["lbBItemSaleTotalAmount"]);      // 40 + 10 less the line discount
+            Assert.Equal(50, rows["lbBItemSaleTotalAmount"]);      // 40 + 10 before discounts
             Assert.Equal(1, rows["lbBItemDiscount"]);
-            Assert.Equal(3, rows["lbBDiscount"]);
+            Assert.Equal(4, rows["lbBDiscount"]);
             Assert.Equal(4.6, rows["lbBTax1"], 2);
             Assert.Equal(52.6, rows["lbBSalesTotal"], 2);
             Assert.Equal(1, rows["lbBGratuity"]);
@@ -190,12 +190,12 @@ namespace POPsAPI.Tests
             var rows = ReportsRepository.REP_TotalSales(Day, Day).Rows.Cast<DataRow>().ToDictionary(r => r[0].ToString(), r => r[1].ToString());
 
             Assert.Equal("3", rows["Number of Sales"]);
-            Assert.Equal("54.00", rows["Sub Total"]);
+            Assert.Equal("55.00", rows["Sub Total"]);
             Assert.Equal("1.00", rows["Item Discount"]);
             Assert.Equal("4.60", rows["Tax"]);
             Assert.Equal("2.00", rows["Surcharge"]);
             Assert.Equal("0.00", rows["Delivery Charge"]);
-            Assert.Equal("-3.00", rows["Discount"]);
+            Assert.Equal("-4.00", rows["Discount"]);
             Assert.Equal("58.60", rows["Total Amount"]);
         }
 
