@@ -109,6 +109,17 @@ namespace POPsAPI.Tests
             Assert.Equal("0", clsDBProcess.DBSelect($"SELECT COUNT(*) FROM TAB WHERE TAB_CODE = '{kept}'"));
         }
 
+        [Fact]
+        public void RemovedTableIsNoLongerLoaded()
+        {
+            Floors floor = NewFloor("Garden");
+            string table = NewTable(floor.Code, "G1", new TableInfo());
+
+            TableRepository.SaveTableInfo(floor.Code, new TableInfo(), new PTable { Code = table }, false);
+
+            Assert.Null(Loaded(table));
+        }
+
         static double Charge(string table, string check, double amount, int minutesOpen = 0, int disabled = 0)
         {
             Database.Exec($"INSERT INTO ORDER_H (SALEDATE, CHECK_NO, TAB_CODE, AMT, DISABLE_TABLE_CHARGE) VALUES ('20260602', '{check}', '{table}', {amount}, {disabled});" +
