@@ -285,5 +285,11 @@ namespace POPsAPI.Tests
             Assert.Equal("9876", CreditInfo.creditlast4digit("9876"));
             Assert.Equal("VIP", CreditInfo.creditlast4digit("VIP"));
         }
+
+        [Fact]
+        public void FourLetterCardAliasComesBackUnchanged()
+        {
+            Assert.Equal("AMEX", CreditInfo.creditlast4digit("AMEX"));
+        }
     }
 }

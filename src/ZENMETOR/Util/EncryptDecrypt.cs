@@ -26,7 +26,7 @@ namespace ZENMETOR.Util
                     return Encoding.UTF8.GetString(des.CreateDecryptor().TransformFinalBlock(data, 0, data.Length));
                 }
             }
-            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException || ex is ArgumentException)
             {
                 return value;
             }
