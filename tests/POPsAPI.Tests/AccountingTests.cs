@@ -15,6 +15,7 @@ using Models.IntegrationAccSystem.SettingsModels;
 using POPsAPI.CSharp;
 using POPsAPI.Pipe.AccountingSystem;
 using POPsAPI.Pipe.AccountingSystem.Controllers;
+using POPsAPI.Pipe.AccountingSystem.Controllers.Handler;
 using POPsAPI.Repositories;
 using POPsAPI.Senders;
 using QBFC13Lib;
@@ -140,6 +141,26 @@ namespace POPsAPI.Tests
             string company = File.ReadAllText(CompanyFile);
             Assert.Contains("\"Desc\": \"Item VAT\"", company);
             Assert.Contains("\"Desc\": \"POPs Discount\"", company);
+        }
+
+        [Fact]
+        public void ExecutionChangedTellsSubscribersOfAnInsertedInvoice()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270216", "0071", "00000901", new[] { ("090001", 1, 6.5, 0.0) }, new[] { ("PY100", 6.5) });
+            var heard = new List<string>();
+            EventHandler<ExecutionArgs> listener = (sender, e) => heard.Add(e.Message);
+            qb.ExecutionChanged += listener;
+            try
+            {
+                qb.InsertInvoice(sale, true);
+            }
+            finally
+            {
+                qb.ExecutionChanged -= listener;
+            }
+
+            Assert.Contains("Invoice #2027021600071 has been inserted", heard);
         }
 
         [Fact]

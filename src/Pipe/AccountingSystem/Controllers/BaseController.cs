@@ -79,9 +79,9 @@ namespace POPsAPI.Pipe.AccountingSystem.Controllers
             RunOnPOSID = runOnPosid;
             Logger = new AccountingSystemLogger(this);
             DataBuilder = new MainDataBuilder(this);
-            // ExecutionChanged is passed by value here, in the constructor, before any caller can
-            // subscribe, so handlers added later are not part of what the handler receives.
-            Handler = new ExecutionHandler(this, Logger, ExecutionChanged);
+            // The handler gets a call that raises ExecutionChanged as it is when a step is reported,
+            // so subscribers added after construction hear of it too.
+            Handler = new ExecutionHandler(this, Logger, (sender, args) => ExecutionChanged?.Invoke(sender, args));
 
             // Progress<T> captures the synchronization context of the constructing thread, so on a
             // Windows Forms thread ProgressChanged is raised there, and reports from worker
