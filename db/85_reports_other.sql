@@ -1,5 +1,5 @@
 -- What the staff, delivery, provider, section, tax, cash, inventory, customer and accounting-log
--- reports read (ReportsRepository groups J8-J15): the sale columns they sum, the cash, expense,
+-- reports of ReportsRepository read: the sale columns they sum, the cash, expense,
 -- inventory and evaluation tables, and the accounting-integration log.
 SET search_path TO dbo, public;
 

@@ -19,7 +19,7 @@ namespace Models
             Delivery,      // 'R'
             Drivethru,     // 'C' counter / drive-thru
             Catering,      // 'A' provider / scheduled collection
-            // Other spellings of the same types used by first-commit callers:
+            // Other names for the same types, with the same values:
             Bar = Drivethru,
             Pickup = Catering,
             Collection = Catering,
