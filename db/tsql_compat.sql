@@ -7,6 +7,9 @@ SET search_path TO dbo, public;
 -- A string used as a number, the way SQL Server converts it ('' and blanks count as 0).
 CREATE OR REPLACE FUNCTION dbo.tsql_num(text) RETURNS numeric LANGUAGE sql IMMUTABLE STRICT
 AS $$ SELECT CASE WHEN btrim($1) = '' THEN 0 ELSE btrim($1)::numeric END $$;
+-- Any other type as it is: CAST / CONVERT to a number passes its value through tsql_num.
+CREATE OR REPLACE FUNCTION dbo.tsql_num(anyelement) RETURNS anyelement LANGUAGE sql IMMUTABLE
+AS $$ SELECT $1 $$;
 
 -- ISNULL: the result has the first argument's type, as in T-SQL.
 CREATE OR REPLACE FUNCTION dbo.isnull(anycompatible, anycompatible) RETURNS anycompatible

@@ -419,12 +419,12 @@ namespace SqlServer
 
         public override void Visit(CastCall node)
         {
-            Replace(node.DataType, PgType(node.DataType, true));
+            Replace(node, () => Convert(node.DataType, node.Parameter, null));
         }
 
         public override void Visit(TryCastCall node)
         {
-            Replace(node, () => "CAST(" + Emit(node.Parameter) + " AS " + PgType(node.DataType, true) + ")");
+            Replace(node, () => Convert(node.DataType, node.Parameter, null));
         }
 
         public override void Visit(ConvertCall node)
@@ -441,6 +441,9 @@ namespace SqlServer
         {
             var t = PgType(type, true);
             var v = Emit(value);
+            // To a number, a blank string converts to 0 as in SQL Server (dbo.tsql_num; other types pass through).
+            if (t == "integer" || t == "bigint" || t == "smallint" || t.StartsWith("numeric") || t.StartsWith("float"))
+                v = "dbo.tsql_num(" + v + ")";
             if (style == null)
                 return "CAST(" + v + " AS " + t + ")";
             if (t.StartsWith("varchar") || t.StartsWith("char") || t == "text")

@@ -212,6 +212,17 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void ProfitAndLossReadsABlankTaxRateAsZero()
+        {
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '101', '15'), ('CF', '102', ''), ('CF', '103', '')");
+            Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('085007', 'Juice')");
+            Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, SPRICE, COST, TAXTYPE1) VALUES ('20260210', '0001', 1, 0, '085007', '085007', 1, 11.5, 3, '2')");
+
+            DataRow juice = Assert.Single(ReportsRepository.REP_PROFIT_LOSS_REPORT("20260210", "20260210").Rows.Cast<DataRow>());
+            Assert.Equal(10m, Math.Round(Dec(juice, "PRICE"), 2));
+        }
+
+        [Fact]
         public void AutoPurchaseOrderListsStockAtOrBelowItsMinimum()
         {
             Database.Exec("INSERT INTO ITEM_CATEGORY (CATEGORY_CODE, CATEGORY_NAME, CATEGORY_TYPE) VALUES ('0851', 'Dry', 'I')");
