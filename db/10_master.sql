@@ -374,7 +374,9 @@ $$;
 
 -- Rows the code cannot start without: new item, table and floor codes are MAX(code) + 1, which
 -- is NULL on an empty table. Item 100000 and table 1000 are the reserved codes the code skips;
--- floor 1000 is a hidden placeholder so that the first real floor gets 1001.
+-- floor 1000 is a hidden placeholder so that the first real floor gets 1001. Customer 10000000 is
+-- the walk-in customer a sale with no customer is booked to; new customers count on from it.
+INSERT INTO CUSTOMER (CUSTOMER_CODE, CUSTOMERTYPE, HIDE) VALUES ('10000000', 0, 0);
 INSERT INTO ITEM (ITEM_CODE, CATEGORY_CODE, ITEMTYPE, SUBPROCESS, HIDE) VALUES ('100000', '1000', 0, 'X', 1);
 INSERT INTO TAB (TAB_CODE) VALUES ('1000');
 INSERT INTO TAB_GROUP (TABG_CODE, HIDE) VALUES ('1000', 1);

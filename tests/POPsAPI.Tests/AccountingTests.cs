@@ -58,7 +58,7 @@ namespace POPsAPI.Tests
 
         /// <summary>QuickBooks set up as the shop does once: company file, mapping of pay codes and charges, this POS;
         /// then the POS items the invoices use are added to the company.</summary>
-        static BaseController QuickBooks()
+        internal static BaseController QuickBooks()
         {
             if (quickBooks != null)
                 return quickBooks;

@@ -12,7 +12,7 @@ namespace POPsAPI.Tests
         [Fact]
         public void CustomerIsInsertedAndFoundByPhoneAndCode()
         {
-            Database.Exec("DELETE FROM CUSTOMER");
+            Database.Exec("DELETE FROM CUSTOMER WHERE CUSTOMER_CODE <> '10000000'");
             string code = CustomerRepository.InsertCustomer(new CustomerInfo { LastName = "O'Neil", FirstName = "Ann", Phone = "5550101" });
 
             Assert.Equal("10000001", code);

@@ -6,7 +6,9 @@ using System.Linq;
 using System.Threading;
 using Models;
 using Models.Enum;
+using Models.IntegrationAccSystem.DataModels.Enum;
 using POPsAPI.Common;
+using POPsAPI.CSharp;
 using POPsAPI.Repositories;
 using Xunit;
 using ZENMETOR.Util;
@@ -175,6 +177,20 @@ namespace POPsAPI.Tests
             SaleID sale = SaleOf("61005");
             Assert.Equal("16100001|1.80", Value($"SELECT CUSTOMER_CODE + '|' + CAST(ADDPOINT AS varchar) FROM SALE_H WHERE HDATE = '{sale.Hdate}' AND HNO = '{sale.Hno}'"));
             Assert.Equal("1.80", Value("SELECT ADDPOINT FROM CUSTOMER WHERE CUSTOMER_CODE = '16100001'"));
+        }
+
+        [Fact]
+        public void WalkInSaleIsSentToTheAccountingSystem()
+        {
+            Assert.True(Close(false, false, Open("61011", 19.35)).Item1);
+            SaleID sale = Assert.Single(SalesRepository.GetCheckLinkBetween(DateTime.Today, DateTime.Today, SaleStatusEnum.Normal), s => s.CheckLink == Day + "61011");
+
+            using (new AccountingTests())
+            {
+                var qb = AccountingTests.QuickBooks();
+                qb.InsertItem("Noodles", new[] { "Sales" }, QuickbooksItemClasses.Service);
+                Assert.Equal(18.0, qb.InsertInvoice(sale.ToAccountingSaleID(qb), true));
+            }
         }
 
         [Fact]
