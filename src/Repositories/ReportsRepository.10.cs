@@ -386,6 +386,13 @@ namespace POPsAPI.Repositories
             SQL.AppendLine("SELECT SP.SPROVIDER_CODE,SP.[NAME],LocallyPayment,CreditPayment,DebitPayment,COUNT(SH.HDATE) OrdersCount");
             SQL.AppendLine("FROM SERVICE_PROVIDER SP");
             SQL.AppendLine("LEFT JOIN SALE_H SH ON SH.SPROVIDER_CODE=SP.SPROVIDER_CODE");
+            SQL.AppendLine($"AND SH.HDATE BETWEEN '{ReportDateTime(From).ToString("yyyyMMdd")}' AND '{ReportDateTime(To).ToString("yyyyMMdd")}'");
+
+            if (From.Length > 10 && To.Length > 10)
+            {
+                SQL.AppendLine("AND SH.REG_DATE BETWEEN CONVERT(DATETIME,'" + ReportDateTime(From).ToString("yyyy-MM-dd HH:mm") + "') AND CONVERT(DATETIME,'" + ReportDateTime(To).ToString("yyyy-MM-dd HH:mm") + "')");
+            }
+
             SQL.AppendLine("LEFT JOIN #CashPaid CP ON CP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             SQL.AppendLine("LEFT JOIN #CreditPaid OP ON OP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             SQL.AppendLine("LEFT JOIN #DebitPaid DP ON DP.SPROVIDER_CODE=SP.SPROVIDER_CODE");

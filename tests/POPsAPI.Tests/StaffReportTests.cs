@@ -155,6 +155,16 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void ProviderOrdersAreCountedInTheRequestedDaysOnly()
+        {
+            ProviderSales();
+
+            DataSet report = ReportsRepository.REP_SProviderSalesDetails("20261106", "20261106", "0851");
+
+            Assert.Equal(0, Convert.ToInt32(Assert.Single(report.Tables["Header"].Rows.Cast<DataRow>())["OrdersCount"]));
+        }
+
+        [Fact]
         public void ProviderBalanceChargesTheRatesOnTheTakingsAndListsSettlements()
         {
             ProviderSales();
