@@ -536,12 +536,12 @@ namespace POPsAPI.Helper
             sql.AppendLine("FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '109'");
             sql.AppendLine("");
             sql.AppendLine("SELECT FILED1 AS TAXNAME, FILED2 AS TAXRATE, FILED5 AS SURCHARGE, FILED6 AS DELCHARGE, FILED9 AS TIP");
-            sql.AppendLine("FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('101', '102', '103')");
+            sql.AppendLine("FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('101', '102', '103') ORDER BY BASD_CODE");
             sql.AppendLine("");
             ZENMETOR.Util.clsDBProcess.DBSelect(sql.ToString(), ds, true);
 
             // Assumes CF 109 exists and that CF 101, 102 and 103 all exist. Any missing row throws
-            // IndexOutOfRange. Row order follows the database and is not sorted by code.
+            // IndexOutOfRange. Rows come sorted by code, so row 0 is CF 101, row 1 CF 102, row 2 CF 103.
             string tax1id = ds.Tables[0].Rows[0]["TAX1ID"].ToString();
             string tax2id = ds.Tables[0].Rows[0]["TAX2ID"].ToString();
             string tax3id = ds.Tables[0].Rows[0]["TAX3ID"].ToString();

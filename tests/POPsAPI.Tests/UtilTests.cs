@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -55,6 +56,20 @@ namespace POPsAPI.Tests
 
             Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '103'");
             Assert.Throws<IndexOutOfRangeException>(() => Util.GetTaxesInfo());
+        }
+
+        [Fact]
+        public void TaxesAreTakenInCodeOrderAfterASettingIsUpdated()
+        {
+            Taxes("0");
+            Database.Exec("UPDATE BAS_D SET FILED2 = '2.25' WHERE BASH_CODE = 'CF' AND BASD_CODE = '101'");
+            // With the table's statistics gathered, as on a shop's server, the few rows are read in their stored order.
+            Process.Start(new ProcessStartInfo("psql", $"\"host=127.0.0.1 user={Database.User} password={Database.Password} dbname={Database.Name}\" -qc \"ANALYZE BAS_D\"") { UseShellExecute = false }).WaitForExit();
+
+            TaxInfo taxes = Util.GetTaxesInfo();
+
+            Assert.Equal(new[] { "GST", "PST", "City" }, new[] { taxes.Tax1Name, taxes.Tax2Name, taxes.Tax3Name });
+            Assert.Equal(new[] { 2.25, 2.5, 0 }, new[] { taxes.Tax1Rate, taxes.Tax2Rate, taxes.Tax3Rate });
         }
 
         [Fact]
