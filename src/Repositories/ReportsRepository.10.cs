@@ -385,14 +385,9 @@ namespace POPsAPI.Repositories
             // columns does not split a provider into several rows.
             SQL.AppendLine("SELECT SP.SPROVIDER_CODE,SP.[NAME],LocallyPayment,CreditPayment,DebitPayment,COUNT(SH.HDATE) OrdersCount");
             SQL.AppendLine("FROM SERVICE_PROVIDER SP");
-            SQL.AppendLine("LEFT JOIN SALE_H SH ON SH.SPROVIDER_CODE=SP.SPROVIDER_CODE");
-            SQL.AppendLine($"AND SH.HDATE BETWEEN '{ReportDateTime(From).ToString("yyyyMMdd")}' AND '{ReportDateTime(To).ToString("yyyyMMdd")}'");
-
+            SQL.AppendLine("LEFT JOIN SALE_H SH ON SH.SPROVIDER_CODE=SP.SPROVIDER_CODE AND SH.HDATE BETWEEN @hdateFrom AND @hdateTo");
             if (From.Length > 10 && To.Length > 10)
-            {
-                SQL.AppendLine("AND SH.REG_DATE BETWEEN CONVERT(DATETIME,'" + ReportDateTime(From).ToString("yyyy-MM-dd HH:mm") + "') AND CONVERT(DATETIME,'" + ReportDateTime(To).ToString("yyyy-MM-dd HH:mm") + "')");
-            }
-
+                SQL.AppendLine("AND SH.REG_DATE BETWEEN @regFrom AND @regTo");
             SQL.AppendLine("LEFT JOIN #CashPaid CP ON CP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             SQL.AppendLine("LEFT JOIN #CreditPaid OP ON OP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             SQL.AppendLine("LEFT JOIN #DebitPaid DP ON DP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
@@ -445,7 +440,12 @@ namespace POPsAPI.Repositories
 
             System.Data.DataSet ds = new System.Data.DataSet();
 
-            clsDBProcess.DBSelect(SQL.ToString(), ds, isText: true);
+            SqlCommand cmd = new SqlCommand(SQL.ToString());
+            cmd.Parameters.AddWithValue("@hdateFrom", ReportDateTime(From).ToString("yyyyMMdd"));
+            cmd.Parameters.AddWithValue("@hdateTo", ReportDateTime(To).ToString("yyyyMMdd"));
+            cmd.Parameters.AddWithValue("@regFrom", ReportDateTime(From));
+            cmd.Parameters.AddWithValue("@regTo", ReportDateTime(To));
+            clsDBProcess.DBSelect(cmd, ds);
 
             // The names are given by position: table 0 is the per-provider totals and table 1 is
             // the order list. Adding a SELECT that returns rows before these would shift them.

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Models;
@@ -305,7 +306,7 @@ namespace POPsAPI.Tests
             Assert.Equal(new[] { 68.0, 2, 2, 66 }, new[] { report.itemTotal, report.itemDC, report.discount, report.SalesTotal });
             string hdate = clsDBProcess.DBSelect("SELECT HDATE FROM SALE_H WHERE CHECK_LINK = '2026071171001'", true);
             var rows = ReportsRepository.REP_TotalSales(hdate, hdate).Rows.Cast<DataRow>().ToDictionary(r => r[0].ToString(), r => r[1].ToString());
-            Assert.Equal(new[] { "68.00", "2.00", "-2.00", "66.00" }, new[] { rows["Sub Total"], rows["Item Discount"], rows["Discount"], rows["Total Amount"] });
+            Assert.Equal(new[] { 68.0, 2, -2, 66 }, new[] { "Sub Total", "Item Discount", "Discount", "Total Amount" }.Select(name => double.Parse(rows[name], CultureInfo.InvariantCulture)));
         }
     }
 }

@@ -180,16 +180,18 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
-        public void WalkInSaleIsSentToTheAccountingSystem()
+        public void WalkInSaleIsSentToTheAccountingSystemWithItsLineTax()
         {
-            Assert.True(Close(false, false, Open("61011", 19.35)).Item1);
+            SCHKINFO check = Open("61011", 19.35);
+            Database.Exec($"UPDATE ORDER_D SET TAX1 = 1.35 WHERE SALEDATE = '{Day}' AND CHECK_NO = '61011'");
+            Assert.True(Close(false, false, check).Item1);
             SaleID sale = Assert.Single(SalesRepository.GetCheckLinkBetween(DateTime.Today, DateTime.Today, SaleStatusEnum.Normal), s => s.CheckLink == Day + "61011");
 
             using (new AccountingTests())
             {
                 var qb = AccountingTests.QuickBooks();
                 qb.InsertItem("Noodles", new[] { "Sales" }, QuickbooksItemClasses.Service);
-                Assert.Equal(18.0, qb.InsertInvoice(sale.ToAccountingSaleID(qb), true));
+                Assert.Equal(19.35, (double)qb.InsertInvoice(sale.ToAccountingSaleID(qb), true), 2);
             }
         }
 
