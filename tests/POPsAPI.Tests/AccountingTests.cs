@@ -59,7 +59,7 @@ namespace POPsAPI.Tests
 
         /// <summary>QuickBooks set up as the shop does once: company file, mapping of pay codes and charges, this POS;
         /// then the POS items the invoices use are added to the company.</summary>
-        internal static BaseController QuickBooks()
+        static BaseController QuickBooks()
         {
             if (quickBooks != null)
                 return quickBooks;
@@ -141,6 +141,22 @@ namespace POPsAPI.Tests
             string company = File.ReadAllText(CompanyFile);
             Assert.Contains("\"Desc\": \"Item VAT\"", company);
             Assert.Contains("\"Desc\": \"POPs Discount\"", company);
+        }
+
+        [Fact]
+        public void WalkInSaleClosedAtThePosIsSentWithItsLineTax()
+        {
+            using (new SalesTests())
+            {
+                SCHKINFO check = SalesTests.Open("61011", 19.35);
+                Database.Exec($"UPDATE ORDER_D SET TAX1 = 1.35 WHERE SALEDATE = '{SalesTests.Day}' AND CHECK_NO = '61011'");
+                Assert.True(SalesTests.Close(false, false, check).Item1);
+                SaleID sale = Assert.Single(SalesRepository.GetCheckLinkBetween(DateTime.Today, DateTime.Today, SaleStatusEnum.Normal), s => s.CheckLink == SalesTests.Day + "61011");
+
+                BaseController qb = QuickBooks();
+                qb.InsertItem("Noodles", new[] { "Sales" }, QuickbooksItemClasses.Service);
+                Assert.Equal(19.35, (double)qb.InsertInvoice(sale.ToAccountingSaleID(qb), true), 2);
+            }
         }
 
         [Fact]

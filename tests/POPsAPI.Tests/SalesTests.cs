@@ -6,9 +6,7 @@ using System.Linq;
 using System.Threading;
 using Models;
 using Models.Enum;
-using Models.IntegrationAccSystem.DataModels.Enum;
 using POPsAPI.Common;
-using POPsAPI.CSharp;
 using POPsAPI.Repositories;
 using Xunit;
 using ZENMETOR.Util;
@@ -22,7 +20,7 @@ namespace POPsAPI.Tests
     [Collection("db")]
     public class SalesTests : IDisposable
     {
-        const string Day = "20260610";
+        internal const string Day = "20260610";
         readonly string spool = Path.Combine(Path.GetTempPath(), "sales-" + Guid.NewGuid().ToString("N"));
 
         public SalesTests()
@@ -59,7 +57,7 @@ namespace POPsAPI.Tests
         }
 
         /// <summary>An open check: 2 noodles (18.00) with 1.35 tax, optionally paid ahead in cash.</summary>
-        static SCHKINFO Open(string checkNo, double paid = 0, string busiType = "D")
+        internal static SCHKINFO Open(string checkNo, double paid = 0, string busiType = "D")
         {
             Database.Exec($@"INSERT INTO ORDER_H (TAB_CODE, SALEDATE, CHECK_NO, BUSI_TYPE, SERVER_EMPCODE, AMT, TAX, FIRST_DATE)
                     VALUES ('1602', '{Day}', '{checkNo}', '{busiType}', '6101', 18, 1.35, GETDATE());
@@ -79,7 +77,7 @@ namespace POPsAPI.Tests
         }
 
         /// <summary>Closes the checks paid in full; receipts print only when asked (they print in the background).</summary>
-        static Tuple<bool, List<Bitmap>> Close(bool print, bool image, params SCHKINFO[] checks) =>
+        internal static Tuple<bool, List<Bitmap>> Close(bool print, bool image, params SCHKINFO[] checks) =>
             SalesRepository.InsertFinalPay(checks.ToList(), "", SettleType.NORMAL, "DINEIN", false, true, print, new PAYINFO { dpayed = 19.35 }, 0, "", 19.35, image);
 
         string Receipt(string expected)
@@ -177,22 +175,6 @@ namespace POPsAPI.Tests
             SaleID sale = SaleOf("61005");
             Assert.Equal("16100001|1.80", Value($"SELECT CUSTOMER_CODE + '|' + CAST(ADDPOINT AS varchar) FROM SALE_H WHERE HDATE = '{sale.Hdate}' AND HNO = '{sale.Hno}'"));
             Assert.Equal("1.80", Value("SELECT ADDPOINT FROM CUSTOMER WHERE CUSTOMER_CODE = '16100001'"));
-        }
-
-        [Fact]
-        public void WalkInSaleIsSentToTheAccountingSystemWithItsLineTax()
-        {
-            SCHKINFO check = Open("61011", 19.35);
-            Database.Exec($"UPDATE ORDER_D SET TAX1 = 1.35 WHERE SALEDATE = '{Day}' AND CHECK_NO = '61011'");
-            Assert.True(Close(false, false, check).Item1);
-            SaleID sale = Assert.Single(SalesRepository.GetCheckLinkBetween(DateTime.Today, DateTime.Today, SaleStatusEnum.Normal), s => s.CheckLink == Day + "61011");
-
-            using (new AccountingTests())
-            {
-                var qb = AccountingTests.QuickBooks();
-                qb.InsertItem("Noodles", new[] { "Sales" }, QuickbooksItemClasses.Service);
-                Assert.Equal(19.35, (double)qb.InsertInvoice(sale.ToAccountingSaleID(qb), true), 2);
-            }
         }
 
         [Fact]
