@@ -31,8 +31,8 @@ SELECT a.hdate, a.hno,
  GROUP BY a.hdate, a.hno;
 
 -- Sales totals of a day range (yyyyMMdd), voids and refunds left out: the item amount before any
--- discount (TOTAMT, SALE_H.AMT), the line discounts (saledc_amt, SALE_DC rows of a line), all
--- discounts (DC_AMT, SALE_H.DC_AMT, the line ones among them), charges, taxes (TAX1 with the
+-- discount (TOTAMT, SALE_H.AMT), all discounts (DC_AMT, SALE_H.DC_AMT), the line ones among them
+-- (saledc_amt: all less the check's own, SALE_DC rows '0'), charges, taxes (TAX1 with the
 -- surcharge and delivery-charge taxes) and the sales' total (SUBTOT).
 CREATE OR REPLACE FUNCTION dbo.SPC_REP_SALES_TOTAL(p_from varchar, p_to varchar)
 RETURNS TABLE (TOTAMT numeric, saledc_amt numeric, SUBTOT numeric, DC_AMT numeric, CNT bigint,
@@ -40,8 +40,8 @@ RETURNS TABLE (TOTAMT numeric, saledc_amt numeric, SUBTOT numeric, DC_AMT numeri
 LANGUAGE sql STABLE AS $$
     WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.hdate BETWEEN p_from AND p_to AND h.saletype IS NULL),
          d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno
-                WHERE c.sale_did <> '0')
-    SELECT COALESCE(SUM(s.amt), 0), d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0), COUNT(s.hno),
+                WHERE c.sale_did = '0')
+    SELECT COALESCE(SUM(s.amt), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0), COUNT(s.hno),
            COALESCE(SUM(s.surcharge), 0), COALESCE(SUM(s.del_charge), 0),
            COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0), COALESCE(SUM(s.tax3), 0)
       FROM d LEFT JOIN s ON true
@@ -130,17 +130,17 @@ RETURNS SETOF dbo.sales_amount_type_detail LANGUAGE sql STABLE AS $$
 $$;
 
 -- The shift's sales (voids and refunds left out): item amount before any discount, taxes,
--- discounts (DC_AMT all, SALEDC_AMT the line ones among them), charges, tips and the tips added on card payments.
+-- discounts (DC_AMT all, SALEDC_AMT the line ones among them: all less the check's own), charges, tips and the tips added on card payments.
 CREATE OR REPLACE FUNCTION dbo.SPC_SALESTOTAL_CATEGORY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
 RETURNS TABLE (TOTAMT numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric, DC_AMT numeric, SALEDC_AMT numeric,
                SURCHARGE numeric, DEL_CHARGE numeric, TIP_AMT numeric, TIP_ADJ numeric)
 LANGUAGE sql STABLE AS $$
     WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.saletype IS NULL
                   AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)),
-         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno WHERE c.sale_did <> '0'),
+         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno WHERE c.sale_did = '0'),
          t AS (SELECT COALESCE(SUM(a.tip_amt), 0) AS amt FROM dbo.sale_ac a JOIN s ON s.hdate = a.hdate AND s.hno = a.hno)
     SELECT COALESCE(SUM(s.amt), 0), COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0),
-           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0), d.amt, COALESCE(SUM(s.surcharge), 0),
+           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, COALESCE(SUM(s.surcharge), 0),
            COALESCE(SUM(s.del_charge), 0), COALESCE(SUM(s.tip_amt), 0), t.amt
       FROM d CROSS JOIN t LEFT JOIN s ON true
      GROUP BY d.amt, t.amt

@@ -295,10 +295,10 @@ namespace POPsAPI.Tests
         public void LineDiscountCountsOnceInTheShiftAndDayTotals()
         {
             Tuple<string, string> shift = CashierRepository.CashierIn(new CLS_COMMON(), Units(), "", Box, 100, Pos, "1001");
-            // 2 x 25.00 and 18.00 with 2.00 off: 68.00 in items, the open check 66.00 after its line discount
+            // 2 x 25.00 and 2 x 9.00 with 1.00 off each: 68.00 in items, the open check 66.00 after its line discount
             Database.Exec("INSERT INTO ORDER_H (TAB_CODE, SALEDATE, CHECK_NO, BUSI_TYPE, AMT) VALUES ('0101', '20260711', '71001', 'D', 66)");
             Database.Exec("INSERT INTO ORDER_D (TAB_CODE, SALEDATE, CHECK_NO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE, DC_AMT) VALUES " +
-                          "('0101', '20260711', '71001', 1, 0, '071001', '071001', 2, 25, 0), ('0101', '20260711', '71001', 2, 0, '071001', '071001', 1, 18, 2)");
+                          "('0101', '20260711', '71001', 1, 0, '071001', '071001', 2, 25, 0), ('0101', '20260711', '71001', 2, 0, '071001', '071001', 2, 9, 1)");
             var check = new SCHKINFO { saledate = "20260711", check_num = "71001", tab_code = "0101", regempcode = "1001" };
             Assert.True(SalesRepository.InsertFinalPay(new List<SCHKINFO> { check }, "", SettleType.NORMAL, "DINEIN", false, false, false, new PAYINFO { dpayed = 66 }, 0, "", 66, false, Pos, Box).Item1);
 
