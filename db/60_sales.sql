@@ -311,13 +311,8 @@ BEGIN
 
     EXECUTE format('INSERT INTO dbo.sale_h (hdate, hno, %1$s) SELECT $1, $2, %1$s FROM dbo.order_h WHERE saledate = $3 AND check_no = $4',
                    dbo.shared_columns('order_h', 'sale_h', k)) USING v_hdate, v_hno, v_date, v_check;
-    -- the order's AMT is net of its line discounts; the sale's AMT is before any discount and its
-    -- DC_AMT the whole discount, the lines' (off each unit, a weighed line's off the line) and the check's
-    UPDATE dbo.sale_h s SET amt = s.amt + x.dc, dc_amt = s.dc_all + x.dc
-      FROM (SELECT COALESCE(SUM(CASE WHEN i.weightchk = 1 THEN d.dc_amt ELSE d.dc_amt * d.qty END), 0) AS dc
-              FROM dbo.order_d d LEFT JOIN dbo.item i ON i.item_code = d.item_submenu
-             WHERE d.saledate = v_date AND d.check_no = v_check AND d.lno = 0) x
-     WHERE s.hdate = v_hdate AND s.hno = v_hno;
+    -- the sale's AMT is the order's (after line discounts) and its DC_AMT the check's whole discount
+    UPDATE dbo.sale_h s SET dc_amt = s.dc_all WHERE s.hdate = v_hdate AND s.hno = v_hno;
     UPDATE dbo.sale_h s SET tax1 = t.tax1, tax2 = t.tax2, tax3 = t.tax3
       FROM dbo.F_CALCTAXDTL2(v_date, v_check) t WHERE s.hdate = v_hdate AND s.hno = v_hno;
     INSERT INTO dbo.sale_dc (hdate, hno, sno, sale_did, bas_dc, dc_amt)

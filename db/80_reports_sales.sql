@@ -30,18 +30,27 @@ SELECT a.hdate, a.hno,
   FROM dbo.sale_ac a
  GROUP BY a.hdate, a.hno;
 
+-- Each discount of a sale as an amount: a line's (SALE_DC, off each unit) times the line's QTY, or as
+-- it stands on a weighed line; the check's own (SALE_DID '0') as it stands.
+CREATE OR REPLACE VIEW dbo.SALE_DC_AMOUNT AS
+SELECT c.hdate, c.hno, c.sale_did, c.bas_dc,
+       CASE WHEN c.sale_did = '0' OR i.weightchk = 1 THEN c.dc_amt ELSE c.dc_amt * COALESCE(d.qty, 1) END AS dc_amt
+  FROM dbo.sale_dc c
+  LEFT JOIN dbo.sale_d d ON d.hdate = c.hdate AND d.hno = c.hno AND d.sno::varchar = c.sale_did AND d.lno = 0
+  LEFT JOIN dbo.item i ON i.item_code = d.item_submenu;
+
 -- Sales totals of a day range (yyyyMMdd), voids and refunds left out: the item amount before any
--- discount (TOTAMT, SALE_H.AMT), all discounts (DC_AMT, SALE_H.DC_AMT), the line ones among them
--- (saledc_amt: all less the check's own, SALE_DC rows '0'), charges, taxes (TAX1 with the
--- surcharge and delivery-charge taxes) and the sales' total (SUBTOT).
+-- discount (TOTAMT: SALE_H.AMT, which is after line discounts, plus them), the line discounts
+-- (saledc_amt), all discounts (DC_AMT: the check's, SALE_H.DC_AMT, and the line ones), charges,
+-- taxes (TAX1 with the surcharge and delivery-charge taxes) and the sales' total (SUBTOT).
 CREATE OR REPLACE FUNCTION dbo.SPC_REP_SALES_TOTAL(p_from varchar, p_to varchar)
 RETURNS TABLE (TOTAMT numeric, saledc_amt numeric, SUBTOT numeric, DC_AMT numeric, CNT bigint,
                SURCHARGE numeric, DEL_CHARGE numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric)
 LANGUAGE sql STABLE AS $$
     WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.hdate BETWEEN p_from AND p_to AND h.saletype IS NULL),
-         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno
-                WHERE c.sale_did = '0')
-    SELECT COALESCE(SUM(s.amt), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0), COUNT(s.hno),
+         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc_amount c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno
+                WHERE c.sale_did <> '0')
+    SELECT COALESCE(SUM(s.amt), 0) + d.amt, d.amt, COALESCE(SUM(s.tamt), 0), COALESCE(SUM(s.dc_amt), 0) + d.amt, COUNT(s.hno),
            COALESCE(SUM(s.surcharge), 0), COALESCE(SUM(s.del_charge), 0),
            COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0), COALESCE(SUM(s.tax3), 0)
       FROM d LEFT JOIN s ON true
@@ -129,18 +138,19 @@ RETURNS SETOF dbo.sales_amount_type_detail LANGUAGE sql STABLE AS $$
     SELECT * FROM dbo.shift_tenders(p_hdate, p_hno, p_posid, p_cashbox, true)
 $$;
 
--- The shift's sales (voids and refunds left out): item amount before any discount, taxes,
--- discounts (DC_AMT all, SALEDC_AMT the line ones among them: all less the check's own), charges, tips and the tips added on card payments.
+-- The shift's sales (voids and refunds left out): item amount before any discount (SALE_H.AMT plus
+-- the line discounts), taxes, discounts (DC_AMT all, SALEDC_AMT the line ones among them), charges,
+-- tips and the tips added on card payments.
 CREATE OR REPLACE FUNCTION dbo.SPC_SALESTOTAL_CATEGORY(p_hdate varchar, p_hno varchar, p_posid int, p_cashbox varchar)
 RETURNS TABLE (TOTAMT numeric, TAX1 numeric, TAX2 numeric, TAX3 numeric, DC_AMT numeric, SALEDC_AMT numeric,
                SURCHARGE numeric, DEL_CHARGE numeric, TIP_AMT numeric, TIP_ADJ numeric)
 LANGUAGE sql STABLE AS $$
     WITH s AS (SELECT * FROM dbo.sale_h h WHERE h.saletype IS NULL
                   AND dbo.shift_has(p_hdate, p_hno, p_posid, p_cashbox, h.pos_id, h.cashbox, h.reg_date)),
-         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno WHERE c.sale_did = '0'),
+         d AS (SELECT COALESCE(SUM(c.dc_amt), 0) AS amt FROM dbo.sale_dc_amount c JOIN s ON s.hdate = c.hdate AND s.hno = c.hno WHERE c.sale_did <> '0'),
          t AS (SELECT COALESCE(SUM(a.tip_amt), 0) AS amt FROM dbo.sale_ac a JOIN s ON s.hdate = a.hdate AND s.hno = a.hno)
-    SELECT COALESCE(SUM(s.amt), 0), COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0),
-           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0), COALESCE(SUM(s.dc_amt), 0) - d.amt, COALESCE(SUM(s.surcharge), 0),
+    SELECT COALESCE(SUM(s.amt), 0) + d.amt, COALESCE(SUM(s.tax1 + s.surcharge_tax + s.del_charge_tax), 0), COALESCE(SUM(s.tax2), 0),
+           COALESCE(SUM(s.tax3), 0), COALESCE(SUM(s.dc_amt), 0) + d.amt, d.amt, COALESCE(SUM(s.surcharge), 0),
            COALESCE(SUM(s.del_charge), 0), COALESCE(SUM(s.tip_amt), 0), t.amt
       FROM d CROSS JOIN t LEFT JOIN s ON true
      GROUP BY d.amt, t.amt
@@ -328,7 +338,7 @@ CREATE OR REPLACE FUNCTION dbo.SPC_REP_CASHIEROUT(p_start varchar, p_end varchar
 RETURNS TABLE (BAS_DC varchar, NAME varchar, CNT bigint, DC_AMT numeric)
 LANGUAGE sql STABLE AS $$
     SELECT c.bas_dc, MAX(b.name), COUNT(*), SUM(c.dc_amt)
-      FROM dbo.sale_dc c JOIN dbo.sale_h h ON h.hdate = c.hdate AND h.hno = c.hno
+      FROM dbo.sale_dc_amount c JOIN dbo.sale_h h ON h.hdate = c.hdate AND h.hno = c.hno
       LEFT JOIN dbo.bas_d b ON b.bash_code || b.basd_code = c.bas_dc
      WHERE h.reg_date BETWEEN p_start::timestamp AND p_end::timestamp AND h.saletype IS NULL
        AND (COALESCE(p_posid, 0) = 0 OR (h.pos_id ~ '^[0-9]+$' AND h.pos_id::int = p_posid))

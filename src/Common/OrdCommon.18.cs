@@ -111,9 +111,12 @@ namespace POPsAPI.Common
             // false branch here.
             if (!string.IsNullOrEmpty(taxID))
             {
-                // The cast to List<string[]> throws InvalidCastException if arr is any other
-                // IList.
-                PrintDoubleLineInTwoLanguages((List<string[]>)arr, taxName, ":" + taxID);
+                // Print content rows get the two-language line; a list of text lines (MakeSaleBill's)
+                // gets a text line as wide as its others.
+                if (arr is List<string[]> rows)
+                    PrintDoubleLineInTwoLanguages(rows, taxName, ":" + taxID);
+                else
+                    arr.Add(aligndouble(taxName, " : ", taxID, 42));
                 return true;
             }
             else

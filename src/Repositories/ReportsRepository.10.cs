@@ -297,7 +297,7 @@ namespace POPsAPI.Repositories
 
             if (!string.IsNullOrWhiteSpace(ServiceProvider))
             {
-                SQL.AppendLine($"WHERE CP.SPROVIDER_CODE='{ServiceProvider.Replace("'", "''")}'");
+                SQL.AppendLine($"WHERE SP.SPROVIDER_CODE='{ServiceProvider.Replace("'", "''")}'");
             }
 
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using Models;
 using Models.Enum;
 using POPsAPI.Repositories;
 using Xunit;
@@ -90,6 +91,20 @@ namespace POPsAPI.Tests
             Assert.Equal("0001", header["CHECK_NO"]);
             Assert.Equal("Paid: yes", header["Status"]);
             Assert.Equal(12m, header["AMT"]);
+        }
+
+        [Fact]
+        public void PaidCheckWithALineDiscountShowsTheOrdersAmountAndNoChange()
+        {
+            using (new SalesTests())
+            {
+                SaleID sale = SalesTests.ClosedWithLineDiscount("61012");
+
+                DataRow header = AuditRepository.REP_ORDER_DETAILS(sale.Hdate, sale.Hdate, PayStatusEnum.Paid).Tables["CurrentHeader"].Rows.Cast<DataRow>()
+                    .Single(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-61012");
+                Assert.Equal(DBNull.Value, header["Status"]);
+                Assert.Equal(16m, header["AMT"]);
+            }
         }
     }
 }

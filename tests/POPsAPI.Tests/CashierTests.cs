@@ -304,6 +304,8 @@ namespace POPsAPI.Tests
 
             CashierOutReport_N report = CashierRepository.MakeReportsData(shift.Item1, shift.Item2, 1, Box, out DataSet _);
             Assert.Equal(new[] { 68.0, 2, 2, 66 }, new[] { report.itemTotal, report.itemDC, report.discount, report.SalesTotal });
+            DataTable discounts = ReportsRepository.REP_CASHIEROUT_DCDATA(DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss"), 1, Box);
+            Assert.Equal(2.0, Convert.ToDouble(Assert.Single(discounts.Rows.Cast<DataRow>())["DC_AMT"]));
             string hdate = clsDBProcess.DBSelect("SELECT HDATE FROM SALE_H WHERE CHECK_LINK = '2026071171001'", true);
             var rows = ReportsRepository.REP_TotalSales(hdate, hdate).Rows.Cast<DataRow>().ToDictionary(r => r[0].ToString(), r => r[1].ToString());
             Assert.Equal(new[] { 68.0, 2, -2, 66 }, new[] { "Sub Total", "Item Discount", "Discount", "Total Amount" }.Select(name => double.Parse(rows[name], CultureInfo.InvariantCulture)));

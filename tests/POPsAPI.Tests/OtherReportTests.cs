@@ -80,6 +80,21 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void SalesTaxNetAmountIsTheOrdersAmountAfterItsLineDiscounts()
+        {
+            string day = DateTime.Now.ToString("yyyyMMdd");
+            decimal NetAmount() => ReportsRepository.REP_SalesTaxTotal(day, day).Rows[0]["NetAmount"] is decimal net ? net : 0;
+            using (new SalesTests())
+            {
+                decimal before = NetAmount();
+
+                SalesTests.ClosedWithLineDiscount("61014");
+
+                Assert.Equal(16m, NetAmount() - before);
+            }
+        }
+
+        [Fact]
         public void TaxComparisonSetsPurchaseVatAgainstTheFirstSalesTaxOnly()
         {
             TaxedSalesAndPurchases();

@@ -20,8 +20,8 @@ namespace POPsAPI.Tests
             OrderBillTests.Shop();
             OrderBillTests.Set("BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('120', '124')",
                 "BAS_D (BASH_CODE, BASD_CODE, FILED2, FILED3, FILED6) VALUES ('CF', '120', 'F1100', '1', NULL), ('CF', '124', NULL, NULL, '1')");
-            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('1443', '5309', '6049', '2194', '5070', '1534', '6251', '6252')",
-                "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('1443', 'Receipt', 'Receipt'), ('5309', 'Reprint', 'Reprint'), ('6049', 'Cash paid', 'Cash paid'), " +
+            OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('1443', '1595', '5309', '6049', '2194', '5070', '1534', '6251', '6252')",
+                "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('1443', 'Receipt', 'Receipt'), ('1595', 'Sub Total', 'Sub Total'), ('5309', 'Reprint', 'Reprint'), ('6049', 'Cash paid', 'Cash paid'), " +
                 "('2194', 'Change', 'Change'), ('5070', 'Gift balance', 'Gift balance'), ('1534', 'Card no', 'Card no'), ('6251', 'Customer copy', 'Customer copy'), ('6252', 'Merchant copy', 'Merchant copy')");
             OrderBillTests.Set("BAS_MESSAGE WHERE MSG_ID IN ('6253', '6254', '6239', '6241', '6243', '6258', '5198', '6235', '5249', '6048')",
                 "BAS_MESSAGE (MSG_ID, MSG, PRINTMSG) VALUES ('6253', 'VOID', 'VOID'), ('6254', 'Cancel manually', 'Cancel manually'), ('6239', 'Card', 'Card'), " +
@@ -48,6 +48,7 @@ namespace POPsAPI.Tests
             Database.Exec("DELETE FROM ITEM WHERE ITEM_CODE IN ('071001', '071002')");
             Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0711'");
             Database.Exec("DELETE FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE IN ('120', '124')");
+            Database.Exec("UPDATE BAS_D SET FILED9 = NULL WHERE BASH_CODE = 'CF' AND BASD_CODE = '109'");
             if (Directory.Exists(PrintXP.Spool.Folder))
                 Directory.Delete(PrintXP.Spool.Folder, true);
         }
@@ -220,6 +221,34 @@ namespace POPsAPI.Tests
             slip = OrderBillTests.PrintedOn("RECEIPT", job);
             foreach (string expected in new[] { "Voided", "20260715-70007", "-1   Salad", "-6.00", "CARD :", "-5.20", "************1111", "VISA", "VOID AMOUNT :", "5.20" })
                 Assert.Contains(expected, slip);
+        }
+
+        [Fact]
+        public void VoidSlipOfASaleWithALineDiscountAddsUpToItsSubTotal()
+        {
+            using (new SalesTests())
+            {
+                SaleID sale = SalesTests.ClosedWithLineDiscount("61013");
+
+                new OrdCommon("", 0).Direct_MakeSaleBill(sale.Hdate, sale.Hno, "1", PrintTypeEnum.Void, 0, "", default(POPs.TABLEINFO), new PAYINFO(), false);
+
+                string slip = OrderBillTests.Spooled("RECEIPT");
+                Assert.Contains("-16.00", slip);
+                Assert.Matches(@"Sub Total :\s*-16\.00", slip);
+            }
+        }
+
+        [Fact]
+        public void TextSaleBillPrintsTheShopsTaxIds()
+        {
+            Sale("0010");
+            Database.Exec("UPDATE BAS_D SET FILED9 = 'GST-7710' WHERE BASH_CODE = 'CF' AND BASD_CODE = '109'");
+            Database.Exec("INSERT INTO PAY_MST (PayCode, NAME, Field20) VALUES ('PY100', 'CASH', ''), ('PY101', 'CARD', '')");
+
+            var job = new ArrayList();
+            new OrdCommon("", 0).MakeSaleBill(Day, "0010", "1", job, PrintTypeEnum.Receipt, 0, "");
+
+            Assert.Contains(job.Cast<object>(), line => line.ToString().Contains("GST-7710"));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace POPsAPI.Tests
 
         /// <summary>
         /// Staff bank CB801 of Ana Roy (8101) at POS 01, 1 Dec 08:00-16:00, 100 in, 140 counted out.
-        /// In it: 0801 dine-in (soup 2 x 15, tea 2 x 5, a cake added and voided; line discount 1,
+        /// In it: 0801 dine-in (soup 2 x 15, tea 2 x 5, a cake added and voided; 0.50 off each soup,
         /// check discount 3, tax 3.60, surcharge 2, tip 1: 42.60 paid 20 cash + 22.60 Visa), 0802
         /// take-out tea 2 x 5 + tax 1 = 11 cash (a card payment of 11 taken and cancelled), 0803 the
         /// refund of 0802 (-11 cash), pay-in 30, pay-out 12. After the shift: 0804 tea 5 paid by
@@ -36,13 +36,13 @@ namespace POPsAPI.Tests
             Database.Exec("INSERT INTO CASHIER_BANK (HDATE, HNO, CASHBOX, POS_ID, EMPLOYEE_CODE, CLOSE_TYPE, CASHIER_TYPE, CASHIERIN, CASHIEROUT, CASHERINAMT, CASHEROUTAMT) " +
                           $"VALUES ('{Day}', '0801', 'CB801', '01', '8101', '1', 'S', '2025-12-01 08:00', '2025-12-01 16:00', 100, 140)");
             Database.Exec("INSERT INTO SALE_H (HDATE, HNO, CHECK_LINK, TAB_CODE, BUSI_TYPE, SALETYPE, PERSON, AMT, DC_AMT, TAX1, SURCHARGE, TIP_AMT, TAMT, POS_ID, CASHBOX, REG_DATE, FIRST_DATE, SERVER_EMPCODE) VALUES " +
-                          $"('{Day}', '0801', '{Day}80101', '0811', 'D', NULL, 2, 40, 4, 3.6, 2, 1, 42.6, '01', 'CB801', '2025-12-01 09:30', '2025-12-01 09:00', '8101'), " +
+                          $"('{Day}', '0801', '{Day}80101', '0811', 'D', NULL, 2, 39, 3, 3.6, 2, 1, 42.6, '01', 'CB801', '2025-12-01 09:30', '2025-12-01 09:00', '8101'), " +
                           $"('{Day}', '0802', '{Day}80102', '1000', 'E', NULL, 1, 10, 0, 1, 0, 0, 11, '01', 'CB801', '2025-12-01 12:30', '2025-12-01 12:20', NULL), " +
                           $"('{Day}', '0803', '{Day}80102', '1000', 'E', 'R', -1, -10, 0, -1, 0, 0, -11, '01', 'CB801', '2025-12-01 13:00', '2025-12-01 12:20', NULL), " +
                           $"('{Day}', '0804', '{Day}80104', '1000', 'E', NULL, 1, 5, 0, 0, 0, 0, 5, '01', 'CB801', '2025-12-01 17:30', '2025-12-01 17:25', NULL), " +
                           $"('{NextDay}', '0806', '{NextDay}80106', '1000', 'E', NULL, 1, 20, 0, 0, 0, 0, 20, '01', 'CB801', '2025-12-02 10:00', '2025-12-02 10:00', NULL)");
             Database.Exec("INSERT INTO SALE_DC (HDATE, HNO, SNO, SALE_DID, BAS_DC, DC_AMT) VALUES " +
-                          $"('{Day}', '0801', 1, '1', 'DC801', 1), ('{Day}', '0801', 2, '0', 'DC000', 3)");
+                          $"('{Day}', '0801', 1, '1', 'DC801', 0.5), ('{Day}', '0801', 2, '0', 'DC000', 3)");
             Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE, SPRICE) VALUES " +
                           $"('{Day}', '0801', 1, 0, '080101', '080101', 2, 15, 15), ('{Day}', '0801', 2, 0, '080102', '080102', 2, 5, 5), " +
                           $"('{Day}', '0801', 3, 0, '080103', '080103', 1, 4, 4), ('{Day}', '0801', 4, 0, '080103', '080103', -1, 4, 4), " +
@@ -94,7 +94,7 @@ namespace POPsAPI.Tests
             Assert.Equal(138, rows["lbATotalCashinRegister"]);
             Assert.Equal(140, rows["lbACashierOut"]);
             Assert.Equal(2, rows["lbACashOverShort"]);
-            Assert.Equal(50, rows["lbBItemSaleTotalAmount"]);      // 40 + 10 before discounts
+            Assert.Equal(50, rows["lbBItemSaleTotalAmount"]);      // 39 + 10 and the line discount
             Assert.Equal(1, rows["lbBItemDiscount"]);
             Assert.Equal(4, rows["lbBDiscount"]);
             Assert.Equal(4.6, rows["lbBTax1"], 2);

@@ -46,6 +46,7 @@ namespace POPsAPI.Tests
                 DELETE FROM SALE_M WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
                 DELETE FROM SALE_AC WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
                 DELETE FROM SALE_DEL WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
+                DELETE FROM SALE_DC WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
                 DELETE FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%';
                 DELETE FROM CUSTOMER WHERE CUSTOMER_CODE = '16100001'; DELETE FROM CASHIER_BANK WHERE HDATE = '{Day}';
                 DELETE FROM SERVICE_PROVIDER WHERE SPROVIDER_CODE = 'SP61'; DELETE FROM ITEM WHERE ITEM_CODE = '061001';
@@ -68,9 +69,18 @@ namespace POPsAPI.Tests
             return new SCHKINFO { saledate = Day, check_num = checkNo, tab_code = "1602", regempcode = "6101" };
         }
 
+        /// <summary>The check of <see cref="Open"/> with 1.00 off each noodle (16.00 after the discount), prepaid and closed.</summary>
+        internal static SaleID ClosedWithLineDiscount(string checkNo)
+        {
+            SCHKINFO check = Open(checkNo, 17.35);
+            Database.Exec($"UPDATE ORDER_D SET DC_AMT = 1 WHERE SALEDATE = '{Day}' AND CHECK_NO = '{checkNo}'; UPDATE ORDER_H SET AMT = 16 WHERE SALEDATE = '{Day}' AND CHECK_NO = '{checkNo}'");
+            Assert.True(Close(false, false, check).Item1);
+            return SaleOf(checkNo);
+        }
+
         static string Value(string sql) => clsDBProcess.DBSelect(sql, true);
 
-        static SaleID SaleOf(string checkNo)
+        internal static SaleID SaleOf(string checkNo)
         {
             string[] id = Value($"SELECT HDATE + '|' + HNO FROM SALE_H WHERE CHECK_LINK = '{Day}{checkNo}'").Split('|');
             return id.Length == 2 ? new SaleID(id[0], id[1]) : null;

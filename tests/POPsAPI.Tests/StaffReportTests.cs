@@ -165,6 +165,16 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void ProviderPaidOnlyThroughItsAccountHasItsRowWhenAskedForByCode()
+        {
+            ProviderSales();
+            Database.Exec("DELETE FROM SALE_AC WHERE HDATE = '20261105' AND PAY_TYPE = 'PY100'");
+
+            DataRow row = Assert.Single(ReportsRepository.REP_SProviderSalesSum("20261105", "20261105", "0851").Rows.Cast<DataRow>());
+            Assert.Equal(20m, Dec(row, "CreditPayment"));
+        }
+
+        [Fact]
         public void ProviderBalanceChargesTheRatesOnTheTakingsAndListsSettlements()
         {
             ProviderSales();
