@@ -233,7 +233,7 @@ namespace POPsAPI.Tests
                 new OrdCommon("", 0).Direct_MakeSaleBill(sale.Hdate, sale.Hno, "1", PrintTypeEnum.Void, 0, "", default(POPs.TABLEINFO), new PAYINFO(), false);
 
                 string slip = OrderBillTests.Spooled("RECEIPT");
-                Assert.Contains("-16.00", slip);
+                Assert.Matches(@"-2 Noodles\s*-16\.00", slip);
                 Assert.Matches(@"Sub Total :\s*-16\.00", slip);
             }
         }

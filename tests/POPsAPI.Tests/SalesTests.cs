@@ -80,7 +80,7 @@ namespace POPsAPI.Tests
 
         static string Value(string sql) => clsDBProcess.DBSelect(sql, true);
 
-        internal static SaleID SaleOf(string checkNo)
+        static SaleID SaleOf(string checkNo)
         {
             string[] id = Value($"SELECT HDATE + '|' + HNO FROM SALE_H WHERE CHECK_LINK = '{Day}{checkNo}'").Split('|');
             return id.Length == 2 ? new SaleID(id[0], id[1]) : null;
