@@ -21,6 +21,9 @@ namespace POPsAPI.Repositories
             string D = payStatus == PayStatusEnum.Paid ? "SALE_D" : "ORDER_D";
             string SALEDATE = payStatus == PayStatusEnum.Paid ? "HDATE" : "SALEDATE";
             string CHECK_NO = payStatus == PayStatusEnum.Paid ? "HNO" : "CHECK_NO";
+            // A paid check's DC_AMT is its whole discount, so its header compares the whole discount
+            // (DC_ALL) with the log's; open checks compare DC_AMT on both sides.
+            string DC = payStatus == PayStatusEnum.Paid ? "DC_ALL" : "DC_AMT";
 
             // For paid checks, the check link holds both the original date and number. SUBSTRING
             // with start 0 and length 9 returns its first 8 characters in SQL Server. These must
@@ -51,7 +54,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine($"WHEN OH.PAYCARD<>OL.PAYCARD THEN N'{clsConfig.getmsg(6888)} ' + CASE WHEN OH.PAYCARD=1 THEN N'{clsConfig.getmsg(1460)}' WHEN OH.PAYCARD=2 THEN N'{clsConfig.getmsg(5784)}' END");
             sb.AppendLine($"WHEN OH.SPROVIDER_CODE<>OL.SPROVIDER_CODE THEN N'{clsConfig.getmsg(6889)} ' + OP.NAME + ' {clsConfig.getmsg("6622")} ' + SP.NAME");
             sb.AppendLine($"WHEN OH.SERVER_EMPCODE<>OL.SERVER_EMPCODE THEN N'{clsConfig.getmsg(6892)} ' + dbo.F_GETEMPNAME(OH.SERVER_EMPCODE) + ' {clsConfig.getmsg("6622")} ' + dbo.F_GETEMPNAME(OL.SERVER_EMPCODE)");
-            sb.AppendLine($"WHEN OH.DC_AMT<>OL.DC_AMT THEN N'{clsConfig.getmsg(6627)}' END AS [Status]");
+            sb.AppendLine($"WHEN OH.{DC}<>OL.{DC} THEN N'{clsConfig.getmsg(6627)}' END AS [Status]");
 
             sb.AppendLine($"FROM {H} OH");
             sb.AppendLine("LEFT JOIN TAB T ON T.TAB_CODE=OH.TAB_CODE");
@@ -77,7 +80,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine($"GROUP BY OH.{SALEDATE},OH.{CHECK_NO},OH.AMT,OH.PERSON,OH.TAB_CODE,OH.BUSI_TYPE,T.[NAME],TN.[NAME],OH.SPROVIDER_CODE,OL.SPROVIDER_CODE,OP.NAME,SP.NAME,");
             // CHECK_LINK is grouped only for paid checks, because the receipt-number expressions
             // read it only in that case.
-            sb.AppendLine("OL.TAB_CODE,OL.ChangeID,OH.PAID,OH.PAYCARD,OL.PAID,OL.PAYCARD,OH.REG_EMPCODE,OH.SERVER_EMPCODE,OL.SERVER_EMPCODE,OH.DC_AMT,OL.DC_AMT" + (payStatus == PayStatusEnum.Paid ? ",OH.CHECK_LINK" : ""));
+            sb.AppendLine($"OL.TAB_CODE,OL.ChangeID,OH.PAID,OH.PAYCARD,OL.PAID,OL.PAYCARD,OH.REG_EMPCODE,OH.SERVER_EMPCODE,OL.SERVER_EMPCODE,OH.{DC},OL.{DC}" + (payStatus == PayStatusEnum.Paid ? ",OH.CHECK_LINK" : ""));
             // Only the newest log row per check survives the HAVING, so the header shows one
             // change label comparing the live check with its latest logged version. Checks with no
             // log row fail the equality and are dropped here.

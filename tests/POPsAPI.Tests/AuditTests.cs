@@ -106,5 +106,26 @@ namespace POPsAPI.Tests
                 Assert.Equal(16m, header["AMT"]);
             }
         }
+
+        /// <summary>Check 61013 given 1.00 off, then 10 % off instead (1.80 of 18.00), then a guest added; paid.</summary>
+        [Fact]
+        public void PaidCheckWithARateDiscountShowsNoChangeSinceItsLastVersion()
+        {
+            using (new SalesTests())
+            {
+                SCHKINFO check = SalesTests.Open("61013", 17.35);
+                foreach (string change in new[] { "DC_AMT = 1, DC_ALL = 1", "DC_AMT = 0, DC_RATE_BAS = '10', DC_ALL = 1.8", "PERSON = 2" })
+                    Database.Exec($"UPDATE ORDER_H SET {change} WHERE SALEDATE = '{SalesTests.Day}' AND CHECK_NO = '61013'");
+                Assert.True(SalesTests.Close(false, false, check).Item1);
+                SaleID sale = SalesTests.SaleOf("61013");
+
+                DataRow header = AuditRepository.REP_ORDER_DETAILS(sale.Hdate, sale.Hdate, PayStatusEnum.Paid).Tables["CurrentHeader"].Rows.Cast<DataRow>()
+                    .Single(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-61013");
+                Assert.Equal(DBNull.Value, header["Status"]);
+                var versions = AuditRepository.REP_ORDER_DETAILS(SalesTests.Day, SalesTests.Day, PayStatusEnum.Paid).Tables["PrevHeader"].Rows.Cast<DataRow>()
+                    .Where(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-61013");
+                Assert.Equal(new[] { "Discount changed", "Discount changed", "" }, versions.Select(v => v["Status"].ToString()));
+            }
+        }
     }
 }

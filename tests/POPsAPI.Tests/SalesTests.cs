@@ -40,7 +40,7 @@ namespace POPsAPI.Tests
 
         public void Dispose()
         {
-            Database.Exec($@"DELETE FROM ORDER_H WHERE SALEDATE = '{Day}';
+            Database.Exec($@"DELETE FROM ORDER_H WHERE SALEDATE = '{Day}'; DELETE FROM ORDER_H_LOG WHERE SALEDATE = '{Day}';
                 DELETE FROM DEL_SHORT_D WHERE SALE_HDATE + SALE_HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
                 DELETE FROM SALE_D WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
                 DELETE FROM SALE_M WHERE HDATE + HNO IN (SELECT HDATE + HNO FROM SALE_H WHERE CHECK_LINK LIKE '{Day}%');
@@ -80,7 +80,7 @@ namespace POPsAPI.Tests
 
         static string Value(string sql) => clsDBProcess.DBSelect(sql, true);
 
-        static SaleID SaleOf(string checkNo)
+        internal static SaleID SaleOf(string checkNo)
         {
             string[] id = Value($"SELECT HDATE + '|' + HNO FROM SALE_H WHERE CHECK_LINK = '{Day}{checkNo}'").Split('|');
             return id.Length == 2 ? new SaleID(id[0], id[1]) : null;
