@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Models;
@@ -93,6 +94,11 @@ namespace POPsAPI.Tests
             Assert.Equal(12m, header["AMT"]);
         }
 
+        /// <summary>The rows of one table of a day's paid-check audit that belong to a check of <see cref="SalesTests"/>.</summary>
+        static IEnumerable<DataRow> PaidAudit(string day, string table, string checkNo) =>
+            AuditRepository.REP_ORDER_DETAILS(day, day, PayStatusEnum.Paid).Tables[table].Rows.Cast<DataRow>()
+                .Where(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-" + checkNo);
+
         [Fact]
         public void PaidCheckWithALineDiscountShowsTheOrdersAmountAndNoChange()
         {
@@ -100,8 +106,7 @@ namespace POPsAPI.Tests
             {
                 SaleID sale = SalesTests.ClosedWithLineDiscount("61012");
 
-                DataRow header = AuditRepository.REP_ORDER_DETAILS(sale.Hdate, sale.Hdate, PayStatusEnum.Paid).Tables["CurrentHeader"].Rows.Cast<DataRow>()
-                    .Single(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-61012");
+                DataRow header = PaidAudit(sale.Hdate, "CurrentHeader", "61012").Single();
                 Assert.Equal(DBNull.Value, header["Status"]);
                 Assert.Equal(16m, header["AMT"]);
             }
@@ -119,11 +124,9 @@ namespace POPsAPI.Tests
                 Assert.True(SalesTests.Close(false, false, check).Item1);
                 SaleID sale = SalesTests.SaleOf("61013");
 
-                DataRow header = AuditRepository.REP_ORDER_DETAILS(sale.Hdate, sale.Hdate, PayStatusEnum.Paid).Tables["CurrentHeader"].Rows.Cast<DataRow>()
-                    .Single(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-61013");
+                DataRow header = PaidAudit(sale.Hdate, "CurrentHeader", "61013").Single();
                 Assert.Equal(DBNull.Value, header["Status"]);
-                var versions = AuditRepository.REP_ORDER_DETAILS(SalesTests.Day, SalesTests.Day, PayStatusEnum.Paid).Tables["PrevHeader"].Rows.Cast<DataRow>()
-                    .Where(r => r["RECEIPT_NUMBER"].ToString() == SalesTests.Day + "-61013");
+                var versions = PaidAudit(SalesTests.Day, "PrevHeader", "61013");
                 Assert.Equal(new[] { "Discount changed", "Discount changed", "" }, versions.Select(v => v["Status"].ToString()));
             }
         }
