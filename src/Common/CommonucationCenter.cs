@@ -103,6 +103,11 @@ namespace POPsAPI.Common
                 // manager.
                 await _signalRLock.WaitAsync();
 
+                if (this.signalManager != null && this.signalManager.Connected)
+                {
+                    return;
+                }
+
                 if (this.signalManager != null)
                 {
                     this.signalManager.Close();
@@ -167,6 +172,7 @@ namespace POPsAPI.Common
                         }
                         catch (Exception ex)
                         {
+                            socketTaskRun = false;
                             clsUtil.writeerrlog("[POPs API]\t" + ex.ToString());
                         }
                     });
