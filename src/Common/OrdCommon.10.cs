@@ -340,7 +340,7 @@ namespace POPsAPI.Common
                                 {
                                     // Cancelled rows with [6] above 1 print without a quantity.
                                     // [6] must be empty or numeric here; the Convert.ToInt32 calls
-                                    // on the next line also need [4] and [6] to parse.
+                                    // on the next line also need [4] to parse.
                                     if (orders[6] != "" && Convert.ToInt32(orders[6]) > 1)
                                     {
                                         qtystr = "";
@@ -348,7 +348,7 @@ namespace POPsAPI.Common
                                     // Message 5373 goes above each cancelled row with [4] and [6]
                                     // both below 2. It is skipped when the whole order is
                                     // cancelled, since 5337 already heads the ticket.
-                                    if (!AllCanceled && Convert.ToInt32(orders[4]) < 2 && Convert.ToInt32(orders[6]) < 2)
+                                    if (!AllCanceled && Convert.ToInt32(orders[4]) < 2 && (string.IsNullOrEmpty(orders[6]) || Convert.ToInt32(orders[6]) < 2))
                                     {
                                         prnalist.Add("PRTF(" + highlight + ",1)");
                                         prnalist.Add("PRTF(FONT,1)");
@@ -554,9 +554,8 @@ namespace POPsAPI.Common
                                     else if (orders[4] == "0")
                                     {
                                         // The threshold here is [6] below 2, unlike the makeoption
-                                        // 0 branch. An empty [6] passes this check but throws at
-                                        // the Convert.ToInt32 on the next test, which drops the
-                                        // printer's whole output.
+                                        // 0 branch. An empty [6] passes this check and gets no
+                                        // indent at the next test.
                                         if (string.IsNullOrEmpty(orders[6]) || Convert.ToInt32(orders[6]) < 2)
                                         {
                                             AddChangePrintMsg(prnalist, orders, ordList, highlight);
@@ -564,9 +563,9 @@ namespace POPsAPI.Common
 
                                         string addstr = "";
                                         // [6] above 1 indents the name, the second-language line
-                                        // and the check id line by two spaces. [6] must parse as
-                                        // an integer here; empty text throws FormatException.
-                                        if (Convert.ToInt32(orders[6]) > 1)
+                                        // and the check id line by two spaces. [6] must be empty
+                                        // or an integer here; empty text gives no indent.
+                                        if (!string.IsNullOrEmpty(orders[6]) && Convert.ToInt32(orders[6]) > 1)
                                         {
                                             addstr = "  ";
                                         }
@@ -718,7 +717,7 @@ namespace POPsAPI.Common
                                     {
                                         qtystr = "";
                                     }
-                                    if (!AllCanceled && Convert.ToInt32(orders[4]) < 2 && Convert.ToInt32(orders[6]) < 2)
+                                    if (!AllCanceled && Convert.ToInt32(orders[4]) < 2 && (string.IsNullOrEmpty(orders[6]) || Convert.ToInt32(orders[6]) < 2))
                                     {
                                         prnalist.Add("PRTF(" + highlight + ",1)");
                                         prnalist.Add("PRTF(FONT,1)");
@@ -736,7 +735,7 @@ namespace POPsAPI.Common
                                         prnalist.Add("PRTF(FONT,1)");
                                         prnalist.Add(orders[5]);
                                         prnalist.Add("PRTF(FONT,0)");
-                                        prnalist.Add("PRTF(" + FontSizeCommand + ",1)");
+                                        prnalist.Add("PRTF(" + FontSizeCommand + ",0)");
                                     }
                                     else if (orders[4] == "0")
                                     {
@@ -744,9 +743,9 @@ namespace POPsAPI.Common
                                         prnalist.Add("PRTF(FONT,1)");
                                         prnalist.Add("PRTF(BOLD1,1)");
                                         // Same two-space indent for [6] above 1 as in the
-                                        // non-cancelled branch. Here too [6] must be numeric.
+                                        // non-cancelled branch; an empty [6] gives no indent.
                                         string addstr = "";
-                                        if (Convert.ToInt32(orders[6]) > 1)
+                                        if (!string.IsNullOrEmpty(orders[6]) && Convert.ToInt32(orders[6]) > 1)
                                         {
                                             addstr = "  ";
                                         }
@@ -1093,7 +1092,7 @@ namespace POPsAPI.Common
                                             prnalist.Add("PRTF(FONT,1)");
                                             prnalist.Add(ZENMETOR.Util.clsConfig.getmsg("5373"));
                                             prnalist.Add("PRTF(FONT,0)");
-                                            prnalist.Add("PRTF(" + highlight + ",1)");
+                                            prnalist.Add("PRTF(" + highlight + ",0)");
                                         }
                                         if (string.IsNullOrEmpty(orders[2]))
                                         {
@@ -1104,7 +1103,7 @@ namespace POPsAPI.Common
                                             prnalist.Add("PRTF(FONT,1)");
                                             prnalist.Add(orders[5]);
                                             prnalist.Add("PRTF(FONT,0)");
-                                            prnalist.Add("PRTF(" + FontSizeCommand + ",1)");
+                                            prnalist.Add("PRTF(" + FontSizeCommand + ",0)");
                                         }
                                         else if (orders[4] == "0")
                                         {
