@@ -839,9 +839,9 @@ namespace POPsAPI.Common
                 sbKitchen.AppendLine("                                                        WHERE LNO='0' AND OD.POS_ID = @posid AND OD.HOLDTIME IS NOT NULL");
                 sbKitchen.AppendLine("                                                        AND OD.HOLDTIME < GETDATE())");
                 sbKitchen.AppendLine("");
-                // This statement has no POS_ID filter, so it clears every expired HOLDTIME in
-                // ORDER_D, not only this terminal's.
-                sbKitchen.AppendLine("UPDATE ORDER_D SET HOLDTIME = NULL WHERE ORDER_D.HOLDTIME < GETDATE()");
+                // This statement clears every expired HOLDTIME of this terminal's lines in
+                // ORDER_D.
+                sbKitchen.AppendLine("UPDATE ORDER_D SET HOLDTIME = NULL WHERE ORDER_D.HOLDTIME < GETDATE() AND ORDER_D.POS_ID = @posid");
                 
                 SqlCommand cmd = new SqlCommand();
                 // AddWithValue takes the SqlDbType argument as the value. The assignment replaces
