@@ -370,7 +370,7 @@ namespace POPsAPI.Common
                             payinfo.Chip = false;
                             payinfo.Swiped = true;
                             payinfo.AuthCode = _drAC["COMPANYNO"].ToString();
-                            if (payinfo.EntryMethod == "SWIPED")
+                            if (payinfo.EntryMethod.ToUpper() == "SWIPED")
                             {
                                 // When FIELD19 has a value, the invoice and merchant ID come from
                                 // FIELD19 and FIELD20. Otherwise they come from FIELD10 and
