@@ -754,8 +754,8 @@ namespace POPsAPI.Common
                             {
                                 contents.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
                                 // Table 6 has a row only when the customer has CMM records. A
-                                // house-account payment without them throws here.
-                                PrintDoubleLineInTwoLanguages(contents, clsConfig.getprintmsg("5275"), " : " + clsUtil.str2float(ds.Tables[6].Rows[0]["RECEIVABLE"]).ToString(m_sStrTail));  //미수잔액
+                                // house-account payment without them prints a zero balance.
+                                PrintDoubleLineInTwoLanguages(contents, clsConfig.getprintmsg("5275"), " : " + (ds.Tables[6].Rows.Count > 0 ? clsUtil.str2float(ds.Tables[6].Rows[0]["RECEIVABLE"]) : 0).ToString(m_sStrTail));  //미수잔액
                             }
                             continue;
                     }
@@ -1191,9 +1191,9 @@ namespace POPsAPI.Common
                     }
                     else if (DocumentPrinter.CheckPrintDriver(clsConfig.GetPORT("R00")))
                     {
-                        // Unlike the guard at the top of the method, an empty CF120 value 3 throws
-                        // here, because Convert.ToInt32 fails on an empty string.
-                        int nRePrint = Convert.ToInt32(clsConfig.codevals("CF120", 3));
+                        // As in the guard at the top of the method, an empty CF120 value 3 means
+                        // one copy here.
+                        int nRePrint = string.IsNullOrEmpty(clsConfig.codevals("CF120", 3)) ? 1 : Convert.ToInt32(clsConfig.codevals("CF120", 3));
                         printer.PrintData(contents, nRePrint);
                     }
                     else if (clsConfig.GetPORT("R00").ToLower() == "email")
