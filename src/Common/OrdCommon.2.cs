@@ -387,7 +387,7 @@ namespace POPsAPI.Common
             else
             {
                 // Truncation counts characters, while the fit test above counts bytes.
-                _name = _name.Substring(0, num3);
+                _name = _name.Substring(0, Math.Min(num3, _name.Length));
             }
             _qty = string.Format(format, _qty);
             _amt = string.Format(format2, _amt);
@@ -434,7 +434,7 @@ namespace POPsAPI.Common
             }
             else
             {
-                _name = _name.Substring(0, num4);
+                _name = _name.Substring(0, Math.Min(num4, _name.Length));
             }
             if (clsUtil.GetByteLen(_memo) <= num5)
             {
@@ -447,7 +447,7 @@ namespace POPsAPI.Common
             }
             else
             {
-                _memo = _memo.Substring(0, num5);
+                _memo = _memo.Substring(0, Math.Min(num5, _memo.Length));
             }
             return _name + _gubun + _hour + _memo;
         }
@@ -754,6 +754,7 @@ namespace POPsAPI.Common
                             stringBuilder2.AppendLine("AND H.CHECK_NO = O.CHECK_NO ");
                             stringBuilder2.AppendLine("LEFT OUTER JOIN CREDIT C ON C.CREDIT_NO = H.GIFTCARDNO ");
                             stringBuilder2.AppendLine("WHERE H.GIFTCARDNO = '" + EscapeSql(tABLEINFO.GiftCardNo) + "' ");
+                            stringBuilder2.AppendLine("AND H.SALEDATE = '" + EscapeSql(_strsaledate) + "' AND H.CHECK_NO = '" + EscapeSql(_check_no) + "' ");
                             DataTable dataTable = new DataTable();
                             if (clsDBProcess.DBSelect(stringBuilder2.ToString(), dataTable, true, true) == 0 && dataTable.Rows.Count > 0)
                             {
@@ -799,12 +800,15 @@ namespace POPsAPI.Common
                             }));
                             // Reloaded at 0 allows exactly one recursive retry of the whole bill.
                             // At 1, the failure is only logged and the flag is cleared. After the
-                            // retry returns, this call still continues into the print loop below,
-                            // using whatever fields were filled before the throw.
+                            // retry returns, this call ends without printing. At 1, it continues
+                            // into the print loop below, using whatever fields were filled before
+                            // the throw.
                             if (this.Reloaded == 0)
                             {
                                 this.Reloaded = 1;
                                 this.MakeCheckBill(_strsaledate, _check_no, _al, _type, _payinfo, _enmPrintType, pagerNo);
+                                dataSet.Dispose();
+                                return;
                             }
                             else
                             {
