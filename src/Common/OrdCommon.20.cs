@@ -217,7 +217,7 @@ namespace POPsAPI.Common
             sb.AppendLine("    , OD.DEL_MEMO, CC.DELAREA");
             sb.AppendLine("FROM ORDER_H OH");
             sb.AppendLine("INNER JOIN ORDER_DEL OD");
-            sb.AppendLine("ON OH.CHECK_NO = OD.CHECK_NO");
+            sb.AppendLine("ON OH.CHECK_NO = OD.CHECK_NO AND OH.SALEDATE = OD.SALEDATE");
             sb.AppendLine("INNER JOIN CUSTOMER CT");
             sb.AppendLine("ON OH.CUSTOMER_CODE = CT.CUSTOMER_CODE");
             sb.AppendLine("INNER JOIN CUSTOMER_ADDRESS CA");
