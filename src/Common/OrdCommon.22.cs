@@ -167,21 +167,21 @@ namespace POPsAPI.Common
                     {
                         optipstr = "\t" + _dr["NAME"].ToString() + "  " + optstr;
                         optipamt = "-" + clsUtil.str2float(_dr["DC_AMT"]).ToString(_format);
-
-                        _arr.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(RecpForm(" ", _dr["NAME"].ToString() + "  " + optstr, false), "-" + clsUtil.str2float(_dr["DC_AMT"]).ToString(_format))));
                     }
                     else
                     {
                         optipstr = "\t" + _dr["NAME"].ToString() + "  " + optstr;
                         optipamt = "-" + (clsUtil.str2float(_dr["DC_AMT"]) * clsUtil.str2float(_dr["QTY"])).ToString(_format);
-
-                        _arr.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(RecpForm(" ", _dr["NAME"].ToString() + "  " + optstr, false), "-" + (clsUtil.str2float(_dr["DC_AMT"]) * clsUtil.str2float(_dr["QTY"])).ToString(_format))));
                     }
 
                     // Recording the SNO sets up the deferred discount line for Item_Print2.
                     stiptmpsno = sno;
                 }
                 PrintItemTax(_dr, _arr);
+            }
+            if (stiptmpsno != "")
+            {
+                _arr.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(optipstr, optipamt)));
             }
             ds.Dispose();
         }
@@ -400,6 +400,10 @@ namespace POPsAPI.Common
                 }
                 PrintItemTax(_dr, _arr);
             }
+            if (stiptmpsno != "")
+            {
+                _arr.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("   " + optipstr, optipamt)));
+            }
             ds.Dispose();
         }
 
@@ -450,6 +454,10 @@ namespace POPsAPI.Common
                     if (_dr["DC_AMT"] == null || _dr["DC_AMT"].ToString() == "")
                     {
                         _dr["DC_AMT"] = 0;
+                    }
+                    if (_dr["MPRICE"] == null || _dr["MPRICE"].ToString() == "")
+                    {
+                        _dr["MPRICE"] = 0;
                     }
                     if (_dr["SNO"] == null || _dr["SNO"].ToString() == "")
                     {
@@ -516,13 +524,15 @@ namespace POPsAPI.Common
                         _dr["SNO"] = 0;
                     }
                     string seqName = "@Sizename" + seqNbr;
+                    string seqSeat = "@2seat" + seqNbr;
 
                     tmpsql.AppendLine("insert into #tmp_rinfo(QTY, SEAT_NO, NAME, LNO, SNO)");
                     // Size rows are inserted with a NULL QTY. The printing loops test an empty qty
                     // to give these lines a deeper indent.
-                    tmpsql.AppendLine("values (null, N'', " + seqName + ", " + _dr["LNO"] + ", " + _dr["SNO"] + ")");
+                    tmpsql.AppendLine("values (null, " + seqSeat + ", " + seqName + ", " + _dr["LNO"] + ", " + _dr["SNO"] + ")");
 
                     sCmd.Parameters.AddWithValue(seqName, System.Data.SqlDbType.NVarChar).Value = _dr["NAME"].ToString().Trim();
+                    sCmd.Parameters.AddWithValue(seqSeat, System.Data.SqlDbType.NVarChar).Value = Item_Print2_GetParentSeatNo(_da, _dr["SNO"]);
 
 
                     seqNbr++;
@@ -605,12 +615,14 @@ namespace POPsAPI.Common
                     }
 
                     string seqName = "@6name" + seqNbr;
+                    string seqSeat = "@6seat" + seqNbr;
 
 
                     tmpsql.AppendLine("insert into #tmp_rinfo(QTY, SEAT_NO, NAME, LNO, SNO)");
-                    tmpsql.AppendLine("values (null, N'', " + seqName + ", " + _dr["LNO"] + ", " + _dr["SNO"] + ")");
+                    tmpsql.AppendLine("values (null, " + seqSeat + ", " + seqName + ", " + _dr["LNO"] + ", " + _dr["SNO"] + ")");
 
                     sCmd.Parameters.AddWithValue(seqName, System.Data.SqlDbType.NVarChar).Value = _dr["NAME"].ToString().Trim();
+                    sCmd.Parameters.AddWithValue(seqSeat, System.Data.SqlDbType.NVarChar).Value = Item_Print2_GetParentSeatNo(_da, _dr["SNO"]);
 
 
                     seqNbr++;
@@ -695,6 +707,19 @@ namespace POPsAPI.Common
                 return false;   // fail
             }
             return true;
+        }
+
+        private static string Item_Print2_GetParentSeatNo(DataSet _da, object sno)
+        {
+            string seatNo = "";
+            foreach (DataRow _dr1 in _da.Tables[1].Select("sno = '" + sno + "'"))
+            {
+                if (_dr1.Table.Columns.Contains("SEAT_NO") && _dr1["SEAT_NO"] != null && _dr1["SEAT_NO"].ToString().Length > 0)
+                {
+                    seatNo = _dr1["SEAT_NO"].ToString();
+                }
+            }
+            return seatNo;
         }
     }
 }
