@@ -394,8 +394,8 @@ namespace POPsAPI.Common
                                     qtyStr = "";
                                 // The price changed notice prints only for non-cancelled orders,
                                 // and only on top-level lines (row[4] and row[6] both below 2).
-                                // row[6] must parse as a number here, or Convert throws.
-                                if (!_AllCanceled && (Convert.ToInt32(row[4]) < 2 && Convert.ToInt32(row[6]) < 2))
+                                // An empty row[6] counts as a top-level line here.
+                                if (!_AllCanceled && (Convert.ToInt32(row[4]) < 2 && (row[6] == "" || Convert.ToInt32(row[6]) < 2)))
                                 {
                                     doc.Add(DocumentPrinter.GetContent("FONT", "FONT2", ""));
                                     doc.Add(DocumentPrinter.GetContent("STR", "REVR", clsConfig.getprintmsg("5373")));
@@ -624,9 +624,8 @@ namespace POPsAPI.Common
                                         AddChangePrintMsg(doc, row, _ordList, bgcolor);
                                     string tab = "";
                                     // row[6] above 1 indents the extra number and second-language
-                                    // lines by four spaces. It must parse as a number, or Convert
-                                    // throws.
-                                    if (Convert.ToInt32(row[6]) > 1) tab = "    ";
+                                    // lines by four spaces. An empty value leaves no indent.
+                                    if (!string.IsNullOrEmpty(row[6]) && Convert.ToInt32(row[6]) > 1) tab = "    ";
                                     doc.Add(DocumentPrinter.GetContent("FONT", "BOLD2", ""));
                                     if (row[2].IndexOf("[[") >= 0)
                                     {
@@ -748,7 +747,7 @@ namespace POPsAPI.Common
                                     qtyStr = "";
                                 // Unlike option 0, this notice has no font switch around it, so it
                                 // prints in whatever font is current.
-                                if (!_AllCanceled && (Convert.ToInt32(row[4]) < 2 && Convert.ToInt32(row[6]) < 2))
+                                if (!_AllCanceled && (Convert.ToInt32(row[4]) < 2 && (row[6] == "" || Convert.ToInt32(row[6]) < 2)))
                                 {
                                     doc.Add(DocumentPrinter.GetContent("STR", "REVR", clsConfig.getprintmsg("5373")));
                                 }
@@ -765,7 +764,7 @@ namespace POPsAPI.Common
                                 {
                                     doc.Add(DocumentPrinter.GetContent("FONT", "BOLD2", ""));
                                     string tab = "";
-                                    if (Convert.ToInt32(row[6]) > 1) tab = "    ";
+                                    if (!string.IsNullOrEmpty(row[6]) && Convert.ToInt32(row[6]) > 1) tab = "    ";
                                     if (row[2].IndexOf("[[") >= 0)
                                     {
                                         string memo = row[2].Substring(0, row[2].IndexOf("[[") - 1);
