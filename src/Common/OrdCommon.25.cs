@@ -217,7 +217,7 @@ namespace POPsAPI.Common
                                     {
                                         //Garnish
                                         string OrdName = _datas[2].Substring(0, (_datas[2].IndexOf("[[") - 1));
-                                        _receiptBuilder.AddDoubleAlignmentRichString(RecpForm2(qty, -3) + _datas[2], item_precision2, 2, 1);
+                                        _receiptBuilder.AddDoubleAlignmentRichString(RecpForm2(qty, -3) + OrdName, item_precision2, 2, 1);
                                         PrintSecondNameOfItem(_arr, _datas[2]);
                                         if (!string.IsNullOrEmpty(_datas[9]))
                                         {
@@ -302,9 +302,9 @@ namespace POPsAPI.Common
                         }
                         else
                         {
-                            // Field 6 is only tested for empty here. Below, Convert.ToInt32 reads
-                            // fields 4 and 6 without that guard, so an empty or non-numeric value
-                            // throws FormatException.
+                            // Field 6 is tested for empty here and in the heading check below.
+                            // Convert.ToInt32 reads field 4 without that guard, so an empty or
+                            // non-numeric value there throws FormatException.
                             if (((_datas[6]) != "") && (Convert.ToInt32(_datas[6]) > 1))
                             {
                                 qty = "";
@@ -312,7 +312,7 @@ namespace POPsAPI.Common
 
                             // The void heading is printed once per voided line only when both
                             // fields 4 and 6 are below 2.
-                            if (Convert.ToInt32(_datas[4]) < 2 && Convert.ToInt32(_datas[6]) < 2)
+                            if (Convert.ToInt32(_datas[4]) < 2 && ((_datas[6]) == "" || Convert.ToInt32(_datas[6]) < 2))
                             {
                                 _arr.Add(DocumentPrinter.GetContent("FONT", "FONT1"));
                                 _arr.Add(DocumentPrinter.GetContent("STR", "REVR", clsConfig.getprintmsg("5373")));
