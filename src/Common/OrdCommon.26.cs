@@ -246,13 +246,13 @@ namespace POPsAPI.Common
 					iPrintCopy = Convert.ToInt32(ZENMETOR.Util.clsConfig.codevals("CF120", 5));
 			}
 
-			// The list is never cleared between copies, and each copy prints the whole list, so
-			// copy 2 prints copies 1 and 2 together. Content grows with each pass.
+			// The list is cleared at the start of each copy, and each copy prints the whole list.
 			var li = new List<string[]>();
 			li.Clear();
 			POPsAPI.Helper.ReceiptBuilder<DocumentPrinter> receipt = new POPsAPI.Helper.ReceiptBuilder<DocumentPrinter>(li);
 			for (int iCopy = 0; iCopy < iPrintCopy; iCopy++)
 			{
+				li.Clear();
 				//영수증 로고 호출 200410
 				if (ZENMETOR.Util.clsConfig.codevals("CF120", 1) == "1")
 				{
