@@ -309,7 +309,7 @@ namespace POPsAPI.Common
 				stringBuilder.AppendLine("						  AND A.HNO = B.HNO ");
 				stringBuilder.AppendLine("						  AND A.SNO =B.SNO ");
 				stringBuilder.AppendLine("						  AND B.LNO = 0 ");
-				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM)) ");
+				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '') <> '1')) ");
 				stringBuilder.AppendLine("		AND QTY >= 0");
 				stringBuilder.AppendLine("		GROUP BY NAME, PRICE");
 				stringBuilder.AppendLine("");
@@ -322,7 +322,7 @@ namespace POPsAPI.Common
 				stringBuilder.AppendLine("						  AND A.HNO = B.HNO ");
 				stringBuilder.AppendLine("						  AND A.SNO =B.SNO ");
 				stringBuilder.AppendLine("						  AND B.LNO = 0 ");
-				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM)) ");
+				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '') <> '1')) ");
 				stringBuilder.AppendLine("		AND QTY < 0");
 				stringBuilder.AppendLine("		GROUP BY NAME, PRICE ");
 				stringBuilder.AppendLine("ORDER BY HDATE, HNO, SNO ");
