@@ -553,7 +553,7 @@ namespace POPsAPI.Common
                             default:
                                 _al.Add("PRTF(FONT,0)");
                                 _al.Add(line);
-                                _al.Add(aligndouble("VOID AMOUNT", " : ", (clsUtil.str2float(_appamt) * factor).ToString(format), bill_length));
+                                _al.Add(aligndouble("SALE AMOUNT", " : ", (clsUtil.str2float(_appamt) * factor).ToString(format), bill_length));
                                 break;
                         }
 
