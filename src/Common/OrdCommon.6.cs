@@ -356,7 +356,7 @@ namespace POPsAPI.Common
                     _al.Add("PRTF(FONT,0)");
                     _al.Add(aligndouble("  " + _type + " CARD NO", " : ", _payinfo.strcardno, _MaxChar));
                     _al.Add(aligndouble("  " + _type, " : ", _payinfo.dpayed.ToString(sformat), _MaxChar));
-                    _al.Add(aligndouble("  " + _type + "BALANCE" , " : ", _payinfo.dchange.ToString(sformat), _MaxChar));
+                    _al.Add(aligndouble("  " + _type + "BALANCE" , " : ", _balance.ToString(sformat), _MaxChar));
                 }
                 else
                 {
