@@ -233,7 +233,7 @@ namespace POPsAPI.Common
                 sbSQL.AppendLine("AND A.HNO = B.HNO \n");
                 sbSQL.AppendLine("AND A.SNO =B.SNO \n");
                 sbSQL.AppendLine("AND B.LNO = 0 \n");
-                sbSQL.AppendLine("AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM)) \n");
+                sbSQL.AppendLine("AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '0') <> '1')) \n");
                 sbSQL.AppendLine("AND QTY >= 0\n");
                 sbSQL.AppendLine("GROUP BY NAME, PRICE\n");
                 sbSQL.AppendLine("UNION ALL /* not weighted item and qty < 0 */ \n");
@@ -245,7 +245,7 @@ namespace POPsAPI.Common
                 sbSQL.AppendLine("AND A.HNO = B.HNO \n");
                 sbSQL.AppendLine("AND A.SNO =B.SNO \n");
                 sbSQL.AppendLine("AND B.LNO = 0 \n");
-                sbSQL.AppendLine("AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM)) \n");
+                sbSQL.AppendLine("AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '0') <> '1')) \n");
                 sbSQL.AppendLine("AND QTY < 0\n");
                 sbSQL.AppendLine("GROUP BY NAME, PRICE \n");
                 sbSQL.AppendLine("ORDER BY HDATE, HNO, SNO \n");
