@@ -437,7 +437,7 @@ namespace POPsAPI.Common
                 // price collapse into one line. Two such rows of quantity 1 print once with
                 // quantity 2.
                 query.AppendLine(" 		UNION ALL /* No Modi or Combomenu (not weighted) */ ");
-                query.AppendLine("         SELECT PORT, CASE WHEN A.QTY = 0.5 THEN 1 ELSE SUM(A.QTY) END AS QTY");
+                query.AppendLine("         SELECT PORT, CASE WHEN A.QTY = 0.5 THEN SUM(A.QTY) * 2 ELSE SUM(A.QTY) END AS QTY");
                 query.AppendLine(" 		, CASE WHEN A.QTY = 0.5 THEN NAME + @half ELSE NAME END AS NAME ");
                 query.AppendLine(" 		, MAX(A.SNO), MAX(A.LNO), MEMO, MAX(TNO), MAX(WEIGHTCHK), SUB_PORT ");
                 query.AppendLine(" 		, CASE WHEN A.QTY = 0.5 AND SUB_NAME IS NOT NULL AND SUB_NAME <> '' THEN SUB_NAME + @half ELSE SUB_NAME END AS SUB_NAME ");
@@ -507,7 +507,7 @@ namespace POPsAPI.Common
 
         SortedList MakeKitchenContent(ArrayList _al, SortedList _basport, SortedList _basname, SortedList _basmodel, SortedList _retsl, int makeoption, string _tablename, string _saledate, string _check_no, bool AllCanceled, string custinfo, bool Rush, Models.KitchenMemo.OrderList ordList, bool update)
         {
-            return MakeKitchenContent(_al, _basport, _basname, _basmodel, _retsl, makeoption, _tablename, _saledate, _check_no, AllCanceled, custinfo, Rush, null, false, update, "0.000");
+            return MakeKitchenContent(_al, _basport, _basname, _basmodel, _retsl, makeoption, _tablename, _saledate, _check_no, AllCanceled, custinfo, Rush, ordList, false, update, "0.000");
         }
 	}
 }
