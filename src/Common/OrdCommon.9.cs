@@ -97,10 +97,12 @@ namespace POPsAPI.Common
                 }
             }
             // CheckConnectPort
-            for (int i = 0; i < _retsl.Keys.Count; i++)
+            List<string> _keys = _retsl.Keys.OfType<object>().Select(k => k.ToString()).ToList();
+            List<string> _printPorts = new List<string>();
+            for (int i = 0; i < _keys.Count; i++)
             {
                 bool isPrint = false;
-                string _cukey = _retsl.GetKey(i).ToString();
+                string _cukey = _keys[i];
                 string _comport = _cukey;
                 string ConnectedPort = null;
                 isPrint = DocumentPrinter.CheckKitchenPrintDriver(_comport);
@@ -129,16 +131,26 @@ namespace POPsAPI.Common
                         _basmodel.Add(ConnectedPort, posModel);
                     }
 
-                    // The group moves to the new key only when that key is still free; otherwise
-                    // both groups remain.
-                    if (!_retsl.ContainsKey(ConnectedPort) && _retsl.ContainsKey(_cukey))
+                    // The group moves to the new key; when that key already has items, both
+                    // groups are joined under it.
+                    if (ConnectedPort != _cukey && _retsl.ContainsKey(_cukey))
                     {
                         ArrayList newArray = _retsl.OfType<DictionaryEntry>().Where(m => m.Key.ToString() == _cukey).Select(m => m.Value).Cast<ArrayList>().FirstOrDefault();
-                        _retsl.Add(ConnectedPort, newArray);
+                        if (_retsl.ContainsKey(ConnectedPort))
+                            ((ArrayList)_retsl[ConnectedPort]).AddRange(newArray);
+                        else
+                            _retsl.Add(ConnectedPort, newArray);
                         _retsl.Remove(_cukey);
                     }
                 }
-                if (isPrint)
+                if (isPrint && !_printPorts.Contains(_comport))
+                {
+                    _printPorts.Add(_comport);
+                }
+            }
+            foreach (string _comport in _printPorts)
+            {
+                if (_retsl.ContainsKey(_comport))
                 {
                     // The print timer is paused while this group prints and restarted afterwards;
                     // an exception inside the print call leaves it stopped.
