@@ -18,8 +18,6 @@ namespace POPsAPI.Common {
     public partial class OrdCommon {
         public POSForm MyForm;
         BackgroundWorker bWorker;
-        private List<string[]> arrayList;
-        string SaleDate, CheckNumber, CustEmail, EmailTitle;
 
         private const string SURCHARGE_MANUAL_PRICE = "T1000";
 
@@ -557,8 +555,8 @@ SELECT COUNT(*) FROM ORDER_DEL WHERE SALEDATE=@saledate AND CHECK_NO=@check_no
         }
 
         /// <summary>
-        /// Stores the arguments in fields that the worker reads, then starts it. The method returns
-        /// before the PDF is built or sent.
+        /// Hands the arguments to a new worker and starts it. The method returns before the PDF is
+        /// built or sent.
         /// </summary>
         public void BillToEmail(List<string[]> arr,string saledate, string check_num, string CustomerEmail, string Title)
         {
@@ -567,12 +565,7 @@ SELECT COUNT(*) FROM ORDER_DEL WHERE SALEDATE=@saledate AND CHECK_NO=@check_no
             bWorker.DoWork += BWorker_DoWork;
             bWorker.RunWorkerCompleted += BWorker_RunWorkerCompleted;
 
-            arrayList = arr;
-            SaleDate = saledate;
-            CheckNumber = check_num;
-            CustEmail = CustomerEmail;
-            EmailTitle = Title;
-            bWorker.RunWorkerAsync();
+            bWorker.RunWorkerAsync(new object[] { arr, saledate, check_num, CustomerEmail, Title });
 
         }
 
@@ -581,12 +574,15 @@ SELECT COUNT(*) FROM ORDER_DEL WHERE SALEDATE=@saledate AND CHECK_NO=@check_no
         /// Disposes the worker once a run has finished.
         /// </summary>
         private void BWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            bWorker.Dispose();;
+            ((BackgroundWorker)sender).Dispose();
         }
 
         private readonly object WorkerLock = new object();
 
         private void BWorker_DoWork(object sender, DoWorkEventArgs e) {
+            object[] args = (object[])e.Argument;
+            List<string[]> arrayList = (List<string[]>)args[0];
+            string SaleDate = (string)args[1], CheckNumber = (string)args[2], CustEmail = (string)args[3], EmailTitle = (string)args[4];
             // The lock keeps two email runs from building and sending at the same time.
             lock (WorkerLock) {
 
