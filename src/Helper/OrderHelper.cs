@@ -155,11 +155,11 @@ namespace POPsAPI.Helper
         {
             try
             {
-                // cancelSno is fixed at "0", so the submenu branch never runs and only parent rows
-                // add orders. A submenu row is silently skipped.
+                // cancelSno is fixed at "0". A row with a parent code that is not the parent row
+                // itself is collected as a submenu item.
                 string cancelSno = "0";
                 bool isEdit = false;
-                if (!string.IsNullOrEmpty(sNo) && !cancelSno.Equals("0") && !string.IsNullOrEmpty(pItemCode))
+                if (!string.IsNullOrEmpty(sNo) && !string.IsNullOrEmpty(pItemCode) && !(lNo.Equals("0") && itemCode.Equals(pItemCode)))
                 {
                     var subMenu = new SubMenuItem(sNo, cancelSno, lNo, pItemCode, itemCode, itemName);
                     subMenu.IsEdit = isEdit;
