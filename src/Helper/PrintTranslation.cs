@@ -37,7 +37,12 @@ namespace POPsAPI.Helper
             // The column name comes straight from the POS row, and only the word value is
             // quote-escaped. With no matching row the query yields an empty string, and the input
             // word is returned.
-            string translatedWord = ZENMETOR.Util.clsDBProcess.DBSelect(string.Format("select {0} From LANGUAGE where {0} = N'{1}'", CurrentPOSLanguage, escapedWord), true);
+            string primaryLanguage = CurrentPOSLanguage;
+            string secondLanguage = Current2ndPOSLanguage;
+            string condition = string.IsNullOrEmpty(secondLanguage)
+                ? string.Format("{0} = N'{1}'", primaryLanguage, escapedWord)
+                : string.Format("({0} = N'{1}' OR {2} = N'{1}')", primaryLanguage, escapedWord, secondLanguage);
+            string translatedWord = ZENMETOR.Util.clsDBProcess.DBSelect(string.Format("select {0} From LANGUAGE where {1}", primaryLanguage, condition), true);
 
             if (translatedWord != "")
                 return translatedWord;
