@@ -81,7 +81,7 @@ namespace POPsAPI.Helper
             {
                 // Several cultures share one currency, so duplicates are skipped. The result is a
                 // distinct ISO code list sorted with the default string comparer.
-                RegionInfo rInfo = new RegionInfo(cInfo.LCID);
+                RegionInfo rInfo = new RegionInfo(cInfo.Name);
                 if (!currency.Contains(rInfo.ISOCurrencySymbol))
                 {
                     currency.Add(rInfo.ISOCurrencySymbol);
@@ -1029,16 +1029,19 @@ namespace POPsAPI.Helper
 
             StringBuilder sql = new StringBuilder();
             // The UpdateLog_ORDER_H trigger is switched off around this update so that the
-            // recalculation does not write a log row. The three statements go in one batch, so
-            // ENABLE must stay the last statement; if the UPDATE fails, whether the trigger is
-            // re-enabled depends on how the batch aborts.
+            // recalculation does not write a log row. The statements run in one transaction with
+            // XACT_ABORT on, so a failing UPDATE rolls back the DISABLE as well, and other
+            // sessions wait on the table until the trigger is enabled again.
+            sql.AppendLine("SET XACT_ABORT ON;");
+            sql.AppendLine("BEGIN TRAN;");
             sql.AppendLine("ALTER TABLE ORDER_H DISABLE TRIGGER UpdateLog_ORDER_H;");
 
-            // Diferenca is interpolated with the current culture's ToString. A culture that uses a
-            // comma as the decimal separator therefore sends a value like '1,5' to the database.
-            sql.AppendLine($"UPDATE ORDER_H SET TABLE_CHARGE='{Diferenca}' WHERE TAB_CODE='{EscapeSql(Cs.TABCODE)}' AND SALEDATE='{EscapeSql(Cs.SALEDATE)}' AND CHECK_NO='{EscapeSql(Cs.CHECKNO)}'");
+            // Diferenca is formatted with the invariant culture, so the decimal separator sent to
+            // the database is always a point.
+            sql.AppendLine($"UPDATE ORDER_H SET TABLE_CHARGE='{Diferenca.ToString(CultureInfo.InvariantCulture)}' WHERE TAB_CODE='{EscapeSql(Cs.TABCODE)}' AND SALEDATE='{EscapeSql(Cs.SALEDATE)}' AND CHECK_NO='{EscapeSql(Cs.CHECKNO)}'");
 
             sql.AppendLine("ALTER TABLE ORDER_H ENABLE TRIGGER UpdateLog_ORDER_H;");
+            sql.AppendLine("COMMIT TRAN;");
 
             ZENMETOR.Util.clsDBProcess.DBExec(sql.ToString(), true);
         }
