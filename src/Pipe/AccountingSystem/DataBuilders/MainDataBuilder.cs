@@ -58,7 +58,7 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
 
             invoice.Date = saleAccounting.Date;
             invoice.InvoiceNumber = saleAccounting.InvoiceRef;
-            invoice.CustomerCode = row["CUSTOMER_CODE"]?.ToString() ?? "10000000";
+            invoice.CustomerCode = row["CUSTOMER_CODE"] is DBNull ? "10000000" : row["CUSTOMER_CODE"]?.ToString() ?? "10000000";
             invoice.Memo = $"Created By {(!string.IsNullOrWhiteSpace(row["SERVER_EMPCODE"]?.ToString()) ? ZENMETOR.Util.clsUtil.getempname(row["SERVER_EMPCODE"]?.ToString()) : "")}";
             // LastUpdate is the latest date among the sale's payment records.
             invoice.LastUpdate = SalesRepository.GetSaleAcMaxDate(saleAccounting.SaleID);
@@ -452,8 +452,9 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
                 if (substractor.Amount != null)
                 {
                     // Sizes are compared, not signed values. An original of 12.00 with a refund of
-                    // -4.00 leaves 8.00; the result goes negative if the refund is larger.
-                    double amount = Math.Abs(line.Amount.Value) - Math.Abs(substractor.Amount.Value); //Final amount after substract;
+                    // -4.00 leaves 8.00; the result keeps the original's sign and flips it if the
+                    // refund is larger.
+                    double amount = (line.Amount.Value < 0 ? -1 : 1) * (Math.Abs(line.Amount.Value) - Math.Abs(substractor.Amount.Value)); //Final amount after substract;
 
                     line.Qty = Math.Abs(line.Qty.HasValue ? line.Qty.GetValueOrDefault() : 0);
                     line.Amount = ToControllerFraction(amount);
