@@ -149,8 +149,8 @@ namespace POPsAPI.Repositories
             sb.AppendLine($"CASE WHEN OD.QTY<0 THEN N'{clsConfig.getmsg(1736)}' WHEN OD.QTY>0 THEN N'{clsConfig.getmsg(6618)}' END END END");
             sb.AppendLine("ELSE");
             // The item-swap test applies only when both line numbers are positive. When it fails,
-            // its inner CASE yields null, and the later WHEN branches are not tried.
-            sb.AppendLine($"CASE WHEN OD.LNO>0 AND L.LNO> 0 THEN CASE WHEN OD.ITEM_SUBMENU<>L.ITEM_SUBMENU THEN N'{clsConfig.getmsg(6621)} ' + OI.NAME1 + N' To ' + NI.NAME1 END");
+            // the later WHEN branches are tried.
+            sb.AppendLine($"CASE WHEN OD.LNO>0 AND L.LNO> 0 AND OD.ITEM_SUBMENU<>L.ITEM_SUBMENU THEN N'{clsConfig.getmsg(6621)} ' + OI.NAME1 + N' To ' + NI.NAME1");
             sb.AppendLine($"WHEN OD.QTY<>L.QTY THEN N'{clsConfig.getmsg(6623)}'");
             sb.AppendLine($"WHEN OD.PRICE<>L.PRICE THEN N'{clsConfig.getmsg(6624)}'");
             // Paid detail rows compare the selling price against the logged PRICE column. Unpaid
@@ -185,7 +185,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine($"CASE WHEN SUBSTRING(OD.OLD_LINK,0,5) IS NOT NULL THEN N'{clsConfig.getmsg(6617)} ' + NL.[NAME] ELSE ");
             sb.AppendLine($"CASE WHEN OD.QTY<0 THEN N'{clsConfig.getmsg(1736)}' WHEN OD.QTY>0 THEN N'{clsConfig.getmsg(6618)}' END END END ");
             sb.AppendLine("ELSE ");
-            sb.AppendLine($"CASE WHEN OD.LNO>0 AND L.LNO> 0 THEN CASE WHEN OD.ITEM_SUBMENU<>L.ITEM_SUBMENU THEN N'{clsConfig.getmsg(6621)} ' + OI.NAME1 + N' To ' + NI.NAME1 END");
+            sb.AppendLine($"CASE WHEN OD.LNO>0 AND L.LNO> 0 AND OD.ITEM_SUBMENU<>L.ITEM_SUBMENU THEN N'{clsConfig.getmsg(6621)} ' + OI.NAME1 + N' To ' + NI.NAME1");
             sb.AppendLine($"WHEN OD.QTY<>L.QTY THEN N'{clsConfig.getmsg(6623)}'");
             sb.AppendLine($"WHEN OD.PRICE<>L.PRICE THEN N'{clsConfig.getmsg(6624)}'");
             if (payStatus == PayStatusEnum.Paid)
@@ -246,15 +246,15 @@ namespace POPsAPI.Repositories
             sb.AppendLine("L.PRICE,L.SPRICE,L.MPRICE,L.DC_AMT,L.DC_BAS,L.DC_Auth,L.OLD_LINK,L.BUSI_TYPE,L.CANCEL_SNO,L.HOLDTIME,L.REG_EMPCODE,");
             sb.AppendLine("L.REG_DATE,L.TM_CODE,L.SEAT_NO,L.ItemSize,L.SizePrice,L.IsEntertainer,L.SALEMAN,");
             sb.AppendLine("dbo.F_GETEMPNAME(L.REG_EMPCODE) EmpName,OI.NAME1 ItemName,B.[NAME] MenuSize,L.ChangeID,");
-            // This is the reverse of the current-details test. When an earlier version exists, the
-            // row takes the move or quantity label. Only the ELSE branch runs the field-by-field
+            // This mirrors the current-details test. When no earlier version exists, the row takes
+            // the move or quantity label. Only the ELSE branch runs the field-by-field
             // comparisons.
-            sb.AppendLine("CASE WHEN D.ITEM_SUBMENU IS NOT NULL THEN ");
+            sb.AppendLine("CASE WHEN D.ITEM_SUBMENU IS NULL THEN ");
             sb.AppendLine($"CASE WHEN SUBSTRING(D.OLD_LINK,0,5) IS NOT NULL THEN N'{clsConfig.getmsg(6617)} ' + NT.[NAME] ELSE");
             sb.AppendLine($"CASE WHEN SUBSTRING(L.OLD_LINK,0,5) IS NOT NULL THEN N'{clsConfig.getmsg(6617)} ' + OT.[NAME] ELSE");
-            sb.AppendLine($"CASE WHEN L.QTY<0 THEN N'{clsConfig.getmsg(1736)}' WHEN D.QTY>0 THEN N'{clsConfig.getmsg(6618)}' END END END ");
+            sb.AppendLine($"CASE WHEN L.QTY<0 THEN N'{clsConfig.getmsg(1736)}' WHEN L.QTY>0 THEN N'{clsConfig.getmsg(6618)}' END END END ");
             sb.AppendLine("ELSE");
-            sb.AppendLine($"CASE WHEN L.LNO>0 AND D.LNO> 0 THEN CASE WHEN L.ITEM_SUBMENU<>D.ITEM_SUBMENU THEN N'{clsConfig.getmsg(6621)} ' + OI.NAME1 + N' {clsConfig.getmsg(6622)} ' + NI.NAME1 END");
+            sb.AppendLine($"CASE WHEN L.LNO>0 AND D.LNO> 0 AND L.ITEM_SUBMENU<>D.ITEM_SUBMENU THEN N'{clsConfig.getmsg(6621)} ' + OI.NAME1 + N' {clsConfig.getmsg(6622)} ' + NI.NAME1");
             sb.AppendLine($"WHEN L.QTY<>D.QTY THEN N'{clsConfig.getmsg(6623)}'");
             sb.AppendLine($"WHEN L.PRICE<>D.PRICE THEN N'{clsConfig.getmsg(6624)}'");
             sb.AppendLine($"WHEN L.SPRICE<>D.SPRICE THEN N'{clsConfig.getmsg(6625)}'");
@@ -275,10 +275,9 @@ namespace POPsAPI.Repositories
             sb.AppendLine($"WHEN SUBSTRING(L.OLD_LINK,0,5) IS NOT NULL THEN N'{clsConfig.getmsg(6617)} ' + LT.[NAME] ELSE N'{clsConfig.getmsg(6618)}' END END AS [Status]");
             sb.AppendLine("FROM  ORDER_D_LOG L");
             sb.AppendLine("LEFT JOIN BAS_D B ON B.BASH_CODE+CONVERT(varchar,B.BASD_CODE)=L.ItemSize");
-            // Each log line is matched to every earlier log version of the same item on the check,
-            // not just the previous one. An item logged three times therefore yields three rows
-            // for its latest version.
-            sb.AppendLine("LEFT JOIN ORDER_D_LOG D ON D.SALEDATE=L.SALEDATE AND D.CHECK_NO=L.CHECK_NO AND D.ITEM_SUBMENU=L.ITEM_SUBMENU AND D.ChangeID<L.ChangeID");
+            // Each log line is matched only to the latest earlier log version of the same item on
+            // the check, so each log version yields one row.
+            sb.AppendLine("LEFT JOIN ORDER_D_LOG D ON D.SALEDATE=L.SALEDATE AND D.CHECK_NO=L.CHECK_NO AND D.ITEM_SUBMENU=L.ITEM_SUBMENU AND D.ChangeID=(SELECT MAX(X.ChangeID) FROM ORDER_D_LOG X WHERE X.SALEDATE=L.SALEDATE AND X.CHECK_NO=L.CHECK_NO AND X.ITEM_SUBMENU=L.ITEM_SUBMENU AND X.ChangeID<L.ChangeID)");
             sb.AppendLine("LEFT JOIN ITEM OI ON OI.ITEM_CODE=L.ITEM_SUBMENU");
             sb.AppendLine("LEFT JOIN ITEM NI ON NI.ITEM_CODE=D.ITEM_SUBMENU");
             sb.AppendLine("LEFT JOIN TAB OT ON OT.TAB_CODE=L.TAB_CODE");
