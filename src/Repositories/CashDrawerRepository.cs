@@ -17,7 +17,7 @@ namespace POPsAPI.Repositories
             StringBuilder sql = new StringBuilder();
             sql.AppendLine("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, NAME, FILED1 , HIDE, FILED2) ");
             sql.AppendLine(" OUTPUT Inserted.BASD_CODE");
-            sql.AppendLine(string.Format("VALUES ('CB', '{0}', '{1}', {2} , '{3}',{4})", defaultCashDrawerCode, EscapeSql(name), Util.GetValueOrNULL(posID, false), hide ? "1" : "0", Util.GetValueOrNULL(EmpCode, false)));
+            sql.AppendLine(string.Format("VALUES ('CB', '{0}', N'{1}', {2} , '{3}',{4})", defaultCashDrawerCode, EscapeSql(name), Util.GetValueOrNULL(posID, false), hide ? "1" : "0", Util.GetValueOrNULL(EmpCode, false)));
 
             string newCode = clsDBProcess.DBSelect(sql.ToString(), true);
             if (string.IsNullOrWhiteSpace(newCode))
@@ -43,7 +43,7 @@ namespace POPsAPI.Repositories
         {
             StringBuilder sql = new StringBuilder();
             sql.AppendLine("UPDATE BAS_D ");
-            sql.AppendLine(string.Format("SET NAME = '{0}' ", EscapeSql(name)));
+            sql.AppendLine(string.Format("SET NAME = N'{0}' ", EscapeSql(name)));
             sql.AppendLine(string.Format("	, FILED1 = {0} ", Util.GetValueOrNULL(posID, false)));
             sql.AppendLine(string.Format("	, HIDE = {0} ", hide ? "1" : "0")); 
             sql.AppendLine("WHERE BASH_CODE = 'CB' ");
