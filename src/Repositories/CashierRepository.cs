@@ -702,7 +702,8 @@ namespace POPsAPI.Repositories
             sb.AppendLine("");
             #endregion
 
-            clsDBProcess.DBExec(sb.ToString());
+            if (clsDBProcess.DBExec(sb.ToString()) != 0)
+                throw new DataProcessException("Cashier In Failed");
             return new Tuple<string, string>(Hdt, Hno);
         }
 
@@ -2281,8 +2282,10 @@ namespace POPsAPI.Repositories
                         break;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                clsUtil.writecreditlog(Environment.NewLine + "[SETTLEMENT ERROR] - Vancode : " + vanCode + Environment.NewLine + ex.Message);
+                ReturnValue = -1;
             }
             finally
             {
