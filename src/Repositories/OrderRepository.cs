@@ -216,9 +216,9 @@ namespace POPsAPI.Repositories
 
                 var orderH = new Dictionary<string, object>();
                 string tempPayCard = order.PayCard.HasValue ? ((int)order.PayCard.Value).ToString() : "NULL";
-                orderH.Add("TAB_CODE", m_tinfo.tablecode);
-                orderH.Add("SALEDATE", m_tinfo.saledate);
-                orderH.Add("CHECK_NO", m_tinfo.check_num);
+                orderH.Add("TAB_CODE", "'" + m_tinfo.tablecode + "'");
+                orderH.Add("SALEDATE", "'" + m_tinfo.saledate + "'");
+                orderH.Add("CHECK_NO", "'" + m_tinfo.check_num + "'");
                 orderH.Add("PERSON", string.IsNullOrWhiteSpace(m_tinfo.numguest) ? "0" : m_tinfo.numguest);
                 orderH.Add("AMT", inAmt);
                 orderH.Add("TAX", sumtax - m_tinfo.dSurcharge_Tax - m_tinfo.dDelChargeTax);
@@ -305,7 +305,7 @@ namespace POPsAPI.Repositories
                 if (order.OrderType == Order.OrderTypeEnum.Delivery || order.OrderType == Order.OrderTypeEnum.Collection)
                     if (order.IsDelivery)
                     {
-                        sbQuery.AppendLine(string.Format("DELETE FROM ORDER_TAX WHERE SALEDATE = '{0}' AND CHECK_NO = '{1}'", saledate, checkno));
+                        sbQuery.AppendLine(string.Format("DELETE FROM ORDER_TAX WHERE SALEDATE = '{0}' AND CHECK_NO = '{1}' AND TAXTYPE = '2'", saledate, checkno));
 
                         sbQuery.AppendLine("INSERT INTO ORDER_TAX (TAB_CODE, SALEDATE");
                         sbQuery.AppendLine("					 , CHECK_NO, TAXTYPE");
@@ -954,11 +954,11 @@ namespace POPsAPI.Repositories
                 sbQuery.AppendLine("values(");
                 sbQuery.AppendLine("'" + m_tinfo.tablecode + "', '" + m_tinfo.saledate + "', '" + m_tinfo.check_num + "'");
                 sbQuery.AppendLine(", '" + sno + "', '" + lno + "', @tno");
-                sbQuery.AppendLine(", '" + dbItemCode + "', '" + mod.ModifierHCode + "'");
-                sbQuery.AppendLine(", '" + mod.ModifierECode + "', '" + mod.AdditionalCode + "'");
+                sbQuery.AppendLine(", '" + dbItemCode?.Replace("'", "''") + "', '" + mod.ModifierHCode?.ToString().Replace("'", "''") + "'");
+                sbQuery.AppendLine(", '" + mod.ModifierECode?.ToString().Replace("'", "''") + "', '" + mod.AdditionalCode?.ToString().Replace("'", "''") + "'");
                 sbQuery.AppendLine(", " + mod.OverridePrice);
-                sbQuery.AppendLine(", CASE WHEN '" + mod.ModifierHCode + "' = '9999'");
-                sbQuery.AppendLine("        AND '" + mod.ModifierECode + "' = '999999'");
+                sbQuery.AppendLine(", CASE WHEN '" + mod.ModifierHCode?.ToString().Replace("'", "''") + "' = '9999'");
+                sbQuery.AppendLine("        AND '" + mod.ModifierECode?.ToString().Replace("'", "''") + "' = '999999'");
                 sbQuery.AppendLine("        THEN '" + mod.Name?.Replace("'", "''") + "'");
                 sbQuery.AppendLine("        ELSE NULL END )");
                 sbQuery.AppendLine("");
