@@ -91,16 +91,17 @@ namespace POPsAPI.Repositories
             sb.AppendLine("GROUP BY SP.SPROVIDER_CODE");
             sb.AppendLine();
             // When ChargeCollector is 1, the delivery charge is summed from each order's SALE_DEL
-            // row. Otherwise the provider's fixed DelCharge is summed once per joined row. Both
-            // sums, and COUNT(SH.HDATE), run over SALE_AC rows, so an order with two payment lines
-            // counts twice.
-            sb.AppendLine("SELECT ISNULL(SUM(SA.APPAMT/ISNULL(SA.CurrencyConvRate,1)),0) TotalAmount,CASE WHEN SP.ChargeCollector=1 THEN ISNULL(SUM(DL.DEL_CHARGE),0) ELSE ISNULL(SUM(SP.DelCharge),0) END DelCharge,");
-            sb.AppendLine("L.LocalPayment,O.CreditPayment,DP.DebitPayment,COUNT(SH.HDATE) OrdersCount,SP.SPROVIDER_CODE,SP.NAME,");
+            // row. Otherwise the provider's fixed DelCharge is summed once per order. Both sums,
+            // and the order count, take only each order's first kept payment line (F), so an
+            // order with two payment lines counts once.
+            sb.AppendLine("SELECT ISNULL(SUM(SA.APPAMT/ISNULL(SA.CurrencyConvRate,1)),0) TotalAmount,CASE WHEN SP.ChargeCollector=1 THEN ISNULL(SUM(CASE WHEN F.SNO IS NOT NULL THEN DL.DEL_CHARGE END),0) ELSE ISNULL(SUM(CASE WHEN F.SNO IS NOT NULL THEN SP.DelCharge END),0) END DelCharge,");
+            sb.AppendLine("L.LocalPayment,O.CreditPayment,DP.DebitPayment,COUNT(F.SNO) OrdersCount,SP.SPROVIDER_CODE,SP.NAME,");
             sb.AppendLine("SP.[Percentage] [Percent], SP.CashPercent,SP.CreditPercent,SP.DebitPercent,SP.ChargeCollector");
             sb.AppendLine("INTO #Result FROM SALE_H SH");
             sb.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO");
+            sb.AppendLine("LEFT JOIN (SELECT HDATE,HNO,MIN(SNO) SNO FROM SALE_AC WHERE HDATE BETWEEN '" + dateFrom + "' AND '" + dateTo + "' AND ISNULL(CANCEL_SNO, '0') = '0' AND HDATE + HNO + CONVERT(VARCHAR,SNO) NOT IN (SELECT Reciept FROM #ExList) GROUP BY HDATE,HNO) F ON F.HDATE=SA.HDATE AND F.HNO=SA.HNO AND F.SNO=SA.SNO");
             // These are left joins, so a provider with no payments of a kind gets NULL in that
             // column here rather than being dropped.
             sb.AppendLine("LEFT JOIN #LocalPayment L ON L.SPROVIDER_CODE=SP.SPROVIDER_CODE");
@@ -211,13 +212,14 @@ namespace POPsAPI.Repositories
             sb.AppendLine("GROUP BY SP.SPROVIDER_CODE");
             sb.AppendLine();
             // Util.Round supplies the number of decimal places passed to SQL ROUND.
-            sb.AppendLine("SELECT ROUND(ISNULL(SUM(SA.APPAMT/ISNULL(SA.CurrencyConvRate,1)),0)," + Util.Round + ") TotalAmount,CASE WHEN SP.ChargeCollector=1 THEN ISNULL(SUM(DL.DEL_CHARGE),0) ELSE ISNULL(SUM(SP.DelCharge),0) END DelCharge,");
+            sb.AppendLine("SELECT ROUND(ISNULL(SUM(SA.APPAMT/ISNULL(SA.CurrencyConvRate,1)),0)," + Util.Round + ") TotalAmount,CASE WHEN SP.ChargeCollector=1 THEN ISNULL(SUM(CASE WHEN F.SNO IS NOT NULL THEN DL.DEL_CHARGE END),0) ELSE ISNULL(SUM(CASE WHEN F.SNO IS NOT NULL THEN SP.DelCharge END),0) END DelCharge,");
             sb.AppendLine("ROUND(ISNULL(L.LocalPayment,0)," + Util.Round + ") LocalPayment,ROUND(ISNULL(O.CreditPayment,0)," + Util.Round + ") CreditPayment,ROUND(ISNULL(DP.DebitPayment,0)," + Util.Round + ") DebitPayment,");
-            sb.AppendLine("COUNT(SH.HDATE) OrdersCount,SP.SPROVIDER_CODE,SP.NAME");
+            sb.AppendLine("COUNT(F.SNO) OrdersCount,SP.SPROVIDER_CODE,SP.NAME");
             sb.AppendLine("INTO #Result FROM SALE_H SH");
             sb.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO");
+            sb.AppendLine("LEFT JOIN (SELECT HDATE,HNO,MIN(SNO) SNO FROM SALE_AC WHERE HDATE BETWEEN '" + dateFrom + "' AND '" + dateTo + "' AND ISNULL(CANCEL_SNO, '0') = '0' AND HDATE + HNO + CONVERT(VARCHAR,SNO) NOT IN (SELECT Reciept FROM #ExList) GROUP BY HDATE,HNO) F ON F.HDATE=SA.HDATE AND F.HNO=SA.HNO AND F.SNO=SA.SNO");
             sb.AppendLine("LEFT JOIN #LocalPayment L ON L.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN #CreditPayment O ON O.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN #DebitPayment DP ON DP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
