@@ -51,12 +51,12 @@ namespace POPsAPI.Repositories
             sb.AppendLine("INNER JOIN BAS_D FC ON FC.BASH_CODE + CONVERT(varchar, FC.BASD_CODE) = ISNULL(SA.CurrencyCode, 'FC100')");
             sb.AppendLine("JOIN (");
             sb.AppendLine("SELECT HDATE, HNO, LNO, A.ITEM_CODE, (CASE WHEN A.ITEM_CODE = A.ITEM_SUBMENU THEN NAME1 ELSE '  - ' + NAME1 END) AS NAME1");
-            sb.AppendLine(", A.QTY QTY, SPRICE, (A.QTY)*SPRICE MAMT,BD.[NAME] SizeName");
+            sb.AppendLine(", SUM(A.QTY) QTY, SPRICE, (SUM(A.QTY))*SPRICE MAMT,BD.[NAME] SizeName");
             sb.AppendLine("FROM SALE_D A LEFT OUTER JOIN ITEM B ON A.ITEM_SUBMENU = B.ITEM_CODE");
             sb.AppendLine("LEFT JOIN ITEM_SIZE MS ON MS.SizeCode=A.ItemSize");
             sb.AppendLine("LEFT JOIN BAS_D BD ON BD.BASH_CODE+CONVERT(varchar,BD.BASD_CODE)=MS.SizeCode");
             sb.AppendLine("LEFT JOIN BAS_D BF ON BF.BASH_CODE+CONVERT(varchar,BF.BASD_CODE)=B.UNIT");
-            sb.AppendLine("GROUP BY HDATE, HNO, LNO, A.ITEM_CODE, NAME1, SPRICE, A.ITEM_SUBMENU,BD.[NAME],BF.FILED2,A.QTY,SPRICE");
+            sb.AppendLine("GROUP BY HDATE, HNO, LNO, A.ITEM_CODE, NAME1, SPRICE, A.ITEM_SUBMENU,BD.[NAME],BF.FILED2,SPRICE");
             // Lines whose quantities cancel out to zero are left out of the join, so they do not
             // add rows to the receipt.
             sb.AppendLine("HAVING SUM(A.QTY) <> 0");
@@ -170,7 +170,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine("");
 
             SqlCommand cmd = new SqlCommand();
-            cmd.Parameters.AddWithValue("@datefrom_value", SqlDbType.NVarChar).Value = dateFrom;
+            cmd.Parameters.AddWithValue("@datefrom_value", SqlDbType.NVarChar).Value = ReportDateTime(dateFrom).ToString("yyyyMMdd");
             cmd.Parameters.AddWithValue("@dateto_value", SqlDbType.NVarChar).Value = dateTo;
 
             cmd.CommandText = sb.ToString();
