@@ -67,7 +67,7 @@ namespace POPsAPI.Repositories
 			sb.AppendLine(@"ON SD.ITEM_CODE = I.ITEM_CODE ");
 			sb.AppendLine(@"LEFT JOIN REASON_H RH ON SH.HDATE+SH.HNO = RH.HDATE_LINK ");
 			sb.AppendLine(@"LEFT JOIN POS P ON SD.POS_ID = P.POS_ID");
-			sb.AppendLine(@"LEFT JOIN ORDER_CANCEL OCC ON OCC.TAB_CODE+OCC.SALEDATE+OCC.CHECK_NO = SH.CHECK_LINK");
+			sb.AppendLine(@"LEFT JOIN (SELECT TAB_CODE+SALEDATE+CHECK_NO AS CANCEL_LINK, MAX(CANCEL_DATE) AS CANCEL_DATE FROM ORDER_CANCEL GROUP BY TAB_CODE+SALEDATE+CHECK_NO) OCC ON OCC.CANCEL_LINK = SH.CHECK_LINK");
 			sb.AppendLine(@"WHERE SH.HDATE BETWEEN @datefrom");
 			sb.AppendLine(@"AND @dateto");
 			// Only lines with a negative quantity are reported from sales; positive lines are
@@ -172,9 +172,8 @@ namespace POPsAPI.Repositories
 						if (dr["SALE_DID"].ToString() == "0")
 							continue;
 						dcdesc = "Manual Item Discount";
-						// This reads dc_amt from the first DC999 row of the same check, not from
-						// the current row.
-						dcamt = clsDBProcess.DBSelect($"select dc_amt from sale_dc where BAS_DC = 'DC999' AND HDATE='{dr["HDATE"]}' and HNO='{dr["HNO"]}'", true);
+						// The amount is read from the current row.
+						dcamt = dr["DC_AMT"].ToString();
 					}
 					else if (dr["BAS_DC"].ToString() == "DC000")
 					{
@@ -376,15 +375,16 @@ namespace POPsAPI.Repositories
             StringBuilder sb = new StringBuilder();
 
             // Opening counts are CLOSE_TYPE 0; TotalCashUnitOutRep reads the closing counts,
-            // CLOSE_TYPE 1. Rows are matched by HNO and CASHBOX only, not by date.
+            // CLOSE_TYPE 1. Rows are matched by HDATE, HNO and CASHBOX.
             sb.AppendLine("SELECT * FROM CASHIER_CASHUNIT");
             sb.AppendLine("WHERE CASHIER_TYPE = 'S'");
             sb.AppendLine(" AND HNO = @hno");
+            sb.AppendLine(" AND HDATE = @hdate");
             sb.AppendLine(" AND CASHBOX = @cashbox");
             sb.AppendLine(" AND CLOSE_TYPE = 0");
 
             SqlCommand cm = new SqlCommand();
-            // @round and @hdate are bound but the query text uses neither.
+            // @round is bound but the query text does not use it.
             cm.Parameters.AddWithValue("@round", SqlDbType.Int).Value = Convert.ToInt32(clsConfig.codevals("FM101", 3));
             cm.Parameters.AddWithValue("@hdate", hdate_from);
             cm.Parameters.AddWithValue("@hno", hno);
@@ -422,6 +422,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine("SELECT * FROM CASHIER_CASHUNIT");
             sb.AppendLine("WHERE CASHIER_TYPE = 'S'");
             sb.AppendLine(" AND HNO = @hno");
+            sb.AppendLine(" AND HDATE = @hdate");
             sb.AppendLine(" AND CASHBOX = @cashbox");
             sb.AppendLine(" AND CLOSE_TYPE = 1");
 
@@ -448,6 +449,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine("SELECT Unit, Qty, SUM(Unit*Qty) AS Amount FROM CASHIER_FOREIGNCASHUNIT");
             sb.AppendLine("WHERE CASHIER_TYPE = 'S'");
             sb.AppendLine(" AND HNO = @hno");
+            sb.AppendLine(" AND HDATE = @hdate");
             sb.AppendLine(" AND CASHBOX = @cashbox");
             // Every non-opening count type is included here, not only CLOSE_TYPE 1.
             sb.AppendLine(" AND CLOSE_TYPE <> 0");
