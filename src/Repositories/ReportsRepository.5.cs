@@ -255,7 +255,7 @@ namespace POPsAPI.Repositories
             }
 
             report.ForeignCashDetails = CashierOutForeignCurrencies(hdate, hno, cashbox);
-            double foreignUnitCash = clsUtil.str2float(clsDBProcess.DBSelect(string.Format("SELECT ISNULL(SUM(FC.Cash/CONVERT(float,B.FILED1)),0) FROM CASHIER_FOREIGNCASHUNIT FC LEFT JOIN BAS_D B ON B.BASH_CODE+CONVERT(VARCHAR,B.BASD_CODE)=FC.Currency WHERE HDATE='{0}' AND HNO='{1}' AND CASHBOX='{2}'", sqlDate, sqlNo, sqlCashbox), true));
+            double foreignUnitCash = clsUtil.str2float(clsDBProcess.DBSelect(string.Format("SELECT ISNULL(SUM(FC.Cash/CONVERT(float,B.FILED1)),0) FROM CASHIER_FOREIGNCASHUNIT FC LEFT JOIN BAS_D B ON B.BASH_CODE+CONVERT(VARCHAR,B.BASD_CODE)=FC.Currency WHERE HDATE='{0}' AND HNO='{1}'{2}", sqlDate, sqlNo, string.IsNullOrEmpty(cashbox) ? string.Empty : " AND CASHBOX='" + sqlCashbox + "'"), true));
             double foreignCashOut = report.ForeignCashDetails.Sum(m => m.CashOut / m.currency.ConvRate) + foreignUnitCash;
             report.CashOutAmt += foreignCashOut;
             report.CashRegister = report.cashinamt + report.CashTotal + report.CashPayIn - report.CashPayOut + report.CharityAmt + report.CashCollections;
@@ -294,7 +294,7 @@ namespace POPsAPI.Repositories
             StringBuilder sbSql = new StringBuilder();
             sbSql.AppendLine("SELECT SH.HDATE,SD.TAXRATE*100 TAXRATE,(SELECT FILED1 FROM BAS_D WHERE BASH_CODE = 'CF' AND BASD_CODE = '101') Account,InvNo,SH.VAT AS TotalAmt,'Debit' AS TranType,TaxNo ");
             sbSql.AppendLine("FROM SAH SH");
-            sbSql.AppendLine("INNER JOIN SAD SD ON SD.HDATE=SH.HDATE AND SD.HTYPE=SH.HTYPE");
+            sbSql.AppendLine("INNER JOIN SAD SD ON SD.HDATE=SH.HDATE AND SD.HNO=SH.HNO AND SD.HTYPE=SH.HTYPE");
             sbSql.AppendLine("INNER JOIN CUSTOMER C ON C.CUSTOMER_CODE=SH.CUSTOMER_CODE");
             sbSql.AppendLine("WHERE SH.HDATE BETWEEN '" + ReportDateTime(From).ToString("yyyyMMdd") + "' AND '" + ReportDateTime(To).ToString("yyyyMMdd") + "' AND SH.HTYPE='23'");
             if (!string.IsNullOrEmpty(InvNo)) { sbSql.AppendLine("AND InvNo LIKE '" + sqlInvNo + "%'"); }
