@@ -17,7 +17,7 @@ namespace POPsAPI.Repositories
         {
             var sb = new StringBuilder();
 
-            sb.AppendLine("SELECT SH.REG_DATE AS DATE, SH.SPROVIDER_CODE AS EMPCODE, SV.NAME AS EMPNAME ");
+            sb.AppendLine("SELECT SH.HDATE AS DATE, SH.SPROVIDER_CODE AS EMPCODE, SV.NAME AS EMPNAME ");
             sb.AppendLine(", (CASE WHEN SA.PAY_TYPE = 'PY100' THEN N'CASH' ");
             sb.AppendLine(string.Format("\t\tWHEN SA.PAY_TYPE = 'PY101' THEN N'{0}' ", clsConfig.getmsg(5198)));
             sb.AppendLine(string.Format("\t\tWHEN SA.PAY_TYPE = 'PY102' THEN N'{0}' ", clsConfig.getmsg(1586)));
@@ -59,7 +59,7 @@ namespace POPsAPI.Repositories
                 sb.AppendLine(" AND SH.SPROVIDER_CODE = @employee_code ");
             }
 
-            sb.AppendLine("GROUP BY SH.REG_DATE, SH.SPROVIDER_CODE, SA.PAY_TYPE, SV.NAME ");
+            sb.AppendLine("GROUP BY SH.HDATE, SH.SPROVIDER_CODE, SA.PAY_TYPE, SV.NAME ");
             sb.AppendLine("ORDER BY EMPNAME, PAY_TYPE ");
             sb.AppendLine(" ");
             // This second SELECT adds one 'TOTAL' row per employee and business date. The caller
@@ -108,7 +108,7 @@ namespace POPsAPI.Repositories
             // because the REG_DATE and employee filters are optional.
             cmd.Parameters.AddWithValue("@datefrom", SqlDbType.VarChar).Value = ReportDateTime(From).ToString("yyyyMMdd");
             cmd.Parameters.AddWithValue("@dateto", SqlDbType.VarChar).Value = ReportDateTime(To).ToString("yyyyMMdd");
-            cmd.Parameters.AddWithValue("@employee_code", SqlDbType.VarChar).Value = ServiceProvider;
+            cmd.Parameters.AddWithValue("@employee_code", SqlDbType.VarChar).Value = (object)ServiceProvider ?? DBNull.Value;
             cmd.Parameters.AddWithValue("@regfrom", SqlDbType.VarChar).Value = From;
             cmd.Parameters.AddWithValue("@regto", SqlDbType.VarChar).Value = To;
 
