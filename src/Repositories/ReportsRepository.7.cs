@@ -202,11 +202,9 @@ namespace POPsAPI.Repositories
 
             if (!string.IsNullOrEmpty(InvNo))
             {
-                // Here InvNo is read as a full receipt number in the header's dashed form:
-                // characters 1 to 8, then 10 to 14, which skips the dash. The header query above
-                // uses the same value as a prefix of characters 9 onward, so a single input only
-                // satisfies both filters when it is given in the dashed form.
-                objSelectQuery.AppendLine(" AND SH.CHECK_LINK = (SUBSTRING(@receipt_no, 1, 8) + SUBSTRING(@receipt_no, 10, 5)) ");
+                // Here InvNo is read the same way as in the header query above: as a prefix of
+                // characters 9 onward, so a single input filters both result sets alike.
+                objSelectQuery.AppendLine(" AND SUBSTRING(SH.CHECK_LINK, 9, 5) LIKE @invno + '%' ");
             }
 
             objSelectQuery.AppendLine("AND SD.HDATE BETWEEN @datefrom AND @dateto ");
