@@ -221,9 +221,9 @@ namespace POPsAPI.Repositories
 
                 DataTable dtproc = new DataTable();
                 bool err = false;
-                // If the procedure call fails or returns no row, the check is skipped silently: no
-                // shortage row, receipt, notification or summary entry is made for it, and the
-                // loop moves on.
+                // If the procedure call fails or returns no row, no shortage row, receipt,
+                // notification or summary entry is made for the check, and the method returns
+                // false.
                 if (Util.clsDBProcess.DBSelect(cmd, dtproc) == 0 &&
                     dtproc.Rows.Count > 0)
                 {
@@ -294,6 +294,11 @@ namespace POPsAPI.Repositories
                     }
 
                     hnoAndDates.Add(new KeyValuePair<string, string>(hdate, HNO));
+                }
+                else
+                {
+                    Util.clsUtil.writeerrlog("Process failed.. unable to run the Procedure... ");
+                    return new Tuple<bool, List<Bitmap>>(false, null);
                 }
             }
 
@@ -375,7 +380,7 @@ namespace POPsAPI.Repositories
                     sb.AppendLine(", (SELECT C.LASTNAME FROM CUSTOMER C WHERE C.CUSTOMER_CODE = H.CUSTOMER_CODE) AS CUSTOMERNAME");
                     // This returns the original sales referenced by the void or refund rows'
                     // REFUND_LINK (an HDATE+HNO key), not the void or refund rows themselves.
-                    sb.AppendLine($"FROM SALE_H H WHERE HDATE+HNO IN ((SELECT REFUND_LINK FROM CTE))");
+                    sb.AppendLine($"FROM SALE_H H WHERE HDATE+HNO IN (SELECT REFUND_LINK FROM CTE)");
                     sb.AppendLine($"AND CAN_INSERT_INTEGRATION = 1");
                     break;
 
