@@ -31,7 +31,7 @@ namespace POPsAPI.Repositories
                 SqlCommand.AppendLine("OUTPUT INSERTED.BASH_CODE + CONVERT(varchar,INSERTED.BASD_CODE)");
                 // New accounts start at PY150; later ones take the highest existing PY code plus
                 // one, so with PY150 and PY151 present the next is PY151+1 = PY152.
-                SqlCommand.AppendLine(string.Format("SELECT 'PY', CASE WHEN MAX(BASD_CODE) < 150 THEN 150 ELSE MAX(BASD_CODE)+1 END, N'{0}',0,N'{1}' FROM BAS_D WHERE BASH_CODE='PY'",Escape(serviceProvider.Name),Escape(serviceProvider.Name)));
+                SqlCommand.AppendLine(string.Format("SELECT 'PY', CASE WHEN ISNULL(MAX(BASD_CODE),0) < 150 THEN 150 ELSE MAX(BASD_CODE)+1 END, N'{0}',0,N'{1}' FROM BAS_D WHERE BASH_CODE='PY'",Escape(serviceProvider.Name),Escape(serviceProvider.Name)));
                 // The account is created before the provider row so its code can be written into
                 // SERVICE_PROVIDER.AccountCode; if the second insert fails, the account row stays.
                 serviceProvider.AccountCode = clsDBProcess.DBSelect(SqlCommand.ToString(), true);         
@@ -157,15 +157,15 @@ namespace POPsAPI.Repositories
             if (From.Length > 10 && To.Length > 10) sb.AppendLine("AND SH.REG_DATE BETWEEN CONVERT(DATETIME,'" + clsUtil.str2datetime(From).ToString("yyyy-MM-dd HH:mm") + "') AND CONVERT(DATETIME,'" + clsUtil.str2datetime(To).ToString("yyyy-MM-dd HH:mm") + "')");
             sb.AppendLine();
             // When ChargeCollector is 1 the delivery charge is summed from SALE_DEL per order;
-            // otherwise the provider's fixed DelCharge is summed once per joined row.
-            sb.AppendLine($"SELECT ROUND(ISNULL(SUM(SA.APPAMT/ISNULL(SA.CurrencyConvRate,1)),0),{Helper.Util.Round}) TotalAmount,CASE WHEN SP.ChargeCollector=1 THEN ISNULL(SUM(DL.DEL_CHARGE),0) ELSE ISNULL(SUM(SP.DelCharge),0) END DelCharge,");
-            sb.AppendLine($"ROUND(@LocalPayment,{Helper.Util.Round}) LocalPayment,ROUND(@CreditPayment,{Helper.Util.Round}) CreditPayment,ROUND(@DebitPayment,{Helper.Util.Round}) DebitPayment,COUNT(SH.HDATE) OrdersCount,SP.SPROVIDER_CODE");
+            // otherwise the provider's fixed DelCharge is counted once per order.
+            sb.AppendLine($"SELECT ROUND(ISNULL(SUM(SA.APPAMT/ISNULL(SA.CurrencyConvRate,1)),0),{Helper.Util.Round}) TotalAmount,CASE WHEN SP.ChargeCollector=1 THEN ISNULL(SUM(DL.DEL_CHARGE),0) ELSE ISNULL(MAX(SP.DelCharge)*COUNT(DISTINCT SH.HDATE+SH.HNO),0) END DelCharge,");
+            sb.AppendLine($"ROUND(@LocalPayment,{Helper.Util.Round}) LocalPayment,ROUND(@CreditPayment,{Helper.Util.Round}) CreditPayment,ROUND(@DebitPayment,{Helper.Util.Round}) DebitPayment,COUNT(DISTINCT SH.HDATE+SH.HNO) OrdersCount,SP.SPROVIDER_CODE");
             // Each aggregate that finds no rows gives NULL, so LocalPayment, CreditPayment and
             // DebitPayment can be NULL while TotalAmount and DelCharge fall back to 0.
             sb.AppendLine("INTO #Result FROM SALE_H SH");
             sb.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
-            sb.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO");
+            sb.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO AND SA.SNO=(SELECT MIN(S2.SNO) FROM SALE_AC S2 WHERE S2.HDATE=SH.HDATE AND S2.HNO=SH.HNO AND ISNULL(S2.CANCEL_SNO, '0') = '0' AND S2.HDATE + S2.HNO + CONVERT(VARCHAR,S2.SNO) NOT IN (SELECT Reciept FROM #ExList))");
             sb.AppendLine($"WHERE SH.HDATE BETWEEN '{fromdate}' AND '{todate}'");
             sb.AppendLine($"AND SP.SPROVIDER_CODE='{Escape(ProviderCode)}'");
             sb.AppendLine("AND ISNULL(SA.CANCEL_SNO, '0') = '0' ");
