@@ -78,8 +78,8 @@ namespace POPsAPI.Repositories
                 var sqlBuilder = new StringBuilder();
                 sqlBuilder.AppendLine("DECLARE @TABG_CODE CHAR(4)");
                 // The new floor code is the current highest code plus one, converted back to
-                // CHAR(4); on an empty TAB_GROUP the MAX is NULL, so the code is NULL too.
-                sqlBuilder.AppendLine("SELECT @TABG_CODE = MAX(TABG_CODE) + 1");
+                // CHAR(4); on an empty TAB_GROUP the code starts at 1.
+                sqlBuilder.AppendLine("SELECT @TABG_CODE = ISNULL(MAX(TABG_CODE), 0) + 1");
                 sqlBuilder.AppendLine("  FROM TAB_GROUP");
                 sqlBuilder.AppendLine("");
                 sqlBuilder.AppendLine("INSERT INTO TAB_GROUP(TABG_CODE, NAME, HIDE, LOCX, LOCY, LOCZ, PICTURE_BACK, GROUP_TYPE)");
@@ -228,13 +228,16 @@ namespace POPsAPI.Repositories
             {
                 #region .. 테이블 보이기를 끈 경우 체크 및 업데이트 / 삭제 ...
                 // A table that already appears in any order or sale header is only hidden, so past
-                // orders and sales keep their table code; a table with no history has its TAB row
-                // deleted outright.
+                // orders and sales keep their table code; a table with no history has its TAB and
+                // TAB_INFORMATION rows deleted outright.
                 sqlBuilder.AppendLine("IF ((SELECT COUNT(*) FROM ORDER_H WHERE TAB_CODE = @table_code)");
                 sqlBuilder.AppendLine("  + (SELECT COUNT(*) FROM SALE_H WHERE TAB_CODE = @table_code)) > 0");
                 sqlBuilder.AppendLine("    UPDATE TAB_INFORMATION SET HIDE = '1' WHERE TAB_CODE = @table_code");
                 sqlBuilder.AppendLine("ELSE");
+                sqlBuilder.AppendLine("BEGIN");
+                sqlBuilder.AppendLine("    DELETE TAB_INFORMATION WHERE TAB_CODE = @table_code");
                 sqlBuilder.AppendLine("    DELETE TAB WHERE TAB_CODE = @table_code");
+                sqlBuilder.AppendLine("END");
                 #endregion
             }
             // The table code is bound for both branches; a null code becomes an empty string,
