@@ -44,8 +44,9 @@ namespace POPsAPI.Senders
                 bool IsSSL = Convert.ToBoolean(config.Rows[0]["FILED7"].ToString());
 
                 // so we need to create Email \o/
-                MailMessage client = new MailMessage();
-                SmtpClient Sending = new SmtpClient(Host);
+                using (MailMessage client = new MailMessage())
+                using (SmtpClient Sending = new SmtpClient(Host))
+                {
 
                 client.From = new MailAddress(Email);
                 client.To.Add(toEmail);
@@ -63,6 +64,7 @@ namespace POPsAPI.Senders
                 Sending.Credentials = new NetworkCredential(Email, Password);
                 Sending.EnableSsl = IsSSL;
                 Sending.Send(client);
+                }
             }
             catch (Exception ex)
             {
