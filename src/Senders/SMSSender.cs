@@ -33,9 +33,9 @@ namespace POPsAPI.Senders
                 strUrl = Url
                 .Replace("{0}", Username)
                 .Replace("{1}", Password) +
-                "&sid=" + title +
-                "&msg=" + message +
-                "&msisdn=" + countryCode + number;
+                "&sid=" + Uri.EscapeDataString(title ?? String.Empty) +
+                "&msg=" + Uri.EscapeDataString(message ?? String.Empty) +
+                "&msisdn=" + Uri.EscapeDataString((countryCode + number) ?? String.Empty);
             }
             else
             {
@@ -43,13 +43,13 @@ namespace POPsAPI.Senders
                 strUrl = Url.Replace("datacoding=0", "datacoding=1" )
                     .Replace("{0}", Username)
                     .Replace("{1}", Password) +
-                    "&sid=" + title +
-                    "&msg=" + message +
-                    "&msisdn=" + countryCode + number;
+                    "&sid=" + Uri.EscapeDataString(title ?? String.Empty) +
+                    "&msg=" + Uri.EscapeDataString(message ?? String.Empty) +
+                    "&msisdn=" + Uri.EscapeDataString((countryCode + number) ?? String.Empty);
 
             }
 
-            WebRequest.Create(strUrl).GetResponse();
+            WebRequest.Create(strUrl).GetResponse().Dispose();
         }
     }
 }
