@@ -1713,9 +1713,9 @@ namespace POPsAPI.Common
                 rsp.Add(DocumentPrinter.GetContent("STR", "", ""));
 
                 DocumentPrinter prt = new DocumentPrinter(string.Format("{0}", clsConfig.GetPORT("R00")), CALDEFEN.clsPOSPrint.PRINTTYPE.USB, "R00");
-                // CF120 position 3 sets the number of copies. A blank or non-numeric value makes
-                // Convert throw, the error is logged and nothing is printed.
-                int prtcnt = Convert.ToInt32(clsConfig.codevals("CF120", 3));
+                // CF120 position 3 sets the number of copies; blank means one. A non-numeric value
+                // makes Convert throw, the error is logged and nothing is printed.
+                int prtcnt = string.IsNullOrEmpty(clsConfig.codevals("CF120", 3)) ? 1 : Convert.ToInt32(clsConfig.codevals("CF120", 3));
                 prt.PrintData(rsp, prtcnt);
                 prt.Dispose();
             }

@@ -180,9 +180,9 @@ namespace POPsAPI.Common
             try
             {
                 DocumentPrinter _receipt = new DocumentPrinter(string.Format("{0}", clsConfig.GetPORT("K04")), clsPOSPrint.PRINTTYPE.LPT, "K04");
-                // The copy count comes from CF120 field 3; Convert.ToInt32 throws on a non-numeric
-                // value, which lands in the catch below and nothing is printed.
-                int nPrintCnt = Convert.ToInt32(clsConfig.codevals("CF120", 3));
+                // The copy count comes from CF120 field 3, one when blank; Convert.ToInt32 throws on
+                // a non-numeric value, which lands in the catch below and nothing is printed.
+                int nPrintCnt = string.IsNullOrEmpty(clsConfig.codevals("CF120", 3)) ? 1 : Convert.ToInt32(clsConfig.codevals("CF120", 3));
                 _receipt.PrintData(arrAddress, nPrintCnt);
                 _receipt.Dispose();
             }
