@@ -116,6 +116,18 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void SecondLayoutPrintsTheItemDiscountOnceAfterTheItem()
+        {
+            Order("40005");
+            Database.Exec("UPDATE BAS_D SET FILED10 = '1' WHERE BASH_CODE = 'CF' AND BASD_CODE = '121'");
+
+            new OrdCommon().MakeOrderBill(Day, "40005", new ArrayList());
+
+            string bill = Spooled("BILL");
+            Assert.Single(bill.Split('\n'), line => line.Contains("Happy hour") && line.Contains("-2.00"));
+        }
+
+        [Fact]
         public void BillImageIsReturnedInsteadOfPrinted()
         {
             Order("40003");

@@ -60,7 +60,7 @@ namespace POPsAPI.Tests
                     DELETE FROM ORDER_H_LOG WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}';
                     DELETE FROM REASON_H WHERE HDATE_LINK = '1601{id.SaleDate}{id.CheckNo}'");
             Database.Exec(@"DELETE FROM ITEM_PRINT WHERE ITEM_CODE IN ('060001', '060002', '060003'); DELETE FROM ITEM WHERE ITEM_CODE IN ('060001', '060002', '060003');
-                DELETE FROM TAB WHERE TAB_CODE = '1601'; DELETE FROM POSUNIT WHERE POS_ID = '01' AND UNITTYPE = 'K06';
+                DELETE FROM TAB WHERE TAB_CODE IN ('1601', '0601'); DELETE FROM POSUNIT WHERE POS_ID = '01' AND UNITTYPE = 'K06';
                 DELETE FROM CUSTOMER_ADDRESS WHERE CUSTOMER_CODE IN (SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE LIKE '555060%');
                 DELETE FROM CUSTOMER_CRM WHERE CUSTOMER_CODE IN (SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE LIKE '555060%');
                 DELETE FROM CUSTOMER WHERE PHONE LIKE '555060%'; DELETE FROM BAS_D WHERE BASH_CODE = 'SM';
@@ -169,6 +169,18 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void OrderKeepsTheLeadingZeroOfItsTableCode()
+        {
+            Database.Exec("DELETE FROM TAB WHERE TAB_CODE = '0601'; INSERT INTO TAB (TAB_CODE, NAME, STATE) VALUES ('0601', 'T6', 0)");
+            Order order = DineIn(Burger());
+            order.TableCode = "0601";
+
+            OrderID id = Place(order, bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
+
+            Assert.Equal("0601", Value($"SELECT TAB_CODE FROM ORDER_H WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'"));
+        }
+
+        [Fact]
         public void ReOrderOpensANewCheck()
         {
             OrderID id = Place(DineIn(Burger()), bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
@@ -253,6 +265,7 @@ namespace POPsAPI.Tests
         [Fact]
         public void DeliveryOrderStoresTheCustomerAddressAndCharge()
         {
+            Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED4) VALUES ('CF', '118', '1')");
             var order = new Order
             {
                 OrderType = Order.OrderTypeEnum.Delivery, IsDelivery = true, TableCode = "1601", ServerEmpCode = "6001", OrderingEmployee = "6001", OverrideAmt = 16,
@@ -262,12 +275,14 @@ namespace POPsAPI.Tests
             };
 
             OrderID id = Place(order, bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
+            Place(order, saledate: id.SaleDate, checkNo: id.CheckNo, bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
 
             string check = $"SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'";
             string customer = Value("SELECT CUSTOMER_CODE FROM CUSTOMER WHERE PHONE = '5550602'");
             Assert.Equal(customer + "|R|3.5000", Value($"SELECT CUSTOMER_CODE + '|' + BUSI_TYPE + '|' + CAST(DEL_CHARGE AS varchar) FROM ORDER_H WHERE {check}"));
             Assert.Equal("12 Oak Ave|Ring twice|3.5000", Value($"SELECT A.Address + '|' + D.DEL_MEMO + '|' + CAST(D.DEL_CHARGE AS varchar) FROM ORDER_DEL D JOIN CUSTOMER_ADDRESS A ON A.ADDRESS_CODE = D.ADDRESS_CODE WHERE D.{check.Replace("AND ", "AND D.")}"));
             Assert.Equal("3.5000", Value($"SELECT CHARGEAMT FROM ORDER_TAX WHERE {check} AND TAXTYPE = '2'"));
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_TAX WHERE {check} AND TAXTYPE = '1'"));
         }
 
         [Fact]
