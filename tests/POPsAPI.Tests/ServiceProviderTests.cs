@@ -90,6 +90,20 @@ namespace POPsAPI.Tests
             Assert.Equal(DBNull.Value, row["CreditPayment"]);
             Assert.Equal(0m, Convert.ToDecimal(row["Settlement"]));
         }
+
+        [Fact]
+        public void PayBalanceCountsAnOrderPaidInTwoPartsOnce()
+        {
+            string code = Provider("Noon", ChargeCollector.Their, 2).SPCode;
+            Database.Exec($"INSERT INTO SALE_H (HDATE, HNO, SPROVIDER_CODE, PAID, PAYCARD) VALUES ('20260521', '0001', '{code}', 0, NULL)");
+            Database.Exec("INSERT INTO SALE_AC (HDATE, HNO, SNO, PAY_TYPE, APPAMT) VALUES ('20260521', '0001', 1, 'PY100', 20), ('20260521', '0001', 2, 'PY100', 10)");
+            Database.Exec("INSERT INTO SALE_DEL (HDATE, HNO, DEL_CHARGE) VALUES ('20260521', '0001', 4)");
+
+            DataRow row = ServiceProviderRepository.ServiceProviderPayBal("20260521", "20260521", code).Rows[0];
+
+            Assert.Equal(1, Convert.ToInt32(row["OrdersCount"]));
+            Assert.Equal(4m, Convert.ToDecimal(row["DelCharge"]));
+        }
             [Fact]
         public void PayBalanceWithTimesKeepsToSalesRegisteredInThoseMinutes()
         {
