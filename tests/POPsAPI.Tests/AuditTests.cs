@@ -75,6 +75,20 @@ namespace POPsAPI.Tests
             Assert.Equal("Added", earlier["Status"]);
         }
 
+        /// <summary>Soup on check 80004 logged at 1, 2 and 3: each version is compared with the one before it.</summary>
+        [Fact]
+        public void EachLoggedVersionOfALineIsComparedWithTheVersionBeforeIt()
+        {
+            Database.Exec("INSERT INTO ORDER_D_LOG (ChangeID, TAB_CODE, SALEDATE, CHECK_NO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, PRICE) VALUES " +
+                          $"(2, '0801', '{Day}', '80004', 1, 0, '080001', '080001', 1, 8), (3, '0801', '{Day}', '80004', 1, 0, '080001', '080001', 2, 8), " +
+                          $"(4, '0801', '{Day}', '80004', 1, 0, '080001', '080001', 3, 8)");
+
+            var versions = AuditRepository.REP_ORDER_DETAILS(Day, Day, PayStatusEnum.Unpaid).Tables["PrevDetails"].Rows.Cast<DataRow>()
+                .Where(r => r["CHECK_NO"].ToString() == "80004").OrderBy(r => (int)r["ChangeID"]);
+
+            Assert.Equal(new[] { "Added", "Qty changed", "Qty changed" }, versions.Select(v => v["Status"].ToString()));
+        }
+
         /// <summary>Sale 0001 was check 80002, whose open version (unpaid) is logged; sale 0002 was never changed.</summary>
         [Fact]
         public void PaidSaleIsMatchedToItsOpenCheckLogThroughTheCheckLinkAndUnchangedSalesAreLeftOut()
