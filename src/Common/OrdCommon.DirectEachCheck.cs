@@ -307,7 +307,7 @@ namespace POPsAPI.Common
                     rsp.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
                     rsp.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(DateTime.Now.ToString(), "POS ID: " + clsUtil.getposid())));
 
-                    //Terminal ID(#VN-008786)
+                    //Terminal ID
                     if (_payinfo.vncode == "VN105")
                     {
                         rsp.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6261") + " : " + _payinfo.BatchNum, clsConfig.getprintmsg("6257") + " #: " + _table.check_num)));
@@ -773,7 +773,7 @@ namespace POPsAPI.Common
                                 PrintDoubleLineInTwoLanguages(rsp, clsConfig.getprintmsg("1594"), " : " + strTotalamt, 2, 1);
                             }
 
-                            // VN-008786 POS(옵션)
+                            // POS(옵션)
                             if (_payinfo.vncode == "VN103" && _payinfo.strcpname == "DEBIT" && _payinfo.Cashback != "")
                             {
                                 rsp.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
@@ -810,7 +810,7 @@ namespace POPsAPI.Common
                             double pp_P_Amount2 = 0;
                             int pp_count2 = PrePay_prt(rsp, _table.saledate, _table.check_num, ref pp_P_Amount2);
 
-                            // 211201 VN-001174 POPS: APPROVAL AMOUNT SEND
+                            // APPROVAL AMOUNT SEND
                             rsp.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
                             // When the processor returned an approved amount string, it is shown
                             // as-is. Otherwise the locally paid amount is shown, formatted.
@@ -869,7 +869,7 @@ namespace POPsAPI.Common
 
                             if (_payinfo.vncode == "VN105")
                             {
-                                //VN-008786 CVV2, AVS 정보 표시
+                                //CVV2, AVS 정보 표시
                                 rsp.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("CVV2 : " + _payinfo.CVV2, "AVS : " + _payinfo.AVS)));
                             }
 
@@ -916,7 +916,7 @@ namespace POPsAPI.Common
                                 }
                             }
 
-                            // VN-006873 출력시 중간의 Faillure TroutID도 출력되는 현상
+                            // 출력시 중간의 Faillure TroutID도 출력되는 현상
                             if (!string.IsNullOrEmpty(_payinfo.strTroutID))
                             {
                                 string TroutID = _payinfo.strTroutID;
@@ -989,7 +989,7 @@ namespace POPsAPI.Common
                             // Step 8-4.
                             rsp.Add(DocumentPrinter.GetContent("STR", "LINE1", ""));
 
-                            //2021.12.01 VN-001174 DCC Cashback 
+                            //DCC Cashback 
                             rsp.Add(DocumentPrinter.GetContent("STR", "", ""));
                             if (_payinfo.dCashback > 0)
                             {
@@ -1052,7 +1052,7 @@ namespace POPsAPI.Common
                                         }
                                         if (!(_payinfo.vncode == "VN103" && _payinfo.CVM == "PIN VERIFIED"))
                                         {
-                                            //Detail Tip Rate를 표기하는 옵션 - #VN-005910
+                                            //Detail Tip Rate를 표기하는 옵션
                                             if (clsConfig.codevals("CF120", 4) == "1")
                                             {
                                                 string percent1 = clsConfig.codevals("CF150", 1);
@@ -1127,7 +1127,7 @@ namespace POPsAPI.Common
                                             rsp.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
                                             rsp.Add(DocumentPrinter.GetContent("FORMAT", "CENTER", ""));
                                             //MX vn-008786
-                                            //2024.02.20 VN-003984-01 NET EPAY 영수증에 Agreement Text 출력안함
+                                            //NET EPAY 영수증에 Agreement Text 출력안함
                                             //반환의 경우 텍스트 변경.
                                             if(_payinfo.vncode == "VN103")
                                             {
@@ -1517,7 +1517,6 @@ namespace POPsAPI.Common
 
                             if (_payinfo.vncode == "VN102")
                             {
-                                //VN-007639
                                 rsp.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6235") + " : ", _payinfo.EntryMethod)));
                             }
                             else

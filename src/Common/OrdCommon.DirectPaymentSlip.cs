@@ -20,7 +20,6 @@ namespace POPsAPI.Common
 	public partial class OrdCommon
 	{
 
-		// PPA140506_I_0
 		public void Direct_MakeSaleBill(string _recno_sno, Boolean bcancel, Models.Enum.PrintTypeEnum _enmPrintType, Models.PAYINFO _payinfo)
 		{
 			// The first 12 characters are the receipt key matched against HDATE + HNO; the rest is
@@ -80,7 +79,7 @@ namespace POPsAPI.Common
 			StringBuilder strSQL = new StringBuilder();
 			strSQL.AppendLine("SELECT dbo.F_GETTABLENAME(TAB_CODE) AS TNAME, BUSI_TYPE ");
 			strSQL.AppendLine(", dbo.F_GETEMPNAME(" + strEmpCode + ") AS EMPNAME, CHECK_LINK, REG_DATE ");
-			// PPA251104_R1.9.6 EMPCODE > strEmpCode 변경
+			// EMPCODE > strEmpCode 변경
 			strSQL.AppendLine("FROM SALE_H ");
 			strSQL.AppendLine("WHERE HDATE + HNO = @recno");
 			strSQL.AppendLine("");
@@ -379,8 +378,8 @@ namespace POPsAPI.Common
 					li.Add(GetContent("STR", "", ""));
 				}
 				//E /# 
-				//#PPA210625_I 베트남 청구서 양식 변경
-				//#PPA210625_R 조건 수정
+				//베트남 청구서 양식 변경
+				//조건 수정
 				if (countrycode == "VN105" || countrycode == "VN103")
 				{
 					li.Add(GetContent("STR", "", ""));
@@ -558,7 +557,7 @@ namespace POPsAPI.Common
 				}
 				else
 				{
-					//#PPA210625_I 베트남 결제방식 추가
+					//베트남 결제방식 추가
 					if (countrycode == "VN106" || countrycode == "VN105" || countrycode == "VN103")
 					{
 						li.Add(GetContent("STR", "ALIGNDOUBLE", Str2Content(strAuthCode + " " + strType + " : ", (clsUtil.str2float(strAppamt) * dSign).ToString(f))));
@@ -568,7 +567,6 @@ namespace POPsAPI.Common
 						li.Add(GetContent("STR", "ALIGNDOUBLE", Str2Content(strType + " : ", (clsUtil.str2float(strAppamt) * dSign).ToString(f))));
 					}
 					// ===========	
-					//#PPA190619 PINK NA 49 대응
 					// 최소 금액 이상만 전표 인쇄
 					bool isMinimumpaid = false;
 					// CF120 position 7 sets a signature threshold. A card amount below it sets
@@ -624,7 +622,7 @@ namespace POPsAPI.Common
 						if (stapp.Length > 12)
 							stapp = strAppNum.Substring(stapp.Length - 12, 12);
 						//#PPA19.6.29 베트남 영수증 BIO-296 추가 START
-						//#PPA210324_R START Case별 분리
+						//Case별 분리
 						if (countrycode == "VN106")
 							li.Add(GetContent("STR", "ALIGNDOUBLE", Str2Content(ZENMETOR.Util.clsConfig.getprintmsg("5896") + " : ", stapp)));
 						else if (countrycode == "VN105")
@@ -635,7 +633,6 @@ namespace POPsAPI.Common
 							li.Add(GetContent("STR", "ALIGNDOUBLE", Str2Content(ZENMETOR.Util.clsConfig.getprintmsg("6243") + " : ", _payinfo.AuthCode)));
 						else
 							li.Add(GetContent("STR", "ALIGNDOUBLE", Str2Content(ZENMETOR.Util.clsConfig.getprintmsg("6244") + " : ", stapp)));
-						//#PPA210324_R END
 						//#PPA19.6.29 베트남 영수증 BIO-296 추가 END
 					}
 
@@ -680,9 +677,8 @@ namespace POPsAPI.Common
 						}
 						li.Add(GetContent("FONT", "FONT1"));
 						li.Add(GetContent("STR", "", ""));
-						// PPA190619 PINK NA 49 대응 START
-						//# PPA190222 AGREEMENT TEXT
-						//PPA210623_R START >> Case별 분리
+						//AGREEMENT TEXT
+						//Case별 분리
 						if (_enmPrintType != Models.Enum.PrintTypeEnum.Refund && isMinimumpaid == false)
 						{
 							li.Add(GetContent("FONT", "FONT1"));
@@ -702,7 +698,6 @@ namespace POPsAPI.Common
 							li.Add(GetContent("FONT", "FONT1"));
 							li.Add(GetContent("STR", "LINE1"));
 						}
-						//PPA210623_E
 						else if (_enmPrintType != Models.Enum.PrintTypeEnum.Refund)
 						{
 							li.Add(GetContent("FORMAT", "CENTER"));
@@ -711,7 +706,6 @@ namespace POPsAPI.Common
 							li.Add(GetContent("FONT", "FONT1"));
 							li.Add(GetContent("STR", "LINE1"));
 						}
-						// PPA190619 PINK NA 49 대응 END
 					}
 					else
 					{
@@ -719,7 +713,7 @@ namespace POPsAPI.Common
 						li.Add(GetContent("STR", "LINE1"));
 					}
 				}
-				//#PPA210623 출력 TIME 베트남 출력 포멧 변경
+				//출력 TIME 베트남 출력 포멧 변경
 				if (countrycode != "VN105" && countrycode != "VN103")
 				{
 					li.Add(GetContent("FONT", "FONT1"));
@@ -727,19 +721,19 @@ namespace POPsAPI.Common
 					li.Add(GetContent("STR", "", ""));
 					li.Add(GetContent("STR", "", ""));
 				}
-				//#PPA210623_NR(VN-MOMO Refund Policy Print_CT-15 4.4.)
+				//VN-MOMO Refund Policy
 				if (countrycode == "VN106" && strType.Substring(0, 4) == "CARD")
 				{
-					//#PPA210623 Refund Policy
+					//Refund Policy
 					li.Add(GetContent("FORMAT", "CENTER"));
 					li.Add(GetContent("STR", "", ""));
 					li.Add(GetContent("STR", "MEMO", strRefundPolicytMsg));
 					li.Add(GetContent("FORMAT", "NEAR"));
 				}
-				//#PPA210623_NR(VN-Netpay Refund Policy Print_CT-15 5.2.)
+				//VN-Netpay Refund Policy
 				if (countrycode == "VN103")
 				{
-					//#PPA210623 Refund Policy
+					//Refund Policy
 					li.Add(GetContent("FORMAT", "CENTER"));
 					li.Add(GetContent("STR", "", ""));
 					li.Add(GetContent("STR", "MEMO", strRefundMsg_NETePay));
@@ -764,7 +758,6 @@ namespace POPsAPI.Common
 			}
 			ds.Dispose();
 		}
-		// PPA140506_I_0
 
 	}
 }

@@ -18,7 +18,6 @@ namespace POPsAPI.Senders
             if (config.Rows.Count == 0)
                 return;
 
-            // v-5.4004 -1
             string Url = config.Rows[0][0]?.ToString();
             string Username = config.Rows[0][1]?.ToString();
             string Password = config.Rows[0][2]?.ToString();
@@ -39,7 +38,6 @@ namespace POPsAPI.Senders
             }
             else
             {
-                // v-5.4004 -1
                 strUrl = Url.Replace("datacoding=0", "datacoding=1" )
                     .Replace("{0}", Username)
                     .Replace("{1}", Password) +
