@@ -954,11 +954,11 @@ namespace POPsAPI.Repositories
                 sbQuery.AppendLine("values(");
                 sbQuery.AppendLine("'" + m_tinfo.tablecode + "', '" + m_tinfo.saledate + "', '" + m_tinfo.check_num + "'");
                 sbQuery.AppendLine(", '" + sno + "', '" + lno + "', @tno");
-                sbQuery.AppendLine(", '" + dbItemCode?.Replace("'", "''") + "', '" + mod.ModifierHCode?.ToString().Replace("'", "''") + "'");
-                sbQuery.AppendLine(", '" + mod.ModifierECode?.ToString().Replace("'", "''") + "', '" + mod.AdditionalCode?.ToString().Replace("'", "''") + "'");
+                sbQuery.AppendLine(", '" + dbItemCode?.Replace("'", "''") + "', '" + mod.ModifierHCode?.Replace("'", "''") + "'");
+                sbQuery.AppendLine(", '" + mod.ModifierECode?.Replace("'", "''") + "', '" + mod.AdditionalCode?.Replace("'", "''") + "'");
                 sbQuery.AppendLine(", " + mod.OverridePrice);
-                sbQuery.AppendLine(", CASE WHEN '" + mod.ModifierHCode?.ToString().Replace("'", "''") + "' = '9999'");
-                sbQuery.AppendLine("        AND '" + mod.ModifierECode?.ToString().Replace("'", "''") + "' = '999999'");
+                sbQuery.AppendLine(", CASE WHEN '" + mod.ModifierHCode?.Replace("'", "''") + "' = '9999'");
+                sbQuery.AppendLine("        AND '" + mod.ModifierECode?.Replace("'", "''") + "' = '999999'");
                 sbQuery.AppendLine("        THEN '" + mod.Name?.Replace("'", "''") + "'");
                 sbQuery.AppendLine("        ELSE NULL END )");
                 sbQuery.AppendLine("");

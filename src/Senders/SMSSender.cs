@@ -34,7 +34,7 @@ namespace POPsAPI.Senders
                 .Replace("{1}", Password) +
                 "&sid=" + Uri.EscapeDataString(title ?? String.Empty) +
                 "&msg=" + Uri.EscapeDataString(message ?? String.Empty) +
-                "&msisdn=" + Uri.EscapeDataString((countryCode + number) ?? String.Empty);
+                "&msisdn=" + Uri.EscapeDataString(countryCode + number);
             }
             else
             {
@@ -43,7 +43,7 @@ namespace POPsAPI.Senders
                     .Replace("{1}", Password) +
                     "&sid=" + Uri.EscapeDataString(title ?? String.Empty) +
                     "&msg=" + Uri.EscapeDataString(message ?? String.Empty) +
-                    "&msisdn=" + Uri.EscapeDataString((countryCode + number) ?? String.Empty);
+                    "&msisdn=" + Uri.EscapeDataString(countryCode + number);
 
             }
 

@@ -58,7 +58,7 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
 
             invoice.Date = saleAccounting.Date;
             invoice.InvoiceNumber = saleAccounting.InvoiceRef;
-            invoice.CustomerCode = row["CUSTOMER_CODE"] is DBNull ? "10000000" : row["CUSTOMER_CODE"]?.ToString() ?? "10000000";
+            invoice.CustomerCode = row["CUSTOMER_CODE"] is DBNull ? "10000000" : row["CUSTOMER_CODE"].ToString();
             invoice.Memo = $"Created By {(!string.IsNullOrWhiteSpace(row["SERVER_EMPCODE"]?.ToString()) ? ZENMETOR.Util.clsUtil.getempname(row["SERVER_EMPCODE"]?.ToString()) : "")}";
             // LastUpdate is the latest date among the sale's payment records.
             invoice.LastUpdate = SalesRepository.GetSaleAcMaxDate(saleAccounting.SaleID);
