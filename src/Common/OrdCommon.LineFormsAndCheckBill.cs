@@ -21,82 +21,82 @@ namespace POPsAPI.Common
         /// </summary>
         public string aligndouble(string _leftstr, string _rightstr, int _maxlength)
         {
-            string a = "";
+            string result = "";
             if (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_rightstr) < _maxlength + 1)
             {
-                int num = _maxlength - clsUtil.GetByteLen(_leftstr) - clsUtil.GetByteLen(_rightstr);
-                string text = "";
-                for (int i = 0; i < num; i++)
+                int padCount = _maxlength - clsUtil.GetByteLen(_leftstr) - clsUtil.GetByteLen(_rightstr);
+                string padding = "";
+                for (int i = 0; i < padCount; i++)
                 {
-                    text += " ";
+                    padding += " ";
                 }
-                a = _leftstr + text + _rightstr;
+                result = _leftstr + padding + _rightstr;
             }
             else
             {
-                a = _leftstr + _rightstr;
-                if (a.Length > _maxlength)
+                result = _leftstr + _rightstr;
+                if (result.Length > _maxlength)
                 {
-                    a = a.Substring(0, _maxlength);
+                    result = result.Substring(0, _maxlength);
                 }
             }
-            return a;
+            return result;
         }
 
         private string aligndouble(string _leftstr, string _strLeftSepar, string _rightstr, int _maxlength)
         {
-            string text = "";
+            string result = "";
             // Arabic layout puts the right string first and the left string last. The separator's
             // characters are reversed so it reads correctly next to the left string.
             if (clsConfig.CFLang == "ARA")
             {
-                char[] array = _strLeftSepar.ToCharArray();
-                StringBuilder stringBuilder = new StringBuilder();
-                for (int i = 0; i < array.Length; i++)
+                char[] separatorChars = _strLeftSepar.ToCharArray();
+                StringBuilder reversedBuilder = new StringBuilder();
+                for (int i = 0; i < separatorChars.Length; i++)
                 {
-                    stringBuilder.Insert(0, array[i]);
+                    reversedBuilder.Insert(0, separatorChars[i]);
                 }
-                string str = stringBuilder.ToString();
+                string reversedSeparator = reversedBuilder.ToString();
                 if (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_rightstr) + clsUtil.GetByteLen(_strLeftSepar) < _maxlength + 1)
                 {
-                    int num = _maxlength - (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_strLeftSepar)) - clsUtil.GetByteLen(_rightstr);
-                    string text2 = "";
-                    for (int j = 0; j < num; j++)
+                    int padCount = _maxlength - (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_strLeftSepar)) - clsUtil.GetByteLen(_rightstr);
+                    string padding = "";
+                    for (int j = 0; j < padCount; j++)
                     {
-                        text2 += " ";
+                        padding += " ";
                     }
-                    text = _rightstr + text2 + str + _leftstr;
+                    result = _rightstr + padding + reversedSeparator + _leftstr;
                 }
                 else
                 {
                     // When they don't fit, no padding is added, and the result is cut by
                     // characters, not bytes.
-                    text = _rightstr + str + _leftstr;
-                    if (text.Length > _maxlength)
+                    result = _rightstr + reversedSeparator + _leftstr;
+                    if (result.Length > _maxlength)
                     {
-                        text = text.Substring(0, _maxlength);
+                        result = result.Substring(0, _maxlength);
                     }
                 }
             }
             else if (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_strLeftSepar) + clsUtil.GetByteLen(_rightstr) < _maxlength + 1)
             {
-                int num2 = _maxlength - (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_strLeftSepar)) - clsUtil.GetByteLen(_rightstr);
-                string text3 = "";
-                for (int k = 0; k < num2; k++)
+                int padCount = _maxlength - (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_strLeftSepar)) - clsUtil.GetByteLen(_rightstr);
+                string padding = "";
+                for (int k = 0; k < padCount; k++)
                 {
-                    text3 += " ";
+                    padding += " ";
                 }
-                text = _leftstr + _strLeftSepar + text3 + _rightstr;
+                result = _leftstr + _strLeftSepar + padding + _rightstr;
             }
             else
             {
-                text = _leftstr + _strLeftSepar + _rightstr;
-                if (text.Length > _maxlength)
+                result = _leftstr + _strLeftSepar + _rightstr;
+                if (result.Length > _maxlength)
                 {
-                    text = text.Substring(0, _maxlength);
+                    result = result.Substring(0, _maxlength);
                 }
             }
-            return text;
+            return result;
         }
 
         /// <summary>
@@ -105,50 +105,50 @@ namespace POPsAPI.Common
         /// </summary>
         private string aligndoubleleft(string _leftstr, string _rightstr, int _maxlength)
         {
-            string empty = string.Empty;
+            string result = string.Empty;
             if (clsConfig.CFLang == "ARA")
             {
                 if (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_rightstr) < _maxlength + 1)
                 {
-                    empty = _leftstr + "  " + _rightstr;
-                    string text = string.Empty;
-                    for (int i = 0; i < _maxlength - empty.Length; i++)
+                    result = _leftstr + "  " + _rightstr;
+                    string padding = string.Empty;
+                    for (int i = 0; i < _maxlength - result.Length; i++)
                     {
-                        text += " ";
+                        padding += " ";
                     }
-                    empty = text + empty;
+                    result = padding + result;
                 }
                 else
                 {
-                    empty = _rightstr + _leftstr;
-                    if (empty.Length > _maxlength)
+                    result = _rightstr + _leftstr;
+                    if (result.Length > _maxlength)
                     {
-                        empty = empty.Substring(0, _maxlength);
+                        result = result.Substring(0, _maxlength);
                     }
                     else
                     {
-                        string text2 = string.Empty;
-                        for (int j = 0; j < _maxlength - empty.Length; j++)
+                        string padding = string.Empty;
+                        for (int j = 0; j < _maxlength - result.Length; j++)
                         {
-                            text2 += " ";
+                            padding += " ";
                         }
-                        empty = text2 + empty;
+                        result = padding + result;
                     }
                 }
             }
             else if (clsUtil.GetByteLen(_leftstr) + clsUtil.GetByteLen(_rightstr) < _maxlength + 1)
             {
-                empty = _leftstr + " " + _rightstr;
+                result = _leftstr + " " + _rightstr;
             }
             else
             {
-                empty = _leftstr + _rightstr;
-                if (empty.Length > _maxlength)
+                result = _leftstr + _rightstr;
+                if (result.Length > _maxlength)
                 {
-                    empty = empty.Substring(0, _maxlength);
+                    result = result.Substring(0, _maxlength);
                 }
             }
-            return empty;
+            return result;
         }
 
         /// <summary>
@@ -158,79 +158,79 @@ namespace POPsAPI.Common
         /// </summary>
         public string RecpForm(string _strMenuName, string _strSPrice, string _strQty, string _strPrice, int _intMaxLength, string _strType)
         {
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
+            int qtyWidth = 0;
+            int priceWidth = 0;
+            int nameWidth = 0;
             if (string.IsNullOrEmpty(_strType))
             {
-                num = 5;
-                num2 = 10;
-                num3 = _intMaxLength - num - num2 * 2;
+                qtyWidth = 5;
+                priceWidth = 10;
+                nameWidth = _intMaxLength - qtyWidth - priceWidth * 2;
             }
             else if (_strType == "S")
             {
-                num = 5;
-                num2 = 10;
-                num3 = _intMaxLength - num - num2 * 2;
+                qtyWidth = 5;
+                priceWidth = 10;
+                nameWidth = _intMaxLength - qtyWidth - priceWidth * 2;
             }
             else if (_strType == "M")
             {
-                num = 0;
-                num2 = 10;
-                num3 = _intMaxLength - num - num2 * 2;
+                qtyWidth = 0;
+                priceWidth = 10;
+                nameWidth = _intMaxLength - qtyWidth - priceWidth * 2;
             }
             else if (_strType == "R")
             {
-                num = 11;
-                num2 = 11;
-                num3 = _intMaxLength - num - num2 * 2;
+                qtyWidth = 11;
+                priceWidth = 11;
+                nameWidth = _intMaxLength - qtyWidth - priceWidth * 2;
             }
             // The length check counts characters, but the padding loop counts bytes. A multibyte
             // value therefore gets fewer spaces.
-            if (_strQty.Length <= num)
+            if (_strQty.Length <= qtyWidth)
             {
-                string text = "";
-                for (int k = clsUtil.GetByteLen(_strQty); k < num; k++)
+                string qtyPadding = "";
+                for (int k = clsUtil.GetByteLen(_strQty); k < qtyWidth; k++)
                 {
-                    text += " ";
+                    qtyPadding += " ";
                 }
-                _strQty = text + _strQty;
+                _strQty = qtyPadding + _strQty;
             }
-            if (_strPrice.Length <= num2)
+            if (_strPrice.Length <= priceWidth)
             {
-                string text2 = "";
-                for (int k = clsUtil.GetByteLen(_strPrice); k < num2; k++)
+                string pricePadding = "";
+                for (int k = clsUtil.GetByteLen(_strPrice); k < priceWidth; k++)
                 {
-                    text2 += " ";
+                    pricePadding += " ";
                 }
                 if (_strType == "M")
                 {
                     // For a modifier line, a zero price is printed as blanks only.
-                    _strPrice = text2 + ((clsUtil.str2float(_strPrice) == 0.0) ? "" : _strPrice);
+                    _strPrice = pricePadding + ((clsUtil.str2float(_strPrice) == 0.0) ? "" : _strPrice);
                 }
                 else
                 {
-                    _strPrice = text2 + _strPrice;
+                    _strPrice = pricePadding + _strPrice;
                 }
             }
-            if (_strSPrice.Length <= num2)
+            if (_strSPrice.Length <= priceWidth)
             {
-                string text3 = "";
-                for (int k = clsUtil.GetByteLen(_strSPrice); k < num2; k++)
+                string sizePricePadding = "";
+                for (int k = clsUtil.GetByteLen(_strSPrice); k < priceWidth; k++)
                 {
-                    text3 += " ";
+                    sizePricePadding += " ";
                 }
-                _strSPrice = text3 + _strSPrice;
+                _strSPrice = sizePricePadding + _strSPrice;
             }
             int byteLen = clsUtil.GetByteLen(_strMenuName);
-            if (byteLen <= num3)
+            if (byteLen <= nameWidth)
             {
-                string text4 = "";
-                for (int i = byteLen; i < num3; i++)
+                string namePadding = "";
+                for (int i = byteLen; i < nameWidth; i++)
                 {
-                    text4 += " ";
+                    namePadding += " ";
                 }
-                _strMenuName += text4;
+                _strMenuName += namePadding;
             }
             else
             {
@@ -238,20 +238,20 @@ namespace POPsAPI.Common
                 // character split at the cut decodes as '?', so trailing '?' marks are trimmed
                 // below. That also drops any '?' that really ended the name.
                 byte[] bytes = Encoding.Default.GetBytes(_strMenuName);
-                byte[] array = new byte[num3];
-                for (int j = 0; j < array.Length; j++)
+                byte[] cutBytes = new byte[nameWidth];
+                for (int j = 0; j < cutBytes.Length; j++)
                 {
-                    array[j] = bytes[j];
+                    cutBytes[j] = bytes[j];
                 }
-                string text5 = Encoding.Default.GetString(array);
-                if (text5.Length > 0 && text5.Substring(text5.Length - 1, 1) == "?")
+                string cutName = Encoding.Default.GetString(cutBytes);
+                if (cutName.Length > 0 && cutName.Substring(cutName.Length - 1, 1) == "?")
                 {
-                    text5 = (text5.TrimEnd(new char[]
+                    cutName = (cutName.TrimEnd(new char[]
                     {
                         '?'
                     }) ?? "");
                 }
-                _strMenuName = text5;
+                _strMenuName = cutName;
             }
             // Output order is name, size price, qty, price. A field already wider than its column
             // is kept at full length.
@@ -264,35 +264,35 @@ namespace POPsAPI.Common
             // For example, at 42 columns qty takes 5, price 10 and the name 27.
             if (clsConfig.CFLang == "ARA")
             {
-                int num = 5;
-                int num2 = 10;
-                int num3 = _maxlength - num - num2;
-                if (_qty.Length <= num)
+                int qtyWidth = 5;
+                int priceWidth = 10;
+                int nameWidth = _maxlength - qtyWidth - priceWidth;
+                if (_qty.Length <= qtyWidth)
                 {
-                    string text = "";
-                    for (int k = _qty.Length; k < num; k++)
+                    string qtyPadding = "";
+                    for (int k = _qty.Length; k < qtyWidth; k++)
                     {
-                        text = " " + text;
+                        qtyPadding = " " + qtyPadding;
                     }
-                    _qty = text + _qty;
+                    _qty = qtyPadding + _qty;
                 }
-                if (_price.Length <= num2)
+                if (_price.Length <= priceWidth)
                 {
-                    string text2 = "";
-                    for (int k = clsUtil.GetByteLen(_price); k < num2; k++)
+                    string pricePadding = "";
+                    for (int k = clsUtil.GetByteLen(_price); k < priceWidth; k++)
                     {
-                        text2 = " " + text2;
+                        pricePadding = " " + pricePadding;
                     }
-                    _price += text2;
+                    _price += pricePadding;
                 }
-                if (clsUtil.GetByteLen(_menuname) <= num3)
+                if (clsUtil.GetByteLen(_menuname) <= nameWidth)
                 {
-                    string text3 = "";
-                    for (int k = clsUtil.GetByteLen(_menuname); k < num3; k++)
+                    string namePadding = "";
+                    for (int k = clsUtil.GetByteLen(_menuname); k < nameWidth; k++)
                     {
-                        text3 = " " + text3;
+                        namePadding = " " + namePadding;
                     }
-                    _menuname = text3 + _menuname;
+                    _menuname = namePadding + _menuname;
                 }
                 else
                 {
@@ -300,7 +300,7 @@ namespace POPsAPI.Common
                     {
                         // Any exception from truncation is swallowed, so an over-long name is
                         // printed as it is.
-                        _menuname = clsUtil.GetByteLen(_menuname, num3);
+                        _menuname = clsUtil.GetByteLen(_menuname, nameWidth);
                     }
                     catch
                     {
@@ -310,38 +310,38 @@ namespace POPsAPI.Common
             }
             else
             {
-                int num4 = 5;
-                int num5 = 10;
-                int num6 = _maxlength - num4 - num5;
-                if (_qty.Length <= num4)
+                int qtyWidth = 5;
+                int priceWidth = 10;
+                int nameWidth = _maxlength - qtyWidth - priceWidth;
+                if (_qty.Length <= qtyWidth)
                 {
-                    string text4 = "";
-                    for (int k = _qty.Length; k < num4; k++)
+                    string qtyPadding = "";
+                    for (int k = _qty.Length; k < qtyWidth; k++)
                     {
-                        text4 += " ";
+                        qtyPadding += " ";
                     }
-                    _qty += text4;
+                    _qty += qtyPadding;
                 }
-                if (clsUtil.GetByteLen(_menuname) <= num6)
+                if (clsUtil.GetByteLen(_menuname) <= nameWidth)
                 {
-                    string text5 = "";
+                    string namePadding = "";
                     // The name must be non-empty here, because Substring(0, 1) sits outside the
                     // try block. A leading tab gets two fewer pad spaces.
                     if (_menuname.Substring(0, 1) == "\t")
                     {
-                        num6 -= 2;
+                        nameWidth -= 2;
                     }
-                    for (int k = clsUtil.GetByteLen(_menuname); k < num6; k++)
+                    for (int k = clsUtil.GetByteLen(_menuname); k < nameWidth; k++)
                     {
-                        text5 += " ";
+                        namePadding += " ";
                     }
-                    _menuname += text5;
+                    _menuname += namePadding;
                 }
                 else
                 {
                     try
                     {
-                        _menuname = clsUtil.GetByteLen(_menuname, num6);
+                        _menuname = clsUtil.GetByteLen(_menuname, nameWidth);
                         // The last kept character becomes a space, so the name never runs straight
                         // into the price. If GetByteLen throws, the empty catch leaves the name
                         // uncut.
@@ -351,14 +351,14 @@ namespace POPsAPI.Common
                     {
                     }
                 }
-                if (_price.Length <= num5)
+                if (_price.Length <= priceWidth)
                 {
-                    string text6 = "";
-                    for (int k = clsUtil.GetByteLen(_price); k < num5; k++)
+                    string pricePadding = "";
+                    for (int k = clsUtil.GetByteLen(_price); k < priceWidth; k++)
                     {
-                        text6 += " ";
+                        pricePadding += " ";
                     }
-                    _price = text6 + _price;
+                    _price = pricePadding + _price;
                 }
                 return _qty + _menuname + _price;
             }
@@ -372,22 +372,22 @@ namespace POPsAPI.Common
         {
             string format = "{0,8}";
             string format2 = "{0,12}";
-            int num = 8;
-            int num2 = 12;
-            int num3 = _maxlength - num - num2;
-            if (clsUtil.GetByteLen(_name) <= num3)
+            int qtyWidth = 8;
+            int amtWidth = 12;
+            int nameWidth = _maxlength - qtyWidth - amtWidth;
+            if (clsUtil.GetByteLen(_name) <= nameWidth)
             {
-                string text = "";
-                for (int i = clsUtil.GetByteLen(_name); i < num3; i++)
+                string namePadding = "";
+                for (int i = clsUtil.GetByteLen(_name); i < nameWidth; i++)
                 {
-                    text += " ";
+                    namePadding += " ";
                 }
-                _name += text;
+                _name += namePadding;
             }
             else
             {
                 // Truncation counts characters, while the fit test above counts bytes.
-                _name = _name.Substring(0, Math.Min(num3, _name.Length));
+                _name = _name.Substring(0, Math.Min(nameWidth, _name.Length));
             }
             _qty = string.Format(format, _qty);
             _amt = string.Format(format2, _amt);
@@ -400,54 +400,54 @@ namespace POPsAPI.Common
         /// </summary>
         private string EmpForm(string _name, string _gubun, string _hour, string _memo)
         {
-            int num = 42;
-            int num2 = 9;
-            int num3 = 10;
-            int num4 = 12;
-            int num5 = num - num4 - num2 - num3;
-            if (clsUtil.GetByteLen(_gubun) <= num2)
+            int lineWidth = 42;
+            int typeWidth = 9;
+            int hourWidth = 10;
+            int nameWidth = 12;
+            int memoWidth = lineWidth - nameWidth - typeWidth - hourWidth;
+            if (clsUtil.GetByteLen(_gubun) <= typeWidth)
             {
-                string text = "";
-                for (int i = clsUtil.GetByteLen(_gubun); i < num2; i++)
+                string typePadding = "";
+                for (int i = clsUtil.GetByteLen(_gubun); i < typeWidth; i++)
                 {
-                    text += " ";
+                    typePadding += " ";
                 }
-                _gubun = text + _gubun;
+                _gubun = typePadding + _gubun;
             }
-            if (clsUtil.GetByteLen(_hour) <= num3)
+            if (clsUtil.GetByteLen(_hour) <= hourWidth)
             {
-                string text2 = "";
-                for (int j = clsUtil.GetByteLen(_hour); j < num3; j++)
+                string hourPadding = "";
+                for (int j = clsUtil.GetByteLen(_hour); j < hourWidth; j++)
                 {
-                    text2 += " ";
+                    hourPadding += " ";
                 }
-                _hour = text2 + _hour;
+                _hour = hourPadding + _hour;
             }
-            if (clsUtil.GetByteLen(_name) <= num4)
+            if (clsUtil.GetByteLen(_name) <= nameWidth)
             {
-                string text3 = "";
-                for (int k = clsUtil.GetByteLen(_name); k < num4; k++)
+                string namePadding = "";
+                for (int k = clsUtil.GetByteLen(_name); k < nameWidth; k++)
                 {
-                    text3 += " ";
+                    namePadding += " ";
                 }
-                _name += text3;
+                _name += namePadding;
             }
             else
             {
-                _name = _name.Substring(0, Math.Min(num4, _name.Length));
+                _name = _name.Substring(0, Math.Min(nameWidth, _name.Length));
             }
-            if (clsUtil.GetByteLen(_memo) <= num5)
+            if (clsUtil.GetByteLen(_memo) <= memoWidth)
             {
-                string text4 = "";
-                for (int l = clsUtil.GetByteLen(_memo); l < num5; l++)
+                string memoPadding = "";
+                for (int l = clsUtil.GetByteLen(_memo); l < memoWidth; l++)
                 {
-                    text4 += " ";
+                    memoPadding += " ";
                 }
-                _memo = text4 + _memo;
+                _memo = memoPadding + _memo;
             }
             else
             {
-                _memo = _memo.Substring(0, Math.Min(num5, _memo.Length));
+                _memo = _memo.Substring(0, Math.Min(memoWidth, _memo.Length));
             }
             return _name + _gubun + _hour + _memo;
         }
@@ -465,45 +465,45 @@ namespace POPsAPI.Common
                 _al[2] = string.Empty;
             }
             PrintXP.POSPrinter.POSPrinter iPOSPrinter = null;
-            string text = "";
+            string port = "";
             string strPortProp = "";
             int baud = 9600;
             Parity parity = Parity.None;
             int databits = 8;
             Handshake handshake = Handshake.None;
-            int num = 0;
-            bool flag = false;
+            int copies = 0;
+            bool ignoreCopyNumber = false;
             // The caller's ArrayList is changed in place. The leading control entries are removed
             // and the "PRTF(@)" marker is inserted later.
             if (_al[0].ToString().ToUpper() == "IGNORECOPYNUMBER")
             {
                 _al.RemoveAt(0);
-                flag = true;
+                ignoreCopyNumber = true;
             }
-            string a = _al[0].ToString();
+            string jobType = _al[0].ToString();
             _al.RemoveAt(0);
-            switch (a)
+            switch (jobType)
             {
                 case "ORDER":
-                    text = clsConfig.GetPORT("B00");
+                    port = clsConfig.GetPORT("B00");
                     strPortProp = clsConfig.GetPORTPROP("B00");
-                    num = Convert.ToInt32(clsConfig.codevals("CF121", 3));
+                    copies = Convert.ToInt32(clsConfig.codevals("CF121", 3));
                     // prtTF "T" works once. It turns a configured zero copies into a single copy
                     // and is then cleared.
-                    if (prtTF == "T" && num == 0)
+                    if (prtTF == "T" && copies == 0)
                     {
                         prtTF = "";
-                        num = 1;
+                        copies = 1;
                     }
                     break;
                 case "CHECK":
-                    text = clsConfig.GetPORT("R00");
+                    port = clsConfig.GetPORT("R00");
                     strPortProp = clsConfig.GetPORTPROP("R00");
-                    num = 1;
+                    copies = 1;
                     break;
                 case "CASH":
-                    text = "LPT1";
-                    num = 1;
+                    port = "LPT1";
+                    copies = 1;
                     break;
                 default:
                     return -2;
@@ -513,12 +513,12 @@ namespace POPsAPI.Common
                 // The port property string is split on commas as baud, parity, data bits,
                 // (unused), handshake. A name not listed keeps the default set above. Fewer than
                 // five fields throws before the try block.
-                string[] array = strPortProp.Split(new char[]
+                string[] portFields = strPortProp.Split(new char[]
                 {
                     ','
                 });
-                baud = Convert.ToInt32(array[0]);
-                switch (array[1])
+                baud = Convert.ToInt32(portFields[0]);
+                switch (portFields[1])
                 {
                     case "None":
                         parity = Parity.None;
@@ -536,8 +536,8 @@ namespace POPsAPI.Common
                         parity = Parity.Even;
                         break;
                 }
-                databits = Convert.ToInt32(array[2]);
-                switch (array[4])
+                databits = Convert.ToInt32(portFields[2]);
+                switch (portFields[4])
                 {
                     case "None":
                         handshake = Handshake.None;
@@ -555,27 +555,27 @@ namespace POPsAPI.Common
             }
             // The printer class is chosen by port prefix: "LPT" parallel, "COM" serial, a leading
             // backslash a shared path. Anything else is treated as a Windows printer name.
-            if (text.StartsWith("LPT"))
+            if (port.StartsWith("LPT"))
             {
-                iPOSPrinter = new LPTPOSPrinter(text.Trim(), default(clsPOSPrint.PRINTTYPE), _strLanguage);
+                iPOSPrinter = new LPTPOSPrinter(port.Trim(), default(clsPOSPrint.PRINTTYPE), _strLanguage);
             }
-            else if (text.StartsWith("COM"))
+            else if (port.StartsWith("COM"))
             {
-                iPOSPrinter = new SerialPOSPrinter(text.Trim(), baud, databits, parity, handshake, default(clsPOSPrint.PRINTTYPE), _strLanguage);
+                iPOSPrinter = new SerialPOSPrinter(port.Trim(), baud, databits, parity, handshake, default(clsPOSPrint.PRINTTYPE), _strLanguage);
             }
-            else if (text.StartsWith("\\"))
+            else if (port.StartsWith("\\"))
             {
-                iPOSPrinter = new clsPOSPrint(text.Trim(), default(clsPOSPrint.PRINTTYPE), _strLanguage);
+                iPOSPrinter = new clsPOSPrint(port.Trim(), default(clsPOSPrint.PRINTTYPE), _strLanguage);
             }
             else
             {
-                iPOSPrinter = new WinRawPrinter(text.Trim(), default(clsPOSPrint.PRINTTYPE), _strLanguage);
+                iPOSPrinter = new WinRawPrinter(port.Trim(), default(clsPOSPrint.PRINTTYPE), _strLanguage);
             }
             try
             {
-                if (flag)
+                if (ignoreCopyNumber)
                 {
-                    num = 1;
+                    copies = 1;
                 }
                 // The "PRTF(@)" marker is added only when it is not already first. An empty list
                 // after header removal is sent without it.
@@ -583,7 +583,7 @@ namespace POPsAPI.Common
                 {
                     _al.Insert(0, "PRTF(@)");
                 }
-                return iPOSPrinter.PrintData(_al, num);
+                return iPOSPrinter.PrintData(_al, copies);
             }
             catch (Exception ex)
             {
@@ -614,106 +614,106 @@ namespace POPsAPI.Common
         {
             try
             {
-                int num = 1;
+                int copies = 1;
                 // Card payments always print one copy. Other types use the third value of CF120,
                 // or 1 when it is blank.
                 if (_type.ToUpper() == "CARD" | _type.ToUpper() == "CARD1")
                 {
-                    num = 1;
+                    copies = 1;
                 }
                 else
                 {
-                    num = ((string.IsNullOrEmpty(clsConfig.codevals("CF120", 3))) ? 1 : Convert.ToInt32(clsConfig.codevals("CF120", 3)));
+                    copies = ((string.IsNullOrEmpty(clsConfig.codevals("CF120", 3))) ? 1 : Convert.ToInt32(clsConfig.codevals("CF120", 3)));
                 }
-                DataSet dataSet = new DataSet();
-                string aSource;
+                DataSet billData = new DataSet();
+                string empCodeColumn;
                 // The seventh value of CF124 decides whether the server's or the register's
                 // employee is named on the bill.
                 if (clsConfig.codevals("CF124", 7) == "1")
                 {
-                    aSource = "SERVER_EMPCODE";
+                    empCodeColumn = "SERVER_EMPCODE";
                 }
                 else
                 {
-                    aSource = "REG_EMPCODE";
+                    empCodeColumn = "REG_EMPCODE";
                 }
-                StringBuilder stringBuilder = new StringBuilder();
-                stringBuilder.AppendLine("SELECT DBO.F_GETEMPNAME(" + aSource + ") AS EMPNAME");
-                stringBuilder.AppendLine("     , CHECK_NO");
-                stringBuilder.AppendLine("     , DBO.F_GETTABLENAME(TAB_CODE) AS TABLENAME");
-                stringBuilder.AppendLine("     , CUSTOMERPHONE");
-                stringBuilder.AppendLine("     , CUSTOMERNAME ");
+                StringBuilder billQuery = new StringBuilder();
+                billQuery.AppendLine("SELECT DBO.F_GETEMPNAME(" + empCodeColumn + ") AS EMPNAME");
+                billQuery.AppendLine("     , CHECK_NO");
+                billQuery.AppendLine("     , DBO.F_GETTABLENAME(TAB_CODE) AS TABLENAME");
+                billQuery.AppendLine("     , CUSTOMERPHONE");
+                billQuery.AppendLine("     , CUSTOMERNAME ");
                 // SUBTOTAL is AMT - DC_ALL. TOTALDUE adds tax, tip, delivery charge, surcharge,
                 // their taxes and table charge to that.
-                stringBuilder.AppendLine("     , (AMT - DC_ALL) AS SUBTOTAL");
-                stringBuilder.AppendLine("     , ISNULL(OH.DC_ALL, 0) AS DC_ALL");
-                stringBuilder.AppendLine("     , TAX,(AMT + TAX + TIP_AMT + DEL_CHARGE + SURCHARGE + DEL_CHARGE_TAX + SURCHARGE_TAX - DC_ALL + TABLE_CHARGE) AS TOTALDUE");
-                stringBuilder.AppendLine("     , OH.DC_RATE_BAS");
-                stringBuilder.AppendLine("     , OH.DC_AMT");
-                stringBuilder.AppendLine("     , OH.BUSI_TYPE");
-                stringBuilder.AppendLine("     , GIFTCARDNO ");
-                stringBuilder.AppendLine("     , DEL_CHARGE");
-                stringBuilder.AppendLine("     , SURCHARGE");
-                stringBuilder.AppendLine("     , DEL_CHARGE_TAX");
-                stringBuilder.AppendLine("     , SURCHARGE_TAX");
-                stringBuilder.AppendLine("     , TIP_AMT,Coupon,CAR_NUMBER,TABLE_CHARGE ");
-                stringBuilder.AppendLine("  FROM ORDER_H OH ");
-                stringBuilder.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
-                stringBuilder.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
-                stringBuilder.AppendLine("");
-                // Five result sets come back in dataSet.Tables in this order: 0 header, 1 main
+                billQuery.AppendLine("     , (AMT - DC_ALL) AS SUBTOTAL");
+                billQuery.AppendLine("     , ISNULL(OH.DC_ALL, 0) AS DC_ALL");
+                billQuery.AppendLine("     , TAX,(AMT + TAX + TIP_AMT + DEL_CHARGE + SURCHARGE + DEL_CHARGE_TAX + SURCHARGE_TAX - DC_ALL + TABLE_CHARGE) AS TOTALDUE");
+                billQuery.AppendLine("     , OH.DC_RATE_BAS");
+                billQuery.AppendLine("     , OH.DC_AMT");
+                billQuery.AppendLine("     , OH.BUSI_TYPE");
+                billQuery.AppendLine("     , GIFTCARDNO ");
+                billQuery.AppendLine("     , DEL_CHARGE");
+                billQuery.AppendLine("     , SURCHARGE");
+                billQuery.AppendLine("     , DEL_CHARGE_TAX");
+                billQuery.AppendLine("     , SURCHARGE_TAX");
+                billQuery.AppendLine("     , TIP_AMT,Coupon,CAR_NUMBER,TABLE_CHARGE ");
+                billQuery.AppendLine("  FROM ORDER_H OH ");
+                billQuery.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
+                billQuery.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
+                billQuery.AppendLine("");
+                // Five result sets come back in billData.Tables in this order: 0 header, 1 main
                 // lines (LNO = 0), 2 sizes, 3 sub-lines (LNO <> 0), 4 modifiers. The bill is
-                // printed from this dataSet.
-                stringBuilder.AppendLine("SELECT CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 THEN 1 ELSE OD.QTY END AS QTY ");
-                stringBuilder.AppendLine("     , CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 THEN ITEM.NAME1 + ' (Half)' ELSE ITEM.NAME1 END AS NAME1 ");
-                stringBuilder.AppendLine("     , CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 AND ITEM.NAME2 <> '' AND ITEM.NAME2 IS NOT NULL THEN ITEM.NAME2 + ' (Half)' ELSE ITEM.NAME2 END AS NAME2 ");
+                // printed from billData.
+                billQuery.AppendLine("SELECT CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 THEN 1 ELSE OD.QTY END AS QTY ");
+                billQuery.AppendLine("     , CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 THEN ITEM.NAME1 + ' (Half)' ELSE ITEM.NAME1 END AS NAME1 ");
+                billQuery.AppendLine("     , CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 AND ITEM.NAME2 <> '' AND ITEM.NAME2 IS NOT NULL THEN ITEM.NAME2 + ' (Half)' ELSE ITEM.NAME2 END AS NAME2 ");
                 // A non-weighed item with quantity 0.5 prints as quantity 1, with "(Half)" added
                 // to its names and half the combined price. For example, PRICE 8 + SPRICE 1 +
                 // MPRICE 1 at 0.5 gives 5.
-                stringBuilder.AppendLine("     , CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 THEN (OD.PRICE + OD.SPRICE + OD.MPRICE) * 0.5 ELSE (OD.PRICE + OD.SPRICE + OD.MPRICE) END AS PRICE ");
-                stringBuilder.AppendLine("     , LNO, OD.DC_AMT, BD.NAME, BD.FILED1, BD.FILED2, OD.SNO, ITEM.WEIGHTCHK, OD.PRICE AS UNITPRICE, OD.MPRICE, OD.IsEntertainer,SUBSTRING(ITEM.UNIT,3,3) UnitCode, OD.TAX1, OD.TAX2, OD.TAX3");
-                stringBuilder.AppendLine("  FROM ORDER_D OD");
-                stringBuilder.AppendLine("  JOIN ITEM ");
-                stringBuilder.AppendLine("    ON OD.ITEM_SUBMENU = ITEM.ITEM_CODE");
-                stringBuilder.AppendLine("  LEFT OUTER JOIN BAS_D BD ");
-                stringBuilder.AppendLine("    ON BD.BASH_CODE = LEFT(OD.DC_BAS, 2)");
-                stringBuilder.AppendLine("   AND BD.BASD_CODE = RIGHT(OD.DC_BAS, 3)");
-                stringBuilder.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
-                stringBuilder.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
-                stringBuilder.AppendLine("   AND LNO = 0");
-                stringBuilder.AppendLine("");
-                stringBuilder.AppendLine("SELECT OD.SALEDATE, OD.CHECK_NO, OD.SNO, OD.LNO, BD.NAME AS NAME  ");
-                stringBuilder.AppendLine("FROM ORDER_D OD");
-                stringBuilder.AppendLine("JOIN ITEM_SIZE MS ON OD.ITEM_CODE = MS.ItemCode AND MS.SizeCode=OD.ItemSize");
-                stringBuilder.AppendLine("JOIN BAS_D BD ON OD.ItemSize = BD.BASH_CODE + CONVERT(VARCHAR, BD.BASD_CODE)");
-                stringBuilder.AppendLine(string.Format("WHERE OD.SALEDATE='{0}' AND OD.CHECK_NO='{1}'", EscapeSql(_strsaledate), EscapeSql(_check_no)));
-                stringBuilder.AppendLine("ORDER BY OD.LNO");
-                stringBuilder.AppendLine("SELECT OD.QTY, NAME1, ITEM.NAME2, (OD.PRICE + OD.SPRICE + OD.MPRICE)AS PRICE");
-                stringBuilder.AppendLine(", LNO, OD.SNO");
-                stringBuilder.AppendLine("  FROM ORDER_D OD");
-                stringBuilder.AppendLine("  JOIN ITEM ");
-                stringBuilder.AppendLine("    ON OD.ITEM_SUBMENU = ITEM.ITEM_CODE");
-                stringBuilder.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
-                stringBuilder.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
-                stringBuilder.AppendLine("   AND NOT(LNO = 0) ");
-                stringBuilder.AppendLine("");
-                stringBuilder.AppendLine("SELECT OM.SALEDATE");
-                stringBuilder.AppendLine("     , OM.CHECK_NO");
-                stringBuilder.AppendLine("     , OM.SNO");
-                stringBuilder.AppendLine("     , OM.LNO");
-                stringBuilder.AppendLine("     , BD.NAME + ' - ' + MODE.NAME AS NAME");
-                stringBuilder.AppendLine("  FROM ORDER_M OM");
-                stringBuilder.AppendLine("  JOIN MODIFIER_ENTITY MODE ");
-                stringBuilder.AppendLine("    ON OM.MODIFIER_ECODE = MODE.MODIFIER_ECODE ");
-                stringBuilder.AppendLine("  JOIN ITEM ");
-                stringBuilder.AppendLine("    ON MODE.ITEM_CODE = ITEM.ITEM_CODE ");
-                stringBuilder.AppendLine("  JOIN BAS_D BD ");
-                stringBuilder.AppendLine("    ON OM.ADDITIONAL_CODE = BD.BASH_CODE + CONVERT(VARCHAR(4), BD.BASD_CODE)");
-                stringBuilder.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
-                stringBuilder.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
-                stringBuilder.AppendLine(" ORDER BY OM.TNO");
+                billQuery.AppendLine("     , CASE WHEN ITEM.WEIGHTCHK = 0 AND OD.QTY = 0.5 THEN (OD.PRICE + OD.SPRICE + OD.MPRICE) * 0.5 ELSE (OD.PRICE + OD.SPRICE + OD.MPRICE) END AS PRICE ");
+                billQuery.AppendLine("     , LNO, OD.DC_AMT, BD.NAME, BD.FILED1, BD.FILED2, OD.SNO, ITEM.WEIGHTCHK, OD.PRICE AS UNITPRICE, OD.MPRICE, OD.IsEntertainer,SUBSTRING(ITEM.UNIT,3,3) UnitCode, OD.TAX1, OD.TAX2, OD.TAX3");
+                billQuery.AppendLine("  FROM ORDER_D OD");
+                billQuery.AppendLine("  JOIN ITEM ");
+                billQuery.AppendLine("    ON OD.ITEM_SUBMENU = ITEM.ITEM_CODE");
+                billQuery.AppendLine("  LEFT OUTER JOIN BAS_D BD ");
+                billQuery.AppendLine("    ON BD.BASH_CODE = LEFT(OD.DC_BAS, 2)");
+                billQuery.AppendLine("   AND BD.BASD_CODE = RIGHT(OD.DC_BAS, 3)");
+                billQuery.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
+                billQuery.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
+                billQuery.AppendLine("   AND LNO = 0");
+                billQuery.AppendLine("");
+                billQuery.AppendLine("SELECT OD.SALEDATE, OD.CHECK_NO, OD.SNO, OD.LNO, BD.NAME AS NAME  ");
+                billQuery.AppendLine("FROM ORDER_D OD");
+                billQuery.AppendLine("JOIN ITEM_SIZE MS ON OD.ITEM_CODE = MS.ItemCode AND MS.SizeCode=OD.ItemSize");
+                billQuery.AppendLine("JOIN BAS_D BD ON OD.ItemSize = BD.BASH_CODE + CONVERT(VARCHAR, BD.BASD_CODE)");
+                billQuery.AppendLine(string.Format("WHERE OD.SALEDATE='{0}' AND OD.CHECK_NO='{1}'", EscapeSql(_strsaledate), EscapeSql(_check_no)));
+                billQuery.AppendLine("ORDER BY OD.LNO");
+                billQuery.AppendLine("SELECT OD.QTY, NAME1, ITEM.NAME2, (OD.PRICE + OD.SPRICE + OD.MPRICE)AS PRICE");
+                billQuery.AppendLine(", LNO, OD.SNO");
+                billQuery.AppendLine("  FROM ORDER_D OD");
+                billQuery.AppendLine("  JOIN ITEM ");
+                billQuery.AppendLine("    ON OD.ITEM_SUBMENU = ITEM.ITEM_CODE");
+                billQuery.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
+                billQuery.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
+                billQuery.AppendLine("   AND NOT(LNO = 0) ");
+                billQuery.AppendLine("");
+                billQuery.AppendLine("SELECT OM.SALEDATE");
+                billQuery.AppendLine("     , OM.CHECK_NO");
+                billQuery.AppendLine("     , OM.SNO");
+                billQuery.AppendLine("     , OM.LNO");
+                billQuery.AppendLine("     , BD.NAME + ' - ' + MODE.NAME AS NAME");
+                billQuery.AppendLine("  FROM ORDER_M OM");
+                billQuery.AppendLine("  JOIN MODIFIER_ENTITY MODE ");
+                billQuery.AppendLine("    ON OM.MODIFIER_ECODE = MODE.MODIFIER_ECODE ");
+                billQuery.AppendLine("  JOIN ITEM ");
+                billQuery.AppendLine("    ON MODE.ITEM_CODE = ITEM.ITEM_CODE ");
+                billQuery.AppendLine("  JOIN BAS_D BD ");
+                billQuery.AppendLine("    ON OM.ADDITIONAL_CODE = BD.BASH_CODE + CONVERT(VARCHAR(4), BD.BASD_CODE)");
+                billQuery.AppendLine(string.Format(" WHERE SALEDATE = '{0}' ", EscapeSql(_strsaledate)));
+                billQuery.AppendLine(string.Format("   AND CHECK_NO = '{0}'", EscapeSql(_check_no)));
+                billQuery.AppendLine(" ORDER BY OM.TNO");
                 // A non-zero DBSelect result is logged, and nothing is printed.
-                if (clsDBProcess.DBSelect(stringBuilder.ToString(), dataSet, true) != 0)
+                if (clsDBProcess.DBSelect(billQuery.ToString(), billData, true) != 0)
                 {
                     clsUtil.writeerrlog("Error");
                 }
@@ -721,57 +721,57 @@ namespace POPsAPI.Common
                 {
                     try
                     {
-                        POPs.TABLEINFO tABLEINFO = TableInfo_Init();
+                        POPs.TABLEINFO tableInfo = TableInfo_Init();
                         try
                         {
                             // Every read here uses Rows[0] of the ORDER_H result. A check with no
                             // header row throws on this line and lands in the retry path below.
-                            tABLEINFO.dcall = clsUtil.str2float(dataSet.Tables[0].Rows[0]["DC_ALL"].ToString());
-                            tABLEINFO.dcprice = clsUtil.str2float(dataSet.Tables[0].Rows[0]["DC_AMT"].ToString());
-                            tABLEINFO.dc_ratebas = dataSet.Tables[0].Rows[0]["DC_RATE_BAS"].ToString();
+                            tableInfo.dcall = clsUtil.str2float(billData.Tables[0].Rows[0]["DC_ALL"].ToString());
+                            tableInfo.dcprice = clsUtil.str2float(billData.Tables[0].Rows[0]["DC_AMT"].ToString());
+                            tableInfo.dc_ratebas = billData.Tables[0].Rows[0]["DC_RATE_BAS"].ToString();
                             // The printed tax is the sum of the item, delivery-charge and
                             // surcharge taxes.
-                            tABLEINFO.Tax = clsUtil.str2float(dataSet.Tables[0].Rows[0]["TAX"].ToString()) + clsUtil.str2float(dataSet.Tables[0].Rows[0]["DEL_CHARGE_TAX"].ToString()) + clsUtil.str2float(dataSet.Tables[0].Rows[0]["SURCHARGE_TAX"].ToString());
-                            tABLEINFO.TotalAmount = clsUtil.str2float(dataSet.Tables[0].Rows[0]["TOTALDUE"].ToString());
-                            tABLEINFO.SubTotal = clsUtil.str2float(dataSet.Tables[0].Rows[0]["SUBTOTAL"].ToString());
-                            tABLEINFO.EmpName = dataSet.Tables[0].Rows[0]["EMPNAME"].ToString();
-                            tABLEINFO.GiftCardNo = dataSet.Tables[0].Rows[0]["GIFTCARDNO"].ToString();
-                            tABLEINFO.saledate = _strsaledate;
-                            tABLEINFO.check_num = _check_no;
-                            tABLEINFO.tablename = dataSet.Tables[0].Rows[0]["TABLENAME"].ToString();
-                            tABLEINFO.CustomerName = dataSet.Tables[0].Rows[0]["CUSTOMERNAME"].ToString();
-                            tABLEINFO.CustomerPhone = dataSet.Tables[0].Rows[0]["CUSTOMERPHONE"].ToString();
-                            tABLEINFO.PagerNo = pagerNo;
-                            tABLEINFO.strprocess = dataSet.Tables[0].Rows[0]["BUSI_TYPE"].ToString();
-                            tABLEINFO.dSurcharge = clsUtil.str2float(dataSet.Tables[0].Rows[0]["SURCHARGE"].ToString());
-                            tABLEINFO.dDelCharge = clsUtil.str2float(dataSet.Tables[0].Rows[0]["DEL_CHARGE"].ToString());
-                            tABLEINFO.TipAmt = clsUtil.str2float(dataSet.Tables[0].Rows[0]["TIP_AMT"].ToString());
-                            StringBuilder stringBuilder2 = new StringBuilder();
-                            stringBuilder2.AppendLine("SELECT H.GIFTCARDNO, O.PAY_AMT + O.DC_AMT AS AMT");
-                            stringBuilder2.AppendLine(", C.IS_AMT + O.PAY_AMT + O.DC_AMT - C.US_AMT AS RAMT, O.SALE_TYPE ");
-                            stringBuilder2.AppendLine("FROM ORDER_H H ");
-                            stringBuilder2.AppendLine("LEFT JOIN ORDER_CREDIT O ON H.SALEDATE = O.SALEDATE ");
-                            stringBuilder2.AppendLine("AND H.CHECK_NO = O.CHECK_NO ");
-                            stringBuilder2.AppendLine("LEFT OUTER JOIN CREDIT C ON C.CREDIT_NO = H.GIFTCARDNO ");
-                            stringBuilder2.AppendLine("WHERE H.GIFTCARDNO = '" + EscapeSql(tABLEINFO.GiftCardNo) + "' ");
-                            stringBuilder2.AppendLine("AND H.SALEDATE = '" + EscapeSql(_strsaledate) + "' AND H.CHECK_NO = '" + EscapeSql(_check_no) + "' ");
-                            DataTable dataTable = new DataTable();
-                            if (clsDBProcess.DBSelect(stringBuilder2.ToString(), dataTable, true, true) == 0 && dataTable.Rows.Count > 0)
+                            tableInfo.Tax = clsUtil.str2float(billData.Tables[0].Rows[0]["TAX"].ToString()) + clsUtil.str2float(billData.Tables[0].Rows[0]["DEL_CHARGE_TAX"].ToString()) + clsUtil.str2float(billData.Tables[0].Rows[0]["SURCHARGE_TAX"].ToString());
+                            tableInfo.TotalAmount = clsUtil.str2float(billData.Tables[0].Rows[0]["TOTALDUE"].ToString());
+                            tableInfo.SubTotal = clsUtil.str2float(billData.Tables[0].Rows[0]["SUBTOTAL"].ToString());
+                            tableInfo.EmpName = billData.Tables[0].Rows[0]["EMPNAME"].ToString();
+                            tableInfo.GiftCardNo = billData.Tables[0].Rows[0]["GIFTCARDNO"].ToString();
+                            tableInfo.saledate = _strsaledate;
+                            tableInfo.check_num = _check_no;
+                            tableInfo.tablename = billData.Tables[0].Rows[0]["TABLENAME"].ToString();
+                            tableInfo.CustomerName = billData.Tables[0].Rows[0]["CUSTOMERNAME"].ToString();
+                            tableInfo.CustomerPhone = billData.Tables[0].Rows[0]["CUSTOMERPHONE"].ToString();
+                            tableInfo.PagerNo = pagerNo;
+                            tableInfo.strprocess = billData.Tables[0].Rows[0]["BUSI_TYPE"].ToString();
+                            tableInfo.dSurcharge = clsUtil.str2float(billData.Tables[0].Rows[0]["SURCHARGE"].ToString());
+                            tableInfo.dDelCharge = clsUtil.str2float(billData.Tables[0].Rows[0]["DEL_CHARGE"].ToString());
+                            tableInfo.TipAmt = clsUtil.str2float(billData.Tables[0].Rows[0]["TIP_AMT"].ToString());
+                            StringBuilder giftQuery = new StringBuilder();
+                            giftQuery.AppendLine("SELECT H.GIFTCARDNO, O.PAY_AMT + O.DC_AMT AS AMT");
+                            giftQuery.AppendLine(", C.IS_AMT + O.PAY_AMT + O.DC_AMT - C.US_AMT AS RAMT, O.SALE_TYPE ");
+                            giftQuery.AppendLine("FROM ORDER_H H ");
+                            giftQuery.AppendLine("LEFT JOIN ORDER_CREDIT O ON H.SALEDATE = O.SALEDATE ");
+                            giftQuery.AppendLine("AND H.CHECK_NO = O.CHECK_NO ");
+                            giftQuery.AppendLine("LEFT OUTER JOIN CREDIT C ON C.CREDIT_NO = H.GIFTCARDNO ");
+                            giftQuery.AppendLine("WHERE H.GIFTCARDNO = '" + EscapeSql(tableInfo.GiftCardNo) + "' ");
+                            giftQuery.AppendLine("AND H.SALEDATE = '" + EscapeSql(_strsaledate) + "' AND H.CHECK_NO = '" + EscapeSql(_check_no) + "' ");
+                            DataTable giftTable = new DataTable();
+                            if (clsDBProcess.DBSelect(giftQuery.ToString(), giftTable, true, true) == 0 && giftTable.Rows.Count > 0)
                             {
                                 // Only the first row is read. SALE_TYPE "1" shows the amount just
                                 // added and a balance of issued + this payment + discount - used.
                                 // Any other sale type shows the paid amount as the balance.
-                                if (dataTable.Rows[0]["SALE_TYPE"].ToString() == "1")
+                                if (giftTable.Rows[0]["SALE_TYPE"].ToString() == "1")
                                 {
-                                    tABLEINFO.GiftReAMT = clsUtil.str2float(dataTable.Rows[0]["AMT"].ToString());
-                                    tABLEINFO.GiftBalance = clsUtil.str2float(dataTable.Rows[0]["RAMT"].ToString());
-                                    tABLEINFO.GiftSaletype = true;
+                                    tableInfo.GiftReAMT = clsUtil.str2float(giftTable.Rows[0]["AMT"].ToString());
+                                    tableInfo.GiftBalance = clsUtil.str2float(giftTable.Rows[0]["RAMT"].ToString());
+                                    tableInfo.GiftSaletype = true;
                                 }
                                 else
                                 {
-                                    tABLEINFO.GiftReAMT = 0.0;
-                                    tABLEINFO.GiftBalance = clsUtil.str2float(dataTable.Rows[0]["AMT"].ToString());
-                                    tABLEINFO.GiftSaletype = false;
+                                    tableInfo.GiftReAMT = 0.0;
+                                    tableInfo.GiftBalance = clsUtil.str2float(giftTable.Rows[0]["AMT"].ToString());
+                                    tableInfo.GiftSaletype = false;
                                 }
                             }
                             if (_type == "POINT")
@@ -779,15 +779,15 @@ namespace POPsAPI.Common
                                 // Remaining points are addpoint - usepoint. PointCustCode receives
                                 // the customer name from F_GETCUSTOMERNAME, and both are set only
                                 // when a point value came back.
-                                string text2 = clsDBProcess.DBSelect("select (addpoint - usepoint) from customer where customer_code = '" + EscapeSql(_payinfo.strcustomercode) + "'", true);
-                                string text3 = clsDBProcess.DBSelect("SELECT dbo.F_GETCUSTOMERNAME('" + EscapeSql(_payinfo.strcustomercode) + "')", true);
-                                if (!string.IsNullOrEmpty(text2))
+                                string remainPoint = clsDBProcess.DBSelect("select (addpoint - usepoint) from customer where customer_code = '" + EscapeSql(_payinfo.strcustomercode) + "'", true);
+                                string pointCustomerName = clsDBProcess.DBSelect("SELECT dbo.F_GETCUSTOMERNAME('" + EscapeSql(_payinfo.strcustomercode) + "')", true);
+                                if (!string.IsNullOrEmpty(remainPoint))
                                 {
-                                    tABLEINFO.RemainPoint = clsUtil.str2float(text2);
-                                    tABLEINFO.PointCustCode = text3;
+                                    tableInfo.RemainPoint = clsUtil.str2float(remainPoint);
+                                    tableInfo.PointCustCode = pointCustomerName;
                                 }
                             }
-                            dataTable.Dispose();
+                            giftTable.Dispose();
                         }
                         catch (Exception ex)
                         {
@@ -796,7 +796,7 @@ namespace POPsAPI.Common
                                 "[Each Check Error] : ",
                                 ex.ToString(),
                                 Environment.NewLine,
-                                dataSet.Tables[0].Rows[0].ItemArray
+                                billData.Tables[0].Rows[0].ItemArray
                             }));
                             // Reloaded at 0 allows exactly one recursive retry of the whole bill.
                             // At 1, the failure is only logged and the flag is cleared. After the
@@ -807,7 +807,7 @@ namespace POPsAPI.Common
                             {
                                 this.Reloaded = 1;
                                 this.MakeCheckBill(_strsaledate, _check_no, _al, _type, _payinfo, _enmPrintType, pagerNo);
-                                dataSet.Dispose();
+                                billData.Dispose();
                                 return;
                             }
                             else
@@ -815,43 +815,43 @@ namespace POPsAPI.Common
                                 this.Reloaded = 0;
                             }
                         }
-                        for (int i = 0; i < num; i++)
+                        for (int i = 0; i < copies; i++)
                         {
                             // The driver check runs for every copy. A copy is skipped, not
                             // retried, when the check fails.
                             if (DocumentPrinter.CheckPrintDriver(clsConfig.GetPORT("R00")))
                             {
-                                this.Direct_MakeEachCheck(tABLEINFO, dataSet, _payinfo, _type, "", false, _enmPrintType, OrdCommon.PrintTarget.EMPTY);
+                                this.Direct_MakeEachCheck(tableInfo, billData, _payinfo, _type, "", false, _enmPrintType, OrdCommon.PrintTarget.EMPTY);
                             }
                         }
                     }
                     catch (Exception ex2)
                     {
-                        string text4 = "";
+                        string billLines = "";
                         if (_al.Count > 0)
                         {
-                            foreach (string text5 in _al)
+                            foreach (string billLine in _al)
                             {
-                                text4 = text4 + text5 + Environment.NewLine;
+                                billLines = billLines + billLine + Environment.NewLine;
                             }
                         }
-                        clsUtil.writeerrlog("[Each Check Error] : " + ex2.ToString() + Environment.NewLine + text4);
+                        clsUtil.writeerrlog("[Each Check Error] : " + ex2.ToString() + Environment.NewLine + billLines);
                     }
-                    // The dataSet is disposed only on the successful-select path.
-                    dataSet.Dispose();
+                    // billData is disposed only on the successful-select path.
+                    billData.Dispose();
                 }
             }
             catch (Exception ex3)
             {
-                string text6 = "";
+                string billLines = "";
                 if (_al.Count > 0)
                 {
-                    foreach (string text7 in _al)
+                    foreach (string billLine in _al)
                     {
-                        text6 = text6 + text7 + Environment.NewLine;
+                        billLines = billLines + billLine + Environment.NewLine;
                     }
                 }
-                clsUtil.writeerrlog("[Each Check Error] : " + ex3.ToString() + Environment.NewLine + text6);
+                clsUtil.writeerrlog("[Each Check Error] : " + ex3.ToString() + Environment.NewLine + billLines);
             }
         }
 
