@@ -41,43 +41,43 @@ namespace POPsAPI.Common
         /// </summary>
         public void Direct_MakeSaleBill(string orgrecno, string _type, DataTable _dt, Models.PAYINFO _payinfo, double _dcall, double _nettotal, double _taxtotal, OrdCommon.PrintTarget _enmPrintTarget, POPs.TABLEINFO _tinfo, OrderCharges charges)
 		{
-			string text = string.Empty;
+			string amountFormat = string.Empty;
 			string empty = string.Empty;
-			System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
-			DataSet dataSet = new DataSet();
+			System.Collections.ArrayList queries = new System.Collections.ArrayList();
+			DataSet saleHeader = new DataSet();
 			TaxInfo taxesInfo = POPsAPI.Helper.Util.GetTaxesInfo();
-			string text2 = string.Empty;
+			string employeeColumn = string.Empty;
 			// CF124 position 7 decides whether the name printed is the server or the register
 			// employee; the chosen column name is spliced into the query text.
 			if (ZENMETOR.Util.clsConfig.codevals("CF124", 7) == "1")
 			{
-				text2 = "SERVER_EMPCODE";
+				employeeColumn = "SERVER_EMPCODE";
 			}
 			else
 			{
-				text2 = "REG_EMPCODE";
+				employeeColumn = "REG_EMPCODE";
 			}
-			arrayList.Add(string.Concat(new string[]
+			queries.Add(string.Concat(new string[]
 			{
 				"select dbo.F_GETTABLENAME(tab_code),dbo.F_GETEMPNAME(",
-				text2,
+				employeeColumn,
 				"), SH.BUSI_TYPE, check_link, TAMT as TOTALDUE, SH.REG_DATE, TAX1, TAX2, TAX3, DEL_CHARGE_TAX, SURCHARGE_TAX from SALE_H SH ",
 				System.Environment.NewLine,
 				"where SH.hdate+SH.hno = '",
 				SqlQuote(orgrecno),
 				"'"
 			}));
-			// Loads the amount format string into text; every money value below is rendered with
+			// Loads the amount format string into amountFormat; every money value below is rendered with
 			// it.
-			ZENMETOR.Util.clsConfig.getformat("110", ref text);
-			ZENMETOR.Util.clsDBProcess.DBSelect(arrayList, dataSet);
+			ZENMETOR.Util.clsConfig.getformat("110", ref amountFormat);
+			ZENMETOR.Util.clsDBProcess.DBSelect(queries, saleHeader);
 			// Assumes the query returned at least one row; an unknown receipt number throws here
 			// before anything is printed.
-			string str = dataSet.Tables[0].Rows[0]["TAX1"].ToString();
-			string text3 = dataSet.Tables[0].Rows[0]["TAX2"].ToString();
-			string text4 = dataSet.Tables[0].Rows[0]["TAX3"].ToString();
-			string text5 = dataSet.Tables[0].Rows[0]["DEL_CHARGE_TAX"].ToString();
-			string text6 = dataSet.Tables[0].Rows[0]["SURCHARGE_TAX"].ToString();
+			string tax1 = saleHeader.Tables[0].Rows[0]["TAX1"].ToString();
+			string tax2 = saleHeader.Tables[0].Rows[0]["TAX2"].ToString();
+			string tax3 = saleHeader.Tables[0].Rows[0]["TAX3"].ToString();
+			string delChargeTax = saleHeader.Tables[0].Rows[0]["DEL_CHARGE_TAX"].ToString();
+			string surchargeTax = saleHeader.Tables[0].Rows[0]["SURCHARGE_TAX"].ToString();
             List<string[]> list = new System.Collections.Generic.List<string[]>();
             list.Clear();
 
@@ -112,14 +112,14 @@ namespace POPsAPI.Common
             if (_payinfo.vncode == "VN106" && !string.IsNullOrEmpty(_payinfo.strappdate))
             {
                 string strappdate = _payinfo.strappdate;
-                string text7 = strappdate.Substring(0, 4);
-                string text8 = strappdate.Substring(4, 2);
-                string text9 = strappdate.Substring(6, 2);
-                string str2 = strappdate.Substring(8, 2);
-                string str3 = strappdate.Substring(10, 2);
-                string str4 = strappdate.Substring(12, 2);
+                string year = strappdate.Substring(0, 4);
+                string month = strappdate.Substring(4, 2);
+                string day = strappdate.Substring(6, 2);
+                string hour = strappdate.Substring(8, 2);
+                string minute = strappdate.Substring(10, 2);
+                string second = strappdate.Substring(12, 2);
                 list.Add(DocumentPrinter.GetContent("STR", "", ""));
-                list.Add(DocumentPrinter.GetContent("STR", "", clsConfig.getprintmsg("6259") + " : " + text8 + "/" + text9 + "/" + text7 + " " + str2 + ":" + str3 + ":" + str4));
+                list.Add(DocumentPrinter.GetContent("STR", "", clsConfig.getprintmsg("6259") + " : " + month + "/" + day + "/" + year + " " + hour + ":" + minute + ":" + second));
                 list.Add(DocumentPrinter.GetContent("STR", "", ""));
                 list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", this.Str2Content(clsConfig.getprintmsg("6255") + " : " + _payinfo.MerchantID, clsConfig.getprintmsg("6260") + " : " + _payinfo.TerminalID)));
             }
@@ -147,7 +147,7 @@ namespace POPsAPI.Common
             {
                 list.Add(DocumentPrinter.GetContent("FONT", "FONT2", ""));
                 list.Add(DocumentPrinter.GetContent("FORMAT", "CENTER", ""));
-                list.Add(DocumentPrinter.GetContent("STR", "", this.MaskCheckNo(dataSet.Tables[0].Rows[0]["check_link"].ToString())));
+                list.Add(DocumentPrinter.GetContent("STR", "", this.MaskCheckNo(saleHeader.Tables[0].Rows[0]["check_link"].ToString())));
                 list.Add(DocumentPrinter.GetContent("FONT", "FONT2", ""));
                 list.Add(DocumentPrinter.GetContent("FORMAT", "NEAR", ""));
                 list.Add(DocumentPrinter.GetContent("STR", "", ""));
@@ -164,12 +164,12 @@ namespace POPsAPI.Common
             if ((_payinfo.vncode == "VN105" && !string.IsNullOrEmpty(_payinfo.strappdate)) || (_payinfo.vncode == "VN103" && !string.IsNullOrEmpty(_payinfo.strappdate)))
             {
                 string strappdate2 = _payinfo.strappdate;
-                string text10 = strappdate2.Substring(0, 4);
-                string text11 = strappdate2.Substring(4, 2);
-                string text12 = strappdate2.Substring(6, 2);
-                string text13 = strappdate2.Substring(8, 2);
-                string text14 = strappdate2.Substring(10, 2);
-                string text15 = strappdate2.Substring(12, 2);
+                string year = strappdate2.Substring(0, 4);
+                string month = strappdate2.Substring(4, 2);
+                string day = strappdate2.Substring(6, 2);
+                string hour = strappdate2.Substring(8, 2);
+                string minute = strappdate2.Substring(10, 2);
+                string second = strappdate2.Substring(12, 2);
                 list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
                 list.Add(DocumentPrinter.GetContent("STR", "", ""));
                 list.Add(DocumentPrinter.GetContent("STR", "", clsConfig.getprintmsg("6255") + " : " + _payinfo.MerchantID));
@@ -177,7 +177,7 @@ namespace POPsAPI.Common
                 list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", this.Str2Content(System.DateTime.Now.ToString(), clsConfig.getprintmsg("6256") + " : " + clsUtil.getposid())));
                 if (_payinfo.vncode == "VN105")
                 {
-                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6261") + " : " + _payinfo.BatchNum, clsConfig.getprintmsg("6257") + " # : " + this.MaskCheckNo(dataSet.Tables[0].Rows[0]["check_link"].ToString()))));
+                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6261") + " : " + _payinfo.BatchNum, clsConfig.getprintmsg("6257") + " # : " + this.MaskCheckNo(saleHeader.Tables[0].Rows[0]["check_link"].ToString()))));
                 }
                 if (_payinfo.vncode == "VN103")
                 {
@@ -191,37 +191,37 @@ namespace POPsAPI.Common
             // Column 2 is BUSI_TYPE: "E" and "T" print the employee with a fixed or table-name
             // label, or with blank padding when CF124 position 11 is "1"; "R" uses its own label;
             // anything else prints table name and employee.
-            foreach (DataRow dataRow in dataSet.Tables[0].Rows)
+            foreach (DataRow headerRow in saleHeader.Tables[0].Rows)
             {
-                if (dataRow[2].ToString().Trim() == "E")
+                if (headerRow[2].ToString().Trim() == "E")
                 {
                     if (clsConfig.codevals("CF124", 11) != "1")
                     {
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5451"), dataRow[1].ToString())));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5451"), headerRow[1].ToString())));
                     }
                     else
                     {
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("      ", dataRow[1].ToString())));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("      ", headerRow[1].ToString())));
                     }
                 }
-                else if (dataRow[2].ToString().Trim() == "T")
+                else if (headerRow[2].ToString().Trim() == "T")
                 {
                     if (clsConfig.codevals("CF124", 11) != "1")
                     {
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(dataRow[0].ToString(), dataRow[1].ToString())));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(headerRow[0].ToString(), headerRow[1].ToString())));
                     }
                     else
                     {
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("      ", dataRow[1].ToString())));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content("      ", headerRow[1].ToString())));
                     }
                 }
-                else if (dataRow[2].ToString().Trim() == "R")
+                else if (headerRow[2].ToString().Trim() == "R")
                 {
-                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1137"), dataRow[1].ToString())));
+                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1137"), headerRow[1].ToString())));
                 }
                 else
                 {
-                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(dataRow[0].ToString(), dataRow[1].ToString())));
+                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(headerRow[0].ToString(), headerRow[1].ToString())));
                 }
 
                 
@@ -239,50 +239,50 @@ namespace POPsAPI.Common
 			// each time, so two terminals running this at once against one database can collide.
 			if (clsConfig.codevals("CF120", 10) == "1")
 			{
-				DataSet dataSet2 = new DataSet();
-				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-				stringBuilder.AppendLine("IF EXISTS (SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='TMP_RINFO')");
-				stringBuilder.AppendLine("BEGIN");
-				stringBuilder.AppendLine("DROP TABLE TMP_RINFO");
-				stringBuilder.AppendLine("END");
-				stringBuilder.AppendLine("CREATE TABLE dbo.TMP_RINFO( ");
-				stringBuilder.AppendLine("SNO  int, HDATE char(8), HNO  char(4), ");
-				stringBuilder.AppendLine("PRICE numeric(11,3), NAME nvarchar(256), QTY numeric(11,3)) ");
-				foreach (DataRow dataRow2 in _dt.Rows)
+				DataSet merged = new DataSet();
+				System.Text.StringBuilder sql = new System.Text.StringBuilder();
+				sql.AppendLine("IF EXISTS (SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='TMP_RINFO')");
+				sql.AppendLine("BEGIN");
+				sql.AppendLine("DROP TABLE TMP_RINFO");
+				sql.AppendLine("END");
+				sql.AppendLine("CREATE TABLE dbo.TMP_RINFO( ");
+				sql.AppendLine("SNO  int, HDATE char(8), HNO  char(4), ");
+				sql.AppendLine("PRICE numeric(11,3), NAME nvarchar(256), QTY numeric(11,3)) ");
+				foreach (DataRow itemRow in _dt.Rows)
 				{
 					// Blank numeric cells become 0 so SqlNumber can parse them. Note this also
 					// writes back into the caller's _dt.
-					if (dataRow2["SNO"] == null || dataRow2["SNO"].ToString() == "")
+					if (itemRow["SNO"] == null || itemRow["SNO"].ToString() == "")
 					{
-						dataRow2["SNO"] = 0;
+						itemRow["SNO"] = 0;
 					}
-					if (dataRow2["HNO"] == null || dataRow2["HNO"].ToString() == "")
+					if (itemRow["HNO"] == null || itemRow["HNO"].ToString() == "")
 					{
-						dataRow2["HNO"] = 0;
+						itemRow["HNO"] = 0;
 					}
-					if (dataRow2["PRICE"] == null || dataRow2["PRICE"].ToString() == "")
+					if (itemRow["PRICE"] == null || itemRow["PRICE"].ToString() == "")
 					{
-						dataRow2["PRICE"] = 0;
+						itemRow["PRICE"] = 0;
 					}
-					if (dataRow2["QTY"] == null || dataRow2["QTY"].ToString() == "")
+					if (itemRow["QTY"] == null || itemRow["QTY"].ToString() == "")
 					{
-						dataRow2["QTY"] = 0;
+						itemRow["QTY"] = 0;
 					}
-					stringBuilder.AppendLine("INSERT INTO TMP_RINFO(SNO, HDATE, HNO, PRICE, NAME, QTY) ");
-					stringBuilder.AppendLine(string.Concat(new object[]
+					sql.AppendLine("INSERT INTO TMP_RINFO(SNO, HDATE, HNO, PRICE, NAME, QTY) ");
+					sql.AppendLine(string.Concat(new object[]
 					{
 						"VALUES (",
-						SqlNumber(dataRow2["SNO"]),
+						SqlNumber(itemRow["SNO"]),
 						",'",
-						SqlQuote(dataRow2["HDATE"]),
+						SqlQuote(itemRow["HDATE"]),
 						"','",
-						SqlQuote(dataRow2["HNO"]),
+						SqlQuote(itemRow["HNO"]),
 						"',",
-						SqlNumber(dataRow2["PRICE"]),
+						SqlNumber(itemRow["PRICE"]),
 						",N'",
-						SqlQuote(dataRow2["NAME"]),
+						SqlQuote(itemRow["NAME"]),
 						"',",
-						SqlNumber(dataRow2["QTY"]),
+						SqlNumber(itemRow["QTY"]),
 						")"
 					}));
 				}
@@ -290,89 +290,89 @@ namespace POPsAPI.Common
 				// with positive and negative quantities summed apart so a return line never
 				// cancels a sale line. E.g. two "Cola" rows of qty 1 at 2.00 become one row of qty
 				// 2.
-				stringBuilder.AppendLine("		SELECT SNO, HDATE, HNO, PRICE, NAME, QTY");
-				stringBuilder.AppendLine("		FROM TMP_RINFO A ");
-				stringBuilder.AppendLine("		WHERE EXISTS (SELECT SNO ");
-				stringBuilder.AppendLine("						FROM SALE_D B ");
-				stringBuilder.AppendLine("						WHERE A.HDATE = B.HDATE ");
-				stringBuilder.AppendLine("						  AND A.HNO = B.HNO ");
-				stringBuilder.AppendLine("						  AND A.SNO =B.SNO ");
-				stringBuilder.AppendLine("						  AND B.LNO = 0 ");
-				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE WEIGHTCHK = '1')) ");
-				stringBuilder.AppendLine("");
-				stringBuilder.AppendLine("		UNION ALL /* not weighted item and qty >= 0 */ ");
-				stringBuilder.AppendLine("		SELECT MAX(SNO), MAX(HDATE), MAX(HNO), PRICE, NAME, SUM(QTY) ");
-				stringBuilder.AppendLine("		FROM TMP_RINFO A ");
-				stringBuilder.AppendLine("		WHERE EXISTS (SELECT SNO ");
-				stringBuilder.AppendLine("						FROM SALE_D B ");
-				stringBuilder.AppendLine("						WHERE A.HDATE = B.HDATE ");
-				stringBuilder.AppendLine("						  AND A.HNO = B.HNO ");
-				stringBuilder.AppendLine("						  AND A.SNO =B.SNO ");
-				stringBuilder.AppendLine("						  AND B.LNO = 0 ");
-				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '') <> '1')) ");
-				stringBuilder.AppendLine("		AND QTY >= 0");
-				stringBuilder.AppendLine("		GROUP BY NAME, PRICE");
-				stringBuilder.AppendLine("");
-				stringBuilder.AppendLine("		UNION ALL /* not weighted item and qty < 0 */ ");
-				stringBuilder.AppendLine("		SELECT MAX(SNO), MAX(HDATE), MAX(HNO), PRICE, NAME, SUM(QTY) ");
-				stringBuilder.AppendLine("		FROM TMP_RINFO A");
-				stringBuilder.AppendLine("		WHERE EXISTS (SELECT SNO ");
-				stringBuilder.AppendLine("						FROM SALE_D B ");
-				stringBuilder.AppendLine("						WHERE A.HDATE = B.HDATE ");
-				stringBuilder.AppendLine("						  AND A.HNO = B.HNO ");
-				stringBuilder.AppendLine("						  AND A.SNO =B.SNO ");
-				stringBuilder.AppendLine("						  AND B.LNO = 0 ");
-				stringBuilder.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '') <> '1')) ");
-				stringBuilder.AppendLine("		AND QTY < 0");
-				stringBuilder.AppendLine("		GROUP BY NAME, PRICE ");
-				stringBuilder.AppendLine("ORDER BY HDATE, HNO, SNO ");
-				stringBuilder.AppendLine("");
-				stringBuilder.AppendLine("DROP TABLE dbo.TMP_RINFO ");
+				sql.AppendLine("		SELECT SNO, HDATE, HNO, PRICE, NAME, QTY");
+				sql.AppendLine("		FROM TMP_RINFO A ");
+				sql.AppendLine("		WHERE EXISTS (SELECT SNO ");
+				sql.AppendLine("						FROM SALE_D B ");
+				sql.AppendLine("						WHERE A.HDATE = B.HDATE ");
+				sql.AppendLine("						  AND A.HNO = B.HNO ");
+				sql.AppendLine("						  AND A.SNO =B.SNO ");
+				sql.AppendLine("						  AND B.LNO = 0 ");
+				sql.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE WEIGHTCHK = '1')) ");
+				sql.AppendLine("");
+				sql.AppendLine("		UNION ALL /* not weighted item and qty >= 0 */ ");
+				sql.AppendLine("		SELECT MAX(SNO), MAX(HDATE), MAX(HNO), PRICE, NAME, SUM(QTY) ");
+				sql.AppendLine("		FROM TMP_RINFO A ");
+				sql.AppendLine("		WHERE EXISTS (SELECT SNO ");
+				sql.AppendLine("						FROM SALE_D B ");
+				sql.AppendLine("						WHERE A.HDATE = B.HDATE ");
+				sql.AppendLine("						  AND A.HNO = B.HNO ");
+				sql.AppendLine("						  AND A.SNO =B.SNO ");
+				sql.AppendLine("						  AND B.LNO = 0 ");
+				sql.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '') <> '1')) ");
+				sql.AppendLine("		AND QTY >= 0");
+				sql.AppendLine("		GROUP BY NAME, PRICE");
+				sql.AppendLine("");
+				sql.AppendLine("		UNION ALL /* not weighted item and qty < 0 */ ");
+				sql.AppendLine("		SELECT MAX(SNO), MAX(HDATE), MAX(HNO), PRICE, NAME, SUM(QTY) ");
+				sql.AppendLine("		FROM TMP_RINFO A");
+				sql.AppendLine("		WHERE EXISTS (SELECT SNO ");
+				sql.AppendLine("						FROM SALE_D B ");
+				sql.AppendLine("						WHERE A.HDATE = B.HDATE ");
+				sql.AppendLine("						  AND A.HNO = B.HNO ");
+				sql.AppendLine("						  AND A.SNO =B.SNO ");
+				sql.AppendLine("						  AND B.LNO = 0 ");
+				sql.AppendLine("						  AND B.ITEM_CODE IN (SELECT ITEM_CODE FROM ITEM WHERE ISNULL(WEIGHTCHK, '') <> '1')) ");
+				sql.AppendLine("		AND QTY < 0");
+				sql.AppendLine("		GROUP BY NAME, PRICE ");
+				sql.AppendLine("ORDER BY HDATE, HNO, SNO ");
+				sql.AppendLine("");
+				sql.AppendLine("DROP TABLE dbo.TMP_RINFO ");
 				// Only a zero return replaces _dt with the merged result; otherwise the original
 				// rows are printed unmerged.
-				if (clsDBProcess.DBSelect(stringBuilder.ToString(), dataSet2, true) == 0)
+				if (clsDBProcess.DBSelect(sql.ToString(), merged, true) == 0)
 				{
 					_dt.Clear();
-					_dt = dataSet2.Tables[0];
+					_dt = merged.Tables[0];
 				}
-				foreach (DataRow dataRow3 in _dt.Rows)
+				foreach (DataRow itemRow in _dt.Rows)
 				{
 					// Quantity and price are negated for the refund, e.g. qty 2 at 3.50 prints as
 					// -2 and -3.50.
-					string text16 = (clsUtil.str2float(dataRow3["QTY"].ToString()) * -1.0).ToString();
-					string text17 = dataRow3["NAME"].ToString();
-					string text18 = (clsUtil.str2float(dataRow3["PRICE"].ToString()) * -1.0).ToString(text);
-					list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(this.RecpForm(text16, text17, false), text18)));
+					string qty = (clsUtil.str2float(itemRow["QTY"].ToString()) * -1.0).ToString();
+					string name = itemRow["NAME"].ToString();
+					string price = (clsUtil.str2float(itemRow["PRICE"].ToString()) * -1.0).ToString(amountFormat);
+					list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(this.RecpForm(qty, name, false), price)));
 					// A non-empty ItemSize is treated as a BAS_D key and its name is printed
 					// indented under the item.
-					string text19 = clsDBProcess.DBSelect(string.Format("SELECT ItemSize FROM SALE_D WHERE HDATE+HNO='{0}' AND SNO='{1}'", SqlQuote(orgrecno), SqlQuote(dataRow3["SNO"]?.ToString())), true);
-					if (!string.IsNullOrEmpty(text19))
+					string itemSize = clsDBProcess.DBSelect(string.Format("SELECT ItemSize FROM SALE_D WHERE HDATE+HNO='{0}' AND SNO='{1}'", SqlQuote(orgrecno), SqlQuote(itemRow["SNO"]?.ToString())), true);
+					if (!string.IsNullOrEmpty(itemSize))
 					{
-						string text20 = clsDBProcess.DBSelect(string.Format("SELECT [NAME] FROM BAS_D WHERE BASH_CODE+CONVERT(varchar,BASD_CODE)='{0}'", SqlQuote(text19)), true);
-						list.Add(DocumentPrinter.GetContent("STR", "", "     " + text20));
+						string sizeName = clsDBProcess.DBSelect(string.Format("SELECT [NAME] FROM BAS_D WHERE BASH_CODE+CONVERT(varchar,BASD_CODE)='{0}'", SqlQuote(itemSize)), true);
+						list.Add(DocumentPrinter.GetContent("STR", "", "     " + sizeName));
 					}
 				}
 			}
 			else
 			{
-				foreach (DataRow dataRow4 in _dt.Rows)
+				foreach (DataRow itemRow in _dt.Rows)
 				{
-                    string text16 = (clsUtil.str2float(dataRow4["QTY"].ToString()) * -1.0).ToString();
-					string text17 = dataRow4["NAME"].ToString();
-					string text18 = (clsUtil.str2float(dataRow4["PRICE"].ToString()) * -1.0).ToString(text);
-					list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(this.RecpForm(text16, text17, false), text18)));
-					string text19 = clsDBProcess.DBSelect(string.Format("SELECT ItemSize FROM SALE_D WHERE HDATE+HNO='{0}' AND SNO='{1}'", SqlQuote(orgrecno), SqlQuote(dataRow4["SNO"]?.ToString())), true);
-					if (!string.IsNullOrEmpty(text19))
+                    string qty = (clsUtil.str2float(itemRow["QTY"].ToString()) * -1.0).ToString();
+					string name = itemRow["NAME"].ToString();
+					string price = (clsUtil.str2float(itemRow["PRICE"].ToString()) * -1.0).ToString(amountFormat);
+					list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(this.RecpForm(qty, name, false), price)));
+					string itemSize = clsDBProcess.DBSelect(string.Format("SELECT ItemSize FROM SALE_D WHERE HDATE+HNO='{0}' AND SNO='{1}'", SqlQuote(orgrecno), SqlQuote(itemRow["SNO"]?.ToString())), true);
+					if (!string.IsNullOrEmpty(itemSize))
 					{
-						string text20 = clsDBProcess.DBSelect(string.Format("SELECT [NAME] FROM BAS_D WHERE BASH_CODE+CONVERT(varchar,BASD_CODE)='{0}'", SqlQuote(text19)), true);
-						list.Add(DocumentPrinter.GetContent("STR", "", "     " + text20));
+						string sizeName = clsDBProcess.DBSelect(string.Format("SELECT [NAME] FROM BAS_D WHERE BASH_CODE+CONVERT(varchar,BASD_CODE)='{0}'", SqlQuote(itemSize)), true);
+						list.Add(DocumentPrinter.GetContent("STR", "", "     " + sizeName));
 					}
 				}
 			}
 
 			list.Add(DocumentPrinter.GetContent("STR", "LINE1", ""));
 			list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
-            list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1595") + " : ", clsUtil.str2float((object)_nettotal).ToString(text))));
+            list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1595") + " : ", clsUtil.str2float((object)_nettotal).ToString(amountFormat))));
             // Each charge above zero is printed negated and also taken off _nettotal, which feeds
             // the amount-after-discount line below. E.g. net 20.00 with tax 1.60 leaves _nettotal
             // at 18.40.
@@ -396,53 +396,53 @@ namespace POPsAPI.Common
                     taxstr = taxstr + " + " + chargeTaxesInfo.Tax3Name;
                 }
                 taxstr = taxstr + ")";
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(taxstr + " : ", (charges.Tax * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(taxstr + " : ", (charges.Tax * -1).ToString(amountFormat))));
             }
             if (charges.Surcharge > 0)
             {
                 _nettotal += charges.Surcharge * -1;
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1376") + " : ", (charges.Surcharge * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1376") + " : ", (charges.Surcharge * -1).ToString(amountFormat))));
             }
             if (charges.Tip > 0)
             {
                 _nettotal += charges.Tip * -1;
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5257") + " : ", (charges.Tip * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5257") + " : ", (charges.Tip * -1).ToString(amountFormat))));
             }
             if (charges.DelCharge > 0)
             {
                 _nettotal += charges.DelCharge * -1;
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1517") + " : ", (charges.DelCharge * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1517") + " : ", (charges.DelCharge * -1).ToString(amountFormat))));
             }
             if (charges.TableCharge > 0)
             {
                 _nettotal += charges.TableCharge * -1;
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6631") + " : ", (charges.TableCharge * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6631") + " : ", (charges.TableCharge * -1).ToString(amountFormat))));
             }
 
             // Discount lines appear only for a non-zero discount. The second line shows _nettotal
             // minus _dcall after the charge adjustments above.
             if (Math.Abs(_dcall) > 0)
             {
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1612") + " : ", (_dcall * -1).ToString(text))));
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1645") + " : ", (clsUtil.str2float((object)_nettotal) - clsUtil.str2float((object)_dcall)).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1612") + " : ", (_dcall * -1).ToString(amountFormat))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1645") + " : ", (clsUtil.str2float((object)_nettotal) - clsUtil.str2float((object)_dcall)).ToString(amountFormat))));
 			}
 			list.Add(DocumentPrinter.GetContent("STR", "LINE1", ""));
             list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
 			if (_type == "CARD" || _type == "CARD1")
 			{
-                bool flag = false;
-                // flag is set when CF120 position 7 holds a positive limit and the paid amount is
-                // below it. A set flag means the merchant copy prints the exemption memo instead
+                bool signExempt = false;
+                // signExempt is set when CF120 position 7 holds a positive limit and the paid amount is
+                // below it. A set signExempt means the merchant copy prints the exemption memo instead
                 // of a signature line; a blank setting counts as 0, which means no exemption.
                 if ((string.IsNullOrEmpty(clsConfig.codevals("CF120", 7)) ? 0 : clsUtil.str2float(clsConfig.codevals("CF120", 7))) > 0 && _payinfo.dpayed < (string.IsNullOrEmpty(clsConfig.codevals("CF120", 7)) ? 0 : clsUtil.str2float(clsConfig.codevals("CF120", 7))))
 				{
-					flag = true;
+					signExempt = true;
 				}
 				else
 				{
-					flag = false;
+					signExempt = false;
 				}
-				list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(_payinfo.TenderType + " " + clsConfig.getprintmsg("5198") + " : ", (_payinfo.dpayed * -1).ToString(text))));
+				list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(_payinfo.TenderType + " " + clsConfig.getprintmsg("5198") + " : ", (_payinfo.dpayed * -1).ToString(amountFormat))));
                 
                 list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
 				if (_payinfo.vncode == "VN102")
@@ -504,20 +504,20 @@ namespace POPsAPI.Common
 				}
 				if (!string.IsNullOrEmpty(_payinfo.strTroutID))
 				{
-					string text21 = _payinfo.strTroutID;
+					string tranId = _payinfo.strTroutID;
 					// Keeps the last 12 characters of a longer transaction id, e.g. a 16-character
 					// id loses its first 4.
-					if (text21.Length > 12)
+					if (tranId.Length > 12)
 					{
-						text21 = _payinfo.strTroutID.Substring(text21.Length - 12, 12);
+						tranId = _payinfo.strTroutID.Substring(tranId.Length - 12, 12);
 					}
 					if (_payinfo.vncode == "VN106")
 					{
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5896") + " : ", text21)));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5896") + " : ", tranId)));
 					}
 					else if (_payinfo.vncode == "VN105")
 					{
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6242") + " : ", text21)));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6242") + " : ", tranId)));
 					}
 					else if (_payinfo.vncode == "VN103")
 					{
@@ -525,7 +525,7 @@ namespace POPsAPI.Common
 					}
 					else
 					{
-                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6244") + " : ", text21)));
+                        list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6244") + " : ", tranId)));
 					}
 				}
 
@@ -536,7 +536,7 @@ namespace POPsAPI.Common
 
                 if (!string.IsNullOrEmpty(_payinfo.strcardno))
 				{
-                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6227") + " : ", (_payinfo.dpayed * -1).ToString(text))));
+                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6227") + " : ", (_payinfo.dpayed * -1).ToString(amountFormat))));
                     list.Add(DocumentPrinter.GetContent("STR", "LINE1", ""));
 
                     if (_payinfo.vncode == "VN105" || _payinfo.vncode == "VN103")
@@ -578,7 +578,7 @@ namespace POPsAPI.Common
 
                     // Only the merchant copy gets a signature line, or the exemption memo; the
                     // customer copy gets neither.
-                    if (_enmPrintTarget == OrdCommon.PrintTarget.MERCHANT && !flag)
+                    if (_enmPrintTarget == OrdCommon.PrintTarget.MERCHANT && !signExempt)
 					{
                         list.Add(DocumentPrinter.GetContent("FORMAT", "NEAR", ""));
                         list.Add(DocumentPrinter.GetContent("FONT", "UNDERLINE3", ""));
@@ -604,7 +604,7 @@ namespace POPsAPI.Common
 				}
 				else
 				{
-                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6272") + " : ", (_payinfo.dpayed * -1).ToString(text))));
+                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("6272") + " : ", (_payinfo.dpayed * -1).ToString(amountFormat))));
                 }
 
                 list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
@@ -612,28 +612,28 @@ namespace POPsAPI.Common
             }
             if (_type == "CASH")
             {
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1584") + " : ", (_payinfo.dpayed * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1584") + " : ", (_payinfo.dpayed * -1).ToString(amountFormat))));
             }
 			else if (_type == "POINT")
 			{
-				// text24 holds the remaining point balance but is not printed; only the paid
+				// balance holds the remaining point balance but is not printed; only the paid
 				// amount appears, and only when the customer query returns something.
-				string text22 = clsDBProcess.DBSelect("select (addpoint - usepoint) from customer where customer_code = '" + SqlQuote(_payinfo.strcustomercode) + "'", true);
-				string text23 = clsDBProcess.DBSelect("SELECT dbo.F_GETCUSTOMERNAME('" + SqlQuote(_payinfo.strcustomercode) + "')", true);
-				if (!string.IsNullOrEmpty(text22))
+				string balanceText = clsDBProcess.DBSelect("select (addpoint - usepoint) from customer where customer_code = '" + SqlQuote(_payinfo.strcustomercode) + "'", true);
+				string memberName = clsDBProcess.DBSelect("SELECT dbo.F_GETCUSTOMERNAME('" + SqlQuote(_payinfo.strcustomercode) + "')", true);
+				if (!string.IsNullOrEmpty(balanceText))
 				{
-					string text24 = clsUtil.str2float(text22).ToString();
-                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5308") + " : ", (_payinfo.dpayed * -1).ToString(text))));
+					string balance = clsUtil.str2float(balanceText).ToString();
+                    list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5308") + " : ", (_payinfo.dpayed * -1).ToString(amountFormat))));
                     list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
 				}
 			}
 			else if (_type == "GIFT")
 			{
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1886") + " : ", (_payinfo.dpayed * -1).ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1886") + " : ", (_payinfo.dpayed * -1).ToString(amountFormat))));
                 list.Add(DocumentPrinter.GetContent("FONT", "FONT1", ""));
 
                 list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("1534") + " : ", _payinfo.strcardno)));
-                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5070") + " : ", _payinfo.dchange.ToString(text))));
+                list.Add(DocumentPrinter.GetContent("STR", "ALIGNDOUBLE", Str2Content(clsConfig.getprintmsg("5070") + " : ", _payinfo.dchange.ToString(amountFormat))));
             }
             else if (_type == "SPROVIDER")
 			{
@@ -643,7 +643,7 @@ namespace POPsAPI.Common
                 string HNO = _dt.Rows.OfType<System.Data.DataRow>().Select(m => m["HNO"]?.ToString()).Distinct().FirstOrDefault();
                 string sProvdCode = clsDBProcess.DBSelect(string.Format("SELECT SPROVIDER_CODE FROM SALE_H WHERE HDATE='{0}' AND HNO='{1}'", SqlQuote(HDATE), SqlQuote(HNO)),true);
                 string provdName = clsDBProcess.DBSelect(string.Format("SELECT [NAME] FROM SERVICE_PROVIDER WHERE SPROVIDER_CODE='{0}'", SqlQuote(sProvdCode)), true);
-                rcptBuilder.AddDoubleAlignmentRichString(provdName + " : ", (_payinfo.dpayed * -1).ToString(text), 1, 1);
+                rcptBuilder.AddDoubleAlignmentRichString(provdName + " : ", (_payinfo.dpayed * -1).ToString(amountFormat), 1, 1);
             }
 
             if (_tinfo.TablePagerNo != null)
@@ -671,7 +671,7 @@ namespace POPsAPI.Common
                         list.Add(DocumentPrinter.GetContent("STR", "", System.DateTime.Now.ToString()));
                         break;
                     case "1":
-                        list.Add(DocumentPrinter.GetContent("STR", "", dataSet.Tables[0].Rows[0]["REG_DATE"].ToString()));
+                        list.Add(DocumentPrinter.GetContent("STR", "", saleHeader.Tables[0].Rows[0]["REG_DATE"].ToString()));
                         break;
                 }
             }
@@ -713,7 +713,7 @@ namespace POPsAPI.Common
             list.Add(DocumentPrinter.GetContent("FORMAT", "CENTER", ""));
             if (clsConfig.codevals("CF120", 13) == "1")
             {
-                list.Add(DocumentPrinter.GetContent("BARCODE", "CODE39", (dataSet.Tables[0].Rows[0]["check_link"].ToString())));
+                list.Add(DocumentPrinter.GetContent("BARCODE", "CODE39", (saleHeader.Tables[0].Rows[0]["check_link"].ToString())));
                
             }
 
@@ -733,7 +733,7 @@ namespace POPsAPI.Common
             PrintXP.POSPrinter.DocumentPrinter printer = new DocumentPrinter(string.Format("{0}", clsConfig.GetPORT("R00")), CALDEFEN.clsPOSPrint.PRINTTYPE.COM, "R00");
             printer.PrintData(list, 1);
             printer.Dispose();
-            dataSet.Dispose();
+            saleHeader.Dispose();
 		}
 	}
 }
