@@ -549,17 +549,7 @@ namespace POPsAPI.Common
                 seqNbr = 0;
                 foreach (DataRow _dr in _da.Tables[3].Rows)
                 {
-                    string seatNo = "";
-                    // A modifier row takes the seat of its parent item (rows in table 1 with the
-                    // same SNO). This makes the ORDER BY on SEAT_NO keep it beside that item. If
-                    // several parent rows have seats, the last one read wins.
-                    foreach (DataRow _dr1 in _da.Tables[1].Select("sno = '" + _dr["SNO"] + "'"))
-                    {
-                        if (_dr1.Table.Columns.Contains("SEAT_NO") && _dr1["SEAT_NO"] != null && _dr1["SEAT_NO"].ToString().Length > 0)
-                        {
-                            seatNo = _dr1["SEAT_NO"].ToString();
-                        }
-                    }
+                    string seatNo = Item_Print2_GetParentSeatNo(_da, _dr["SNO"]);
 
 
                     if (_dr["QTY"] == null || _dr["QTY"].ToString() == "")
@@ -709,6 +699,11 @@ namespace POPsAPI.Common
             return true;
         }
 
+        /// <summary>
+        /// A modifier, size or sub-item row takes the seat of its parent item (rows in table 1 with
+        /// the same SNO). This makes the ORDER BY on SEAT_NO keep it beside that item. If several
+        /// parent rows have seats, the last one read wins.
+        /// </summary>
         private static string Item_Print2_GetParentSeatNo(DataSet _da, object sno)
         {
             string seatNo = "";
