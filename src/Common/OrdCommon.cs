@@ -17,7 +17,6 @@ using POPsAPI.Senders;
 namespace POPsAPI.Common {
     public partial class OrdCommon {
         public POSForm MyForm;
-        BackgroundWorker bWorker;
 
         private const string SURCHARGE_MANUAL_PRICE = "T1000";
 
@@ -560,7 +559,7 @@ SELECT COUNT(*) FROM ORDER_DEL WHERE SALEDATE=@saledate AND CHECK_NO=@check_no
         /// </summary>
         public void BillToEmail(List<string[]> arr,string saledate, string check_num, string CustomerEmail, string Title)
         {
-            bWorker = new BackgroundWorker();
+            var bWorker = new BackgroundWorker();
 
             bWorker.DoWork += BWorker_DoWork;
             bWorker.RunWorkerCompleted += BWorker_RunWorkerCompleted;
