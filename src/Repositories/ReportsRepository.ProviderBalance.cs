@@ -101,7 +101,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO");
-            sb.AppendLine("LEFT JOIN (SELECT HDATE,HNO,MIN(SNO) SNO FROM SALE_AC WHERE HDATE BETWEEN '" + dateFrom + "' AND '" + dateTo + "' AND ISNULL(CANCEL_SNO, '0') = '0' AND HDATE + HNO + CONVERT(VARCHAR,SNO) NOT IN (SELECT Reciept FROM #ExList) GROUP BY HDATE,HNO) F ON F.HDATE=SA.HDATE AND F.HNO=SA.HNO AND F.SNO=SA.SNO");
+            sb.AppendLine(FirstPaymentJoin(dateFrom, dateTo));
             // These are left joins, so a provider with no payments of a kind gets NULL in that
             // column here rather than being dropped.
             sb.AppendLine("LEFT JOIN #LocalPayment L ON L.SPROVIDER_CODE=SP.SPROVIDER_CODE");
@@ -219,7 +219,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN SALE_DEL DL ON DL.HDATE=SH.HDATE AND DL.HNO=SH.HNO");
-            sb.AppendLine("LEFT JOIN (SELECT HDATE,HNO,MIN(SNO) SNO FROM SALE_AC WHERE HDATE BETWEEN '" + dateFrom + "' AND '" + dateTo + "' AND ISNULL(CANCEL_SNO, '0') = '0' AND HDATE + HNO + CONVERT(VARCHAR,SNO) NOT IN (SELECT Reciept FROM #ExList) GROUP BY HDATE,HNO) F ON F.HDATE=SA.HDATE AND F.HNO=SA.HNO AND F.SNO=SA.SNO");
+            sb.AppendLine(FirstPaymentJoin(dateFrom, dateTo));
             sb.AppendLine("LEFT JOIN #LocalPayment L ON L.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN #CreditPayment O ON O.SPROVIDER_CODE=SP.SPROVIDER_CODE");
             sb.AppendLine("LEFT JOIN #DebitPayment DP ON DP.SPROVIDER_CODE=SP.SPROVIDER_CODE");
@@ -280,6 +280,15 @@ namespace POPsAPI.Repositories
             ds.Tables[1].TableName = "Details";
 
             return ds;
+        }
+
+        /// <summary>
+        /// Joins each order's first kept payment line (F: lowest SNO, not cancelled, not excluded),
+        /// so per-order sums and counts over SALE_AC rows take one row per order.
+        /// </summary>
+        private static string FirstPaymentJoin(string dateFrom, string dateTo)
+        {
+            return "LEFT JOIN (SELECT HDATE,HNO,MIN(SNO) SNO FROM SALE_AC WHERE HDATE BETWEEN '" + dateFrom + "' AND '" + dateTo + "' AND ISNULL(CANCEL_SNO, '0') = '0' AND HDATE + HNO + CONVERT(VARCHAR,SNO) NOT IN (SELECT Reciept FROM #ExList) GROUP BY HDATE,HNO) F ON F.HDATE=SA.HDATE AND F.HNO=SA.HNO AND F.SNO=SA.SNO";
         }
 
         /// <summary>
