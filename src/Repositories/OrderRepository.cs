@@ -94,7 +94,10 @@ namespace POPsAPI.Repositories
                 bool isOldOrderExist = false;
                 if (!bundle.ReOrder && !string.IsNullOrWhiteSpace(saledate) && !string.IsNullOrWhiteSpace(checkno))
                 {
-                    isOldOrderExist = clsDBProcess.DBSelect(string.Format("SELECT count(*) FROM ORDER_H WHERE SALEDATE = '{0}' AND CHECK_NO = '{1}'", saledate, checkno), true) != "0";
+                    SqlCommand existCmd = new SqlCommand("SELECT count(*) FROM ORDER_H WHERE SALEDATE = @saledate AND CHECK_NO = @checkno");
+                    existCmd.Parameters.AddWithValue("@saledate", saledate);
+                    existCmd.Parameters.AddWithValue("@checkno", checkno);
+                    isOldOrderExist = clsDBProcess.DBSelect(existCmd, true) != "0";
                 }
                 if (!isOldOrderExist)
                 {

@@ -181,6 +181,14 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void CheckNumberWithAQuoteThatNoOrderHoldsOpensANewCheck()
+        {
+            OrderID id = Place(DineIn(Burger()), saledate: "20261217", checkNo: "0'001", bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
+
+            Assert.Equal("1", Value($"SELECT COUNT(*) FROM ORDER_D WHERE SALEDATE = '{id.SaleDate}' AND CHECK_NO = '{id.CheckNo}'"));
+        }
+
+        [Fact]
         public void ReOrderOpensANewCheck()
         {
             OrderID id = Place(DineIn(Burger()), bundle: new InsertOrderBundle { PrintKitchen = false, PrintOrder = false });
