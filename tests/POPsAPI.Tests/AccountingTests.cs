@@ -12,6 +12,7 @@ using Models.IntegrationAccSystem.Enum;
 using Models.IntegrationAccSystem.Exceptions;
 using Models.IntegrationAccSystem.ParametersEnum;
 using Models.IntegrationAccSystem.SettingsModels;
+using Newtonsoft.Json.Linq;
 using POPsAPI.CSharp;
 using POPsAPI.Pipe.AccountingSystem;
 using POPsAPI.Pipe.AccountingSystem.Controllers;
@@ -383,8 +384,23 @@ namespace POPsAPI.Tests
             Assert.Contains("\"Desc\": \"Refund: Item\"", File.ReadAllText(CompanyFile));
             Assert.Equal($"{(int)AccountSystemLogOperationEnum.Refund}|{(int)AccountSystemLogStatusEnum.Done}",
                          clsDBProcess.DBSelect($"SELECT CAST(Operation AS varchar) + '|' + CAST(Status AS varchar) FROM ACT_SYS_INTEGRATION_LOG_H WHERE Operation <> {(int)AccountSystemLogOperationEnum.Insert}"));
-            Assert.Empty(qb.GetPaymentIDs(sale));
+            Assert.Single(qb.GetPaymentIDs(sale));
             Assert.Equal(0.0, ((IInvoiceRet)qb.GetInvoice(sale, InvoiceFetchParameters.Light)).BalanceRemaining.GetValue());
+        }
+
+        [Fact]
+        public void PartialRefundOfTwoTaxedItemsTakesOffTheirOwnTax()
+        {
+            BaseController qb = QuickBooks();
+            SaleIDAccounting sale = Sale("20270213", "0053", "00000901", new[] { ("090001", 2, 6.5, 1.3), ("090002", 1, 3.0, 0.3), ("090001", 1, 6.5, 0.65) }, new[] { ("PY100", 24.75) });
+            qb.InsertInvoice(sale, true);
+            Sale("20270213", "0054", "00000901", new[] { ("090002", 1, -3.0, -0.3), ("090001", 1, -6.5, -0.65) }, new[] { ("PY100", -7.45) }, saleType: "R", refundOf: "202702130053");
+            Database.Exec("UPDATE SALE_D SET REFUND_SNO = 3 WHERE HDATE = '20270213' AND HNO = '0054' AND SNO = 2");
+
+            qb.RefundInvoice(sale);
+
+            JToken invoice = JObject.Parse(File.ReadAllText(CompanyFile))["Invoices"].Single(o => (string)o["RefNumber"] == sale.InvoiceRef);
+            Assert.Equal(14.3, Math.Round(invoice["Lines"].Sum(o => (double)o["Amount"]), 2));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Models.IntegrationAccSystem.DataModels
 
     /// <summary>
     /// One invoice line. Idenetity pairs the lines of an original and a refund invoice (item code +
-    /// SNO, or the value column of a charge).
+    /// SNO; that id + the tax column for an item's tax; or the value column of another charge).
     /// </summary>
     public class InvoiceLine
     {

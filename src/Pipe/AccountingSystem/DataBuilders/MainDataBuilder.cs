@@ -71,7 +71,10 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
             // invoice can hold several tax lines per tax.
             foreach (DataRow detailRow in saleDetails.Rows)
             {
-                invoiceLines.Add(CreateMenuItemLine(detailRow));
+                // The item's identity goes in front of its tax lines' identity, so that a refund
+                // pairs each tax line with the same item's.
+                InvoiceLine itemLine = CreateMenuItemLine(detailRow);
+                invoiceLines.Add(itemLine);
 
                 // A tax type of "0" means the item carries no such tax; any other value needs that
                 // tax to be mapped.
@@ -81,7 +84,7 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
                     {
                         line = CreateChargeLine(InvoiceLineType.Tax, detailRow, "TAX1", "TAX 1", false);
 
-                        if (line != null) { invoiceLines.Add(line); }
+                        if (line != null) { line.Idenetity = itemLine.Idenetity + line.Idenetity; invoiceLines.Add(line); }
                     }
                     else
                     {
@@ -95,7 +98,7 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
                     {
                         line = CreateChargeLine(InvoiceLineType.Tax, detailRow, "TAX2", "TAX 2", false);
 
-                        if (line != null) { invoiceLines.Add(line); }
+                        if (line != null) { line.Idenetity = itemLine.Idenetity + line.Idenetity; invoiceLines.Add(line); }
                     }
                     else
                     {
@@ -109,7 +112,7 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
                     {
                         line = CreateChargeLine(InvoiceLineType.Tax, detailRow, "TAX3", "TAX 3", false);
 
-                        if (line != null) { invoiceLines.Add(line); }
+                        if (line != null) { line.Idenetity = itemLine.Idenetity + line.Idenetity; invoiceLines.Add(line); }
                     }
                     else
                     {
@@ -368,21 +371,22 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
 
         public RefundInvoice MakeRefundInvoiceLines(SaleIDAccounting saleId)
         {
-            var orignalSale = SalesRepository.GetSaleIDByRefundLink(saleId.SaleID).ToAccountingSaleID(Controller);
+            var refundSale = SalesRepository.GetSaleIDByRefundLink(saleId.SaleID).ToAccountingSaleID(Controller);
 
-            // A sale with no linked original gives no refund invoice.
-            if (orignalSale == null) { return null; }
+            // A sale with no refund made against it gives no refund invoice.
+            if (refundSale == null) { return null; }
 
             // Both invoices are rebuilt from the current data, so both need the full charge
             // mapping.
-            var originalInvoice = MakeInvoice(orignalSale);
-            var refundInvoice = MakeInvoice(saleId);
+            var originalInvoice = MakeInvoice(saleId);
+            var refundInvoice = MakeInvoice(refundSale);
 
             // When the refund sale has as many menu-item lines as the original, it is treated as a
             // full void and every original line is zeroed. Otherwise lines are matched one by one
             // against the refund sale.
             bool itemCountSame = originalInvoice.Lines.Count(o => o.Type == InvoiceLineType.MenuItem) == refundInvoice.Lines.Count(o => o.Type == InvoiceLineType.MenuItem);
 
+            var pairedRefundLines = new HashSet<InvoiceLine>();
             foreach (var line in originalInvoice.Lines)
             {
                 if (itemCountSame) //VOID
@@ -393,13 +397,14 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
                 else
                 {
                     // Menu-item identities pair up because refund detail rows build their id from
-                    // REFUND_SNO, which points back at the original SNO. Charge lines use their
-                    // column name as identity, so they pair by column. SingleOrDefault throws if
-                    // more than one refund line has the same identity.
-                    var refundLine = refundInvoice.Lines.SingleOrDefault(o => o.Idenetity == line.Idenetity);
+                    // REFUND_SNO, which points back at the original SNO, and an item's tax lines
+                    // carry the item's id. Other charge lines use their column name as identity;
+                    // several of them (discounts) pair in order, each refund line once.
+                    var refundLine = refundInvoice.Lines.FirstOrDefault(o => o.Idenetity == line.Idenetity && !pairedRefundLines.Contains(o));
 
                     if (refundLine != null)
                     {
+                        pairedRefundLines.Add(refundLine);
                         switch (refundLine.Type)
                         {
                             case InvoiceLineType.MenuItem:
@@ -422,7 +427,7 @@ namespace POPsAPI.Pipe.AccountingSystem.DataBuilders
             return new RefundInvoice()
             {
                 Lines = originalInvoice.Lines,
-                LastUpdate = refundInvoice.LastUpdate,
+                LastUpdate = originalInvoice.LastUpdate,
                 Memo = $"Refund by: { SalesRepository.GetEmpNameOfSale(saleId.SaleID)}",
             };
         }
