@@ -245,7 +245,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine($"		WHEN TAXTYPE1 = 2 THEN SD.SPRICE - (SD.SPRICE - (SD.SPRICE / (@taxRateSum + 1))) ");
             sb.AppendLine($"	    ELSE SD.SPRICE END AS PRICE");
             sb.AppendLine($" ,		CASE WHEN TAXTYPE1 = 0 OR TAXTYPE1 = 1 THEN SD.SPRICE * SD.QTY");
-            sb.AppendLine($"		WHEN TAXTYPE1 = 2 THEN (SD.SPRICE - (SD.SPRICE - (SD.SPRICE / (@taxRateSum + 1))) * SD.QTY) ");
+            sb.AppendLine($"		WHEN TAXTYPE1 = 2 THEN (SD.SPRICE - (SD.SPRICE - (SD.SPRICE / (@taxRateSum + 1)))) * SD.QTY ");
             sb.AppendLine($"	    ELSE SD.SPRICE * SD.QTY END AS TOTAL");
             sb.AppendLine($" , CASE WHEN SD.ItemSize IS NOT NULL THEN MS.Cost * SD.QTY ELSE SD.COST * SD.QTY END AS COST");
             sb.AppendLine($" INTO #Result FROM SALE_D SD JOIN ITEM I ON SD.ITEM_CODE = I.ITEM_CODE ");

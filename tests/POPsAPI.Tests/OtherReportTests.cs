@@ -205,11 +205,11 @@ namespace POPsAPI.Tests
         [Fact]
         public void ProfitAndLossTakesIncludedTaxOutOfThePriceAndCostsSizesAtTheirSizeCost()
         {
-            // Tea: 2 at 5, cost 1 each; juice (size SZ1, cost 3): 1 at 11.50 with the 15 % tax included.
+            // Tea: 2 at 5, cost 1 each; juice (size SZ1, cost 3): 2 at 11.50 with the 15 % tax included.
             Database.Exec("INSERT INTO BAS_D (BASH_CODE, BASD_CODE, FILED2) VALUES ('CF', '101', '15'), ('CF', '102', '0'), ('CF', '103', '0')");
             Database.Exec("INSERT INTO ITEM (ITEM_CODE, NAME1) VALUES ('085006', 'Tea'), ('085007', 'Juice'); INSERT INTO ITEM_SIZE (ItemCode, SizeCode, Cost) VALUES ('085007', 'SZ1', 3)");
             Database.Exec("INSERT INTO SALE_D (HDATE, HNO, SNO, LNO, ITEM_CODE, ITEM_SUBMENU, QTY, SPRICE, COST, TAXTYPE1, ItemSize) VALUES " +
-                          "('20260209', '0001', 1, 0, '085006', '085006', 2, 5, 1, '0', NULL), ('20260209', '0001', 2, 0, '085007', '085007', 1, 11.5, 0, '2', 'SZ1')");
+                          "('20260209', '0001', 1, 0, '085006', '085006', 2, 5, 1, '0', NULL), ('20260209', '0001', 2, 0, '085007', '085007', 2, 11.5, 0, '2', 'SZ1')");
 
             DataTable lines = ReportsRepository.REP_PROFIT_LOSS_REPORT("20260209", "20260209");
 
@@ -218,12 +218,13 @@ namespace POPsAPI.Tests
             Assert.Equal(8m, Dec(tea, "PROFIT"));
             Assert.Equal(80m, Dec(tea, "MARGIN"));
             Assert.Equal(10m, Math.Round(Dec(juice, "PRICE"), 2));
-            Assert.Equal(3m, Dec(juice, "COST"));
+            Assert.Equal(20m, Math.Round(Dec(juice, "TOTAL"), 2));
+            Assert.Equal(6m, Dec(juice, "COST"));
             Assert.Equal(70m, Math.Round(Dec(juice, "MARGIN"), 2));
             DataRow month = Assert.Single(ReportsRepository.REP_PROFIT_LOSS_REPORT("20260201", "20260228", 2, SelectedPeriodTabEnum.MONTH).Rows.Cast<DataRow>());
             Assert.Equal("202602", month["Period"]);
-            Assert.Equal(20m, Dec(month, "TOTAL"));
-            Assert.Equal(15m, Dec(month, "PROFIT"));
+            Assert.Equal(30m, Dec(month, "TOTAL"));
+            Assert.Equal(22m, Dec(month, "PROFIT"));
         }
 
         [Fact]
