@@ -120,8 +120,8 @@ namespace POPsAPI.Repositories
             sb.AppendLine("DECLARE @CreditPayment DECIMAL(18, 5);");
             sb.AppendLine("DECLARE @DebitPayment DECIMAL(18, 5);");
             sb.AppendLine();
-            // Builds #ExList, the receipts from cancelled payments, which the card and total
-            // queries below leave out.
+            // Builds #ExList, the receipts from cancelled payments, which the queries below leave
+            // out.
             sb.AppendLine(ReportsRepository.ExcludeCancelledPayment($"'{fromdate}'", $"'{todate}'",FilterCol:"HDATE"));
             sb.AppendLine();
             // Local payments are all lines not paid to the provider's own account, in base
@@ -131,6 +131,8 @@ namespace POPsAPI.Repositories
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
             sb.AppendLine($"WHERE SH.HDATE BETWEEN '{fromdate}' AND '{todate}' AND PAY_TYPE!=SP.AccountCode");
             sb.AppendLine($"AND SP.SPROVIDER_CODE='{Escape(ProviderCode)}'");
+            sb.AppendLine("AND ISNULL(SA.CANCEL_SNO, '0') = '0' ");
+            sb.AppendLine("AND SA.HDATE + SA.HNO + CONVERT(VARCHAR,SA.SNO)  NOT IN (SELECT Reciept FROM #ExList)");
             // Inputs longer than 10 characters are taken to carry a time, so REG_DATE is limited
             // to the minutes given as well as the HDATE day range.
             if (From.Length > 10 && To.Length > 10 )sb.AppendLine("AND SH.REG_DATE BETWEEN CONVERT(DATETIME,'" + clsUtil.str2datetime(From).ToString("yyyy-MM-dd HH:mm") + "') AND CONVERT(DATETIME,'" + clsUtil.str2datetime(To).ToString("yyyy-MM-dd HH:mm") + "')");
