@@ -349,7 +349,7 @@ namespace POPsAPI.Repositories
             sb.AppendLine($" \t   COUNT(*) AS CNT,\t ");
             sb.AppendLine($"        ( COUNT(*) / @allcount) * 100  AS [%] ");
             sb.AppendLine($" FROM SALE_H H ");
-            sb.AppendLine($" WHERE H.HDATE BETWEEN @datefrom AND @dateto AND H.SOURCE_TYPE <> 1 ");
+            sb.AppendLine($" WHERE H.HDATE BETWEEN @datefrom AND @dateto AND ISNULL(H.SOURCE_TYPE, 0) <> 1 ");
             sb.AppendLine($" GROUP BY ISNULL(H.SOURCE_TYPE, 0)  ");
             sb.AppendLine($" ORDER BY [%] DESC, CNT DESC ");
 

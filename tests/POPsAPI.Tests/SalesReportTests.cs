@@ -256,6 +256,16 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void SourceTypeReportCountsSalesWithNoSourceUnderZero()
+        {
+            DataRow own = Assert.Single(ReportsRepository.REP_SOURCETYPE(Day, Day, false).Tables[0].Rows.Cast<DataRow>());
+
+            Assert.Equal(0, Num(own["SOURCE"]));
+            Assert.Equal(4, Num(own["CNT"]));
+            Assert.Equal(100, Num(own["%"]));
+        }
+
+        [Fact]
         public void SalesDetailListsEachReceiptLineWithoutLinesVoidedToNothing()
         {
             var lines = ReportsRepository.REP_SalesDetail(Day, Day).Rows.Cast<DataRow>().ToArray();
