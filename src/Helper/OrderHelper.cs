@@ -303,8 +303,8 @@ namespace POPsAPI.Helper
 
         /// <summary>
         /// For TAKEOUT, a one-letter TakeType is used as the code directly. A longer value that is
-        /// not recognised leaves proc as "TAKEOUT", so Char.Parse throws. An unrecognised proc also
-        /// throws unless it is one character long.
+        /// not recognised is a takeout. An unrecognised proc throws unless it is one character
+        /// long.
         /// </summary>
         public static Models.Order.OrderTypeEnum ToProcType(string proc, string TakeType = null)
         {
@@ -327,6 +327,7 @@ namespace POPsAPI.Helper
                                 proc = "T";
                                 break;
                             default:
+                                proc = "T";
                                 break;
                         }
                     }

@@ -82,6 +82,16 @@ namespace POPsAPI.Tests
         }
 
         [Fact]
+        public void TakeoutWithATakeTypeOfAnotherNameIsPrintedAsATakeout()
+        {
+            Order("00010", "300001");
+
+            ord.MakeKitchenBill(Day, "00010", false, 0, "TAKEOUT", "PICKUP", false, null, "01");
+
+            Assert.Contains("Burger", Ticket("PT101"));
+        }
+
+        [Fact]
         public void LikeLinesMergeOnOneTicketPerPrinter()
         {
             Database.Exec("UPDATE BAS_D SET FILED6 = '1', FILED10 = '1' WHERE BASH_CODE = 'CF' AND BASD_CODE = '122'");
