@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Models;
-using Diagnostics = System.Diagnostics;
 
 namespace POPsAPI.Common
 {
@@ -1265,12 +1264,11 @@ namespace POPsAPI.Common
                 // the earlier list stays.
                 copysl.Add(cukey, prnalist);
             }
-            catch(Exception)
+            catch(Exception ex)
             {
                 // Any exception in the body ends up here. copysl then gets nothing for cukey, so
-                // this printer prints nothing. Debug.WriteLine is compiled only into builds with
-                // DEBUG defined, so release builds leave no trace of the failure.
-                Diagnostics.Debug.WriteLine("OOOOOPPPPPSSSS");
+                // this printer prints nothing, and the error log tells why.
+                ZENMETOR.Util.clsUtil.writeerrlog("Kitchen ticket error : " + ex.ToString() + Environment.NewLine + " Serial_KitchenPrintContent ");
             }
         }
     }
