@@ -199,9 +199,9 @@ namespace POPsAPI.Common
                     else
                     {
                         // In combined mode this overload prints only card payments with APPTYPE 1
-                        // or 3, and nothing is printed for the other rows.
+                        // or 2, and nothing is printed for the other rows.
                         if (_drAC["APPTYPE"].ToString() == "1" ||
-                            _drAC["APPTYPE"].ToString() == "3")
+                            _drAC["APPTYPE"].ToString() == "2")
                         {
                             if (_drAC["PAY_TYPE"].ToString() == "PY101")
                             {

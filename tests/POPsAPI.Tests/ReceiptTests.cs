@@ -127,6 +127,13 @@ namespace POPsAPI.Tests
             slips = OrderBillTests.Spooled("RECEIPT");
             Assert.Single(Tickets(slips));
             Assert.Contains("Cash paid", slips);
+
+            // One combined receipt (CF120 6): a card refund (APPTYPE 2) still gets its own slip.
+            File.Delete(PrintXP.Spool.FileOf("RECEIPT"));
+            Database.Exec("UPDATE BAS_D SET FILED6 = '1' WHERE BASH_CODE = 'CF' AND BASD_CODE = '120'");
+            Database.Exec($"UPDATE SALE_AC SET APPTYPE = '2' WHERE HDATE = '{Day}' AND HNO = '0003' AND SNO = 2");
+            new OrdCommon("", 0).RePrintChecks(Day, "0003", "2", false, PrintTypeEnum.Copy, OrdCommon.PrintTarget.MERCHANT);
+            Assert.Contains("************1111", OrderBillTests.Spooled("RECEIPT"));
         }
 
         [Fact]
