@@ -124,8 +124,8 @@ namespace POPsAPI.Repositories
             // out.
             sb.AppendLine(ReportsRepository.ExcludeCancelledPayment($"'{fromdate}'", $"'{todate}'",FilterCol:"HDATE"));
             sb.AppendLine();
-            // Local payments are all lines not paid to the provider's own account, in base
-            // currency; a missing rate counts as 1.
+            // Local payments are the uncancelled lines not paid to the provider's own account, in
+            // base currency; a missing rate counts as 1.
             sb.AppendLine("SELECT @LocalPayment = SUM(APPAMT/ISNULL(SA.CurrencyConvRate,1)) FROM SALE_H SH ");
             sb.AppendLine("INNER JOIN SALE_AC SA ON SA.HDATE=SH.HDATE AND SA.HNO=SH.HNO");
             sb.AppendLine("INNER JOIN SERVICE_PROVIDER SP ON SP.SPROVIDER_CODE=SH.SPROVIDER_CODE");
